@@ -1,0 +1,38 @@
+namespace LorreTro.FailoverClustering.Enums
+{
+    /// <summary>
+    /// Group codes use object byte 0x03. Every value is below 0x80000000, so it also fits in int
+    /// like the other code enums.
+    /// </summary>
+    public enum CLUSCTL_GROUP_CODES : uint
+    {
+        CLUSCTL_GROUP_UNKNOWN = 0x03000000,
+        
+        CLUSCTL_GROUP_GET_CHARACTERISTICS = 0x03000005,
+        CLUSCTL_GROUP_GET_FLAGS = 0x03000009,
+
+        CLUSCTL_GROUP_GET_NAME = 0x03000029,
+        CLUSCTL_GROUP_GET_ID = 0x03000039,
+
+        CLUSCTL_GROUP_ENUM_COMMON_PROPERTIES = 0x03000051,
+        CLUSCTL_GROUP_GET_RO_COMMON_PROPERTIES = 0x03000055,
+        CLUSCTL_GROUP_GET_COMMON_PROPERTIES = 0x03000059,
+        CLUSCTL_GROUP_SET_COMMON_PROPERTIES = 0x0340005E, // _WRITE_ACCESS
+        CLUSCTL_GROUP_VALIDATE_COMMON_PROPERTIES = 0x03000061,
+
+        CLUSCTL_GROUP_ENUM_PRIVATE_PROPERTIES = 0x03000079,
+        CLUSCTL_GROUP_GET_RO_PRIVATE_PROPERTIES = 0x0300007D,
+        CLUSCTL_GROUP_GET_PRIVATE_PROPERTIES = 0x03000081,
+        CLUSCTL_GROUP_SET_PRIVATE_PROPERTIES = 0x03400086, // _WRITE_ACCESS
+        CLUSCTL_GROUP_VALIDATE_PRIVATE_PROPERTIES = 0x03000089,
+
+        /// <summary>
+        /// Same function bits as the resource query-delete code 0x010001B9; only the object byte
+        /// differs.
+        /// </summary>
+        CLUSCTL_GROUP_QUERY_DELETE = 0x030001B9,
+
+        CLUSCTL_GROUP_GET_COMMON_PROPERTY_FMTS = 0x03000065,
+        CLUSCTL_GROUP_GET_PRIVATE_PROPERTY_FMTS = 0x0300008D,
+    }
+}

@@ -1,0 +1,13 @@
+namespace LorreTro.Helpers
+{
+    /// <summary>
+    /// Member names follow the certificate store names.
+    /// </summary>
+    public enum CertStoreName
+    {
+        My, // Личное
+        Root, // Доверенные корневые центры сертификации
+        Trust, // Доверительные отношения в предприятии
+        Ca, // Промежуточные центры сертификации
+    }
+}

@@ -1,0 +1,123 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using DevExpress.XtraEditors;
+using DevExpress.XtraGrid.Views.Base;
+using LorreTro.Manager.Interfaces;
+using LorreTro.Manager.Plugins;
+using LorreTro.Manager.Tools.EventArguments;
+using LorreTro.Virtualization;
+using ILog = log4net.ILog;
+
+namespace LorreTro.HyperVManager.Plugin {
+	public partial class DevxHyperVManagerPlugin : EmptyPlugin {
+		private delegate Task<bool> WorkActionAsyncDelegate(Host host, Guid vmId);
+		private delegate bool WorkActionConditionDelegate(VMInfo vmInfo);
+
+		private async void _vmList_FocusedNodeChanged(object sender, FocusedRowChangedEventArgs e) {
+			// Cancelling the old source first makes any background refresh still running for the
+			// previous selection stop at its next cancellation check before new work starts.
+			_cancellationTokenSourceSelectionChanged.Cancel();
+			_cancellationTokenSourceSelectionChanged = new CancellationTokenSource();
+			var vmInfo = (VMInfo)gridViewVmList.GetRow(e.FocusedRowHandle);
+			var selectedVmInfos = GetSelectedVmInfos();
+			var vmInfos = selectedVmInfos != null ? selectedVmInfos.ToList() : new List<VMInfo>();
+			// With no multi-selection reported, the focused row alone is used; nothing happens
+			// when neither exists.
+			if(vmInfos.Count == 0 && null != vmInfo) vmInfos.Add(vmInfo);
+			if(0 == vmInfos.Count) return;
+
+			var firstvmInfo = vmInfos.First();
+			// The token is captured locally so this run keeps checking its own source after a
+			// later selection replaces the field.
+			var vmIdsCts = _cancellationTokenSourceSelectionChanged.Token;
+			// The info panel receives the list only for a multi-selection; a single machine is
+			// passed as null.
+			await UpdateInfoPanelAsync(vmInfos.Count != 1 ? vmInfos : null, vmIdsCts);
+
+			if(tabControlInfo.SelectedTab == tabPageReplication) ClearReplicationInfoPanel();
+			treeSnapshots.Nodes.Clear();
+			UpdateToolbarAndMenuSnap();
+			Task.Run(async () => {
+				if(vmIdsCts.IsCancellationRequested) return;
+				// Every control access from the worker thread goes through Invoke, and the refresh
+				// stops when the handle does not exist, since Invoke needs a created handle.
+				if(tabControlInfo.IsHandleCreated) {
+					tabControlInfo.Invoke((MethodInvoker)delegate {
+						tabControlInfo.SelectedTabPageIndex = 0;
+					});
+
+				} else {
+					return;
+				}
+				
+				await UpdateSnapshotTreeAsync(firstvmInfo, vmIdsCts);
+				if(tabControlInfo.IsHandleCreated) {
+					tabControlInfo.Invoke((MethodInvoker)delegate {
+						if(tabControlInfo.SelectedTabPageIndex == 0 && tabControlInfo.SelectedTabPageIndex == 0) {
+							UpdateToolbarAndMenuSnap();
+						}
+					});
+				} else {
+					return;
+				}
+
+
+				LogGroup lgpoup = null;
+
+				if(!vmIdsCts.IsCancellationRequested) {
+					// Button states and the selected tab are read once, so the summary, chart and
+					// log decisions below use one consistent snapshot.
+					var isSummaryButtonsEnabled = btnManagerSummary.Enabled && tabControlInfo.SelectedTab != tabPageReplication;
+					var isPerformanceButtonsEnabled = btnManagerPerformance.Enabled && tabControlInfo.SelectedTab != tabPageReplication;
+					var selectedTab = tabControlInfo.SelectedTab;
+
+					if(!vmIdsCts.IsCancellationRequested) {
+						await UpdateVmLogListAsync(firstvmInfo, vmIdsCts);
+						lgpoup = logGroupVM;
+					}
+
+					bool needUpdateVmLogList = false;
+					if(lgpoup != null) {
+						needUpdateVmLogList =
+							IsButtonEnabled(btnNextVmLog) ||
+							IsButtonEnabled(btnPrevVmLog)
+							;
+						// The log list is loaded a second time only when a navigation button is
+						// enabled after the first load.
+						if(needUpdateVmLogList) await UpdateVmLogListAsync(firstvmInfo, vmIdsCts);
+					}
+
+					if(isSummaryButtonsEnabled && selectedTab == tabPageSummary) {
+						await UpdateVmSummaryAsync(firstvmInfo, vmIdsCts);
+					} else if(isPerformanceButtonsEnabled) {
+						if(selectedTab == tabPagePerfomance) {
+							await UpdateVmChartsAsync(firstvmInfo, vmIdsCts);
+						} else if(selectedTab == tabPageLogs) {
+							bool needUpdateVmLogCharts =
+											IsButtonEnabled(btnVmPerf) ||
+											IsButtonEnabled(btnVmLogs) ||
+											IsButtonEnabled(btnVmBoth)
+											;
+							if(needUpdateVmLogCharts) await UpdateVmLogChartsAsync(firstvmInfo, vmIdsCts);
+						}
+					}
+				}
+
+				UpdateLogsNavigators();
+				
+
+
+				// The group is marked displayed only if this selection was not superseded.
+				if(!vmIdsCts.IsCancellationRequested && logGroupVM != null) {
+					logGroupVM.IsDisplayed = true;
+				}
+
+			}, vmIdsCts);
+		}
+	}
+}

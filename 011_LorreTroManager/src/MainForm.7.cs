@@ -1,0 +1,34 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using LorreTro.Helpers;
+using LorreTro.License.Tools;
+using LorreTro.Manager.Interfaces;
+using LorreTro.Manager.Properties;
+using LorreTro.UI;
+
+namespace LorreTro.Manager
+{
+    public sealed partial class MainForm
+    {
+        private IList<TreeNode> _nodeClipboard = new List<TreeNode>();
+
+        private async void ContextMenuStripTreeOpening(object sender, CancelEventArgs e)
+        {
+            // Waits for the window handle, since Invoke below needs it.
+            while (!IsHandleCreated)
+                await Task.Factory.StartNew(() => Thread.Sleep(0));
+
+            Invoke((Action)(() =>
+            {
+                // Copying nodes, translating items and updating menus all run on the UI thread.
+                _nodeClipboard = treeView.Nodes[0].CopyTo(treeView.PasteNode);
+                ContextMenuStripTree.ItemsManager.Translate(Properties.Resources.ResourceManager);
+                UpdateMenu();
+            }));
+        }
+    }
+}

@@ -1,0 +1,27 @@
+using System.Reflection;
+
+namespace LorreTro.Manager.Interfaces
+{
+    /// <summary>
+    /// Notification types
+    /// </summary>
+    [Obfuscation(Exclude = true, ApplyToMembers = false)]
+    public enum NotificationType
+    {
+        /// <summary>
+        /// Unspecified is zero, so it is the default for any unset NotificationType value.
+        /// </summary>
+        Unspecified,
+        CreateVM,
+        RemoveVM,
+        StartVM,
+        RestartVM,
+        TurnOffVM,
+        ImportVM,
+        ExportVM,
+        VMReplicationFailed,
+        VMConfigurationChanged,
+        OptimizerMigration,
+        MonitorNotification
+    }
+}

@@ -1,0 +1,29 @@
+using System;
+using System.Reflection;
+
+namespace LorreTro.Manager.Interfaces.Optimizer
+{
+
+    public interface IHostSettings
+    {
+        SettingsType Type { get; }
+    }
+
+    [Obfuscation(Exclude = true, ApplyToMembers = false)]
+    public enum MonitorNotifyOptions
+    {
+        /// <summary>
+        /// RefreshAll is zero, so an unset MonitorNotifyOptions value means RefreshAll.
+        /// </summary>
+        RefreshAll = 0,
+        RefreshLast,
+        AddNew
+    }
+
+    [Obfuscation(Exclude = true, ApplyToMembers = false)]
+    public enum SettingsType
+    {
+        DynamicOptimization,
+        Monitoring,
+    };
+}

@@ -1,0 +1,67 @@
+using System;
+
+namespace LorreTro.VirtualFirewall.CommonDataTypes.Updater
+{
+    public class UpdaterTaskBase : IEquatable<UpdaterTaskBase>
+    {
+        public Guid Id { get; set; }
+
+        public UpdateType Type { get; set; }
+
+        public DateTime LastAttempt { get; set; }
+
+        public Int32 AttemptCount { get; set; }
+
+        public UpdaterTaskState CurrentState { get; set; }
+
+        public bool IsActiveNotification { get; set; }
+
+        public UpdaterTaskBase(UpdateType type)
+        {
+            Type = type;
+            Id = Guid.NewGuid();
+            LastAttempt = DateTime.MinValue;
+            AttemptCount = 0;
+            CurrentState = UpdaterTaskState.Pending;
+
+            IsActiveNotification = true;
+        }
+
+        /// <summary>
+        /// Tasks compare equal on Type alone, so a queue keeps one pending task per update type; Id
+        /// and attempt state are ignored.
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            bool bResult = false;
+
+            UpdaterTaskBase anotherNotification = obj as UpdaterTaskBase;
+
+            if (anotherNotification != null)
+            {
+                bResult = (Type == anotherNotification.Type);
+            }
+
+            return bResult;
+        }
+
+        /// <summary>
+        /// Equal tasks can get different hash codes here, so hashed collections may hold duplicates
+        /// that Equals treats as one.
+        /// </summary>
+        public override int GetHashCode()
+        {
+            return base.GetHashCode();
+        }
+
+
+        #region IEquatable<UpdaterTaskBase> Members
+
+        public bool Equals(UpdaterTaskBase other)
+        {
+            return this.Equals((object)other);
+        }
+
+        #endregion                                
+    }
+}

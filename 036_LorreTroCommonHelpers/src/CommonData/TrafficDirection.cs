@@ -1,0 +1,13 @@
+namespace LorreTro.CommonHelpers.CommonData
+{
+    /// <summary>
+    /// Traffic direction a rule applies to.
+    /// </summary>
+    public enum TrafficDirection
+    {
+        Unknown,
+        Inbound,
+        Outbound,
+        Any,
+    }
+}

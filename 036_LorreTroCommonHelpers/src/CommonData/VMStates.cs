@@ -1,0 +1,12 @@
+namespace LorreTro.CommonHelpers.CommonData
+{
+    /// <summary>
+    /// Flag values, so states can be combined.
+    /// </summary>
+    public enum VMStates
+    {
+        UnknownState = 0x00,
+        MonitoringState = 0x01,
+        AVCheckState = 0x10,
+    }
+}

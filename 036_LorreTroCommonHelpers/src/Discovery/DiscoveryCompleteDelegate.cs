@@ -1,0 +1,7 @@
+namespace LorreTro.CommonHelpers.Discovery
+{
+    /// <summary>
+    /// Raised with the discovery object that finished.
+    /// </summary>
+    public delegate void DiscoveryCompleteDelegate(DiscoveryBase invoker);
+}
