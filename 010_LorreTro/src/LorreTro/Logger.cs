@@ -273,8 +273,8 @@ namespace LorreTro
                     LoggerSettings settings = new LoggerSettings
                     {
                         LogEntryPattern = "%date [%thread] %-5level - %message%newline",
-                        File = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) +
-                                                          string.Format("\\galtavex\\{0}\\Logs\\Default\\", productName),
+                        File = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
+                                                      "galtavex", productName, "Logs", "Default") + System.IO.Path.DirectorySeparatorChar,
                         AppendToFile = true,
                         StaticLogFileName = false,
                         MaxSizeRollBackups = 14,

@@ -79,7 +79,7 @@ namespace LorreTro.FileLogger
         protected override void Append(LoggingEvent[] loggingEvents)
         {
             foreach (var loggingEvent in loggingEvents)
-                base.Append(loggingEvent);
+                Append(loggingEvent);
         }
 
         protected override void Append(LoggingEvent loggingEvent)
@@ -210,20 +210,12 @@ namespace LorreTro.FileLogger
         #region helper methods
 
         /// <summary>
-        /// Replaces only year, month and day tokens, including inside literal text. "mm" also
-        /// becomes the month. Year is 4 digits; month and day are zero-padded to 2.
+        /// Formats the date as log4net names the files, so the quoted part stays literal: "yyyy-MM-dd
+        /// 'Common.log'" gives "2017-05-04 Common.log".
         /// </summary>
         private static string GetFileName(string datePattern, DateTime applyingDate)
         {
-            string year = applyingDate.Year.ToString();
-            string month = applyingDate.Month.ToString("D2");
-            string day = applyingDate.Day.ToString("D2");
-
-            datePattern = datePattern.Replace("yyyy", year).Replace("YYYY", year);
-            datePattern = datePattern.Replace("mm", month).Replace("MM", month);
-            datePattern = datePattern.Replace("dd", day).Replace("DD", day);
-
-            return datePattern;
+            return applyingDate.ToString(datePattern, System.Globalization.DateTimeFormatInfo.InvariantInfo);
         }
 
         /// <summary>
