@@ -19,21 +19,21 @@ namespace LorreTro.License.Tools
 
     private int _gracePeriod=0;
 
-    public LicenseManager(ITamperedLicensesStorage tamperedLicensesStorage, string rootFolder, int[] productCode, double exceedRatio = 1.0, Action<License> checkAction = null, int gracePeriod = 0)
+    public LicenseManager(ITamperedLicensesStorage tamperedLicensesStorage, string rootFolder, int[] productCode, double exceedRatio = 1.0, Action<License> trialValidationHandler = null, int gracePeriod = 0)
     {
       RootFolder = rootFolder;
       ApplicationProductCode = productCode;
       ExceedRatio = exceedRatio;
-      _checkAction = checkAction;
+      _checkAction = trialValidationHandler;
       TamperedLicensesStorage = tamperedLicensesStorage;
       _gracePeriod = gracePeriod;
     }
-    public LicenseManager(string rootFolder, int[] productCode, double exceedRatio = 1.0, Action<License> checkAction = null, int gracePeriod = 0)
-      : this((ITamperedLicensesStorage)null, rootFolder, productCode, exceedRatio, checkAction, gracePeriod)
+    public LicenseManager(string rootFolder, int[] productCode, double exceedRatio = 1.0, Action<License> trialValidationHandler = null, int gracePeriod = 0)
+      : this((ITamperedLicensesStorage)null, rootFolder, productCode, exceedRatio, trialValidationHandler, gracePeriod)
     {
     }
-    public LicenseManager(int[] productCode, double exceedRatio = 1.0, Action<License> checkAction = null, int gracePeriod = 0)
-      : this((string)null, productCode, exceedRatio, checkAction, gracePeriod)
+    public LicenseManager(int[] productCode, double exceedRatio = 1.0, Action<License> trialValidationHandler = null, int gracePeriod = 0)
+      : this((string)null, productCode, exceedRatio, trialValidationHandler, gracePeriod)
     {
     }
 

@@ -66,7 +66,7 @@ namespace LorreTro.License.Tools
     private static bool IsLocalHostAtLeastWin2012()
     {
       Version osVersion = Environment.OSVersion.Version;
-      return osVersion.Major == 6 && osVersion.Minor >= 2;
+      return osVersion.Major > 6 || (osVersion.Major == 6 && osVersion.Minor >= 2);
     }
   }
 }
