@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Windows.Forms;
 
 using LorreTro.Scanner.Utilities;
+using LorreTro.UI;
 
 namespace LorreTro.Scanner
 {

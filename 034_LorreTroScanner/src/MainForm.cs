@@ -17,6 +17,7 @@ using LorreTro.Metro.Controls;
 using LorreTro.Metro.Forms;
 using LorreTro.Scanner.Data;
 using LorreTro.Scanner.Utilities;
+using LorreTro.UI;
 using Microsoft.Reporting.WinForms;
 
 namespace LorreTro.Scanner
