@@ -6,6 +6,18 @@ namespace LorreTro.Helpers
     {
         public static void InitializeSecurity()
         {
+            try
+            {
+                InitializeComSecurity();
+            }
+            catch (Exception ex) when (ex is DllNotFoundException || ex is EntryPointNotFoundException)
+            {
+                // No ole32 off Windows (Mono on Linux): there is no COM security to set up.
+            }
+        }
+
+        private static void InitializeComSecurity()
+        {
             // Just for fun in case of restart issue:
             NativeMethods.CoUninitialize();
 

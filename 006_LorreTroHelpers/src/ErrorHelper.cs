@@ -62,7 +62,7 @@ namespace LorreTro.Helpers
         }
 
 
-        public static string GetDetailedErrorMessage(Exception ex, string errorPrefix = null)
+        public static string GetDetailedErrorMessage(this Exception ex, string errorPrefix = null)
         {
             var errorMessage = GetErrorMessage(ex, errorPrefix);
 

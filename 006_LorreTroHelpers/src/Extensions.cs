@@ -10,6 +10,7 @@ using System.Runtime.InteropServices;
 using System.Runtime.Serialization;
 using System.Security;
 using System.Security.Cryptography;
+using System.ServiceModel;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Xml;
@@ -136,6 +137,35 @@ namespace LorreTro.Helpers
             return exAggregateInner != null ? exAggregateInner.GetFirstNonAggregateInnerException() : exInner;
 
          }
+
+        /// <summary>
+        /// A WCF channel failure; EndpointNotFoundException derives from CommunicationException.
+        /// </summary>
+        public static bool IsCommunicationProblem(this Exception ex) {
+            return ex is EndpointNotFoundException || ex is CommunicationException;
+        }
+        #endregion
+
+    #region TimeSpan
+        /// <summary>
+        /// Whole days, hours, minutes and seconds, e.g. "1 minute 30 seconds"; milliseconds only
+        /// below one second, e.g. "250 milliseconds".
+        /// </summary>
+        public static string ToReadableString(this TimeSpan span) {
+            var parts = new List<string>();
+            AddTimePart(parts, span.Days, "day");
+            AddTimePart(parts, span.Hours, "hour");
+            AddTimePart(parts, span.Minutes, "minute");
+            AddTimePart(parts, span.Seconds, "second");
+            if (parts.Count == 0)
+                AddTimePart(parts, span.Milliseconds, "millisecond");
+            return parts.Count == 0 ? "0 seconds" : string.Join(" ", parts);
+        }
+
+        private static void AddTimePart(List<string> parts, int value, string unit) {
+            if (value != 0)
+                parts.Add($"{value} {unit}{(Math.Abs(value) == 1 ? string.Empty : "s")}");
+        }
         #endregion
 
         #region Tasks
@@ -481,6 +511,13 @@ namespace LorreTro.Helpers
         public static void DisposeMembers<T>(this T[] array)
             where T : IDisposable {
             array.ToList().ForEach(m => m.Dispose());
+        }
+
+        /// <summary>
+        /// Does nothing for null, so a field that was never set can be released the same way.
+        /// </summary>
+        public static void SafeDispose(this IDisposable obj) {
+            obj?.Dispose();
         }
         #endregion
 

@@ -59,8 +59,8 @@ namespace LorreTro.Helpers
                 throw new ArgumentNullException("source");
             if (destination == null)
                 throw new ArgumentNullException("destination");
-            // Rejects any flag bits outside AllValid.
-            if ((options & (~CopyFileFlags.AllValid)) != 0)
+            // Rejects any flag bits outside GeneralAll.
+            if ((options & (~CopyFileFlags.GeneralAll)) != 0)
                 throw new ArgumentOutOfRangeException("options");
 
             // Make sure we have access to read from the source file and write to the

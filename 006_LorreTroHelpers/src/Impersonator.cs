@@ -27,7 +27,12 @@ namespace LorreTro.Helpers {
             _login = login;
             // An empty login means no impersonation, so the code runs as the current identity.
             if (string.IsNullOrEmpty(login)) return;
-            ImpersonateUser(login, password, logonType, cacheImpersonations);
+            try {
+                ImpersonateUser(login, password, logonType, cacheImpersonations);
+            } catch (Exception ex) when (ex is DllNotFoundException || ex is EntryPointNotFoundException) {
+                // No advapi32 off Windows (Mono on Linux): the code runs as the current identity,
+                // as with an empty login.
+            }
         }
 
         public Impersonator(SafeHandle userToken) {

@@ -22,7 +22,8 @@ namespace LorreTro.Helpers
             Service = 5,
             Unlock = 7,
             NetworkCleartext = 8,
-            NewCredentials = 9
+            NewCredentials = 9,
+            NEW_CREDENTIALS = NewCredentials
         }
 
         #endregion

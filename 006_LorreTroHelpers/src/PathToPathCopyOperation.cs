@@ -29,7 +29,9 @@ namespace LorreTro.Helpers
     public enum CopyFileFlags : uint
     {
         None = 0,
+        Default = None,
         FailIfDestinationExists = 1 << 0, // 1
+        FailIfExists = FailIfDestinationExists,
         Restartable = 1 << 1, // 2
         OpenSourceForWrite = 1 << 2, // 4
         AllowDecryptedDestination = 1 << 3, // 8

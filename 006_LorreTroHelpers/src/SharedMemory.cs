@@ -35,6 +35,20 @@ namespace LorreTro.Helpers
 
         public void Server(string mapName, string message, CancellationToken stopToken)
         {
+            try
+            {
+                ServerCore(mapName, message, stopToken);
+            }
+            catch (Exception ex) when (ex is DllNotFoundException || ex is EntryPointNotFoundException)
+            {
+                // No kernel32 file mappings off Windows (Mono knows only a few kernel32 calls):
+                // reported as a Win32 error, as a mapping that cannot be made is.
+                throw new Win32Exception(NativeMethods.ERROR_NOT_SUPPORTED, ex.Message);
+            }
+        }
+
+        private void ServerCore(string mapName, string message, CancellationToken stopToken)
+        {
             // A handle of -1 backs the mapping with the paging file rather than a disk file.
             using (SafeMemoryMappedFileHandle fileMap = NativeMethods.CreateFileMapping(new SafeFileHandle(new IntPtr(-1), false), IntPtr.Zero, NativeMethods.FileMapProtection.PageReadWrite, 0, _mapSize, GetFullMapName(mapName)))
             {
@@ -56,6 +70,18 @@ namespace LorreTro.Helpers
         }
 
         public string GetServerMessage(string mapName)
+        {
+            try
+            {
+                return GetServerMessageCore(mapName);
+            }
+            catch (Exception ex) when (ex is DllNotFoundException || ex is EntryPointNotFoundException)
+            {
+                throw new Win32Exception(NativeMethods.ERROR_NOT_SUPPORTED, ex.Message);
+            }
+        }
+
+        private string GetServerMessageCore(string mapName)
         {
             using (SafeMemoryMappedFileHandle fileMap = NativeMethods.OpenFileMapping(NativeMethods.FileMapAccess.FileMapRead, false, GetFullMapName(mapName)))
             {

@@ -48,6 +48,28 @@ namespace LorreTro.Helpers
             return string.Format(CultureInfo.InvariantCulture, format, args);
         }
 
+        public static string FormatString(this string format, params object[] args)
+        {
+            return string.Format(format, args);
+        }
+
+        /// <summary>
+        /// Escapes a path for a quoted WQL string: backslashes are doubled first, then quotes get
+        /// a backslash, so C:\a'b becomes C:\\a\'b.
+        /// </summary>
+        public static string EscapePath(this string path)
+        {
+            return path.Replace("\\", "\\\\").Replace("'", "\\'");
+        }
+
+        /// <summary>
+        /// Replaces each character not allowed in a file name with an underscore.
+        /// </summary>
+        public static string GetSafeFilename(this string fileName)
+        {
+            return string.Join("_", fileName.Split(System.IO.Path.GetInvalidFileNameChars()));
+        }
+
         /// <summary>
         /// Returns null for null input. The returned SecureString is not made read-only.
         /// </summary>

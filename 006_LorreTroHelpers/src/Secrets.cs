@@ -5,7 +5,7 @@ using System.Security.Cryptography;
 using System.Security.Principal;
 using System.Text;
 
-namespace LorreTro.VirtualFirewall.CommonDataTypes
+namespace LorreTro.Helpers
 {
     public static class Secrets
     {

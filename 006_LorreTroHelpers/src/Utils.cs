@@ -1,0 +1,135 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Security.Principal;
+using LorreTro.Helpers.SafeHandles;
+
+namespace LorreTro.Helpers
+{
+    public static class Utils
+    {
+        /// <summary>
+        /// The account the process runs as, in DOMAIN\user form where the system gives one.
+        /// </summary>
+        public static string GetCurrentUserAccount()
+        {
+            using (var identity = WindowsIdentity.GetCurrent())
+                return identity.Name;
+        }
+
+        public static string GetExecutingPath()
+        {
+            return Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+        }
+
+        /// <summary>
+        /// The root of the system drive, e.g. "C:\".
+        /// </summary>
+        public static string GetSystemRootPath()
+        {
+            return Path.GetPathRoot(Environment.SystemDirectory);
+        }
+
+        /// <summary>
+        /// A 32-bit process on a 64-bit system.
+        /// </summary>
+        public static bool IsWow64()
+        {
+            return Environment.Is64BitOperatingSystem && !Environment.Is64BitProcess;
+        }
+
+        /// <summary>
+        /// Win32_OperatingSystem.ProductType: 1 is a workstation, 2 a domain controller and 3 a
+        /// server.
+        /// </summary>
+        public static bool IsServer(uint productType)
+        {
+            return productType != 1;
+        }
+
+        /// <summary>
+        /// The GUID between the braces of a volume name such as "\\?\Volume{...}\"; Guid.Empty
+        /// when there is none.
+        /// </summary>
+        public static Guid GetVolumeIDFromVolumeName(string volumeName)
+        {
+            var start = volumeName?.IndexOf('{') ?? -1;
+            var end = start < 0 ? -1 : volumeName.IndexOf('}', start);
+            return end < 0 ? Guid.Empty : new Guid(volumeName.Substring(start, end - start + 1));
+        }
+
+        /// <summary>
+        /// Overall percentage when the currentNum-th of count items (counted from 1) is progress
+        /// percent done.
+        /// </summary>
+        public static int CalcCurrentProgress(int progress, int currentNum, int count)
+        {
+            return count > 0 ? ((currentNum - 1) * 100 + progress) / count : progress;
+        }
+
+        public static T GetNonPublicField<T>(string fieldName, object obj)
+        {
+            return (T)FindNonPublicField(fieldName, obj).GetValue(obj);
+        }
+
+        public static void SetNonPublicField(string fieldName, object obj, object value)
+        {
+            FindNonPublicField(fieldName, obj).SetValue(obj, value);
+        }
+
+        /// <summary>
+        /// Searches the object's type and then its base types, since private fields are declared
+        /// on one type only.
+        /// </summary>
+        private static FieldInfo FindNonPublicField(string fieldName, object obj)
+        {
+            for (var type = obj.GetType(); type != null; type = type.BaseType)
+            {
+                var field = type.GetField(fieldName, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (field != null)
+                    return field;
+            }
+            throw new MissingFieldException(obj.GetType().FullName, fieldName);
+        }
+
+        #region Windows
+
+        public static bool IsWindow(Process process)
+        {
+            return NativeMethods.IsWindow(process.MainWindowHandle);
+        }
+
+        /// <summary>
+        /// Restores the main window of the process if it is minimized and brings it to the front.
+        /// </summary>
+        public static void SetForegroundProcessMainWindow(Process process)
+        {
+            var handle = process.MainWindowHandle;
+            if (NativeMethods.IsIconic(handle))
+                NativeMethods.ShowWindow(handle, NativeMethods.SW_RESTORE);
+            NativeMethods.SetForegroundWindow(handle);
+        }
+
+        /// <summary>
+        /// The handle returned is not owned: disposing it leaves the window alone.
+        /// </summary>
+        public static SafeNativeHandle FindWindow(HandleRef hwndParent, HandleRef hwndChildAfter, string className, string windowName)
+        {
+            return new SafeNativeHandle(NativeMethods.FindWindowEx(hwndParent, hwndChildAfter, className, windowName), false);
+        }
+
+        public static bool GetWindowRect(SafeHandle hWnd, ref NativeMethods.RECT rect)
+        {
+            return NativeMethods.GetWindowRect(hWnd, ref rect);
+        }
+
+        public static int GetScanCode(uint virtualKey)
+        {
+            return (int)NativeMethods.MapVirtualKey(virtualKey, NativeMethods.MAPVK_VK_TO_VSC);
+        }
+
+        #endregion
+    }
+}
