@@ -1,0 +1,123 @@
+// Stands in for the Windows WMI service with a Hyper-V host behind it: finds the host a server
+// name means. Hosts are plain data files in one folder: LORRETRO_WMI_HOSTS names it, else the
+// wmi-hosts folder beside System.Management.dll. "localhost", ".", 127.0.0.1, ::1 and this
+// machine's own name mean localhost.xml; another name means <name>.xml, or the file whose HOST
+// NAME (or ALIASES) is that name. A name with no file is a host that does not answer.
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Runtime.InteropServices;
+using System.Xml;
+
+namespace System.Management
+{
+	internal static class HostDirectory
+	{
+		public const string FolderVariable = "LORRETRO_WMI_HOSTS";
+		public const string SchemaFile = "schema.xml";
+		public const string LocalHost = "localhost";
+
+		private static readonly Dictionary<string, Lazy<CimRepository>> Repositories =
+			new Dictionary<string, Lazy<CimRepository>>(StringComparer.OrdinalIgnoreCase);
+
+		public static string DefaultFolder =>
+			Path.Combine(Path.GetDirectoryName(typeof(HostDirectory).Assembly.Location) ?? ".", "wmi-hosts");
+
+		public static string Folder
+		{
+			get
+			{
+				string folder = Environment.GetEnvironmentVariable(FolderVariable);
+				return Path.GetFullPath(string.IsNullOrEmpty(folder) ? DefaultFolder : folder);
+			}
+		}
+
+		public static bool IsLocalName(string server)
+		{
+			if (string.IsNullOrEmpty(server) || server.Trim('.').Length == 0) return true;
+			string s = server.TrimEnd('.');
+			if (s.Equals(LocalHost, StringComparison.OrdinalIgnoreCase) || s == "127.0.0.1" || s == "::1" || s == "[::1]") return true;
+			if (s.Equals(Environment.MachineName, StringComparison.OrdinalIgnoreCase)) return true;
+			try
+			{
+				string own = Dns.GetHostName();
+				return s.Split('.')[0].Equals(own.Split('.')[0], StringComparison.OrdinalIgnoreCase);
+			}
+			catch (Exception)
+			{
+				return false;
+			}
+		}
+
+		/// <summary>The repository of the host, loaded on first use; COMException 0x800706BA when there is none.</summary>
+		public static CimRepository Get(string server)
+		{
+			string folder = Folder;
+			string file = FindFile(folder, server);
+			if (file == null)
+				throw new COMException("The RPC server is unavailable. (Exception from HRESULT: 0x800706BA)", unchecked((int)0x800706BA));
+			Lazy<CimRepository> repo;
+			lock (Repositories)
+			{
+				if (!Repositories.TryGetValue(file, out repo))
+				{
+					string schema = Path.Combine(folder, SchemaFile);
+					// A folder of test hosts may leave the schema out; the shipped one is used then.
+					if (!File.Exists(schema)) schema = Path.Combine(DefaultFolder, SchemaFile);
+					repo = new Lazy<CimRepository>(() => CimRepository.Load(file, schema));
+					Repositories[file] = repo;
+				}
+			}
+			return repo.Value;
+		}
+
+		/// <summary>Whether the host of this name is the one in localhost.xml.</summary>
+		public static bool IsLocalHost(string server)
+		{
+			string file = FindFile(Folder, server);
+			return file != null && Path.GetFileNameWithoutExtension(file).Equals(LocalHost, StringComparison.OrdinalIgnoreCase);
+		}
+
+		private static string FindFile(string folder, string server)
+		{
+			if (!Directory.Exists(folder)) return null;
+			string name = IsLocalName(server) ? LocalHost : server.Trim().TrimEnd('.');
+			var files = Directory.GetFiles(folder, "*.xml")
+				.Where(f => !Path.GetFileName(f).Equals(SchemaFile, StringComparison.OrdinalIgnoreCase)).ToList();
+			string shortName = name.Split('.')[0];
+			var byFile = files.FirstOrDefault(f => Path.GetFileNameWithoutExtension(f).Equals(name, StringComparison.OrdinalIgnoreCase))
+				?? files.FirstOrDefault(f => Path.GetFileNameWithoutExtension(f).Equals(shortName, StringComparison.OrdinalIgnoreCase));
+			if (byFile != null) return byFile;
+			foreach (var f in files)
+			{
+				var names = HostNames(f);
+				if (names.Any(n => n.Equals(name, StringComparison.OrdinalIgnoreCase) || n.Equals(shortName, StringComparison.OrdinalIgnoreCase)))
+					return f;
+			}
+			return null;
+		}
+
+		/// <summary>The NAME and ALIASES of a host file's HOST element.</summary>
+		private static IEnumerable<string> HostNames(string file)
+		{
+			try
+			{
+				using (var reader = XmlReader.Create(file))
+				{
+					reader.MoveToContent();
+					var list = new List<string>();
+					string n = reader.GetAttribute("NAME");
+					if (n != null) list.Add(n);
+					string a = reader.GetAttribute("ALIASES");
+					if (a != null) list.AddRange(a.Split(',').Select(x => x.Trim()));
+					return list;
+				}
+			}
+			catch (XmlException)
+			{
+				return Enumerable.Empty<string>();
+			}
+		}
+	}
+}
