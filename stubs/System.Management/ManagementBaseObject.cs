@@ -103,29 +103,6 @@ namespace System.Management
 			return decl;
 		}
 
-		internal void RemoveProperty(string name)
-		{
-			var d = Data;
-			lock (sync)
-			{
-				var extra = d.Extra?.FirstOrDefault(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase));
-				if (extra != null) d.Extra.Remove(extra);
-				d.Values.Remove(name);
-			}
-		}
-
-		public object GetQualifierValue(string qualifierName)
-		{
-			var d = Data;
-			return d.Class.Qualifiers.TryGetValue(qualifierName, out object v) ? v : throw ManagementException.For(ManagementStatus.NotFound);
-		}
-
-		public object GetPropertyQualifierValue(string propertyName, string qualifierName)
-		{
-			var decl = Data.FindProperty(propertyName) ?? throw ManagementException.For(ManagementStatus.NotFound);
-			return decl.Qualifiers.TryGetValue(qualifierName, out object v) ? v : throw ManagementException.For(ManagementStatus.NotFound);
-		}
-
 		/// <summary>The object as CIM-XML (CimDtd20 without, WmiDtd20 with the system properties), as Windows writes it.</summary>
 		public string GetText(TextFormat format)
 		{
@@ -145,29 +122,12 @@ namespace System.Management
 			lock (sync) return d.Clone();
 		}
 
-		public bool CompareTo(ManagementBaseObject otherObject, ComparisonSettings settings)
-		{
-			return otherObject != null && Snapshot().ClassName == otherObject.Snapshot().ClassName && CimValue.SameValues(Snapshot(), otherObject.Snapshot());
-		}
-
 		/// <summary>Leaves the object usable: Windows frees only its COM handle, and the suite reads objects after disposing them.</summary>
 		protected override void Dispose(bool disposing)
 		{
 		}
 
 		public override string ToString() => GetType().FullName;
-	}
-
-	[Flags]
-	public enum ComparisonSettings
-	{
-		IncludeAll = 0,
-		IgnoreQualifiers = 1,
-		IgnoreObjectSource = 2,
-		IgnoreDefaultValues = 4,
-		IgnoreClass = 8,
-		IgnoreCase = 16,
-		IgnoreFlavor = 32
 	}
 
 	public class PropertyData
@@ -249,23 +209,6 @@ namespace System.Management
 		public bool IsSynchronized => false;
 
 		public object SyncRoot => this;
-
-		public virtual void Add(string propertyName, object propertyValue)
-		{
-			owner.AddProperty(propertyName, propertyValue, CimValue.TypeOf(propertyValue, out bool isArray), isArray);
-		}
-
-		public void Add(string propertyName, object propertyValue, CimType propertyType)
-		{
-			owner.AddProperty(propertyName, propertyValue, propertyType, propertyValue is Array && !(propertyValue is string));
-		}
-
-		public void Add(string propertyName, CimType propertyType, bool isArray)
-		{
-			owner.AddProperty(propertyName, null, propertyType, isArray);
-		}
-
-		public virtual void Remove(string propertyName) => owner.RemoveProperty(propertyName);
 
 		public void CopyTo(Array array, int index) => ((ICollection)Items()).CopyTo(array, index);
 

@@ -66,20 +66,6 @@ namespace System.Management
 			return new ManagementObjectSearcher(EffectiveScope(), new SelectQuery(Path.ClassName), options).Get();
 		}
 
-		public ManagementObjectCollection GetSubclasses() => GetSubclasses(null);
-
-		public ManagementObjectCollection GetSubclasses(EnumerationOptions options)
-		{
-			var scope = EffectiveScope();
-			var ns = scope.Namespace;
-			var repo = scope.Repository;
-			var mine = Data.Class;
-			bool deep = options?.EnumerateDeep ?? false;
-			return new ManagementObjectCollection(scope, () => ns.Classes.Values
-				.Where(c => deep ? c != mine && c.IsA(mine.Name) : c.SuperClass == mine)
-				.Select(c => new CimData(c) { IsClass = true, Server = repo.HostName, Namespace = ns.Name }).ToList(), true);
-		}
-
 		public override object Clone()
 		{
 			var copy = new ManagementClass(Scope, Path, Options);

@@ -131,22 +131,6 @@ namespace System.Management
 			sub.Close();
 		}
 
-		/// <summary>Waits for the next matching event (Options.Timeout, then ManagementException Timedout).</summary>
-		public ManagementBaseObject WaitForNextEvent()
-		{
-			Subscription sub;
-			lock (gate)
-			{
-				if (current == null) current = Subscribe();
-				sub = current;
-			}
-			int ms = options.Timeout == ManagementOptions.InfiniteTimeout || options.Timeout.TotalMilliseconds > int.MaxValue
-				? Timeout.Infinite : (int)options.Timeout.TotalMilliseconds;
-			if (!sub.Queue.TryTake(out CimData e, ms))
-				throw ManagementException.For(ManagementStatus.Timedout);
-			return new ManagementBaseObject(e);
-		}
-
 		private Subscription Subscribe()
 		{
 			var repo = scope.Repository;

@@ -171,13 +171,6 @@ namespace System.Management
 			return path.Clone();
 		}
 
-		public void Delete()
-		{
-			var s = EffectiveScope();
-			var inst = s.Repository.Find(s.Namespace, path) ?? throw ManagementException.For(ManagementStatus.NotFound);
-			s.Repository.Delete(inst);
-		}
-
 		public ManagementBaseObject GetMethodParameters(string methodName)
 		{
 			var m = Data.Class.FindMethod(methodName) ?? throw ManagementException.For(ManagementStatus.NotFound);

@@ -52,11 +52,11 @@ namespace System.Management
 			set { className = value ?? ""; keys.Clear(); singleton = false; OnChanged(); }
 		}
 
-		public bool IsClass => className.Length > 0 && keys.Count == 0 && !singleton;
+		internal bool IsClass => className.Length > 0 && keys.Count == 0 && !singleton;
 
-		public bool IsInstance => className.Length > 0 && (keys.Count > 0 || singleton);
+		internal bool IsInstance => className.Length > 0 && (keys.Count > 0 || singleton);
 
-		public bool IsSingleton => singleton;
+		internal bool IsSingleton => singleton;
 
 		public string RelativePath
 		{
@@ -110,20 +110,6 @@ namespace System.Management
 				SetPath(value);
 				OnChanged();
 			}
-		}
-
-		public void SetAsClass()
-		{
-			keys.Clear();
-			singleton = false;
-			OnChanged();
-		}
-
-		public void SetAsSingleton()
-		{
-			keys.Clear();
-			singleton = true;
-			OnChanged();
 		}
 
 		public ManagementPath Clone()

@@ -21,8 +21,20 @@ namespace System.Management
 		private static readonly Dictionary<string, Lazy<CimRepository>> Repositories =
 			new Dictionary<string, Lazy<CimRepository>>(StringComparer.OrdinalIgnoreCase);
 
-		public static string DefaultFolder =>
-			Path.Combine(Path.GetDirectoryName(typeof(HostDirectory).Assembly.Location) ?? ".", "wmi-hosts");
+		/// <summary>
+		/// wmi-hosts beside System.Management.dll where it was installed (CodeBase: a test runner
+		/// may load a shadow copy from elsewhere).
+		/// </summary>
+		public static string DefaultFolder
+		{
+			get
+			{
+				var asm = typeof(HostDirectory).Assembly;
+				string dll = asm.Location;
+				if (Uri.TryCreate(asm.CodeBase, UriKind.Absolute, out var uri) && uri.IsFile) dll = uri.LocalPath;
+				return Path.Combine(Path.GetDirectoryName(dll) ?? ".", "wmi-hosts");
+			}
+		}
 
 		public static string Folder
 		{

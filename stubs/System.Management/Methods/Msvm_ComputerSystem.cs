@@ -8,7 +8,7 @@ namespace System.Management
 	internal static class Msvm_ComputerSystem
 	{
 		// EnabledState / RequestedState values of Hyper-V (v2).
-		private const ushort Running = 2, Off = 3, ShutDown = 4, Saved = 6, Paused = 9, Reboot = 10, Reset = 11;
+		private const ushort Running = 2, Off = 3, ShutDown = 4, Saved = 6, Paused = 9, Reboot = 10, Reset = 11, NotApplicable = 12;
 		// The v1 requests Paused and Suspended, still sent by some callers; they mean pause and save.
 		private const ushort V1Paused = 32768, V1Suspended = 32769;
 
@@ -17,7 +17,8 @@ namespace System.Management
 		/// <summary>
 		/// RequestStateChange(RequestedState, TimeoutPeriod): 4096 and a job; when the job is done
 		/// EnabledState is the requested state (reboot and reset leave the VM running).
-		/// A request that does not fit the current state gives 32775, an unknown one 32773.
+		/// A request that does not fit the current state, or comes while another change is under
+		/// way, gives 32775; an unknown one 32773.
 		/// </summary>
 		[CimMethod("Msvm_ComputerSystem", "RequestStateChange")]
 		private static void RequestStateChange(MethodCall call)
@@ -29,6 +30,13 @@ namespace System.Management
 				return;
 			}
 			ushort requested = call.Arg<ushort>("RequestedState");
+			// One change at a time: while a job moves the VM, TransitioningToState names its target.
+			object transitioning = vm.Get("TransitioningToState");
+			if (transitioning != null && Convert.ToUInt16(transitioning) != NotApplicable)
+			{
+				call.ReturnValue = InvalidState;
+				return;
+			}
 			ushort current = Convert.ToUInt16(vm.Get("EnabledState") ?? (ushort)0);
 			if (requested == V1Paused) requested = Paused;
 			if (requested == V1Suspended) requested = Saved;
@@ -68,11 +76,13 @@ namespace System.Management
 			var repo = call.Repository;
 			var ns = call.Namespace;
 			ushort target = next.Value;
+			repo.Set(vm, new Dictionary<string, object> { ["TransitioningToState"] = target });
 			Jobs.Start(call, "Changing the state of virtual machine " + vm.Get("ElementName"), () =>
 			{
 				repo.Set(vm, new Dictionary<string, object>
 				{
 					["EnabledState"] = target,
+					["TransitioningToState"] = NotApplicable,
 					["RequestedState"] = requested,
 					["TimeOfLastStateChange"] = ManagementDateTimeConverter.ToDmtfDateTime(DateTime.Now),
 					["OnTimeInMilliseconds"] = target == Running || target == Paused ? vm.Get("OnTimeInMilliseconds") ?? 0UL : 0UL
