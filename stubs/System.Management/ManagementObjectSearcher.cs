@@ -70,7 +70,7 @@ namespace System.Management
 			var repo = s.Repository;
 			var ns = s.Namespace;
 			string text = query.QueryString;
-			return new ManagementObjectCollection(s, () => Run(repo, ns, text), false);
+			return new ManagementObjectCollection(s, () => Run(repo, ns, text));
 		}
 
 		/// <summary>Runs a WQL object query on the model; the results are copies of the instances.</summary>
@@ -110,21 +110,19 @@ namespace System.Management
 	{
 		private readonly ManagementScope scope;
 		private readonly Func<List<CimData>> run;
-		private readonly bool classes;
 		private List<CimData> results;
 
-		internal ManagementObjectCollection(ManagementScope scope, Func<List<CimData>> run, bool classes)
+		internal ManagementObjectCollection(ManagementScope scope, Func<List<CimData>> run)
 		{
 			this.scope = scope;
 			this.run = run;
-			this.classes = classes;
 		}
 
 		private List<ManagementBaseObject> Items()
 		{
 			List<CimData> list;
 			lock (this) list = results ?? (results = run());
-			return list.Select(d => d.IsClass || classes
+			return list.Select(d => d.IsClass
 				? (ManagementBaseObject)new ManagementClass(scope.Clone(), new ManagementPath(d.FullPath ?? d.RelPath), null) { data = d.Clone() }
 				: new ManagementObject(scope.Clone(), d.Clone())).ToList();
 		}

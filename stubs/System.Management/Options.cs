@@ -1,6 +1,6 @@
 // Stands in for System.Management (the Windows WMI service, with a Hyper-V host behind it):
 // connection and operation options. The host reads none of them except the user name (a user
-// name on a local connection is refused as Windows refuses it) and the event watcher timeout.
+// name on a local connection is refused as Windows refuses it).
 using System.Collections.Specialized;
 using System.Security;
 
