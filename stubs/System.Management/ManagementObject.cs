@@ -171,6 +171,18 @@ namespace System.Management
 			return path.Clone();
 		}
 
+		public void Delete() => Delete(null);
+
+		/// <summary>Removes the instance of this path from the host (__InstanceDeletionEvent); NotFound when there is none.</summary>
+		public void Delete(DeleteOptions options)
+		{
+			var s = EffectiveScope();
+			var repo = s.Repository;
+			var ns = s.Namespace;
+			var existing = (path.IsInstance ? repo.Find(ns, path) : repo.Find(ns, Data.RelPath ?? "")) ?? throw ManagementException.For(ManagementStatus.NotFound);
+			repo.Delete(existing);
+		}
+
 		public ManagementBaseObject GetMethodParameters(string methodName)
 		{
 			var m = Data.Class.FindMethod(methodName) ?? throw ManagementException.For(ManagementStatus.NotFound);

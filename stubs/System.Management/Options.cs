@@ -220,6 +220,19 @@ namespace System.Management
 		public override object Clone() => new PutOptions(CloneContext(), Timeout, UseAmendedQualifiers, Type);
 	}
 
+	public class DeleteOptions : ManagementOptions
+	{
+		public DeleteOptions() : this(null, InfiniteTimeout)
+		{
+		}
+
+		public DeleteOptions(ManagementNamedValueCollection context, TimeSpan timeout) : base(context, timeout)
+		{
+		}
+
+		public override object Clone() => new DeleteOptions(CloneContext(), Timeout);
+	}
+
 	public class ObjectGetOptions : ManagementOptions
 	{
 		public ObjectGetOptions() : this(null, InfiniteTimeout, false)
