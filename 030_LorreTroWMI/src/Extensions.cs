@@ -1417,7 +1417,7 @@ namespace LorreTro.WMI
 		/// <param name="methodName">Name of the method.</param>
 		/// <param name="args">The arguments array.</param>
 		/// <returns></returns>
-		public static object RetryInvokeMethod(this ManagementObject managementObject, string methodName, object[] args = null)
+		public static object RetryInvokeMethod(this ManagementObject managementObject, string methodName, object[] args)
 		{
 			return RetryMethod(managementObject, () => managementObject.InvokeMethod(methodName, args), string.Format("Invoke method '{0}'", methodName));
 		}

@@ -11,17 +11,15 @@ namespace LorreTro.WMI
     /// <summary>
     /// Helper class for single host.
     /// </summary>
-    public class SystemHelpers
+    public static class SystemHelpers
     {
         #region Constants
 
         /// <summary>
-        /// Path.Combine joins with a backslash on Windows, giving SOFTWARE\Microsoft\Windows
-        /// NT\CurrentVersion\Server\ServerLevels, which is read under HKLM.
+        /// The key on the host, read under HKLM. Spelled out with backslashes, since Path.Combine
+        /// joins with '/' when this process runs outside Windows.
         /// </summary>
-        private static readonly string RegistryKeyServerLevels = Path.Combine(
-            "SOFTWARE", 
-            @"Microsoft\Windows NT\CurrentVersion\Server\ServerLevels");
+        private static readonly string RegistryKeyServerLevels = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Server\ServerLevels";
 
         #endregion
 
@@ -389,7 +387,7 @@ namespace LorreTro.WMI
         /// <returns>
         /// <c>true</c> if the operating system is Server; <c>false</c> if the operating system is Workstation or Client.
         /// </returns>
-        public static bool IsServer(ManagementScope scope = null)
+        public static bool IsServer(this ManagementScope scope)
         {
             // There is no null check here because GetOperatingSystemField substitutes the local
             // scope. ProductType must unbox as uint.
@@ -406,7 +404,7 @@ namespace LorreTro.WMI
         /// <returns>
         /// The operating system version value.
         /// </returns>
-        public static Version GetVersion(ManagementScope scope = null)
+        public static Version GetVersion(this ManagementScope scope)
         {
             // A value such as "6.3.9600" parses to Major 6, Minor 3, Build 9600. A malformed
             // string throws FormatException.
@@ -436,7 +434,7 @@ namespace LorreTro.WMI
         /// <param name="scope">
         /// Specifies the <see cref="ManagementScope"/> to query.
         /// </param>
-        public static int GetServicePackMajorVersion(ManagementScope scope = null)
+        public static int GetServicePackMajorVersion(this ManagementScope scope)
         {
             CheckManagementScope(ref scope);
 
