@@ -16,7 +16,7 @@ using LorreTro.Manager.Interfaces;
 using LorreTro.Manager.Plugins;
 using LorreTro.Manager.Properties;
 using LorreTro.Manager.Tools;
-using LorreTro.Manager.Tools.ProductInfo;
+using static LorreTro.Manager.Tools.ProductInfo;
 using LorreTro.UI;
 using LorreTro.Virtualization;
 using LorreTro.WMI;

@@ -7,7 +7,7 @@ using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 using LorreTro.Helpers;
 using LorreTro.Manager.Tools;
-using LorreTro.Manager.Tools.ProductInfo;
+using static LorreTro.Manager.Tools.ProductInfo;
 using log4net;
 using LorreTro.Manager.Interfaces.ClusterDefinitions;
 

@@ -10,7 +10,7 @@ using LorreTro.Clustering.Enums;
 using LorreTro.Helpers;
 using LorreTro.Helpers.Notifications;
 using LorreTro.Manager.Interfaces.Optimizer;
-using LorreTro.Manager.Tools.ProductInfo;
+using static LorreTro.Manager.Tools.ProductInfo;
 using LorreTro.Virtualization;
 using LorreTro.Virtualization.Performance;
 using LorreTro.Virtualization.Replication;

@@ -237,7 +237,7 @@ namespace LorreTro.Manager.Tools
 			if (!ValidateLicense(true))
 			{
 				var form = System.Windows.Forms.Application.OpenForms["MainForm"];
-				form?.Invoke(new Action(Close));
+				form?.Invoke(new Action(form.Close));
 			}
 		}
 	}

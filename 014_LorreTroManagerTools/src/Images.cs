@@ -1,16 +1,17 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Resources;
 using System.Windows.Forms;
 using LorreTro.Manager.Tools.Properties;
-using ProductInfo;
+using static LorreTro.Manager.Tools.ProductInfo;
 
 namespace LorreTro.Manager.Tools
 {
   /// <summary>
-  /// Central image lists keyed by enum member names; each member's ToString must match a resource
-  /// key in Resources.
+  /// Central image lists keyed by enum member names. A member's image is the resource of the same
+  /// name in Resources, or the one ResourceKeys names for it.
   /// </summary>
   public static class Images
   {
@@ -22,18 +23,89 @@ namespace LorreTro.Manager.Tools
     private static readonly LicenseStatusHelper LicenseStatusHelper;
     private static readonly ResourceManager ResourceManager;
 
+    /// <summary>
+    /// The resource behind each member whose name is not a resource name: the names the tree, the
+    /// plug-ins and the guest console use for the images of Resources (several callers spell one
+    /// image differently).
+    /// </summary>
+    private static readonly Dictionary<string, string> ResourceKeys = new Dictionary<string, string>
+    {
+      // IconImage
+      { "Host", "Host_Active" },
+      { "HostDown", "Host_Unactive" },
+      { "HostUnknown", "Host_Unknown" },
+      { "NodeConnected", "Cluster_Active" },
+      { "NodeOffline", "Cluster_Unactive" },
+      { "ClusterNotReachable", "Cluster_Node_Down" },
+      { "ClusterPaused", "Cluster_Node_Pause" },
+      { "ClusterMaintenance", "Cluster_Node_Pause" },
+      { "ClusterUnknown", "Cluster_Node_Unknown" },
+      { "ClusterActive", "Cluster_Node_Up" },
+      { "DatacenterConnected", "Datacenter_Active" },
+      { "DatacenterOffline", "Datacenter_Unactive" },
+      { "Wait", "Loading_Gray" },
+      { "Alert", "Error_Gray" },
+      { "Template", "Vm_Stopped" },
+      // IconToolbar
+      { "Edit", "Vm_Settings" },
+      { "VMEdit", "Vm_Settings" },
+      { "Settings", "Vm_Settings" },
+      { "DeleteVm", "Delete" },
+      { "RenameVm", "Rename" },
+      { "CloneVm", "Clone" },
+      { "MoveVm", "Move_Wizard" },
+      { "LiveMigrate", "Move_Wizard" },
+      { "CheckPoint", "Checkpoint" },
+      { "Snapshot", "Checkpoint" },
+      { "Shut", "Shutdown" },
+      { "CTRLATLDeL", "Ctrl_Alt_Del" },
+      { "TurnOff", "Turn_Off" },
+      { "Turn_off", "Turn_Off" },
+      { "Stop", "Turn_Off" },
+      { "DeleteSavedState", "Delete_Saved_State" },
+      { "MoveStorage", "Move_Storage" },
+      { "MoveVmStorage", "Move_Storage" },
+      { "AttachDVD", "Insert_ISD" },
+      { "TransferDisk", "Mount_TD" },
+      { "MountTransfer", "Mount_TD" },
+      { "Apply", "Apply_Checkpoint" },
+      { "DeleteSnapshot", "Delete_Checkpoint" },
+      { "DeleteTreeSnapshot", "Delete_Subtree_Checkpoint" },
+      { "RenameSnapshot", "Rename_Checkpoint" },
+      { "GuestServices", "Settings_IntegrationServices" },
+      // IconStatus
+      { "Ok", "Status_Completed" },
+      { "Error", "Status_Error" },
+      { "Progress", "Status_Running" },
+      { "Unknown", "Status_Unknown" },
+      { "NotRunning", "Status_Unknown" },
+      // IconSettings
+      { "IsoTemplate", "Settings_CD" },
+      { "VhdTemplate", "Settings_HD" },
+      // IconTrends
+      { "Stable", "TrendLevel_Stable" },
+      { "Up", "TrendLevel_Up" },
+      { "Down", "TrendLevel_Down" }
+    };
+
+    private static string GetResourceKey(string name)
+    {
+      string key;
+      return ResourceKeys.TryGetValue(name, out key) ? key : name;
+    }
+
     static Images()
     {
       // License changes rebuild the shared list, so the free-edition icon substitution follows the
       // current license at runtime.
-      LicenseStatusHelper = new LicenseStatusHelper("Images", ProductInfo.ProductInfo.GetManagerPlusProductName(), ProductInfo.ProductInfo.GetProductConstants());
+      LicenseStatusHelper = new LicenseStatusHelper("Images", GetManagerPlusProductName(), GetProductConstants());
       LicenseStatusHelper.LicenseChanged += (sender,args) => UiResetSharedImages();
 
-      // The shared list is built before ResourceManager is assigned, so ResetSharedImages creates
-      // its own resource manager instead of using the static field.
+      // The shared list is built before ResourceManager is assigned, so ResetSharedImages reads
+      // Resources.ResourceManager itself instead of the static field.
       ResetSharedImages(null);
 
-      ResourceManager = new ResourceManager(typeof (LorreTro.Manager.Tools.Properties.Resources).ToString(), typeof (LorreTro.Manager.Tools.Properties.Resources).Assembly);
+      ResourceManager = Resources.ResourceManager;
 
       ToolbarImages = CreateImageListFromEnum<IconToolbar>(ResourceManager);
       // Only the toolbar list sets a transparent colour; the status, settings and trends lists
@@ -55,7 +127,7 @@ namespace LorreTro.Manager.Tools
       foreach (T key in Enum.GetValues(typeof(T)))
       {
         string keyString = key.ToString();
-        var image = (Image)resourceManager.GetObject(keyString);
+        var image = (Image)resourceManager.GetObject(GetResourceKey(keyString));
         if (image != null)
         {
           result.Images.Add(keyString, image);
@@ -79,7 +151,9 @@ namespace LorreTro.Manager.Tools
       Settings_SynthFCPort,
       Settings_LegacyEthernet,
       Settings_ReplicationSettingsPrimary,
-      Settings_Diskette
+      Settings_Diskette,
+      IsoTemplate,
+      VhdTemplate
     }
 
     /// <summary>
@@ -141,27 +215,29 @@ namespace LorreTro.Manager.Tools
       Vm_Clustered_Replica_Saved_Critical = 46,
       Vm_Clustered_Replica_Saved_Warning = 47,
 
-      Host_Active = 48,
-      Host_Unactive = 49,
-      Host_Unknown = 50,
+      Host = 48,
+      HostDown = 49,
+      HostUnknown = 50,
 
-      Cluster_Active = 51,
-      Cluster_Unactive = 52,
-      Cluster_Node_Down = 53,
+      NodeConnected = 51,
+      NodeOffline = 52,
+      ClusterNotReachable = 53,
       Cluster_Node_Joining = 54,
-      Cluster_Node_Pause = 55,
-      Cluster_Node_Unknown = 56,
-      Cluster_Node_Up = 57,
+      ClusterPaused = 55,
+      ClusterUnknown = 56,
+      ClusterActive = 57,
 
-      Datacenter_Active = 58,
-      Datacenter_Unactive = 59,
+      DatacenterConnected = 58,
+      DatacenterOffline = 59,
 
       Vm_Unknown = 60,
-      Loading_Gray = 61,
-      Error_Gray = 62,
+      Wait = 61,
+      Alert = 62,
       StarWind = 63,
       Cyleno = 64,
       Warning = 65,
+      ClusterMaintenance = 66,
+      Template = 67,
     }
 
     public enum IconToolbar
@@ -194,25 +270,53 @@ namespace LorreTro.Manager.Tools
       Delete_Subtree_Checkpoint,
       Rename_Checkpoint,
       Vm_Settings,
-      Export
+      Export,
+      // The names the callers use where they spell an image otherwise (see ResourceKeys).
+      Edit,
+      VMEdit,
+      Settings,
+      DeleteVm,
+      RenameVm,
+      CloneVm,
+      MoveVm,
+      LiveMigrate,
+      CheckPoint,
+      Snapshot,
+      Shut,
+      CTRLATLDeL,
+      TurnOff,
+      Turn_off,
+      Stop,
+      DeleteSavedState,
+      MoveStorage,
+      MoveVmStorage,
+      AttachDVD,
+      TransferDisk,
+      MountTransfer,
+      Apply,
+      DeleteSnapshot,
+      DeleteTreeSnapshot,
+      RenameSnapshot,
+      GuestServices
     }
 
     public enum IconStatus
     {
       Status_Canceled,
-      Status_Completed,
-      Status_Error,
-      Status_Running,
-      Status_Unknown,
-      Status_Warning
+      Ok,
+      Error,
+      Progress,
+      Unknown,
+      Status_Warning,
+      NotRunning
     }
 
     public enum IconTrends
     {
       TrendLevel_Unknown,
-      TrendLevel_Stable,
-      TrendLevel_Up,
-      TrendLevel_Down
+      Stable,
+      Up,
+      Down
     }
 
     /// <summary>
@@ -223,7 +327,7 @@ namespace LorreTro.Manager.Tools
     private static void ResetSharedImages(object state)
     {
       var isFreeVersion = LicenseStatusHelper.IsFreeVersion;
-      var resourceManager = new ResourceManager(typeof(LorreTro.Manager.Tools.Properties.Resources).ToString(), typeof(LorreTro.Manager.Tools.Properties.Resources).Assembly);
+      var resourceManager = Resources.ResourceManager;
       if(_sharedImages == null)
         _sharedImages = new ImageList
         {
@@ -233,7 +337,7 @@ namespace LorreTro.Manager.Tools
       foreach (IconImage key in Enum.GetValues(typeof(IconImage)))
       {
         var imgName = key.ToString();
-        var resourceKey = imgName;
+        var resourceKey = GetResourceKey(imgName);
         // In the free edition every member starting with "Vm_", including Vm_Unknown and all
         // replica and clustered states, shows the Vm_Stopped image under its own key. Hosts,
         // clusters and datacenters keep their own icons.

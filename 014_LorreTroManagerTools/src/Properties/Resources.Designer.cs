@@ -29,7 +29,7 @@ namespace LorreTro.Manager.Tools.Properties {
         public static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if (object.ReferenceEquals(resourceMan, null)) {
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("LorreTro.Manager.Tools.Properties.Resources", typeof(Resources).Assembly);
+                    global::System.Resources.ResourceManager temp = new PlaceholderResourceManager();
                     resourceMan = temp;
                 }
                 return resourceMan;
