@@ -277,7 +277,7 @@ namespace LorreTro.VirtualFirewall.CommonDataTypes
 
         [XmlAttribute]
         [DataMember]
-        public SchedulingState State = SchedulingState.Active;
+        public SchedulingState State = SchedulingState.Ready;
 
         [DataMember]
         [XmlElement]
@@ -406,7 +406,7 @@ namespace LorreTro.VirtualFirewall.CommonDataTypes
                         // Jumps whole intervals from the anchor week, so a two-week interval skips
                         // every other week.
                         dtCheckWeek = dtCheckWeek.AddDays(rec.WeeksInterval * 7);
-                    } while (!bCheckPassed && nextRun < dtExp);
+                    } while (!bCheckPassed && dtCheckWeek < dtExp);
 
                     if (!bCheckPassed)
                         throw new InvalidOperationException("Invalid WeeklyRecurrence specified");

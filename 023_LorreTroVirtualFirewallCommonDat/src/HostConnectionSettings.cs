@@ -27,6 +27,7 @@ namespace LorreTro.VirtualFirewall.CommonDataTypes
         private string _UserName;
         [DataMember]
         private string _Password;
+        private bool _IsCustomUser;
 
         public HostConnectionSettings(string hostName)
             : this(hostName, Guid.Empty)
@@ -72,6 +73,7 @@ namespace LorreTro.VirtualFirewall.CommonDataTypes
             : this(hostName, hostId)
         {
             _UserName = userName;
+            _IsCustomUser = isCustomUser;
             // A null SecureString leaves the password null, unlike the ServerCredentials
             // constructor which uses an empty string.
             if (password != null)
@@ -101,6 +103,12 @@ namespace LorreTro.VirtualFirewall.CommonDataTypes
         {
             get { return _Password; }
             protected set { _Password = value; }
+        }
+
+        public bool IsCustomUser
+        {
+            get { return _IsCustomUser; }
+            protected set { _IsCustomUser = value; }
         }
 
         /// <summary>

@@ -49,7 +49,8 @@ namespace LorreTro.VirtualFirewall.CommonDataTypes
 			bool bCompare = true;
 			bCompare = (this.addrType == ep.addrType &&
 				object.Equals(this.addr1, ep.addr1) &&
-				object.Equals(this.addr2, ep.addr2));
+				object.Equals(this.addr2, ep.addr2) &&
+				this.Prefix == ep.Prefix);
 
 			return bCompare;
 		}

@@ -1,4 +1,5 @@
 using System;
+using LorreTro.Helpers;
 
 using System.Security.Principal;
 

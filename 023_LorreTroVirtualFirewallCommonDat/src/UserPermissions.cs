@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.Serialization;
-using LorreTro.BaseDataTypes.VF;
 
 namespace LorreTro.VirtualFirewall.CommonDataTypes
 {

@@ -61,6 +61,7 @@ namespace LorreTro.VirtualFirewall.WCFClientHelper {
 		}
 
 		public void Heartbeat() {
+			Use((InternalClient) => { InternalClient.Heartbeat(); });
 		}
 
 		public void InstallApAgent(Guid vmId, bool install) {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using LorreTro.VirtualFirewall.CommonDataTypes;
+using LorreTro.VirtualFirewall.CommonDataTypes.XmlTypes;
 using System.ServiceModel;
 using System.Net;
 using LorreTro.VirtualFirewall.WCFClientHelper.InternalServiceReference;

@@ -262,8 +262,8 @@ namespace LorreTro.VirtualFirewall.WCFClientHelper
 
         public List<RuleGroup> GetRuleTemplates(Guid ownerId)
         {
-            // Rule templates are rule groups of type Templates.
-            return Use( InternalClient => InternalClient.GetRuleGroups(ownerId, RuleGroup.RuleGroupType.Templates) );
+            // Rule templates are rule groups of type Template.
+            return Use( InternalClient => InternalClient.GetRuleGroups(ownerId, RuleGroup.RuleGroupType.Template) );
         }
 
         public RuleGroup GetRuleTemplate(Guid Id)
@@ -275,8 +275,8 @@ namespace LorreTro.VirtualFirewall.WCFClientHelper
         {
             Use(delegate(ManagementWCFServiceClient InternalClient)
             {
-                // The group is created with type Templates so that GetRuleTemplates lists it.
-                InternalClient.AddRuleGroup(name, description, ownerId, RuleGroup.RuleGroupType.Templates);
+                // The group is created with type Template so that GetRuleTemplates lists it.
+                InternalClient.AddRuleGroup(name, description, ownerId, RuleGroup.RuleGroupType.Template);
             });
         }
 
@@ -650,6 +650,9 @@ namespace LorreTro.VirtualFirewall.WCFClientHelper
 
         public void SendVMIPData(Dictionary<Guid, List<IPAddress>> ipData)
         {
+            // The management contract has no operation for it: the IP data goes to the internal
+            // service of the same management server.
+            new InternalServiceClient(ConnectionSettings).SendVMIPData(ipData);
         }
 
 #endregion // AV Update Settings

@@ -5,6 +5,7 @@ using System.Xml;
 using System.Xml.Serialization;
 
 using LorreTro.CommonHelpers;
+using DateExtensions = LorreTro.VirtualFirewall.CommonDataTypes.DateExtensions;
 using System.Text.RegularExpressions;
 using System.Runtime.Serialization;
 

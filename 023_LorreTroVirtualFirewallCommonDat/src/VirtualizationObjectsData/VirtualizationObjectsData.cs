@@ -49,6 +49,15 @@ namespace LorreTro.VirtualFirewall.CommonDataTypes.VirtualizationObjectsData
     }
 
     [DataContract]
+    public class VirtualMachineData
+    {
+        [DataMember]
+        public Guid Id { get; set; }
+        [DataMember]
+        public string Name { get; set; }
+    }
+
+    [DataContract]
     public class VirtualMachineStatus
     {
         public const string RebootNowConst = "Reboot Now";

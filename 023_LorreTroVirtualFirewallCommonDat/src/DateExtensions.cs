@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 
-namespace LorreTro.CommonHelpers {
+namespace LorreTro.VirtualFirewall.CommonDataTypes {
     public static class DateExtensions {
         public static int GetDayOfMonth(this DateTime date) {
             return GetDayOfMonth(date, CultureInfo.InvariantCulture);
