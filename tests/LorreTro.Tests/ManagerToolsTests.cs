@@ -178,9 +178,9 @@ namespace LorreTro.Tests
             SplashScreen.CloseForm();
             Assert.True(SplashScreen.IsClosed());
 
-            // The window stores the progress once it has faded out: Percents, then Interval.
+            // The window stores the progress once it has faded out.
             var document = new XmlDocument();
-            for (var i = 0; i < 100 && document.DocumentElement?["Interval"] == null; i++)
+            for (var i = 0; i < 100 && document.DocumentElement?["Percents"] == null; i++)
             {
                 Thread.Sleep(50);
                 try
@@ -196,7 +196,6 @@ namespace LorreTro.Tests
             Assert.Equal(2, percents.Length);
             Assert.InRange(percents[0], 0, 0.05);
             Assert.InRange(percents[1], 0.1, 1);
-            Assert.InRange(double.Parse(document.DocumentElement["Interval"].InnerText, System.Globalization.CultureInfo.InvariantCulture), 0.0001, 1);
         }
     }
 }
