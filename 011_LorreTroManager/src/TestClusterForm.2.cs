@@ -107,7 +107,7 @@ namespace LorreTro.Manager
 
         private async System.Threading.Tasks.Task<Dictionary<string, List<Tuple<string, string>>>> GetTesterlist()
         {
-            using (var clusterHelper = new ClusterHelper(includeCert: true))
+            using (var clusterHelper = new ClusterHelper(useLocal: true))
             {
                 // A non-empty cluster name takes precedence; the node list is used only when the
                 // form was built without one.
@@ -180,7 +180,7 @@ namespace LorreTro.Manager
                         includeTests.Append(partiallyTests);
                     }
                 }
-                using (var clusterHelper = new ClusterHelper(includeCert: true))
+                using (var clusterHelper = new ClusterHelper(useLocal: true))
                 {
                     progressBarTestCluster.Value = 0;
                     progressBarTestCluster.Visible = true;

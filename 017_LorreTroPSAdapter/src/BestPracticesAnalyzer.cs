@@ -38,7 +38,7 @@ namespace LorreTro.PSAdapter
 		{
 			_scope = scope;
 			_wmiCredentials = new WmiCredentials(scope);
-			_psConnector = new PowerShellConnector(scope.GetServer(), _wmiCredentials.Username, _wmiCredentials.Password, "ServerManager", "BestPractices");
+			_psConnector = new PowerShellConnector(scope.GetServer(), _wmiCredentials.Username, _wmiCredentials.Password, new[] { "ServerManager", "BestPractices" });
 			_retrieveModelsOnlyForExistingRoles = retrieveModelsOnlyForExistingRoles;
 		}
 
@@ -85,7 +85,7 @@ namespace LorreTro.PSAdapter
 
 				if (modelId == null && _retrieveModelsOnlyForExistingRoles)
 				{
-					var cimScope = _scope.GetScope();
+					var cimScope = _scope.GetScope(WmiConnectionType.CimV2);
 					// Cleared first so a feature list from an earlier call is never applied to a
 					// non-server target.
 					_features = null;
@@ -112,7 +112,7 @@ namespace LorreTro.PSAdapter
 		private static ServerRoleId GetRoleForModelId(string modelId)
 		{
 			// Keeps the last path segment and removes hyphens before the case-insensitive enum
-			// parse; "a/b/File-Services" becomes "FileServices". Names with no match map to Na.
+			// parse; "a/b/File-Services" becomes "FileServices". Names with no match map to None.
 			var ind = modelId.LastIndexOf('/');
 			modelId = ind >= 0 ? modelId.Substring(ind + 1) : modelId;
 			modelId = modelId.Replace("-", String.Empty);
@@ -124,7 +124,7 @@ namespace LorreTro.PSAdapter
 			}
 			catch (ArgumentException)
 			{
-				value = ServerRoleId.Na;
+				value = ServerRoleId.None;
 			}
 
 			return value;			

@@ -122,13 +122,12 @@ namespace LorreTro.PSAdapter
                 WarningEventHandler?.Invoke(this, r);
             };
 
-            // Subscribers see the error record before the throw, so handlers run for every error
-            // that is added.
+            // Handlers run for every error that is added; the run's errors reach the caller as a
+            // PowerShellException from InvokeTaskAsync.
             _ps.Streams.Error.DataAdded += (sender, e) =>
             {
                 var r = GetRecord<ErrorRecord>(sender, e.Index);
                 ErrorEventHandler?.Invoke(this, r);
-                throw new PowerShellException(r.ToString());
             };
 
             return _ps.Runspace;
@@ -534,7 +533,7 @@ namespace LorreTro.PSAdapter
         }
 
         public PowerShellConnector([CanBeNull] Credential credential, bool useLocal = true)
-            : this(credential.AccessObject, credential.Login, credential.SecurePassword, useLocal)
+            : this(credential?.AccessObject, credential?.Login, credential?.SecurePassword, useLocal)
         {
         }
 

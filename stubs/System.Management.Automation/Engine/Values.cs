@@ -224,6 +224,7 @@ namespace System.Management.Automation.Engine
 			}
 			if (target is ManagementBaseObject wmi)
 			{
+				if (name.StartsWith("__", StringComparison.Ordinal)) return wmi[name];
 				foreach (PropertyData p in wmi.Properties)
 					if (p.Name.Equals(name, StringComparison.OrdinalIgnoreCase)) return p.Value;
 			}
