@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Management.Automation;
 using System.Net;
+using Port = LorreTro.VirtualFirewall.CommonDataTypes.Port;
 
 namespace LorreTro.CommonHelpers
 {

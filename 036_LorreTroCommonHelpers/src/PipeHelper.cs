@@ -82,19 +82,26 @@ namespace LorreTro.CommonHelpers
             {
                 try
                 {
-                    PipeSecurity pipeSec = new PipeSecurity();
+                    // Mono has neither pipe ACLs nor message mode: the ACL is set on Windows only,
+                    // and the pipe is in byte mode everywhere, a message ending where the client
+                    // closes its end.
+                    PipeSecurity pipeSec = null;
+                    if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                    {
+                        pipeSec = new PipeSecurity();
 
-                    //Only administrators and the user under which the code works should have access.
+                        //Only administrators and the user under which the code works should have access.
 
-                    //Administrators:
-                    SecurityIdentifier sid = new SecurityIdentifier("S-1-5-32-544");
-                    pipeSec.SetAccessRule(new PipeAccessRule(sid, PipeAccessRights.ReadWrite, AccessControlType.Allow));
+                        //Administrators:
+                        SecurityIdentifier sid = new SecurityIdentifier("S-1-5-32-544");
+                        pipeSec.SetAccessRule(new PipeAccessRule(sid, PipeAccessRights.ReadWrite, AccessControlType.Allow));
 
-                    //Owner of the current process
-                    pipeSec.SetAccessRule(new PipeAccessRule(WindowsIdentity.GetCurrent().User, PipeAccessRights.ReadWrite, AccessControlType.Allow));
+                        //Owner of the current process
+                        pipeSec.SetAccessRule(new PipeAccessRule(WindowsIdentity.GetCurrent().User, PipeAccessRights.ReadWrite, AccessControlType.Allow));
+                    }
 
                     using (NamedPipeServerStream serverPipe = new NamedPipeServerStream(_pipeName, PipeDirection.InOut, -1,
-                        PipeTransmissionMode.Message, PipeOptions.Asynchronous, BUFFER_SIZE, BUFFER_SIZE, pipeSec))
+                        PipeTransmissionMode.Byte, PipeOptions.Asynchronous, BUFFER_SIZE, BUFFER_SIZE, pipeSec))
                     {
                         try
                         {
@@ -163,8 +170,6 @@ namespace LorreTro.CommonHelpers
                         )
                 {
                     pipeClient.Connect(msTimeout);
-
-                    pipeClient.ReadMode = PipeTransmissionMode.Message;
 
                     byte[] msg = XmlSerialization.XmlSerializeToByteArray<T>(messageData);
                     int len = msg.Length;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Xml;
-using System.Data;
 using System.IO;
 
 using LorreTro.VirtualFirewall.Diagnostic.ExceptionHandling;

@@ -4,6 +4,7 @@ using System.Text;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.Serialization;
+using Port = LorreTro.VirtualFirewall.CommonDataTypes.Port;
 
 namespace LorreTro.CommonHelpers.CommonData
 {

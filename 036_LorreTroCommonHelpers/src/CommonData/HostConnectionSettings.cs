@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Xml;
 using System.Security;
-using Microsoft.Utils;
+using SecureStringWrapper = LorreTro.VirtualFirewall.CommonDataTypes.SecureStringWrapper;
 
 namespace LorreTro.CommonHelpers.CommonData
 {

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.Text;
 using System.Xml;
+using Port = LorreTro.VirtualFirewall.CommonDataTypes.Port;
 
 namespace LorreTro.CommonHelpers.CommonData
 {

@@ -8,9 +8,14 @@ namespace LorreTro.CommonHelpers.CommonData {
     /// set of VMStates flags.
     /// </summary>
     [DataContract(IsReference = true)]
-    public class VMState : EncodedObjectBase<VMState> {
+    public class VMState : EncodedObjectBase<VMState>, ICloneable {
 
         const Byte CurrentVersion = 1;
+
+        /// <summary>
+        /// A VM with no flag set: not monitored, no antivirus check.
+        /// </summary>
+        public const int Normal = (int)VMStates.UnknownState;
 
         [DataMember]
         private int
@@ -141,6 +146,11 @@ namespace LorreTro.CommonHelpers.CommonData {
         }
 
         #endregion //Serializing
+
+        public object Clone()
+        {
+            return new VMState(_vmState);
+        }
 
     }
 

@@ -7,6 +7,7 @@ using System.Security;
 using System.Threading;
 using LorreTro.VirtualFirewall.Diagnostic.ExceptionHandling;
 using LorreTro.VirtualFirewall.Diagnostic.Logging;
+using SecureStringWrapper = LorreTro.VirtualFirewall.CommonDataTypes.SecureStringWrapper;
 
 namespace LorreTro.CommonHelpers.Discovery
 {
