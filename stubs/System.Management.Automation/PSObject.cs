@@ -43,6 +43,8 @@ namespace System.Management.Automation
 
 	public abstract class PSPropertyInfo : PSMemberInfo
 	{
+		/// <summary>The full name of the value's type.</summary>
+		public string TypeNameOfValue => Value?.GetType().FullName ?? typeof(object).FullName;
 	}
 
 	/// <summary>A property the object carries itself (what cmdlets and [PSCustomObject] give).</summary>
