@@ -5,9 +5,8 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using Microsoft.HyperV.PowerShell;
-using LorreTro.Antivirus.Interfaces;
-using LorreTro.ImageTools;
-using LorreTro.ImageTools.Ntfs;
+using DiscUtils;
+using DiscUtils.Ntfs;
 using LorreTro.NtfsTools;
 
 namespace LorreTro.Scanner
@@ -29,6 +28,13 @@ namespace LorreTro.Scanner
         private const int MaxFileSize = 4 * 1024 * 1024;  // 4mb
 
 		private readonly VIPRE.GfiThreatEngineNet _antivir;
+
+        static Antivirus()
+        {
+            // The VHD format is an assembly of its own, which VirtualDisk.OpenDisk finds only once
+            // registered.
+            DiscUtils.Setup.SetupHelper.RegisterAssembly(typeof(DiscUtils.Vhd.Disk).Assembly);
+        }
 
         public Antivirus()
         {
@@ -249,7 +255,7 @@ namespace LorreTro.Scanner
                 // The stop event is checked only after each virtual-disk volume, so local drives
                 // cannot be interrupted.
                 var vms = HyperV.GetVMs("localhost");
-                var vmCount = vms.Count();
+                var diskCount = vms.Sum(vm => vm.HardDrives.Count);
                 foreach (VirtualMachine vm in vms)
                 {
                     var hardDrives = vm.HardDrives;
@@ -267,10 +273,9 @@ namespace LorreTro.Scanner
                                         continue;
                                     }
                                     var wsVhd = string.Format("Scanning virtual disk {0}", wsVhdPath);
-                                    // Percent grows per disk but is divided by the VM count, so a
-                                    // VM with several disks can push it past 100; for example 2
-                                    // VMs with 3 disks each reach 250.
-                                    callback(wsVhd, iDone++ * 100 / vmCount);
+                                    // Percent of the disks of all VMs opened before this one, so
+                                    // it stays below 100; for example the third of 4 disks gives 50.
+                                    callback(wsVhd, iDone++ * 100 / diskCount);
                                     sb.AppendLine(wsVhd);
 
                                     var volMgr = new VolumeManager(disk);
@@ -330,8 +335,8 @@ namespace LorreTro.Scanner
         }
 
         /// <summary>
-        /// Scans Users, then Windows, then the whole volume, all under one shared one-minute limit
-        /// per volume, so the most likely malware locations are covered before time runs out.
+        /// Scans Users, then Windows, then the rest of the volume, all under one shared one-minute
+        /// limit per volume, so the most likely malware locations are covered before time runs out.
         /// </summary>
         private void ScanFileSystem(NtfsFileSystem fs, string vhdPath, string volumeId, ManualResetEvent stopEvent)
         {
@@ -355,17 +360,17 @@ namespace LorreTro.Scanner
 			}
 			if (DateTime.Now < cutOffTime)
 			{
-				// Scanning the root descends into Users and Windows again, so files found there
-				// can be reported twice.
-				ScanFileSystem(buffer, fs, vhdPath, volumeId, stopEvent, dir, cutOffTime);
+				// The root's own Users and Windows were scanned above, so the walk of the root
+				// leaves them out and reports no file twice.
+				ScanFileSystem(buffer, fs, vhdPath, volumeId, stopEvent, dir, cutOffTime, true);
 			}
         }
 
 	    /// <summary>
-	    /// Recursive walk that scans .exe files in path and then its subdirectories; the first
-	    /// exception stops the rest of this subtree.
+	    /// Recursive walk that scans .exe files in path and then its subdirectories (but for Users
+	    /// and Windows when skipUsersAndWindows); the first exception stops the rest of this subtree.
 	    /// </summary>
-	    private void ScanFileSystem(byte[] buff, NtfsFileSystem fs, string vhdPath, string volumeId, ManualResetEvent stopEvent, string path, DateTime till)
+	    private void ScanFileSystem(byte[] buff, NtfsFileSystem fs, string vhdPath, string volumeId, ManualResetEvent stopEvent, string path, DateTime till, bool skipUsersAndWindows = false)
 	    {
 		    try
 		    {
@@ -426,6 +431,9 @@ namespace LorreTro.Scanner
 			    {
 				    // Directories whose path contains ".QAR" are not descended into.
 				    if (directory.Contains(".QAR")) continue;
+				    var name = directory.TrimEnd('\\', '/');
+				    name = name.Substring(name.LastIndexOfAny(new[] { '\\', '/' }) + 1);
+				    if (skipUsersAndWindows && (string.Equals(name, "Users", StringComparison.OrdinalIgnoreCase) || string.Equals(name, "Windows", StringComparison.OrdinalIgnoreCase))) continue;
 					ScanFileSystem(buff, fs, vhdPath, volumeId, stopEvent, directory, till);
 			    }
 		    }
@@ -564,9 +572,24 @@ namespace LorreTro.Scanner
 
 	internal static class ExceptionPolicy
 	{
+		/// <summary>
+		/// Appends the exception to galtavex.Scanner.Exceptions.log in the folder of the program,
+		/// the error report Program's message names.
+		/// </summary>
 		public static void HandleException(Exception ex, string policy)
 		{
-			
+			var file = Path.Combine(Path.GetDirectoryName(typeof(ExceptionPolicy).Assembly.Location), "galtavex.Scanner.Exceptions.log");
+			try
+			{
+				lock (typeof(ExceptionPolicy))
+					File.AppendAllText(file, string.Format("{0:u} [{1}] {2}{3}{3}", DateTime.Now, policy, ex, Environment.NewLine));
+			}
+			catch (IOException)
+			{
+			}
+			catch (UnauthorizedAccessException)
+			{
+			}
 		}
 	}
 }

@@ -100,7 +100,7 @@ namespace LorreTro.Scanner
             try
             {
                 // check if Hyper-V WMI
-                var scope = new ManagementScope(@"root\virtualization");
+                var scope = new ManagementScope(@"root\virtualization\v2");
                 var query = new ObjectQuery("SELECT * FROM Msvm_ComputerSystem");
                 using (var searcher = new ManagementObjectSearcher(scope, query))
                 using (var objects = searcher.Get())
@@ -267,7 +267,7 @@ namespace LorreTro.Scanner
                 try
                 {
                     // check if Hyper-V WMI
-                    var scope = new ManagementScope(@"root\virtualization");
+                    var scope = new ManagementScope(@"root\virtualization\v2");
                     var query = new ObjectQuery("SELECT * FROM Msvm_ComputerSystem");
                     using (var searcher = new ManagementObjectSearcher(scope, query))
                     using (var objects = searcher.Get())
@@ -465,8 +465,10 @@ namespace LorreTro.Scanner
 
                 _dtPerformance.AddPerformanceRow(perfRow);
 
+                // Network usage is a fraction of the bandwidth, shown as a percentage as in the
+                // performance window.
                 foreach (var d in _performanceDetails.NetworkDetails)
-                    _dtNetworkPerf.AddNetworkPerformanceRow(d.Name, string.Format("{0:F} MiB/sec", d.Usage), d.QueueLength.ToString("F"));
+                    _dtNetworkPerf.AddNetworkPerformanceRow(d.Name, d.Usage.ToString("P"), d.QueueLength.ToString("F"));
                 foreach (var d in _performanceDetails.StorageDetails)
                     _dtStoragePerf.AddStoragePerformanceRow(d.Name, string.Format("{0:F} MiB/sec", d.Usage), d.QueueLength.ToString("F"));
 
@@ -497,11 +499,11 @@ namespace LorreTro.Scanner
                         }
                         if (av.CheckDefinitions())
                         {
-                            // Maps the engine's own 0..100 progress into the 32+ part of the bar.
-                            // Multiplying before dividing keeps integer precision, so p = 50 gives
-                            // 32 + 3500 / 100 = 67. stopEvent is passed in so the engine can react
-                            // to Stop.
-                            avState = av.DoWork((string text, int p) => { SetProgressState(text, 32 + p * 70 / 100); }, stopEvent);
+                            // Maps the engine's own 0..99 progress into 32..99 of the bar, below the
+                            // 100 that ends the scan. Multiplying before dividing keeps integer
+                            // precision, so p = 50 gives 32 + 3400 / 100 = 66. stopEvent is passed in
+                            // so the engine can react to Stop.
+                            avState = av.DoWork((string text, int p) => { SetProgressState(text, 32 + p * 68 / 100); }, stopEvent);
                             scanned = true;
                             infected = av.Infected.Count;
                             installationDate = av.GetInstallationDate();
@@ -666,8 +668,9 @@ namespace LorreTro.Scanner
                     address = LorreTroVMonitorStatus.NotRunning;
                 }
             }
-            catch (InvalidOperationException ex)
+            catch (Exception ex) when (ex is InvalidOperationException || ex is NotImplementedException)
             {
+                // NotImplementedException: a system (Mono) that cannot query services.
                 address = LorreTroVMonitorStatus.NotInstalled;
             }
             try
@@ -682,7 +685,7 @@ namespace LorreTro.Scanner
                     status = LorreTroVMonitorStatus.NotRunning;
                 }
             }
-            catch (InvalidOperationException ex)
+            catch (Exception ex) when (ex is InvalidOperationException || ex is NotImplementedException)
             {
                 status = LorreTroVMonitorStatus.NotInstalled;
             }
@@ -706,28 +709,38 @@ namespace LorreTro.Scanner
             }
 
 
-            using (var p = new PerformanceCounter("Hyper-V Virtual Machine Health Summary", "Health Ok"))
+            // A host without these Hyper-V counter categories keeps 0 here, as with the
+            // processor usage below.
+            try
             {
-                // Counter values are floats and are rounded to whole VM counts. Every critical VM
-                // adds one issue.
-                details.HealthSummaryOkStatus = (int) Math.Round(p.NextValue());
-                p.CounterName = "Health Critical";
-                details.HealthSummaryCriticalStatus = (int) Math.Round(p.NextValue());
-                details.Issues += details.HealthSummaryCriticalStatus;
+                using (var p = new PerformanceCounter("Hyper-V Virtual Machine Health Summary", "Health Ok"))
+                {
+                    // Counter values are floats and are rounded to whole VM counts. Every critical VM
+                    // adds one issue.
+                    details.HealthSummaryOkStatus = (int) Math.Round(p.NextValue());
+                    p.CounterName = "Health Critical";
+                    details.HealthSummaryCriticalStatus = (int) Math.Round(p.NextValue());
+                    details.Issues += details.HealthSummaryCriticalStatus;
+                }
             }
+            catch (InvalidOperationException) { }
 
 
             float logicals, virtuals;
-            using (var p = new PerformanceCounter("Hyper-V Hypervisor", "Logical Processors"))
+            try
             {
-                logicals = p.NextValue();
-                p.CounterName = "Virtual Processors";
-                virtuals = p.NextValue();
-                // For example, 16 virtual processors over 4 logical ones gives 4.0. Only a ratio
-                // above 8 is counted as an issue.
-                details.VpuLpuRatio = virtuals / logicals;
-                if (details.VpuLpuRatio > 8) details.Issues++;
+                using (var p = new PerformanceCounter("Hyper-V Hypervisor", "Logical Processors"))
+                {
+                    logicals = p.NextValue();
+                    p.CounterName = "Virtual Processors";
+                    virtuals = p.NextValue();
+                    // For example, 16 virtual processors over 4 logical ones gives 4.0. Only a ratio
+                    // above 8 is counted as an issue.
+                    details.VpuLpuRatio = virtuals / logicals;
+                    if (details.VpuLpuRatio > 8) details.Issues++;
+                }
             }
+            catch (InvalidOperationException) { }
 
             try
             {
@@ -977,7 +990,8 @@ namespace LorreTro.Scanner
 
         private void lblScannerDescription_MouseDown(object sender, MouseEventArgs e)
         {
-            if (e.Button == MouseButtons.Left)
+            // user32 is there on Windows only.
+            if (e.Button == MouseButtons.Left && Environment.OSVersion.Platform == PlatformID.Win32NT)
             {
                 Native.ReleaseCapture();
                 Native.SendMessage(Handle, 0xA1, 0x2, 0);

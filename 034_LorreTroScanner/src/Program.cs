@@ -37,8 +37,11 @@ namespace LorreTro.Scanner
 			exceptionPolicyString.AppendLine();
 			exceptionPolicyString.AppendLine("You can find the error report in the folder with the application under the filename of 'galtavex.Scanner.Exceptions.log'.");
 
-			// The exception is handled by the "Default" policy.
+			// The exception is handled by the "Default" policy, which writes the error report;
+			// then the message is shown and the application closes, as it says.
 			ExceptionPolicy.HandleException(e.Exception, "Default");
+			MessageBox.Show(exceptionPolicyString.ToString(), Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error);
+			Application.Exit();
 		}
 	}
 }

@@ -6,7 +6,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using LorreTro.Metro;
-using LorreTro.ImageTools;
+using DiscUtils;
 
 namespace LorreTro.Scanner
 {
@@ -46,7 +46,7 @@ namespace LorreTro.Scanner
 				var result = new ScannerResult();
 
 				Dictionary<string, int> vSwitches;
-				using (var shAdpt = new ShellAdapter())
+				using (var shAdpt = new ShellAdapter(null, null, null))
 				{
 					vSwitches = shAdpt.GetvFirewallState();
 				}

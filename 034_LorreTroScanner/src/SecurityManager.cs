@@ -29,12 +29,12 @@ namespace LorreTro.Scanner
                     // Essentials
                     var ctrl = new System.ServiceProcess.ServiceController("galtavex.Manager.Host");
                     // Reading ServiceName makes the controller look up the service, which throws
-                    // InvalidOperationException when it is not installed; the value itself is
-                    // unused.
+                    // InvalidOperationException when it is not installed (NotImplementedException
+                    // where services cannot be queried, as on Mono); the value itself is unused.
                     var name = ctrl.ServiceName;
                     return SecurityManagerVersion.Essentials;
                 }
-                catch (InvalidOperationException)
+                catch (Exception ex) when (ex is InvalidOperationException || ex is NotImplementedException)
                 {
                     return SecurityManagerVersion.None;
                 }
@@ -73,6 +73,8 @@ namespace LorreTro.Scanner
                 using (var productCodes = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
                 using (var products = productCodes.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\"))
                 {
+                    // A registry without the Uninstall key (Mono's) has nothing installed.
+                    if (products == null) return false;
                     // Compares the DisplayName of every Uninstall subkey exactly and
                     // case-sensitively; subkeys without a DisplayName yield null and never match.
                     return products.GetSubKeyNames()

@@ -33,6 +33,8 @@ namespace LorreTro.Scanner.Utilities
         /// </summary>
         public static void SetLink(RichTextBox rtb)
         {
+            // The rich edit control and user32 are there on Windows only.
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT) return;
             CHARFORMAT2 cf = new CHARFORMAT2();
             // cbSize must equal the marshalled struct size, or the control rejects the format
             // change.

@@ -1,0 +1,218 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using DiscUtils;
+using DiscUtils.Ntfs;
+using DiscUtils.Partitions;
+using DiscUtils.Streams;
+using LorreTro.Metro;
+using LorreTro.Metro.Controls;
+using LorreTro.Scanner;
+using LorreTro.Scanner.Data;
+using Xunit;
+
+namespace LorreTro.Tests
+{
+    /// <summary>
+    /// One scan of the stand-in host as the Scanner runs it (MainForm, Start Scan), on a copy of the
+    /// host with a second switch and whose four VM disks are VHD files made here: test01 holds the EICAR test string under
+    /// Users, web01 and db01 are clean NTFS disks, db01-data has no file system. The anti-virus
+    /// engine installs its definitions under the common application data folder (MONO_IOMAP=all,
+    /// as .ci/run sets, makes its Windows paths work); folders made there are removed afterwards.
+    /// </summary>
+    public sealed class ScannerScan : IDisposable
+    {
+        private readonly string hosts = Path.Combine(Path.GetTempPath(), "scanner-" + Guid.NewGuid().ToString("N"));
+        private readonly List<string> madeFolders = new List<string>();
+
+        public readonly MainForm Form;
+        public readonly List<KeyValuePair<int, string>> Progress = new List<KeyValuePair<int, string>>();
+        public readonly string NewLogText;
+
+        // A second switch, whose filtering extension (enabled on the shipped host's switch External)
+        // is disabled.
+        private const string PrivateSwitch =
+            "<INSTANCE CLASSNAME=\"Msvm_VirtualEthernetSwitch\"><PROPERTY NAME=\"Name\"><VALUE>5B6C7D8E-9F0A-4B1C-8D2E-3F4A5B6C7D8E</VALUE></PROPERTY>" +
+            "<PROPERTY NAME=\"ElementName\"><VALUE>Private</VALUE></PROPERTY></INSTANCE>\n" +
+            "<INSTANCE CLASSNAME=\"Msvm_EthernetSwitchExtension\"><PROPERTY NAME=\"SystemName\"><VALUE>5B6C7D8E-9F0A-4B1C-8D2E-3F4A5B6C7D8E</VALUE></PROPERTY>" +
+            "<PROPERTY NAME=\"Name\"><VALUE>6D5C4B3A-2F1E-4D0C-9B8A-7F6E5D4C3B2A</VALUE></PROPERTY>" +
+            "<PROPERTY NAME=\"ElementName\"><VALUE>galtavex Virtual Switch Filtering Extension</VALUE></PROPERTY>" +
+            "<PROPERTY NAME=\"EnabledState\"><VALUE>3</VALUE></PROPERTY></INSTANCE>\n" +
+            "<INSTANCE CLASSNAME=\"Msvm_HostedEthernetSwitchExtension\">" +
+            "<PROPERTY.REFERENCE NAME=\"Antecedent\"><VALUE.REFERENCE>Msvm_VirtualEthernetSwitch.Name=\"5B6C7D8E-9F0A-4B1C-8D2E-3F4A5B6C7D8E\"</VALUE.REFERENCE></PROPERTY.REFERENCE>" +
+            "<PROPERTY.REFERENCE NAME=\"Dependent\"><VALUE.REFERENCE>Msvm_EthernetSwitchExtension.SystemName=\"5B6C7D8E-9F0A-4B1C-8D2E-3F4A5B6C7D8E\"," +
+            "Name=\"6D5C4B3A-2F1E-4D0C-9B8A-7F6E5D4C3B2A\"</VALUE.REFERENCE></PROPERTY.REFERENCE></INSTANCE>\n";
+
+        public ScannerScan()
+        {
+            // The model: the shipped host with its VM disks as VHD files.
+            string bin = Path.GetDirectoryName(new Uri(typeof(MainForm).Assembly.CodeBase).LocalPath);
+            Directory.CreateDirectory(hosts);
+            foreach (var f in Directory.GetFiles(Path.Combine(bin, "wmi-hosts"), "*.xml"))
+                File.WriteAllText(Path.Combine(hosts, Path.GetFileName(f)), File.ReadAllText(f).Replace(".vhdx<", ".vhd<")
+                    .Replace("    <!-- ===== VM web01", PrivateSwitch + "    <!-- ===== VM web01"));
+            string disks = Path.Combine(hosts, "localhost.disks", "D", "Hyper-V", "Virtual Hard Disks");
+            byte[] eicar = Encoding.ASCII.GetBytes(@"X5O!P%@AP[4\PZX54(P^)7CC)7}$" + "EICAR-STANDARD-ANTIVIRUS-TEST-FILE!$H+H*");
+            MakeDisk(Path.Combine(disks, "test01.vhd"), fs => Write(fs, @"Users\guest\Downloads\setup.exe", eicar));
+            MakeDisk(Path.Combine(disks, "web01.vhd"), fs => { Write(fs, @"Users\admin\tool.exe", new byte[] { 0x4D, 0x5A, 1, 2 }); Write(fs, @"Windows\notepad.exe", new byte[] { 0x4D, 0x5A }); });
+            MakeDisk(Path.Combine(disks, "db01.vhd"), fs => Write(fs, @"app.exe", new byte[] { 0x4D, 0x5A }));
+            MakeDisk(Path.Combine(disks, "db01-data.vhd"), null);
+
+            string appData = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+            foreach (var f in new[] { @"Gfi\GfiDefinitions", @"Gfi\GfiQuarantine", @"Gfi\GfiLogs", "Gfi" })
+                if (!Directory.Exists(Path.Combine(appData, f))) madeFolders.Add(Path.Combine(appData, f));
+
+            string log = Path.Combine(Path.GetDirectoryName(typeof(MainForm).Assembly.Location), "galtavex.Scanner.Exceptions.log");
+            long logLength = File.Exists(log) ? new FileInfo(log).Length : 0;
+
+            Environment.SetEnvironmentVariable("LORRETRO_WMI_HOSTS", hosts);
+            Form = new MainForm();
+            Form.Show();
+            var label = Get<MetroLabel>(Form, "lblScanProgress");
+            var bar = Get<MetroProgressBar>(Form, "pbScanProgress");
+            label.TextChanged += (s, e) => Progress.Add(new KeyValuePair<int, string>(bar.Value, label.Text));
+            Get<MetroButton>(Form, "btnStartStopScan").PerformClick();
+            var worker = Get<Thread>(Form, "_workingThread");
+            var until = DateTime.Now.AddMinutes(3);
+            while (worker.IsAlive && DateTime.Now < until)
+            {
+                Application.DoEvents();
+                Thread.Sleep(10);
+            }
+            Application.DoEvents();
+
+            using (var s = new FileStream(log, FileMode.OpenOrCreate, FileAccess.Read, FileShare.ReadWrite))
+            {
+                s.Position = logLength;
+                NewLogText = new StreamReader(s).ReadToEnd();
+            }
+        }
+
+        public static T Get<T>(object o, string field) =>
+            (T)o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
+
+        private static void MakeDisk(string path, Action<NtfsFileSystem> fill)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            using (var file = File.Create(path))
+            using (var disk = DiscUtils.Vhd.Disk.InitializeDynamic(file, Ownership.None, 8 * 1024 * 1024))
+            {
+                if (fill == null) return;
+                BiosPartitionTable.Initialize(disk, WellKnownPartitionType.WindowsNtfs);
+                using (var fs = NtfsFileSystem.Format(new VolumeManager(disk).GetLogicalVolumes()[0], "VM", new NtfsFormatOptions()))
+                    fill(fs);
+            }
+        }
+
+        private static void Write(NtfsFileSystem fs, string path, byte[] data)
+        {
+            int slash = path.LastIndexOf('\\');
+            if (slash > 0) fs.CreateDirectory(path.Substring(0, slash));
+            using (var s = fs.OpenFile(path, FileMode.Create))
+                s.Write(data, 0, data.Length);
+        }
+
+        public void Dispose()
+        {
+            Form.Dispose();
+            Environment.SetEnvironmentVariable("LORRETRO_WMI_HOSTS", null);
+            Directory.Delete(hosts, true);
+            foreach (var f in madeFolders.Where(Directory.Exists))
+                Directory.Delete(f, true);
+        }
+    }
+
+    [CollectionDefinition("Scanner", DisableParallelization = true)]
+    public class ScannerCollection : ICollectionFixture<ScannerScan>
+    {
+    }
+
+    [Collection("Scanner")]
+    public class ScannerTests
+    {
+        private readonly ScannerScan scan;
+
+        public ScannerTests(ScannerScan scan)
+        {
+            this.scan = scan;
+        }
+
+        private T Get<T>(string field) => ScannerScan.Get<T>(scan.Form, field);
+
+        [Fact]
+        public void WindowShowsTheHostsOsWithItsHyperVRole()
+        {
+            string line = Get<MetroLabel>("lblWindowsVersion").Text;
+
+            Assert.Contains("running Microsoft Windows Server 2016 Datacenter", line);
+            Assert.EndsWith(", Hyper-V Role is enabled", line);
+        }
+
+        [Fact]
+        public void ScanRunsToItsEndAndKeepsTheBarBelow100Before()
+        {
+            var last = scan.Progress.Last();
+
+            Assert.StartsWith("Scan finished!", last.Value);
+            Assert.All(scan.Progress.Where(p => p.Key >= 100), p => Assert.StartsWith("Scan finished!", p.Value));
+            Assert.Contains(scan.Progress, p => p.Value.StartsWith("Scanning virtual disk") && p.Key > 32);
+        }
+
+        [Fact]
+        public void FirewallTileCountsTheSwitchWithoutTheEnabledExtension()
+        {
+            var rows = Get<ScannerReport.FirewallingDataTable>("_dtFirewalling").Rows.Cast<DataRow>()
+                .ToDictionary(r => (string)r["switch"], r => (string)r["state"]);
+
+            // No edition of the vendor's product is installed here: one issue, not protected.
+            Assert.Equal(1, Get<MetroTile>("mtVMFirewalling").TileCount);
+            Assert.Equal(MetroColorStyle.Magenta, Get<MetroTile>("mtVMFirewalling").Style);
+            Assert.Equal("Secured", rows["External"]);
+            Assert.Equal("Disabled", rows["Private"]);
+        }
+
+        [Fact]
+        public void VmDiskHoldingEicarIsInfectedOnceAndCleanOnesAreNot()
+        {
+            string av = Get<string>("avState");
+            string statistics = av.Substring(av.IndexOf("Scan statistics:", StringComparison.Ordinal));
+
+            Assert.Contains("Overall found 1 viruses", statistics);
+            Assert.Contains("test01.vhd", statistics);
+            Assert.Contains(@"Users\guest\Downloads\setup.exe", statistics.Replace('/', '\\'));
+            Assert.DoesNotContain("web01.vhd", statistics);
+            Assert.DoesNotContain("db01", statistics);
+            // One issue as no edition is installed, one per infection.
+            Assert.Equal(2, Get<MetroTile>("mtVirusProtection").TileCount);
+        }
+
+        [Fact]
+        public void UnreadableVmVolumeIsLoggedAndTheScanGoesOn()
+        {
+            Assert.Contains("DiscUtils.Ntfs.NtfsFileSystem", scan.NewLogText);
+            Assert.Contains("test01.vhd", Get<string>("avState"));
+        }
+
+        [Fact]
+        public void ReportHoldsTheScansRowsInTheTilesColours()
+        {
+            var report = Get<ScannerReport>("_scannerReport");
+            var globals = report.ReportGlobals.Rows.Cast<ScannerReport.ReportGlobalsRow>().Single();
+
+            Assert.Equal("#d11141", globals.FWColor);
+            Assert.Equal("#d11141", globals.AVColor);
+            Assert.Equal(Get<MetroTile>("mtPerformance").Style == MetroColorStyle.Green ? "#8ebc00" : "#ffc425", globals.PerfColor);
+            Assert.Equal("2", globals.AVIssues);
+            Assert.Contains("Overall found 1 viruses", globals.AVSummary);
+            Assert.Equal(2, report.Firewalling.Rows.Count);
+            Assert.Single(report.Performance.Rows);
+            Assert.All(report.NetworkPerformance.Rows.Cast<ScannerReport.UnitPerformanceRow>(), r => Assert.EndsWith("%", r.Usage));
+        }
+    }
+}
