@@ -1,13 +1,24 @@
 using LorreTro.Virtualization.Enums;
 using System.Management;
+using LorreTro.WMI;
 
 namespace LorreTro.Virtualization
 {
     public abstract class CimVirtualSystemSettingData : WMI.SettingData
     {
+        private readonly ManagementObject _wmiInstance;
+
         protected internal CimVirtualSystemSettingData(ManagementObject wmiInstance) : base(wmiInstance)
         {
+            _wmiInstance = wmiInstance;
         }
+
+        /// <summary>
+        /// The settings object these properties are read from.
+        /// </summary>
+        protected ManagementObject GetObject() => _wmiInstance;
+
+        protected bool IsV2 => _wmiInstance.IsVirtualizationV2NamespaceObject();
 
         /// <summary>
         /// Dmo is dynamic, so these casts are checked at run time; a null AutoActivate or

@@ -3,7 +3,6 @@ using System.Management;
 using System.Threading.Tasks;
 
 using LorreTro.WMI;
-using LorreTro.Virtualization.Jobs;
 
 // ReSharper disable once CheckNamespace
 namespace LorreTro.Virtualization
@@ -21,7 +20,7 @@ namespace LorreTro.Virtualization
         /// A reference to an instance of management scope.
         /// </param>
         public CollectionSnapshotService(ManagementScope scope)
-            : base(VirtCommonHelper.GetServiceObject(scope, "Msvm_VirtualSystemSnapshotService"))
+            : base(VirtCommonHelper.GetServiceObject(scope, VirtualClassName.CollectionSnapshotService))
         {
         }        
         #endregion

@@ -1,6 +1,7 @@
 using System;
 using System.Management;
 using System.Runtime.Serialization;
+using LorreTro.WMI;
 
 namespace LorreTro.Virtualization
 {

@@ -1,3 +1,4 @@
+using LorreTro.Helpers;
 using LorreTro.Virtualization.Enums;
 using LorreTro.WMI;
 using log4net;

@@ -158,7 +158,7 @@ namespace LorreTro.Virtualization
             {
                 return VirtCommonHelper.IsComponentEnabled(settings, className);
             }
-            catch (System.Management.Instrumentation.InstanceNotFoundException e)
+            catch (Exception e) when (InstanceNotFound.Is(e))
             {
                 Log.WarnFormat("IsComponentEnabled: {0}", e.Message);
                 return false;

@@ -6,7 +6,6 @@ namespace LorreTro.Virtualization
     using System.Management;
     using System.Threading.Tasks;
 
-    using LorreTro.Clustering;
     using LorreTro.Virtualization.Enums;
     using LorreTro.Virtualization.Exceptions;
     using global::LorreTro.WMI;

@@ -6,7 +6,6 @@ using System.Management;
 using LorreTro.Helpers;
 using LorreTro.Virtualization.Enums;
 using LorreTro.WMI;
-using LorreTro.WMI.Enums;
 
 namespace LorreTro.Virtualization {
     public class VirtualSystemManagementResources : IDisposable {
@@ -121,7 +120,7 @@ namespace LorreTro.Virtualization {
             if (parent == null) throw new ArgumentNullException(nameof(parent));
             // The object returned here is one held by this instance and is disposed with it, as
             // are those from GetResources.
-            return IsV2 ? StorageResources.FirstOrDefault(mo => ParentEqual(mo, parent.Path)) : GetResourceType(ResourceType.Serialport, parent);
+            return IsV2 ? StorageResources.FirstOrDefault(mo => ParentEqual(mo, parent.Path)) : GetResourceType(ResourceType.StorageExtent, parent);
         }
 
         internal static ManagementObject GetDefaultResource(ManagementScope scope, ResourceType resourceType, string resourceSubType, string resourseClassName = "Msvm_ResourceAllocationSettingData") {

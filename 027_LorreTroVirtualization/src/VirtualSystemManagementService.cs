@@ -474,7 +474,7 @@ namespace LorreTro.Virtualization
                             using(var validateInParams = ManagementServiceInstance.GetMethodParameters(methodName))
                             {
                                 validateInParams["PlannedSystem"] = plannedSystem;
-                                result = await InvokeMethodAsync(methodName, validateInParams, progressReport: 
+                                result = await InvokeMethodAsync(methodName, validateInParams, progress: 
                                         progressReport == null ? null : new Progress<int>(state => progressReport("Validating system...", state)), ct: ct)
                                     .ConfigureAwait(false);
 
@@ -512,7 +512,7 @@ namespace LorreTro.Virtualization
                                     realizeInParams["PlannedSystem"] = plannedSystem;
 
                                     result = await InvokeMethodAsync(methodName, realizeInParams,
-                                                    progressReport: progressReport == null ? null : new Progress<int>(state => progressReport("Realizing planned system...", state)), ct: ct)
+                                                    progress: progressReport == null ? null : new Progress<int>(state => progressReport("Realizing planned system...", state)), ct: ct)
                                                         .ConfigureAwait(false);
                                     Log.DebugFormat("Import completed for {0} ({1}) on {2} with code {3}", newName, plannedVmId, plannedSystem.GetServer(), result);
 
@@ -541,7 +541,7 @@ namespace LorreTro.Virtualization
                 {
                     getImportSettingDataInParams["ImportDirectory"] = importDirectory;
                             
-                    var result = await InvokeMethodAsync("GetVirtualSystemImportSettingData", getImportSettingDataInParams, progressReport:
+                    var result = await InvokeMethodAsync("GetVirtualSystemImportSettingData", getImportSettingDataInParams, progress:
                         progressReport == null ? null : new Progress<int>(state => progressReport("Getting import setting data...", state)), ct: ct).ConfigureAwait(false);
                     var importedSystem = result;
                     if(importedSystem.WmiReturnCode != WmiReturnCode.Completed)
@@ -1218,7 +1218,7 @@ namespace LorreTro.Virtualization
             return VirtualSystemManagementResources.GetDefaultResource(Scope, resourceType, resourceSubType, resourseClassName);
         }
 
-        public Task ModifyVirtualSystemResourcesAsync(string vmPath, string[] resources)
+        public Task ModifyVirtualSystemResourcesAsync(string vmPath, params string[] resources)
         {
             var methodName = IsV2 ? "ModifyResourceSettings" : "ModifyVirtualSystemResources";
             using(var inParams = ManagementServiceInstance.RetryGetMethodParameters(methodName))
@@ -1229,7 +1229,7 @@ namespace LorreTro.Virtualization
             }
         }
 
-        public async Task<string[]> AddVirtualSystemResourcesAsync(string vmSettingsPath, string[] resources)
+        public async Task<string[]> AddVirtualSystemResourcesAsync(string vmSettingsPath, params string[] resources)
         {
             var methodName = IsV2 ? "AddResourceSettings" : "AddVirtualSystemResources";
             using(var inParams = ManagementServiceInstance.RetryGetMethodParameters(methodName))

@@ -63,7 +63,7 @@ namespace LorreTro.Virtualization
                 // Saving needs the live settings object; unlike the constructor, a missing service
                 // is an error here, not a disabled state.
                 if (vmms == null)
-                    throw new InstanceNotFoundException("Virtual Machine Management service is disabled");
+                    throw InstanceNotFound.Create("Virtual Machine Management service is disabled");
 
                 vmms["DefaultExternalDataRoot"] = DefaultExternalDataRoot;
                 vmms["DefaultVirtualHardDiskPath"] = DefaultVirtualHardDiskPath;

@@ -235,14 +235,14 @@ namespace LorreTro.WMI
 		/// and the type of namespace passed as parameters to the method.
 		/// </summary>
 		/// <param name="scope">The management scope.</param>
-		/// <param name="connectionType">Type of the WMI connection.</param>
+		/// <param name="connectionType">Type of the WMI connection; root\cimv2 when not given.</param>
 		/// <returns>A new <see cref="ManagementScope"/> instance with required <paramref name="connectionType"/>.</returns>
 		/// <remarks>
 		/// Depending on the management path of the given
 		/// <paramref name="scope"/> either the management scope object itself or a newly created
 		/// object based on the required connection type is returned.
 		/// </remarks>
-		public static ManagementScope GetScope(this ManagementScope scope, WmiConnectionType connectionType)
+		public static ManagementScope GetScope(this ManagementScope scope, WmiConnectionType connectionType = WmiConnectionType.CimV2)
 		{
 			return WmiHelper.GetScope(scope, connectionType);
 		}

@@ -38,6 +38,24 @@ namespace LorreTro.WMI
         public Job Job { get; set; }
 
         /// <summary>
+        /// The path of the element the started job acted on (CIM_AffectedJobElement, e.g. an
+        /// imported system); null when the call started no job or the job names none.
+        /// </summary>
+        public string AffectedElement
+        {
+            get
+            {
+                if (string.IsNullOrEmpty(JobMO?.Path?.Path))
+                    return null;
+
+                using (var element = JobMO.RetryGetFirstOrDefaultRelated(null, "CIM_AffectedJobElement"))
+                {
+                    return element?.Path.Path;
+                }
+            }
+        }
+
+        /// <summary>
         /// Takes the return code, out-parameters and job reference of a call of
         /// <paramref name="methodName"/> on <paramref name="invoker"/>.
         /// </summary>

@@ -6,6 +6,7 @@ namespace LorreTro.Virtualization.Enums
         /// NotConnected is 0, so a default value means the port is unconnected.
         /// </summary>
         NotConnected = 0,
+        None = NotConnected,
         Private = 1,
         Internal = 2,
         External = 3,

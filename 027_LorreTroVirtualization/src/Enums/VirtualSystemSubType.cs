@@ -6,6 +6,7 @@ namespace LorreTro.Virtualization.Enums
     public enum VirtualSystemSubType : int
     {
         Unknown = 0,
+        SubTypeUndefined = Unknown,
         Generation1 = 1,
         Generation2 = 2
     }

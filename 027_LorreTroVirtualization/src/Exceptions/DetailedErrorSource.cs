@@ -12,6 +12,7 @@ namespace LorreTro.Virtualization.Exceptions
 		None = 0,
 		WindowsAPI = 1,
 		WindowsHResult = 2,
-		WMI = 4
+		WMI = 4,
+		RegistryKey = 8
 	}
 }

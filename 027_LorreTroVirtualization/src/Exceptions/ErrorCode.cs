@@ -94,6 +94,36 @@ namespace LorreTro.Virtualization.Exceptions
 		/// The newest codes are at the end, so the earlier numbers stay the same.
 		/// </summary>
 		AddNodeFailed,
-		RemoveNodeFailed
+		RemoveNodeFailed,
+
+		/// <summary>
+		/// The spellings other parts use for the codes above (020 SysPrepHelper, 021 SysPrepUtils,
+		/// 003 clustering); they share the numbers of the codes they name.
+		/// </summary>
+		GenericError = UnknownError,
+		InvalidParameters = SysprepInvalidCmdLineArgumentsCount,
+		XmlConfigSectionKeyNotFound = BootIniEntryNotFound,
+		RegistryKeyFailure = CouldNotAccessRegistry,
+		RegistryKeyValueFailure = CouldNotAccessRegistryValue,
+		RegistryKeyNullName = RegistryInvalidKey,
+		RegistryKeyValueIllegal = RegistryInvalidValue,
+		RegistryKeyAccessDenied = RegistryPermissions,
+		RegistryKeyHandleInvalid = RegistryIOError,
+		RegistryKeyNameNotExists = RegistryDeleteFailed,
+		WindowsNotFound = WindowsVolumeNotFound,
+		MigrationFailed = ClusterMigrationFailed,
+		CopyFileFailed = CopyFilesFailed,
+		IoError = CopyFilesIOFailed,
+		SourceFileNotExists = SourceFileNotFound,
+		ObjectAccessDenied = SysprepAccessDeniedToTemplateStorage,
+		TemplateStorageNotAccessible = SysprepAccessFailedToTemplateStorage,
+		TemplateStorageIoError = SysprepAccessIOErrorToTemplateStorage,
+		ObjectNotAccessible = SysprepCheckAccessFailed,
+		ObjectNotFoundParentOk = SysprepCheckAccessObjectNotFoundButParentDirExists,
+		ObjectNotFound = SysprepCheckAccessObjectNotFound,
+		SysPrepInProgress = SysprepAlreadyRunned,
+		VmIoError = SysprepIOErrorOccurred,
+		ClusterAddNode = AddNodeFailed,
+		ClusterRemoveNode = RemoveNodeFailed
 	}
 }

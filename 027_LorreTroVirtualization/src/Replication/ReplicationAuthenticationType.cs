@@ -6,8 +6,10 @@ namespace LorreTro.Virtualization.Replication
         /// Both is 3, which equals Kerberos | CertificateBased.
         /// </summary>
         NotDefined = 0,
+        None = NotDefined,
         Kerberos = 1,
         CertificateBased = 2,
+        Certificate = CertificateBased,
         Both = 3
     }
 }

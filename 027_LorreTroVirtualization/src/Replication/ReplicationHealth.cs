@@ -6,6 +6,7 @@ namespace LorreTro.Virtualization.Replication
         /// NotApplicable is 0, so an unset value reads as not applicable rather than healthy.
         /// </summary>
         NotApplicable = 0,
+        Unset = NotApplicable,
         Ok = 1,
         Warning = 2,
         Critical = 3

@@ -7,6 +7,7 @@ namespace LorreTro.Virtualization.Replication
         /// </summary>
         ThirtySeconds = 30,
         FiveMinutes = 300,
+        Seconds_300 = FiveMinutes,
         FifteenMinutes = 900
     }
 }

@@ -7,6 +7,9 @@ namespace LorreTro.Virtualization.Replication
         /// other.
         /// </summary>
         Unknown = 0,
+        NotDefined = Unknown,
+        NotImplemented = Unknown,
+        Disabled = Unknown,
         Replica = 1,
         Primary = 2,
         Extended = 3

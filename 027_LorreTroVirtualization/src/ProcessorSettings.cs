@@ -2,11 +2,10 @@ using System;
 using System.Management;
 using System.Management.Instrumentation;
 using System.Threading.Tasks;
-using LorreTro.Virtualization;
 using LorreTro.WMI;
 using log4net;
 
-namespace LorreTro.Manager.Interfaces
+namespace LorreTro.Virtualization
 {
     /// <summary>
     ///     Container for virtual machine (VirtualSystemSubType_VirtualMachine) processor settings
@@ -121,7 +120,7 @@ namespace LorreTro.Manager.Interfaces
                     MaxNumaNodes = (ulong?)processorSettings.GetPropertyValueOrDefault("MaxNumaNodesPerSocket");
                 }
             }
-            catch (InstanceNotFoundException ex)
+            catch (Exception ex) when (InstanceNotFound.Is(ex))
             {
                 // If we cannot read Processor Setting then we will return default values
                 Log.Warn(ex);

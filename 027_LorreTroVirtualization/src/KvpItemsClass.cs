@@ -7,10 +7,11 @@ using System.Management;
 using System.Threading;
 using System.Xml;
 using System.Runtime.InteropServices;
-using LorreTro.VirtualFirewall.Diagnostic.ExceptionHandling;
-using LorreTro.VirtualFirewall.Diagnostic.Logging;
+using LorreTro.Virtualization.Enums;
+using LorreTro.Virtualization.Exceptions;
+using log4net;
 
-namespace LorreTro.CommonHelpers
+namespace LorreTro.Virtualization
 {
     /// <summary>
     /// Sends host key-value items to one VM through WMI, reads guest items, and waits on the host
@@ -20,6 +21,7 @@ namespace LorreTro.CommonHelpers
     public class KvpItemsClass : IDisposable
     {
         #region Private Fields
+        private static readonly ILog Log = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
         private const int defaultWaitJobTimeout = 30000;
         private ManagementScope scope;
         private Guid vmId;
@@ -58,7 +60,7 @@ namespace LorreTro.CommonHelpers
             // vmPath is passed as TargetSystem and is also the anchor of the associator query, so
             // it must be the VM's full WMI path.
             vmPath = moVM.Path.Path;
-            virtualSystemService = CommonHelper.GetServiceObject(scope, "Msvm_VirtualSystemManagementService");
+            virtualSystemService = VirtCommonHelper.GetServiceObject(scope, "Msvm_VirtualSystemManagementService");
             kvpExchangeDataItem = new ManagementClass(scope, new ManagementPath("Msvm_KvpExchangeDataItem"), null);
         }
 
@@ -100,23 +102,23 @@ namespace LorreTro.CommonHelpers
                                     state = (mo.Properties["EnabledState"].Value as ushort?) ?? (ushort)3;
                                     if (state != 2)
                                     {
-                                        throw new KVPInvalidOperationException(KVPFailReason.KvpNotEnabled,
+                                        throw new KvpInvalidOperationException(KvpFailReason.KvpNotEnabled,
                                             string.Format(CultureInfo.InvariantCulture, "KvpExchangeComponent not enabled for VM: {0}", vmName));
                                     }
 
                                     ushort[] os = mo.Properties["OperationalStatus"].Value as ushort[];
                                     if (os == null || os.Length < 1)
                                     {
-                                        throw new KVPInvalidOperationException(KVPFailReason.KvpExchangeComponentInvalid,
+                                        throw new KvpInvalidOperationException(KvpFailReason.KvpExchangeComponentInvalid,
                                             string.Format(CultureInfo.InvariantCulture, "KvpExchangeComponent invalid property values for VM: {0}", vmName));
                                     }
 
                                     status = os[0];
                                     if (status != 2)
                                     {
-                                        throw new KVPInvalidOperationException(KVPFailReason.NotOperational,
+                                        throw new KvpInvalidOperationException(KvpFailReason.NotOperational,
                                             string.Format(CultureInfo.InvariantCulture, "KvpExchangeComponent is not operational for VM: {0}, {1}",
-                                                vmName, KVPInvalidOperationException.GetOperationalStatusMessage(status)));
+                                                vmName, KvpInvalidOperationException.GetOperationalStatusMessage((OperationalStatus)status)));
                                     }
                                     // Any component that fails a check throws before it can be
                                     // cached. If several components pass, the last one is kept.
@@ -124,7 +126,7 @@ namespace LorreTro.CommonHelpers
                                 }
                                 if (kvpExchangeComponent == null)
                                 {
-                                    throw new KVPInvalidOperationException(KVPFailReason.KvpExchangeComponentNotFound,
+                                    throw new KvpInvalidOperationException(KvpFailReason.KvpExchangeComponentNotFound,
                                          string.Format(CultureInfo.InvariantCulture, "KvpExchangeComponent not found for VM: {0}", vmName));
                                 }
                             }
@@ -132,8 +134,7 @@ namespace LorreTro.CommonHelpers
                     }
                     catch (Exception ex)
                     {
-                        // A thread abort is rethrown untouched so it never reaches logging or the
-                        // exception policy.
+                        // A thread abort is rethrown untouched so it never reaches logging.
                         if (ex is ThreadAbortException)
                         {
                             throw;
@@ -141,15 +142,15 @@ namespace LorreTro.CommonHelpers
 
                         OperationFailed = true;
                         // WMI and COM errors are only logged verbosely. KVP errors go unlogged,
-                        // and anything else goes to the policy. All of them are rethrown to the
+                        // and anything else is logged as an error. All of them are rethrown to the
                         // caller.
                         if (ex is ManagementException || ex is COMException)
                         {
-                            LorreTro.VirtualFirewall.Diagnostic.Logging.Logger.Write(ex.Message, "Diagnostic", TraceEventType.Verbose);
+                            Log.Debug(ex.Message);
                         }
-                        else if (!(ex is KVPInvalidOperationException))
+                        else if (!(ex is KvpInvalidOperationException))
                         {
-                            ExceptionPolicy.HandleException(ex);
+                            Log.Error(ex);
                         }
                         throw;
                     }
@@ -236,7 +237,7 @@ namespace LorreTro.CommonHelpers
         /// Turns CIM DTD 2.0 instance texts into Name to Data pairs. Items with no name or an empty
         /// name are skipped, and a missing Data becomes null.
         /// </summary>
-        private Dictionary<string, string> KvpXmlParse(string[] items)
+        internal static Dictionary<string, string> KvpXmlParse(string[] items, string vmName = null)
         {
             Dictionary<string, string> retValue = new Dictionary<string, string>();
             try
@@ -256,9 +257,8 @@ namespace LorreTro.CommonHelpers
                             XmlNode dataNode = itemDoc.SelectSingleNode("/INSTANCE/PROPERTY[@NAME='Data']/VALUE/text()");
                             if (!string.IsNullOrEmpty(nameNode.InnerText))
                             {
-                                // If a name appears twice, Add throws. The policy then decides
-                                // whether that error propagates or a partial dictionary is
-                                // returned.
+                                // If a name appears twice, Add throws; the error is logged and
+                                // the items read so far are returned.
                                 retValue.Add(nameNode.InnerText, dataNode != null ? dataNode.InnerText : null);
                             }
                         }
@@ -266,9 +266,9 @@ namespace LorreTro.CommonHelpers
                 }
                 else
                 {
-                    // This exception for null input is caught by the catch below, so it reaches
-                    // the caller only if ExceptionPolicy says to rethrow.
-                    throw new KVPInvalidOperationException(KVPFailReason.NotOperational,
+                    // This exception for null input is caught by the catch below, which logs it,
+                    // so the caller gets an empty dictionary.
+                    throw new KvpInvalidOperationException(KvpFailReason.NotOperational,
                         string.Format(CultureInfo.InvariantCulture, "KVP is not working correctly for {0}.", vmName));
                 }
             }
@@ -278,10 +278,7 @@ namespace LorreTro.CommonHelpers
                 {
                     throw;
                 }
-                if (ExceptionPolicy.HandleException(ex))
-                {
-                    throw;
-                }
+                Log.Error(ex);
             }
             return retValue;
         }
@@ -332,12 +329,10 @@ namespace LorreTro.CommonHelpers
                             {
                                 jobResult.ErrorCode = (ushort)forJob["ErrorCode"];
                                 jobResult.ErrorDescription = (string)forJob["ErrorDescription"];
-                                LorreTro.VirtualFirewall.Diagnostic.Logging.Logger.Write(
-                                    string.Format(CultureInfo.InvariantCulture, "Error occured in {0} job. VM Name: {1}. Error: {2}.{3}",
+                                Log.Debug(string.Format(CultureInfo.InvariantCulture, "Error occured in {0} job. VM Name: {1}. Error: {2}.{3}",
                                     jobResult.Name, vmName, jobResult.ErrorCode,
                                         (string.IsNullOrEmpty(jobResult.ErrorDescription) ? "" :
-                                        " Error Description: " + jobResult.ErrorDescription + ".")),
-                                    "Diagnostic", TraceEventType.Verbose);
+                                        " Error Description: " + jobResult.ErrorDescription + ".")));
                             }
                             else
                             {
@@ -352,10 +347,8 @@ namespace LorreTro.CommonHelpers
                 }
                 catch (ManagementException ex)
                 {
-                    LorreTro.VirtualFirewall.Diagnostic.Logging.Logger.Write(
-                        string.Format(CultureInfo.InvariantCulture, "Can not find job {0}. VM Name: {1}. Error: {2}"
-                        , jobResult.Path, vmName, ex.Message),
-                         "Diagnostic", TraceEventType.Warning);
+                    Log.Warn(string.Format(CultureInfo.InvariantCulture, "Can not find job {0}. VM Name: {1}. Error: {2}"
+                        , jobResult.Path, vmName, ex.Message));
                 }
             }
             catch (Exception e)
@@ -364,7 +357,7 @@ namespace LorreTro.CommonHelpers
                 // reported.
                 if (!(e is ThreadAbortException))
                 {
-                    ExceptionPolicy.HandleException(e);
+                    Log.Error(e);
                 }
             }
         }
@@ -442,7 +435,7 @@ namespace LorreTro.CommonHelpers
                     {
                         if (!(ex is ThreadAbortException))
                         {
-                            ExceptionPolicy.HandleException(ex);
+                            Log.Error(ex);
                         }
                         //set the cancellation event, this way the JobCompleted thread knows that we do not need letting us know when the job finishes
                         jobStopEvent.Set();
@@ -464,9 +457,8 @@ namespace LorreTro.CommonHelpers
                     else
                     {
                         OperationFailed = true;
-                        LorreTro.VirtualFirewall.Diagnostic.Logging.Logger.Write(
-                            string.Format(CultureInfo.InvariantCulture,
-                                "Failed to {0} resources. VM Name: {1}", verb, vmName), "Diagnostic", TraceEventType.Verbose);
+                        Log.Debug(string.Format(CultureInfo.InvariantCulture,
+                                "Failed to {0} resources. VM Name: {1}", verb, vmName));
                     }
                 }
                 else
@@ -475,10 +467,8 @@ namespace LorreTro.CommonHelpers
                     // gives false. OperationFailed is not set in that case.
                     if ((uint)outParams["ReturnValue"] != 0)
                     {
-                        LorreTro.VirtualFirewall.Diagnostic.Logging.Logger.Write(
-                            string.Format(CultureInfo.InvariantCulture,
-                                "{0} KvpItems failed with error {1}", verb, outParams["ReturnValue"]),
-                         "Diagnostic", TraceEventType.Warning);
+                        Log.Warn(string.Format(CultureInfo.InvariantCulture,
+                                "{0} KvpItems failed with error {1}", verb, outParams["ReturnValue"]));
                     }
                     else
                     {
@@ -541,10 +531,8 @@ namespace LorreTro.CommonHelpers
             catch (ManagementException ex)
             {
                 OperationFailed = true;
-                LorreTro.VirtualFirewall.Diagnostic.Logging.Logger.Write(
-                    string.Format(CultureInfo.InvariantCulture,
-                        "InvokeKVP method {0} failed: {1}", verb, ex.Message),
-                 "Diagnostic", TraceEventType.Error);
+                Log.Error(string.Format(CultureInfo.InvariantCulture,
+                        "InvokeKVP method {0} failed: {1}", verb, ex.Message));
             }
             catch (Exception ex)
             {
@@ -553,7 +541,7 @@ namespace LorreTro.CommonHelpers
                     throw;
                 }
                 OperationFailed = true;
-                ExceptionPolicy.HandleException(ex);
+                Log.Error(ex);
             }
             return false;
         }
@@ -658,16 +646,16 @@ namespace LorreTro.CommonHelpers
                                     if (settings.Properties["HostExchangeItems"] == null ||
                                         settings.Properties["HostExchangeItems"].Value == null)
                                     {
-                                        throw new KVPInvalidOperationException(KVPFailReason.NotOperational,
+                                        throw new KvpInvalidOperationException(KvpFailReason.NotOperational,
                                             string.Format(CultureInfo.InvariantCulture, "Get HostItems: KVP is not working correctly for {0}.", vmName));
                                     }
                                     string[] items = settings.Properties["HostExchangeItems"].Value as string[];
                                     if (items == null)
                                     {
-                                        throw new KVPInvalidOperationException(KVPFailReason.NotOperational,
+                                        throw new KvpInvalidOperationException(KvpFailReason.NotOperational,
                                             string.Format(CultureInfo.InvariantCulture, "Get HostItems: KVP is not working correctly for {0}.", vmName));
                                     }
-                                    return KvpXmlParse(items);
+                                    return KvpXmlParse(items, vmName);
                                 }
                             }
                         }
@@ -678,14 +666,13 @@ namespace LorreTro.CommonHelpers
                     OperationFailed = true;
                     // check if we working with an old version of Integartion Components - old version do not support retreiving KVP data
                     if (e is NullReferenceException || e is ManagementException ||
-                        e is KVPInvalidOperationException)
+                        e is KvpInvalidOperationException)
                     {
-                        LorreTro.VirtualFirewall.Diagnostic.Logging.Logger.Write(e.Message, "Diagnostic",
-                            TraceEventType.Verbose);
+                        Log.Debug(e.Message);
                     }
                     else
                     {
-                        ExceptionPolicy.HandleException(e);
+                        Log.Error(e);
                     }
                 }
                 return null;
@@ -702,17 +689,17 @@ namespace LorreTro.CommonHelpers
             {
                 if (mo.Properties[propertyName] == null || mo.Properties[propertyName].Value == null)
                 {
-                    throw new KVPInvalidOperationException(KVPFailReason.NotOperational,
+                    throw new KvpInvalidOperationException(KvpFailReason.NotOperational,
                         string.Format(CultureInfo.InvariantCulture, "Get GuestItems: KVP is not working correctly for {0}.", vmName));
                 }
                 string[] items = mo.Properties[propertyName].Value as string[];
                 if (items == null)
                 {
-                    throw new KVPInvalidOperationException(KVPFailReason.NotOperational,
+                    throw new KvpInvalidOperationException(KvpFailReason.NotOperational,
                         string.Format(CultureInfo.InvariantCulture, "Get GuestItems: KVP is not working correctly for {0}.", vmName));
                 }
 
-                Dictionary<string, string> retValue = KvpXmlParse(items);
+                Dictionary<string, string> retValue = KvpXmlParse(items, vmName);
                 // Only the two known property names update a cache. Any other name is parsed and
                 // returned without caching.
                 switch (propertyName)
@@ -738,16 +725,15 @@ namespace LorreTro.CommonHelpers
                 OperationFailed = false;
                 return GetGuestItems(propertyName);
             }
-            catch (KVPInvalidOperationException ex)
+            catch (KvpInvalidOperationException ex)
             {
-                LorreTro.VirtualFirewall.Diagnostic.Logging.Logger.Write(ex.Message, "Diagnostic",
-                    TraceEventType.Verbose);
+                Log.Debug(ex.Message);
                 OperationFailed = true;
             }
             catch (Exception e)
             {
                 OperationFailed = true;
-                ExceptionPolicy.HandleException(e);
+                Log.Error(e);
             }
             return new Dictionary<string, string>();
         }

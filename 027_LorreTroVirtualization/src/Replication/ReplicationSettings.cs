@@ -1,0 +1,31 @@
+namespace LorreTro.Virtualization.Replication
+{
+    using System.Management;
+    using WMI;
+
+    /// <summary>
+    /// The host's Replica server settings (Msvm_ReplicationServiceSettingData): whether it takes
+    /// replicas, with which authentication and on which ports.
+    /// </summary>
+    public class ReplicationSettings
+    {
+        public ReplicationSettings(ManagementBaseObject settings)
+        {
+            RecoveryServerEnabled = settings.TryGetPropertyValue<bool>("RecoveryServerEnabled");
+            AllowedAuthenticationType = (ReplicationAuthenticationType)settings.TryGetPropertyValue<ushort>("AllowedAuthenticationType");
+            HttpPort = settings.TryGetPropertyValue<ushort>("HttpPort");
+            HttpsPort = settings.TryGetPropertyValue<ushort>("HttpsPort");
+            DefaultStorageLocation = settings.TryGetPropertyValue<string>("DefaultStorageLocation");
+        }
+
+        public bool RecoveryServerEnabled { get; }
+
+        public ReplicationAuthenticationType AllowedAuthenticationType { get; }
+
+        public ushort HttpPort { get; }
+
+        public ushort HttpsPort { get; }
+
+        public string DefaultStorageLocation { get; }
+    }
+}
