@@ -63,6 +63,9 @@ namespace System.Management
 			Task.Run(() =>
 			{
 				Thread.Sleep(RunTime);
+				// A job terminated meanwhile (Msvm_ConcreteJob.RequestStateChange) does no work.
+				lock (repo.Sync)
+					if (Convert.ToUInt16(job.Get("JobState")) != Running) return;
 				ushort state = Completed, code = 0;
 				string status = "Job completed successfully", error = null;
 				try
