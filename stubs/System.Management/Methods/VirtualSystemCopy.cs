@@ -233,19 +233,8 @@ namespace System.Management
 
 		public static string Now() => ManagementDateTimeConverter.ToDmtfDateTime(DateTime.Now);
 
-		/// <summary>
-		/// The real file a Windows path X:\dir\file of a host is (hosts folder/&lt;host file
-		/// name&gt;.files/X/dir/file); null for other paths.
-		/// </summary>
-		public static string HostFile(CimRepository repo, string windowsPath)
-		{
-			if (windowsPath == null || windowsPath.Length < 3 || windowsPath[1] != ':' || !char.IsLetter(windowsPath[0])) return null;
-			string file = Path.Combine(Path.GetDirectoryName(repo.FilePath), Path.GetFileNameWithoutExtension(repo.FilePath) + ".files",
-				char.ToUpperInvariant(windowsPath[0]).ToString());
-			foreach (var part in windowsPath.Substring(2).Split(new[] { '\\', '/' }, StringSplitOptions.RemoveEmptyEntries))
-				file = Path.Combine(file, part);
-			return file;
-		}
+		/// <summary>The real file a Windows path of a host is (HostDirectory.MapHostPath); null for other paths.</summary>
+		public static string HostFile(CimRepository repo, string windowsPath) => HyperVModel.LocalFile(repo, windowsPath);
 
 		/// <summary>Copies (or moves) the real file behind a host path to another host path, where there is one.</summary>
 		public static void CopyHostFile(CimRepository from, string fromPath, CimRepository to, string toPath, bool keepSource)
