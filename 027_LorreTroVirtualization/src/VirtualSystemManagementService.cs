@@ -334,7 +334,7 @@ namespace LorreTro.Virtualization
             using(var fcAdapter = CreateManagementObject(fcAdapterPath))
             {
                 if(fcAdapter == null) return;
-                await RemoveVirtualSystemResourcesAsync(null, new[] {fcAdapter.GetWmiText()}).ConfigureAwait(false);
+                await RemoveVirtualSystemResourcesAsync(null, new[] {fcAdapter.Path.Path}).ConfigureAwait(false);
             }
         }
 
@@ -1455,7 +1455,7 @@ namespace LorreTro.Virtualization
                 else
                 {
                     if(bandwidth == null) return;
-                    await RemoveFeatureSettings(bandwidth.GetCimText()).ConfigureAwait(false);
+                    await RemoveFeatureSettings(bandwidth.Path.Path).ConfigureAwait(false);
                 }
             }
         }

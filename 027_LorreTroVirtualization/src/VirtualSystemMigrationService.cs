@@ -103,8 +103,9 @@ namespace LorreTro.Virtualization
             using (var inParams = ManagementServiceInstance.RetryGetMethodParameters(WmiMethodNames.RemoveNetworkSettings))
             {
                 // Removal is by object path, while adding uses embedded instance text. The object
-                // must therefore be an existing server-side instance that has a path.
-                inParams[WmiParameterNames.NetworkSettings] = migrationNetworkSettingData.Path.Path;
+                // must therefore be an existing server-side instance that has a path; the service
+                // takes an array of paths, even for a single network.
+                inParams[WmiParameterNames.NetworkSettings] = new[] {migrationNetworkSettingData.Path.Path};
                 var result = await InvokeMethodAsync(WmiMethodNames.RemoveNetworkSettings, inParams).ConfigureAwait(false);
                 return (result.WmiReturnCode == WmiReturnCode.Completed);
             }

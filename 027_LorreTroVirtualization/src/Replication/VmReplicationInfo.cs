@@ -219,7 +219,7 @@ namespace LorreTro.Virtualization.Replication
                     // the caller asks for it.
                     if (ExtendedReplica != null & forExtended == true)
                     {
-                        using (var relationship = WmiHelper.CreateManagementObject(scope, Info.WmiPath))
+                        using (var relationship = WmiHelper.CreateManagementObject(scope, ExtendedReplica.Info.WmiPath))
                         {
                             inParams["ReplicationRelationship"] = relationship.GetCimText();
                         }

@@ -144,6 +144,7 @@ namespace System.Management
 			if (path.NamespacePath.Length > 0) ns = Namespace(path.NamespacePath);
 			var cls = ns.FindClass(path.ClassName);
 			if (cls == null) return null;
+			CIM_LogicalFile.Refresh(this, ns, cls);
 			lock (Sync)
 			{
 				if (path.IsSingleton || (cls.IsSingleton && path.Keys.Count == 0))

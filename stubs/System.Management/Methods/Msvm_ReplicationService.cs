@@ -75,11 +75,16 @@ namespace System.Management
 			return repo.Create(ns, className, values);
 		}
 
-		/// <summary>The replication setting data and relationship \0 Hyper-V gives every VM (for a VM defined on a host).</summary>
+		/// <summary>
+		/// The replication setting data and relationship \0 Hyper-V gives every VM (for a VM defined on a host);
+		/// the setting data is the VM's through Msvm_ElementSettingData.
+		/// </summary>
 		internal static void AddDefaults(CimRepository repo, CimNamespace ns, CimData vm)
 		{
-			Ensure(repo, ns, SettingClass, vm.Get("Name") as string, 0, vm.Get("ElementName") as string);
+			var settings = Ensure(repo, ns, SettingClass, vm.Get("Name") as string, 0, vm.Get("ElementName") as string);
 			Ensure(repo, ns, RelationshipClass, vm.Get("Name") as string, 0, vm.Get("ElementName") as string);
+			if (!repo.Associators(ns, vm, "Msvm_ElementSettingData", SettingClass, null, null).Any())
+				HyperVModel.Associate(repo, ns, "Msvm_ElementSettingData", "ManagedElement", vm, "SettingData", settings);
 		}
 
 		internal static ushort U16(CimData d, string name) => Convert.ToUInt16(d?.Get(name) ?? (ushort)0, CultureInfo.InvariantCulture);
@@ -343,7 +348,7 @@ namespace System.Management
 				string now = VirtualSystemCopy.Now();
 				Replicated(repo, relationship, n == 0 ? vm : null, now, size);
 				Replicated(replica, Ensure(replica, replicaNs, RelationshipClass, id, 0, name), replicaVm, now, size);
-				if (U16(Find(repo, ns, SettingClass, id, n), "AdditionalRecoveryPoints") > 0)
+				if (U16(Find(repo, ns, SettingClass, id, n), "RecoveryHistory") > 0)
 					AddRecoveryPoint(replica, replicaNs, replicaVm);
 			});
 		}

@@ -335,7 +335,7 @@ namespace System.Management
 			};
 		}
 
-		/// <summary>What every virtual machine has besides its resources: the integration services' settings, its shutdown component and its export settings.</summary>
+		/// <summary>What every virtual machine has besides its resources: the integration services' settings, its shutdown component, its export settings and its replication defaults.</summary>
 		private static void AddSystemParts(CimRepository repo, CimNamespace ns, CimData vm, CimData settings)
 		{
 			string id = vm.Get("Name") as string;
@@ -374,6 +374,7 @@ namespace System.Management
 				});
 				HyperVModel.Associate(repo, ns, "Msvm_SystemExportSettingData", "ManagedElement", vm, "SettingData", export);
 			}
+			Msvm_ReplicationService.AddDefaults(repo, ns, vm);
 		}
 
 		/// <summary>
