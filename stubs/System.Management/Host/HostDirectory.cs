@@ -110,6 +110,29 @@ namespace System.Management
 			return null;
 		}
 
+		/// <summary>
+		/// The local file of a Windows path on the host: X:\dir\file on host H is
+		/// &lt;hosts folder&gt;/&lt;H's host file name without .xml&gt;.files/X/dir/file (\\server\share\x is
+		/// .files/UNC/server/share/x). The folder the path lies in is made when missing.
+		/// </summary>
+		public static string MapHostPath(CimRepository repo, string windowsPath)
+		{
+			if (string.IsNullOrEmpty(windowsPath)) throw new ArgumentException("No path given", nameof(windowsPath));
+			string root = Path.Combine(Path.GetDirectoryName(repo.FilePath) ?? ".", Path.GetFileNameWithoutExtension(repo.FilePath) + ".files");
+			string p = windowsPath.Replace('/', '\\');
+			string[] parts;
+			if (p.StartsWith(@"\\", StringComparison.Ordinal))
+				parts = new[] { "UNC" }.Concat(p.Substring(2).Split(new[] { '\\' }, StringSplitOptions.RemoveEmptyEntries)).ToArray();
+			else if (p.Length >= 2 && char.IsLetter(p[0]) && p[1] == ':')
+				parts = new[] { char.ToUpperInvariant(p[0]).ToString() }.Concat(p.Substring(2).Split(new[] { '\\' }, StringSplitOptions.RemoveEmptyEntries)).ToArray();
+			else
+				throw new ArgumentException("Not a full Windows path: " + windowsPath, nameof(windowsPath));
+			string local = Path.Combine(new[] { root }.Concat(parts).ToArray());
+			string folder = Path.GetDirectoryName(local);
+			if (!string.IsNullOrEmpty(folder)) Directory.CreateDirectory(folder);
+			return local;
+		}
+
 		/// <summary>The NAME and ALIASES of a host file's HOST element.</summary>
 		private static IEnumerable<string> HostNames(string file)
 		{
