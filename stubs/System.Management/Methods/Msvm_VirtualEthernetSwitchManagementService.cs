@@ -48,6 +48,7 @@ namespace System.Management
 			call.SetOut("ResultingSystem", sw.FullPath);
 			Jobs.Start(call, "Creating virtual switch " + name, () =>
 			{
+				CheckConnectable(repo, ns, ports);
 				var swi = repo.Create(ns, "Msvm_VirtualEthernetSwitch", new Dictionary<string, object>
 				{
 					["Name"] = id, ["ElementName"] = name, ["Caption"] = "Virtual Switch", ["Description"] = "Microsoft Virtual Switch",
@@ -152,6 +153,7 @@ namespace System.Management
 			call.SetOut("ResultingResourceSettings", ids.Select(i => PortSettingsPath(repo, ns, sw, i)).ToArray());
 			Jobs.Start(call, "Adding ports to virtual switch " + sw.Get("ElementName"), () =>
 			{
+				CheckConnectable(repo, ns, ports);
 				for (int i = 0; i < ports.Length; i++) AddPort(repo, ns, sw, settings, ports[i], ids[i]);
 			});
 		}
@@ -346,6 +348,16 @@ namespace System.Management
 				Associate(repo, ns, "Msvm_SystemDevice", "GroupComponent", target, "PartComponent", nic);
 				repo.Set(portSettings, new Dictionary<string, object> { ["Address"] = mac });
 			}
+		}
+
+		/// <summary>Refuses (before anything is made) ports to a NIC that a switch already has, or that two ports name.</summary>
+		private static void CheckConnectable(CimRepository repo, CimNamespace ns, CimData[] ports)
+		{
+			var nics = ports.Select(p => Find(repo, ns, (p.Get("HostResource") as string[])?.FirstOrDefault()))
+				.Where(t => t != null && t.Class.IsA("Msvm_ExternalEthernetPort")).ToList();
+			foreach (var nic in nics)
+				if (nic.Get("IsBound") is bool bound && bound || nics.Count(n => ReferenceEquals(n, nic)) > 1)
+					throw new JobFailedException(Failed, $"The network adapter '{nic.Get("ElementName")}' is already bound to a virtual switch.");
 		}
 
 		/// <summary>Undoes Connect: the NIC is unbound, the internal port of that MAC address removed.</summary>
