@@ -733,20 +733,6 @@ namespace System.Management
 
 		#region Service and guest settings
 
-		/// <summary>ModifyServiceSettings(SettingData): the host's Msvm_VirtualSystemManagementServiceSettingData takes the values given.</summary>
-		[CimMethod("Msvm_VirtualSystemManagementService", "ModifyServiceSettings")]
-		private static void ModifyServiceSettings(MethodCall call)
-		{
-			var given = Instance(call, "SettingData", "Msvm_VirtualSystemManagementServiceSettingData");
-			var target = given == null ? null : HyperVModel.FindById(call.Repository, call.Namespace, "Msvm_VirtualSystemManagementServiceSettingData", given.Get("InstanceID"));
-			if (target == null)
-			{
-				call.ReturnValue = InvalidParameter;
-				return;
-			}
-			Apply(call.Repository, target, given);
-		}
-
 		/// <summary>
 		/// SetGuestNetworkAdapterConfiguration(ComputerSystem, NetworkConfiguration): the guest of
 		/// a running machine takes the network settings given (by InstanceID), in a job.
