@@ -6,6 +6,7 @@ using System.Globalization;
 using System.Linq;
 using System.Management;
 using System.Net;
+using LorreTro.CommonHelpers;
 
 namespace LorreTro.VirtualFirewall.CommonHelper
 {
@@ -346,7 +347,7 @@ namespace LorreTro.VirtualFirewall.CommonHelper
                         try
                         {
                             using (ManagementObject vm = WMIHelper.GetVM(ms, this.Id))
-                            using (var kvpItems = new KvpItemsClass(vm))
+                            using (var kvpItems = new KvpItemsClass(ms, vm))
                             {
                                 // The exchange items are returned before KvpItemsClass is
                                 // disposed, so the dictionary must not depend on that object

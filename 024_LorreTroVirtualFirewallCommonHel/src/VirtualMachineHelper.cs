@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Management;
 using System.Threading;
+using LorreTro.CommonHelpers;
+using LorreTro.WMI;
 
 namespace LorreTro.VirtualFirewall.CommonHelper
 {
@@ -109,7 +111,7 @@ namespace LorreTro.VirtualFirewall.CommonHelper
                                                                                     } ) )
             using ( InvokeResult ir = new InvokeResult() )
             {
-                ir.WmiReturnCode = (WmiReturnCode) outParam[ "ReturnCode" ];
+                ir.WmiReturnCode = (LorreTro.WMI.WmiReturnCode) outParam[ "ReturnCode" ];
                 ir.Job = (Job) outParam[ "Job" ];
                 ir.OutParameters = outParam.Properties;
                 result = ir;

@@ -1,9 +1,8 @@
 using System.Collections.Concurrent;
 using System.Management;
 using System.Security;
-using LorreTro.VirtualFirewall.CommonDataTypes.Customers;
 using LorreTro.VirtualFirewall.CommonDataTypes.VirtualizationObjectsData;
-using LorreTro.VirtualFirewall.CommonExceptions;
+using LorreTro.CommonHelpers.Discovery;
 using LorreTro.VirtualFirewall.WCFClientHelper;
 
 namespace LorreTro.VirtualFirewall.CommonHelper.Discovery

@@ -4,7 +4,6 @@ using System.Threading;
 using System.Management;
 using LorreTro.VirtualFirewall.CommonHelper;
 using LorreTro.VirtualFirewall.WCFClientHelper;
-using LorreTro.VirtualFirewall.CommonHelper.Helpers;
 
 namespace LorreTro.VirtualFirewall.CommonHelper.Watchers
 {

@@ -2,8 +2,6 @@ using System;
 using System.Management;
 using log4net;
 using LorreTro.VirtualFirewall.CommonDataTypes.VirtualizationObjectsData;
-using LorreTro.VirtualFirewall.CommonExceptions;
-using LorreTro.VirtualFirewall.ManagementServerService;
 using LorreTro.VirtualFirewall.WCFClientHelper;
 
 namespace LorreTro.VirtualFirewall.CommonHelper.Watchers

@@ -3,7 +3,7 @@ using System.Management;
 using System.Runtime.InteropServices;
 using System.Globalization;
 using System.Threading;
-using LorreTro.VirtualFirewall.CommonHelper.CommonFunctions;
+using LorreTro.CommonHelpers;
 using LorreTro.WMI;
 
 namespace LorreTro.VirtualFirewall.CommonHelper.Watchers
@@ -51,7 +51,7 @@ namespace LorreTro.VirtualFirewall.CommonHelper.Watchers
                     if (targetInstance["OnTimeInMilliseconds"] != null)
                     {
                         VMComputerSystemChangesInfo vmInfo = new VMComputerSystemChangesInfo();
-                        vmInfo.Operation = WMIHelper.GetWMIOperation(e.NewEvent);
+                        vmInfo.Operation = (WMIOperation)WMIHelper.GetWMIOperation(e.NewEvent);
                         var vm = new VMInformation(targetInstance, hvInfo);
                         vmInfo.VMInfo = vm;
                         this.callback(vmInfo);

@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using System.DirectoryServices.AccountManagement;
 using System.Reflection;
 using System.Windows.Forms;
 using LorreTro.VirtualFirewall.CommonDataTypes;
@@ -125,7 +124,15 @@ namespace LorreTro.VirtualFirewall.CommonUIItems.RemoteInstaller
         /// <returns>True if the account is accepted</returns>
         private bool ValidateAccount()
         {
-            return true;
+            string domainName = null;
+            string accountName = UserName;
+            int ix = UserName.IndexOf('\\');
+            if (ix != -1)
+            {
+                domainName = UserName.Substring(0, ix);
+                accountName = UserName.Substring(ix + 1);
+            }
+            return LorreTro.CommonHelpers.Installer.UserRights.ValidateAccount(accountName, domainName, Password, out IsDomainAdmin, out ErrMsg);
         }
 
 

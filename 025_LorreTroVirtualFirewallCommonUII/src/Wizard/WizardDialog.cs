@@ -47,7 +47,7 @@ namespace LorreTro.VirtualFirewall.CommonUIItems.Wizard
         /// <summary>
         ///     Identifier of the wizard dialog
         /// </summary>
-        private readonly Guid id = new Guid();
+        private readonly Guid id = Guid.NewGuid();
 
         /// <summary>
         /// Pages compare their Wd.Id against this value in PageAdd to prove they belong to this

@@ -101,9 +101,32 @@ namespace LorreTro.CommonHelpers.Installer
         /// Doubles embedded quotes so a value stays inside its quoted PROPERTY="value" pair in the
         /// MSI command line.
         /// </summary>
-        private static string EscapeMsiValue(string value)
+        protected static string EscapeMsiValue(string value)
         {
             return value == null ? null : value.Replace("\"", "\"\"");
+        }
+
+        /// <summary>
+        /// The MSI properties passed to Win32_Product.Install as Options: one string with each
+        /// pair separated by a trailing space, e.g. DataSource="x" SrvUserName="y" . A package
+        /// that takes other properties overrides this.
+        /// </summary>
+        protected virtual string GetInstallOptions()
+        {
+            string inputParameters = string.Empty;
+            inputParameters = string.Format(@"{0}=""{1}"" ", 
+                "DataSource",
+                _TargetMachineSettings.DBConnectionSettings.GetInstallerParameter());  
+            inputParameters += string.Format(@"{0}=""{1}"" ",
+                "SrvUserName",
+                EscapeMsiValue(_TargetMachineSettings.ManagementServiceCredentials.UserName));
+            inputParameters += string.Format(@"{0}=""{1}"" ",
+                "SrvPassword",
+                EscapeMsiValue(_TargetMachineSettings.ManagementServiceCredentials.Password));
+            inputParameters += string.Format(@"{0}=""{1}"" ",
+                "EnableWFPAudit",
+                _TargetMachineSettings.EnableWFPAudit);
+            return inputParameters;
         }
 
         private void InstallingCore()
@@ -203,23 +226,7 @@ namespace LorreTro.CommonHelpers.Installer
 
                     ManagementBaseObject inParams = installer.GetMethodParameters("Install");
                     inParams["AllUsers"] = true;
-                    string inputParameters = string.Empty;
-                    // Options is one MSI property string with each pair separated by a trailing
-                    // space, e.g. DataSource="x" SrvUserName="y" .
-                    inputParameters = string.Format(@"{0}=""{1}"" ", 
-                        "DataSource",
-                        _TargetMachineSettings.DBConnectionSettings.GetInstallerParameter());  
-                    inputParameters += string.Format(@"{0}=""{1}"" ",
-                        "SrvUserName",
-                        EscapeMsiValue(_TargetMachineSettings.ManagementServiceCredentials.UserName));
-                    inputParameters += string.Format(@"{0}=""{1}"" ",
-                        "SrvPassword",
-                        EscapeMsiValue(_TargetMachineSettings.ManagementServiceCredentials.Password));
-                    inputParameters += string.Format(@"{0}=""{1}"" ",
-                        "EnableWFPAudit",
-                        _TargetMachineSettings.EnableWFPAudit);
-                    
-                    inParams["Options"] = inputParameters;
+                    inParams["Options"] = GetInstallOptions();
                     inParams["PackageLocation"] = path;
 
 

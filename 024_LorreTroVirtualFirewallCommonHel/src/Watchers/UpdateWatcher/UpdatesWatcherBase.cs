@@ -66,7 +66,7 @@ namespace LorreTro.VirtualFirewall.CommonHelper.Watchers.UpdateWatcher
         }
 
         /// <summary>
-        /// Runs a task only when it is Idle, so a task already Running on another thread is
+        /// Runs a task only when it is Pending, so a task already Executing on another thread is
         /// skipped. A success removes it from the retry list; a failure or a skip leaves or adds it
         /// there.
         /// </summary>
@@ -75,23 +75,23 @@ namespace LorreTro.VirtualFirewall.CommonHelper.Watchers.UpdateWatcher
             bool isSuccess = false;
             try
             {
-                if (task.CurrentState == UpdaterTaskState.Idle)
+                if (task.CurrentState == UpdaterTaskState.Pending)
                 {
-                    task.CurrentState = UpdaterTaskState.Running;
+                    task.CurrentState = UpdaterTaskState.Executing;
                     task.LastAttempt = DateTime.Now;
                     task.AttemptCount++;
 
                     UpdaterImplementationBase updaterImp = GetUpdaterImplementation(task);
                     isSuccess = updaterImp.DoWork();
-                    // Set back to Idle only on the normal path; the catch below does the same when
+                    // Set back to Pending only on the normal path; the catch below does the same when
                     // DoWork throws.
-                    task.CurrentState = UpdaterTaskState.Idle;
+                    task.CurrentState = UpdaterTaskState.Pending;
                 }
             }
             catch (Exception ex)
             {
                 Logger.LogException("Failed to process update request.", ex);
-                task.CurrentState = UpdaterTaskState.Idle;
+                task.CurrentState = UpdaterTaskState.Pending;
                 isSuccess = false;
             }
 
