@@ -1,5 +1,6 @@
 using System;
 using System.Management;
+using LorreTro.Virtualization.Enums;
 
 namespace LorreTro.VirtualFirewall.CommonHelper
 {

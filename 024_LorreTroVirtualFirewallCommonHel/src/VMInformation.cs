@@ -7,6 +7,7 @@ using System.Linq;
 using System.Management;
 using System.Net;
 using LorreTro.CommonHelpers;
+using LorreTro.Virtualization;
 
 namespace LorreTro.VirtualFirewall.CommonHelper
 {

@@ -9,6 +9,7 @@ using System.Globalization;
 using System.IO;
 using System.Threading;
 using LorreTro.CommonHelpers.CommonData;
+using LorreTro.Virtualization;
 using System.Linq;
 
 namespace LorreTro.CommonHelpers
