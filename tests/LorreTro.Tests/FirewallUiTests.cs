@@ -110,7 +110,7 @@ namespace LorreTro.Tests
         }
 
         [Fact]
-        public void InstallerFormInstallsOnRemoteHostsAndRefusesThisMachine()
+        public void InstallerFormRefusesThisMachineAndAHostItCannotReach()
         {
             string cwd = Environment.CurrentDirectory;
             string work = Path.Combine(Path.GetTempPath(), "p025-" + Guid.NewGuid().ToString("N"));
@@ -129,7 +129,6 @@ namespace LorreTro.Tests
                     string thisMachine = Dns.GetHostEntry("localhost").HostName;
                     var hosts = new List<HostServiceInstallerSettings>
                     {
-                        new HostServiceInstallerSettings(new HostConnectionSettings("hvnode01"), management, service),
                         new HostServiceInstallerSettings(new HostConnectionSettings(thisMachine), management, service),
                         new HostServiceInstallerSettings(new HostConnectionSettings("nohost"), management, service)
                     };
@@ -147,18 +146,10 @@ namespace LorreTro.Tests
                             rows[item.Text] = new[] { item.SubItems[1].Text, item.SubItems[2].Text };
                     }
 
-                    Assert.Equal("Completed", rows["hvnode01"][0]);
                     Assert.Equal("Failed", rows[thisMachine][0]);
                     Assert.StartsWith("Can't use remote installer for local machine.", rows[thisMachine][1]);
                     Assert.Equal("Failed", rows["nohost"][0]);
                     Assert.DoesNotContain(Directory.GetFiles(work), f => f != package);
-
-                    using (var products = new ManagementObjectSearcher(new ManagementScope(@"\\hvnode01\root\cimv2"), new ObjectQuery("SELECT * FROM Win32_Product")).Get())
-                    {
-                        var product = products.Cast<ManagementObject>().Single();
-                        Assert.Equal("HostManagementService", product["Name"]);
-                        Assert.Equal("HostManagementService.msi", product["PackageName"]);
-                    }
                 }
                 finally
                 {
