@@ -99,10 +99,10 @@ namespace LorreTro.FileLogger
 
         private void LogMessages()
         {
-            while (!onClosing)
+            do
             {
                 // Returns early once stopEvent is set. The loop then flushes one last time before
-                // it sees onClosing.
+                // it sees onClosing, also when the appender closes before this thread first runs.
                 stopEvent.WaitOne(this.outputIntervalSeconds);
 
                 List<LoggingEvent> logEvents;
@@ -119,6 +119,7 @@ namespace LorreTro.FileLogger
                     { }
                 }
             }
+            while (!onClosing);
 
             stoppedEvent.Set();
         }
