@@ -1,7 +1,8 @@
 // Stands in for the Windows WMI service with a Hyper-V host behind it: the host's files and
 // folders as root\cimv2 sees them, CIM_DataFile and Win32_Directory (CIM_LogicalFile), read from
 // the host's real files (HostDirectory.MapHostPath) each time a query or path names them; Name is
-// the full path in lower case, as Windows gives it. Copy(FileName) copies a file or folder,
+// the full path (Windows gives it in lower case; here the files' own case is kept, as the files
+// behind it are told apart by case). Copy(FileName) copies a file or folder,
 // Delete() removes it; both give 0, 9 for an object that is gone, 10 when the target exists.
 using System.Collections.Generic;
 using System.IO;
@@ -40,7 +41,7 @@ namespace System.Management
 
 		private static CimData Instance(CimRepository repo, CimNamespace ns, string windowsPath, FileInfo file)
 		{
-			string name = windowsPath.ToLowerInvariant();
+			string name = char.ToLowerInvariant(windowsPath[0]) + windowsPath.Substring(1);
 			int slash = name.LastIndexOf('\\');
 			string leaf = name.Substring(slash + 1);
 			int dot = file == null ? -1 : leaf.LastIndexOf('.');
