@@ -5,14 +5,16 @@ using System.Threading.Tasks;
 namespace LorreTro.Helpers
 {
     /// <summary>
-    /// Running is the only state that is not final; the other three describe how a task ended.
+    /// Created (not started yet) and InProgress are the states that are not final; the other
+    /// three describe how a task ended. The task list shows these names.
     /// </summary>
     public enum BackgroundTaskStatus
     {
-        Running,
+        InProgress,
         Completed,
-        Faulted,
-        Cancelled
+        Failed,
+        Cancelled,
+        Created
     }
 
     public interface IBackgroundTask

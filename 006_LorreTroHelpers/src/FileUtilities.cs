@@ -45,7 +45,7 @@ namespace LorreTro.Helpers
             FileInfo destination,
             CopyFileFlags options,
             CancellationToken ct,
-            IProgress<int> progress)
+            IProgress<int> progress = null)
         {
             CopyFile(source, destination, options, CallbackProgressWithCancellation,
                 new Tuple<CancellationToken, IProgress<int>>(ct, progress));

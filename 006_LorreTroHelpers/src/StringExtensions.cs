@@ -71,6 +71,15 @@ namespace LorreTro.Helpers
         }
 
         /// <summary>
+        /// The plain text of a stored (Secrets.Encrypt) password: either form, the fixed-key one
+        /// or the machine-protected one, is read. Null and empty stay as they are.
+        /// </summary>
+        public static string Decrypt(this string value)
+        {
+            return Secrets.Decrypt(value, true);
+        }
+
+        /// <summary>
         /// Returns null for null input. The returned SecureString is not made read-only.
         /// </summary>
         public static SecureString ToSecureString(this string input)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using LorreTro.License.Tools;
 using LorreTro.Manager.Tools;
 
 namespace LorreTro.Manager.Interfaces
@@ -57,6 +58,9 @@ namespace LorreTro.Manager.Interfaces
                     foreach (var host in hostsToLeave)
                         dc.Hosts.Add(host);
                 }
+
+                if (reachMaxHostsLimit)
+                    loadException = HostLimitException(totalHostAllowed);
             }
             return dcs;
         }
@@ -72,11 +76,24 @@ namespace LorreTro.Manager.Interfaces
                 int hostsCount = 0;
                 // TakeWhile stops at the first host past the limit; the counter only moves as the
                 // query is enumerated by AddRange.
-                hostsResult.AddRange(hosts.Where(h => !licHelper.IsFreeVersion || !h.ClusterId.HasValue).TakeWhile(h => ++hostsCount <= totalHostAllowed));
+                var allowedHosts = hosts.Where(h => !licHelper.IsFreeVersion || !h.ClusterId.HasValue).ToList();
+                hostsResult.AddRange(allowedHosts.TakeWhile(h => ++hostsCount <= totalHostAllowed));
+                if (hostsResult.Count < allowedHosts.Count)
+                    loadException = HostLimitException(totalHostAllowed);
             }
             else
                 hostsResult.AddRange(hosts);
             return hostsResult;
+        }
+
+        /// <summary>
+        /// The load error that tells the hosts past the licence's allowance were left out; its
+        /// inner exception is the licence error.
+        /// </summary>
+        private static Exception HostLimitException(int totalHostAllowed)
+        {
+            var message = $"The licence allows {totalHostAllowed} host(s); the hosts above that number are not loaded.";
+            return new InvalidOperationException(message, new HostLimitExceededLicenseException(message));
         }
     }
 }

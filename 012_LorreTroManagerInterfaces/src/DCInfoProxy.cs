@@ -4,6 +4,7 @@ using System.Linq;
 using LorreTro.Helpers;
 using LorreTro.Manager.Tools;
 using System.ServiceModel.Channels;
+using LorreTro.Clustering.Enums;
 
 namespace LorreTro.Manager.Interfaces
 {
@@ -116,7 +117,7 @@ namespace LorreTro.Manager.Interfaces
                                     hostFromCache.ClusterId = host.ClusterId;
                                     hostFromCache.Datacenter = host.Datacenter;
                                     hostFromCache.DatacenterId = host.DatacenterId;
-                                    if (hostFromCache.State == HostState.Unknown)
+                                    if (hostFromCache.State == NodeState.Unknown)
                                         hostFromCache.State = host.State;
                                     hostsToAdd.Add(hostFromCache);
                                 }

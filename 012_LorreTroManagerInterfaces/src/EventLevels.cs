@@ -12,6 +12,11 @@ namespace LorreTro.Manager.Interfaces
         Critical = 1,
         Error = 2,
         Warning = 3,
-        Information = 4
+        Information = 4,
+
+        /// <summary>
+        /// No alert at all (e.g. a counter trend that stays below its thresholds).
+        /// </summary>
+        Normal = 5
     }
 }

@@ -6,6 +6,7 @@ using System.Net;
 using log4net;
 
 using LorreTro.Virtualization;
+using LorreTro.Virtualization.Enums;
 using LorreTro.Helpers;
 
 namespace LorreTro.Manager.Interfaces
@@ -62,9 +63,9 @@ namespace LorreTro.Manager.Interfaces
         {
             var addresses = new List<IPAddress>();
             var filteredCa = adapterConfigurations.Where(c =>
-                c.ProtocolIFType == GuestNetwork.NetworkAdapterConfiguration.ProtocolIFTypeEnum.IPv4 ||
-                c.ProtocolIFType == GuestNetwork.NetworkAdapterConfiguration.ProtocolIFTypeEnum.IPv6 ||
-                c.ProtocolIFType == GuestNetwork.NetworkAdapterConfiguration.ProtocolIFTypeEnum.IPv4v6);
+                c.ProtocolIFType == ProtocolType.IPv4 ||
+                c.ProtocolIFType == ProtocolType.IPv6 ||
+                c.ProtocolIFType == ProtocolType.IPv4_v6);
             // Addresses that fail to parse are skipped, so one bad entry does not hide the others.
             foreach (string address in filteredCa.SelectMany(c => c.IPAddresses))
             {

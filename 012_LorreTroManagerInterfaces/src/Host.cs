@@ -15,7 +15,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using LorreTro.Helpers;
 using LorreTro.Manager.Tools;
-using LorreTro.Manager.Tools.Images;
+using static LorreTro.Manager.Tools.Images;
 using LorreTro.Virtualization;
 using LorreTro.Virtualization.CIMObjects;
 using LorreTro.WMI;
@@ -572,7 +572,7 @@ namespace LorreTro.Manager.Interfaces
         [NonSerialized] private AsyncLazy<ManagementScope> _cimV2ScopeLazy;
         [NonSerialized] private Task<ManagementScope> _cimV2ScopeTask;
 
-        public ManagementScope GetScope(WmiConnectionType wmiConnectionType, TimeSpan timeout=new TimeSpan())
+        public ManagementScope GetScope(WmiConnectionType wmiConnectionType = WmiConnectionType.CimV2, TimeSpan timeout=new TimeSpan())
         {
             ConnnectStarted = true;
             if (_lastConnectError != null)
@@ -626,7 +626,7 @@ namespace LorreTro.Manager.Interfaces
             }
         }
 
-        public async Task<ManagementScope> GetScopeAsync(WmiConnectionType wmiConnectionType, TimeSpan timeout=new TimeSpan())
+        public async Task<ManagementScope> GetScopeAsync(WmiConnectionType wmiConnectionType = WmiConnectionType.CimV2, TimeSpan timeout=new TimeSpan())
         {
             ConnnectStarted = true;
 
@@ -881,7 +881,7 @@ namespace LorreTro.Manager.Interfaces
             catch (Exception e)
             {
                 ClearHostObjectPath();
-                if (!(e is ManagementException) && !(e is InstanceNotFoundException) && !(e is UnauthorizedAccessException))
+                if (!(e is ManagementException) && !InstanceNotFound.Is(e) && !(e is UnauthorizedAccessException))
                 {
                     Log.Debug($"{nameof(UpdateVmmsService)} failed", e);
                     throw;

@@ -1,5 +1,6 @@
 using LorreTro.Clustering.ClusterObjects;
 using LorreTro.Clustering.Enums;
+using LorreTro.Manager.Interfaces.ClusterDefinitions;
 using LorreTro.Virtualization;
 using LorreTro.Virtualization.Replication;
 using System;

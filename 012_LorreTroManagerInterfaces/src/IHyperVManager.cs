@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using LorreTro.Clustering;
 using LorreTro.Clustering.ClusterObjects;
 using LorreTro.Clustering.Enums;
+using LorreTro.Manager.Interfaces.ClusterDefinitions;
 using LorreTro.Helpers;
 using LorreTro.Helpers.Notifications;
 using LorreTro.Manager.Interfaces.Optimizer;

@@ -22,6 +22,16 @@ namespace LorreTro.Manager.Interfaces
         VMReplicationFailed,
         VMConfigurationChanged,
         OptimizerMigration,
-        MonitorNotification
+        MonitorNotification,
+        MaxUsageThresholReached,
+        MinAvailableThresholdReached,
+        VmHangDetected,
+        HostMaintenanceStatusChanged,
+        VmHealthAlertDetected,
+
+        /// <summary>
+        /// Another spelling of VMConfigurationChanged.
+        /// </summary>
+        VmConfigurationChanged = VMConfigurationChanged
     }
 }

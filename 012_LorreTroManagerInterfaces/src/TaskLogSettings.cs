@@ -1,5 +1,4 @@
 using LorreTro.Helpers.Storage;
-using LorreTro.Manager.Settings;
 
 namespace LorreTro.Manager.Interfaces
 {

@@ -44,7 +44,7 @@ namespace LorreTro.Manager.Interfaces
                     // Create new .vhdx disk
                     var diskInfo = new ResourceDiskInfo(transferDiskPath, diskSizeGb, VirtualHardDiskFormat.Vhdx, VirtualHardDiskType.DynamicallyExpanding);
                     var result = imageManagementService.CreateVirtualHardDiskAsync(diskInfo).GetResult();
-                    if (result.WmiReturnCode != DInvokeResult.Completed)
+                    if (result.WmiReturnCode != WmiReturnCode.Completed)
                         throw new System.InvalidOperationException(string.Format("CreateVirtualHardDiskAsync failed with error: {0}", result.WmiReturnCode));
                 }
             }

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Management;
 using System.Threading.Tasks;
 using LorreTro.Virtualization;
+using LorreTro.Virtualization.Enums;
 using LorreTro.WMI;
 
 namespace LorreTro.Manager.Interfaces
@@ -165,6 +166,29 @@ namespace LorreTro.Manager.Interfaces
             StartupDelay = ManagementDateTimeConverter.ToTimeSpan(managementSettings.TryGetPropertyValue<string>("AutomaticStartupActionDelay"));
             CheckpointPath = managementSettings.TryGetPropertyValue<string>("SnapshotDataRoot");
             VmName =  managementSettings.TryGetPropertyValue<string>("ElementName");
+        }
+
+        /// <summary>
+        /// Writes these options into the VM's settings (the system settings on V2, the global
+        /// settings object before it, numbered as GetData reads them) and has the management
+        /// service apply them.
+        /// </summary>
+        public Task<InvokeResult> ModifyVmManagementOptionsAsync(ManagementObject vm, ManagementObject managementSettings, VirtualSystemManagementService vsms)
+        {
+            var isV2 = managementSettings.IsVirtualizationV2NamespaceObject();
+            if (isV2)
+            {
+                managementSettings["SwapFileDataRoot"] = SwapFilePath;
+            }
+
+            managementSettings[isV2 ? "ConfigurationDataRoot" : "ExternalDataRoot"] = ConfigurationDataRoot;
+            managementSettings["AutomaticStartupAction"] = (ushort)((ushort)StartupAction - (isV2 ? 0 : 2));
+            managementSettings["AutomaticShutdownAction"] = (ushort)((ushort)ShutdownAction - (isV2 ? 0 : 2));
+            managementSettings["AutomaticStartupActionDelay"] = ManagementDateTimeConverter.ToDmtfTimeInterval(StartupDelay);
+            managementSettings["SnapshotDataRoot"] = CheckpointPath;
+            managementSettings["ElementName"] = VmName;
+
+            return vsms.ModifyVirtualSystemAsync(vm, managementSettings);
         }
 
         /// <summary>

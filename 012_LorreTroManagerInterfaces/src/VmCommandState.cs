@@ -1,7 +1,8 @@
 using LorreTro.Manager.Tools;
-using LorreTro.Manager.Tools.Images;
+using static LorreTro.Manager.Tools.Images;
 using LorreTro.Virtualization;
 using LorreTro.Virtualization.Enums;
+using LorreTro.Virtualization.Replication;
 
 namespace LorreTro.Manager.Interfaces
 {

@@ -326,7 +326,7 @@ namespace LorreTro.Manager.Interfaces
                                         }
                                         catch (Exception ex)
                                         {
-                                            if (!(ex is System.Management.Instrumentation.InstanceNotFoundException))
+                                            if (!InstanceNotFound.Is(ex))
                                                 Log.Warn(ex.Message);
                                         }
 

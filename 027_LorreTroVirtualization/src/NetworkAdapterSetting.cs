@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.Serialization;
 using System.Management;
 using LorreTro.Helpers;
 using LorreTro.Virtualization.Enums;
@@ -10,7 +11,9 @@ namespace LorreTro.Virtualization
     /// Settings of a VM network adapter: its MAC address, and in v2 the features of its switch
     /// port (VLAN, security, offload, bandwidth) and, for a replicated VM, its failover IP
     /// configuration. v1 has the VLAN and MAC spoofing of the adapter's switch port.
+    /// A VM template keeps these settings (all but the failover ones) in its file.
     /// </summary>
+    [DataContract]
     public class NetworkAdapterSetting : ICloneable
     {
         /// <summary>
@@ -68,43 +71,58 @@ namespace LorreTro.Virtualization
             }
         }
 
+        [DataMember]
         public bool IsLegacy { get; set; }
 
+        [DataMember]
         public bool IsStatic { get; set; }
 
         /// <summary>
         /// The MAC address, 12 hex digits.
         /// </summary>
+        [DataMember]
         public string Address { get; set; }
 
+        [DataMember]
         public bool ClusterMonitored { get; set; }
 
+        [DataMember]
         public ushort VlanId { get; set; }
 
+        [DataMember]
         public bool SpoofingEnabled { get; set; }
 
+        [DataMember]
         public bool DhcpGuardEnabled { get; set; }
 
+        [DataMember]
         public bool RouterGuardEnabled { get; set; }
 
+        [DataMember]
         public bool NicTeamingEnabled { get; set; }
 
+        [DataMember]
         public MonitorMode Monitoring { get; set; }
 
+        [DataMember]
         public bool VmqEnabled { get; set; }
 
+        [DataMember]
         public bool IovOffloadingEnabled { get; set; }
 
         /// <summary>
         /// IPsec task offload: the most security associations offloaded.
         /// </summary>
+        [DataMember]
         public uint OffloadLimit { get; set; }
 
         /// <summary>
         /// Minimum and maximum bandwidth in bits per second; 0 for none.
         /// </summary>
+        [DataMember]
         public ulong BandwidthMin { get; set; }
 
+        [DataMember]
         public ulong BandwidthMax { get; set; }
 
         public bool IsBandwidthEnabled => BandwidthMin != 0 || BandwidthMax != 0;
@@ -112,6 +130,7 @@ namespace LorreTro.Virtualization
         /// <summary>
         /// The switch a test failover VM of the replica connects to.
         /// </summary>
+        [DataMember]
         public string TestReplicaSwitchName { get; set; }
 
         public FailoverTcpIpSettings FailoverSettings { get; set; }

@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.Serialization;
 using System.Management;
 using LorreTro.WMI;
 
@@ -8,6 +9,7 @@ namespace LorreTro.Virtualization
     /// Identifies a virtual switch: its Name (the switch id), display name and object path.
     /// <see cref="NotConnectedSwitchId"/> stands for "no switch".
     /// </summary>
+    [DataContract]
     public class NetworkSwitchId
     {
         public static readonly NetworkSwitchId NotConnectedSwitchId = new NetworkSwitchId(string.Empty, "Not connected", string.Empty);
@@ -26,11 +28,14 @@ namespace LorreTro.Virtualization
             WmiPath = wmiPath;
         }
 
-        public string Id { get; }
+        [DataMember]
+        public string Id { get; private set; }
 
-        public string ElementName { get; }
+        [DataMember]
+        public string ElementName { get; private set; }
 
-        public string WmiPath { get; }
+        [DataMember]
+        public string WmiPath { get; private set; }
 
         public override string ToString()
         {

@@ -219,7 +219,7 @@ namespace LorreTro.Virtualization
         /// <paramref name="virtualSystemType"/> where the schema has types (v2).
         /// </summary>
         /// <exception cref="InvalidOperationException">The VM has no settings.</exception>
-        public static ManagementObject GetVirtualSystemSettingData(ManagementObject vm, string virtualSystemType)
+        public static ManagementObject GetVirtualSystemSettingData(this ManagementObject vm, string virtualSystemType)
         {
             using (var related = vm.RetryGetRelated(VirtualSystemSettingDataClassName, "Msvm_SettingsDefineState"))
             {
@@ -269,6 +269,17 @@ namespace LorreTro.Virtualization
             var type = settings.GetPropertyValueOrDefault("VirtualSystemType") as string;
             if (type != null) return string.Equals(type, snapshotType, StringComparison.OrdinalIgnoreCase);
             return settings.TryGetPropertyValue<ushort>("SettingType", true) == (ushort)SettingType.VirtualSystemSnapshot;
+        }
+
+        /// <summary>
+        /// Whether the VM has checkpoints: realized checkpoint settings among its settings.
+        /// </summary>
+        public static bool HasSnapshots(this ManagementObject vm)
+        {
+            using (var settings = GetVmAndSnapshotSettings(vm))
+            {
+                return settings.Any(s => s.IsSnapshot("Microsoft:Hyper-V:Snapshot:Realized"));
+            }
         }
 
         /// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Management;
+using System.Runtime.Serialization;
 using LorreTro.Virtualization.Enums;
 using LorreTro.WMI;
 
@@ -11,6 +12,7 @@ namespace LorreTro.Virtualization
     /// The boot configuration of a VM's settings: the BIOS device order of a generation 1 VM, the
     /// UEFI boot entries of a generation 2 VM, secure boot (null where the VM has none) and NumLock.
     /// </summary>
+    [DataContract]
     public class VmBootOrder : ICloneable
     {
         public VmBootOrder(BootOrder[] order, IEnumerable<VmBootSource> uefiOrder, bool? secureBoot, bool biosNumLock)
@@ -32,12 +34,16 @@ namespace LorreTro.Virtualization
         {
         }
 
+        [DataMember]
         public BootOrder[] Order { get; set; }
 
+        [DataMember]
         public List<VmBootSource> UefiOrder { get; set; }
 
+        [DataMember]
         public bool? SecureBoot { get; set; }
 
+        [DataMember]
         public bool BiosNumLock { get; set; }
 
         private static IEnumerable<VmBootSource> GetBootSources(ManagementObject vmSettings)
@@ -76,6 +82,7 @@ namespace LorreTro.Virtualization
     /// <summary>
     /// A UEFI boot entry of a VM (Msvm_BootSourceSettingData), by its object path.
     /// </summary>
+    [DataContract]
     public class VmBootSource
     {
         public VmBootSource(string bootItemPath, string description, BootSourceType type)
@@ -85,11 +92,14 @@ namespace LorreTro.Virtualization
             Type = type;
         }
 
-        public string BootItemPath { get; }
+        [DataMember]
+        public string BootItemPath { get; private set; }
 
-        public string Description { get; }
+        [DataMember]
+        public string Description { get; private set; }
 
-        public BootSourceType Type { get; }
+        [DataMember]
+        public BootSourceType Type { get; private set; }
 
         public override string ToString()
         {

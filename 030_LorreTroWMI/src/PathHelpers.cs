@@ -21,7 +21,7 @@ namespace LorreTro.WMI
         /// <paramref name="keepRootedName"/> a name that already is a full path is taken as it is;
         /// a null or empty root gives the name.
         /// </summary>
-        public static string PathRootCombine(string name, string root, bool keepRootedName)
+        public static string PathRootCombine(this string name, string root, bool keepRootedName)
         {
             if (string.IsNullOrEmpty(root) || (keepRootedName && IsRootedPath(name)))
                 return name;
@@ -32,7 +32,7 @@ namespace LorreTro.WMI
         /// <summary>
         /// A \\server\share path.
         /// </summary>
-        public static bool IsUncPath(string path)
+        public static bool IsUncPath(this string path)
         {
             return !string.IsNullOrEmpty(path) && path.StartsWith(@"\\", StringComparison.Ordinal) && !path.StartsWith(@"\\?\", StringComparison.Ordinal);
         }
@@ -119,6 +119,21 @@ namespace LorreTro.WMI
                 var code = outParams.GetReturnValue();
                 if (code != 0)
                     throw new InvalidOperationException($"Delete of '{path}' failed on '{scope.GetServer()}'. Error code: {code}");
+            }
+        }
+
+        /// <summary>
+        /// The size in bytes of a file of the host.
+        /// </summary>
+        /// <exception cref="ArgumentException">The path is not a full path on a drive of the host.</exception>
+        public static ulong GetFileSize(this ManagementScope scope, string path)
+        {
+            if (!IsLocalPath(path))
+                throw new ArgumentException($"'{path}' is not a full path on a drive", nameof(path));
+
+            using (var file = GetDataFile(scope, path))
+            {
+                return file.TryGetPropertyValue<ulong>("FileSize");
             }
         }
 

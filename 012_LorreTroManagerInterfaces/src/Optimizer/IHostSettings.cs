@@ -25,5 +25,10 @@ namespace LorreTro.Manager.Interfaces.Optimizer
     {
         DynamicOptimization,
         Monitoring,
+
+        /// <summary>
+        /// The Optimizer's name for the DynamicOptimization settings of a host.
+        /// </summary>
+        OptimizerHost = DynamicOptimization,
     };
 }

@@ -13,5 +13,10 @@ namespace LorreTro.Manager.Interfaces.Optimizer
         /// </summary>
         SimultaneousMigration = 0,
         DifferentHosts,
+
+        /// <summary>
+        /// The VMs must not run on one host: the name the Optimizer reads for DifferentHosts.
+        /// </summary>
+        NotTogether = DifferentHosts,
     }
 }

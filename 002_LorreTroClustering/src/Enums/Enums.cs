@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
 
-namespace LorreTro.FailoverClustering.Enums {
+namespace LorreTro.Clustering.Enums {
     /// <summary>
     /// Unknown is -1, so the named states run 0 to 4 in declaration order.
     /// </summary>
@@ -137,14 +137,17 @@ namespace LorreTro.FailoverClustering.Enums {
     }
     
     /// <summary>
-    /// Pause maps to ClusterNodePaused (2); Fetching has no ClusterNodeState counterpart.
+    /// Paused maps to ClusterNodePaused (2); NotReachable and Maintenance are the Manager's own
+    /// states for a host, and neither they nor Fetching have a ClusterNodeState counterpart.
     /// </summary>
     public enum NodeState {
         Unknown = ClusterNodeState.ClusterNodeStateUnknown,
         Up = ClusterNodeState.ClusterNodeUp,
         Down = ClusterNodeState.ClusterNodeDown,
-        Pause = ClusterNodeState.ClusterNodePaused,
+        Paused = ClusterNodeState.ClusterNodePaused,
         Joining = ClusterNodeState.ClusterNodeJoining,
+        NotReachable = 4,
+        Maintenance = 5,
         Fetching = 0x40000000
     }
 

@@ -1,0 +1,11 @@
+namespace LorreTro.Virtualization
+{
+    /// <summary>
+    /// How a VM's resources are mapped onto a destination host before a migration (the planned
+    /// VM's network adapters remapped to the destination's switches). The Hyper-V manager
+    /// (IHyperVManager.GetMigrationMappingData, RemapAdaptersInPlanned) fills and reads it.
+    /// </summary>
+    public class MigrationMappingData
+    {
+    }
+}
