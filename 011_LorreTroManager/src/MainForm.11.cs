@@ -13,9 +13,9 @@ namespace LorreTro.Manager
             if (options.ShowDialog(this) == DialogResult.OK)
             {
                 HvManager.SignalSettingsChanged();
-                // Plugins refresh access off the UI thread and stop on the exit token; the result
-                // is not awaited.
-                ExecuteAllPluginsActionAsync(plugin => Task.Run(() => plugin.UpdateAccess(), _ctsExit.Token));
+                // Plugins take the new options off the UI thread and stop on the exit token; the
+                // result is not awaited.
+                ExecuteAllPluginsActionAsync(plugin => Task.Run(() => plugin.OnOptionsChanged(), _ctsExit.Token));
             }
         }
     }

@@ -169,7 +169,7 @@ namespace LorreTro.Manager
                     // the catch logs it.
                     var plugin = (IPlugin)tabPlugins.SelectedTab.Controls[0];
                     if (null == plugin) return;
-                    var th = new Thread(() => plugin.OnIdle(HvManager)) { Name = "PluginOnIdle", IsBackground = true };
+                    var th = new Thread(() => plugin.OnIdle()) { Name = "PluginOnIdle", IsBackground = true };
                     // The idle thread uses STA for plugin code that needs a single-threaded
                     // apartment; as a background thread it does not delay exit.
                     th.SetApartmentState(ApartmentState.STA);
