@@ -26,7 +26,7 @@ namespace LorreTro.RulesManagement
       {
         if (!ConnectionSettingsParsed)
         {
-          string manageFilePath = String.Format(CultureInfo.InvariantCulture, "{0}\\{1}",
+          string manageFilePath = Path.Combine(
             Path.GetDirectoryName(typeof(DatabaseConfigurator).Assembly.Location), "galtavex.VirtualFirewall.Manager.exe");
           System.Configuration.Configuration config = ConfigurationManager.OpenExeConfiguration(manageFilePath);
           _ConnectionSettings = config.ConnectionStrings.ConnectionStrings[ConnectionName];
@@ -70,7 +70,7 @@ namespace LorreTro.RulesManagement
     {
       get
       { 
-        return string.Format(CultureInfo.InvariantCulture, "{0}\\{1}",
+        return Path.Combine(
           Path.GetDirectoryName(Assembly.GetCallingAssembly().Location),
           DatabaseFileName);
       }

@@ -7,7 +7,8 @@ namespace LorreTro.RulesManagement
 {
     /// <summary>
     /// Base for models that share one LINQ to SQL DataContext. Subclasses supply the lock that
-    /// serializes SubmitChanges.
+    /// serializes SubmitChanges. Models take a query's first row client-side (AsEnumerable), as
+    /// LINQ to SQL writes First as SELECT TOP (1), which SQLite does not know.
     /// </summary>
     public abstract class ModelBase : IDisposable
     {

@@ -7,9 +7,10 @@ using System.Xml;
 using System.Net;
 
 using LorreTro.CommonHelpers;
-using LorreTro.CommonHelpers.CommonNames;
+using static LorreTro.CommonHelpers.CommonNames;
 using LorreTro.CommonHelpers.CommonData;
 using LorreTro.VirtualFirewall.Diagnostic.ExceptionHandling;
+using Port = LorreTro.VirtualFirewall.CommonDataTypes.Port;
 
 namespace LorreTro.RulesManagement
 {
@@ -382,7 +383,7 @@ namespace LorreTro.RulesManagement
         private static string GetServiceConfigPath()
         {
             string assemblyPath = Path.GetDirectoryName(typeof(RulesManagementAPI).Assembly.Location);
-            return assemblyPath + @"\5nine.VirtualFirewall.Manager.exe.config";
+            return Path.Combine(assemblyPath, ServiceConfigFile);
         }
 
         /// <summary>

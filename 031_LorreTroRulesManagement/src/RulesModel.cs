@@ -96,7 +96,7 @@ namespace LorreTro.RulesManagement
     {
       var tbl = ctx.GetTable<DbRule>();
       var rulesQuery = tbl.Where(data => data.RuleId == ruleId);
-      var firstRule = rulesQuery.FirstOrDefault();
+      var firstRule = rulesQuery.AsEnumerable().FirstOrDefault();
       if (firstRule != null)
       {
         return DeserializeData(firstRule, firstRule.Priority);
@@ -128,7 +128,7 @@ namespace LorreTro.RulesManagement
     {
       var tbl = ctx.GetTable<DbRule>();
       var rulesQuery = tbl.Where(data => (data.VMId == vmId)).OrderByDescending(data => data.Priority);
-      var firstRule = rulesQuery.FirstOrDefault();
+      var firstRule = rulesQuery.AsEnumerable().FirstOrDefault();
       if (firstRule == null)
         return 0;
       return firstRule.Priority;
@@ -212,7 +212,7 @@ namespace LorreTro.RulesManagement
     {
       var tbl = ctx.GetTable<DbRule>();
       var q = tbl.Where(data => data.RuleId == ruleId);
-      return q.FirstOrDefault();
+      return q.AsEnumerable().FirstOrDefault();
     }
 
     static string NowToString()

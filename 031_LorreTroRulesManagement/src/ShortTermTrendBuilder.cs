@@ -109,9 +109,10 @@ namespace LorreTro.RulesManagement
       double x = tsFull.TotalMilliseconds / DefaultArgumentFactor;
       Trend trendData = GetTrend(trend) as Trend;
       double a, b;
-      // After a gap (TimeSpan.Seconds below zero, or Hours above one) the long line is refitted
-      // from the weighted sums and the short slope restarts at the current point.
-      if (trendData.sx.Value != 0 && (ts.Seconds < 0 || ts.Hours > 1))
+      // After a gap (a sample whole seconds older than the last one, or two whole hours or more
+      // after it, days included) the long line is refitted from the weighted sums and the short
+      // slope restarts at the current point.
+      if (trendData.sx.Value != 0 && ((int)ts.TotalSeconds < 0 || (int)ts.TotalHours > 1))
       {
         a = 0;
         b = 0;
@@ -149,7 +150,7 @@ namespace LorreTro.RulesManagement
     {
       var tbl = model.GetTable<MonitoringTrendData>();
       // Returns null when no trend row exists yet for this machine and resource.
-      var td = tbl.FirstOrDefault(p => p.idComputer == idComputer && p.resourceType == (int)resourceType && p.trendType == typeId);
+      var td = tbl.Where(p => p.idComputer == idComputer && p.resourceType == (int)resourceType && p.trendType == typeId).AsEnumerable().FirstOrDefault();
       return td == null ? null : GetTrend(td);
     }
 

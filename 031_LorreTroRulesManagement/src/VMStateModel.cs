@@ -70,7 +70,7 @@ namespace LorreTro.RulesManagement
         {
             var table = ctx.GetTable<DbVMState>();
             var states = table.Where(data => data.VMId == vmId);
-            var state = states.FirstOrDefault();
+            var state = states.AsEnumerable().FirstOrDefault();
             return state;
         }
 
@@ -234,9 +234,9 @@ namespace LorreTro.RulesManagement
 
                 ctx.ExecuteCommand(statement.ToString());
             }
-            catch (System.Data.SqlServerCe.SqlCeException ex)
+            catch (System.Data.Common.DbException ex)
             {
-                // Any SQL CE error other than this code is rethrown; this code is tolerated so
+                // Any error other than this SQL CE code is rethrown; this code is tolerated so
                 // that a create racing with an existing table does not fail.
                 if (ex.HResult != -2147217857)
                 {
@@ -252,15 +252,16 @@ namespace LorreTro.RulesManagement
                 var table = ctx.GetTable<T>();
                 var elemets = table.Select(data => data);
                 
-                // The query is run only for its side effect. On a missing table SQL CE throws, and
-                // the catch below creates the table.
-                var element = elemets.FirstOrDefault();     //will fail if table is missing
+                // The query is run only for its side effect. On a missing table SQL CE and SQLite
+                // throw, and the catch below creates the table. The first row is taken client-side,
+                // as SQLite has no TOP.
+                var element = elemets.AsEnumerable().FirstOrDefault();     //will fail if table is missing
             }
-            catch (System.Data.SqlServerCe.SqlCeException ex)
+            catch (System.Data.Common.DbException ex)
             {
-                // Only the table-missing error leads to creating the table; every other SQL CE
-                // error propagates to the caller.
-                if (ex.HResult == -2147217865)
+                // Only the table-missing error (SQL CE's HResult, SQLite's message) leads to
+                // creating the table; every other error propagates to the caller.
+                if (ex.HResult == -2147217865 || ex.Message.Contains("no such table"))
                 {
                     //table not found!
                     CreateTable<T>();
@@ -316,7 +317,7 @@ namespace LorreTro.RulesManagement
                     // Load settings from database
                     var table = ctx.GetTable<DbVMSettings>();
                     var states = table.Where(data => data.VMId == vmId);
-                    var dbSetting = states.FirstOrDefault();
+                    var dbSetting = states.AsEnumerable().FirstOrDefault();
 
                     // A missing row gives null here, so the VM gets whatever DeserializeOrNew
                     // returns for null. That result is cached like a stored one.
@@ -335,7 +336,7 @@ namespace LorreTro.RulesManagement
             var table = ctx.GetTable<DbVMSettings>();
             var data = table.Where(item => item.VMId == vmId);
 
-            var dbSetting = data.FirstOrDefault();
+            var dbSetting = data.AsEnumerable().FirstOrDefault();
             if (dbSetting == null)
             {
 #pragma warning disable CA1303 // Do not pass literals as localized parameters
@@ -464,7 +465,7 @@ namespace LorreTro.RulesManagement
             var table = ctx.GetTable<DbScheduleSettings>();
             var data = table.Where(item => item.ScheduleId == schedule.Id);
 
-            var dbSchedule = data.FirstOrDefault();
+            var dbSchedule = data.AsEnumerable().FirstOrDefault();
             if (dbSchedule == null)
             {
                 dbSchedule = new DbScheduleSettings();
@@ -525,7 +526,7 @@ namespace LorreTro.RulesManagement
         {
             var table = ctx.GetTable<DbScheduleSettings>();
             var query = table.Where(data => data.ScheduleId == scheduleId);
-            var dbSchedule = query.FirstOrDefault();
+            var dbSchedule = query.AsEnumerable().FirstOrDefault();
 
             if (dbSchedule != null)
             {
@@ -754,7 +755,7 @@ namespace LorreTro.RulesManagement
         {
             var table = ctx.GetTable<DbVMScheduleActivity>();
             var query = table.Where(data => data.id == id);
-            var dbVMSchedule = query.FirstOrDefault();
+            var dbVMSchedule = query.AsEnumerable().FirstOrDefault();
 
             if (dbVMSchedule != null)
             {
@@ -788,7 +789,7 @@ namespace LorreTro.RulesManagement
         {
             var table = ctx.GetTable<DbVMScheduleActivity>();
             var query = table.Where(data => data.id == id);
-            var dbVMSchedule = query.FirstOrDefault();
+            var dbVMSchedule = query.AsEnumerable().FirstOrDefault();
 
             if (dbVMSchedule != null)
             {

@@ -125,7 +125,7 @@ namespace LorreTro.RulesManagement
         public void ApplyVMSettings(Guid vmId, VMSettings newSettings)
         {
             var dbEvents = ctx.GetTable<DbVFWEvent>();
-            var eventsForVM = dbEvents.Where(data => data.VMId == vmId).OrderByDescending(data => data.EventTime);
+            IQueryable<DbVFWEvent> eventsForVM = dbEvents.Where(data => data.VMId == vmId).OrderByDescending(data => data.EventTime);
             // Everything past the newest LogRecordsCount events is deleted once changes are
             // submitted.
             eventsForVM = eventsForVM.Skip(newSettings.LogRecordsCount);

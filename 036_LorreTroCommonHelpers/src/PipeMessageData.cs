@@ -18,8 +18,17 @@ namespace LorreTro.CommonHelpers
             AV,
             GlobalSettings,
             VMSettings,
-            VMState
-
+            VMState,
+            // Names the senders and the service use for the same messages.
+            MsgUpdateRules = RulesModification,
+            UpdateVMRules = RulesModification,
+            RulesModificatioin = VMState,
+            UpdateMachineRules = VMState,
+            VMSettingsChanged = VMSettings,
+            GeneralSettings = GlobalSettings,
+            AVQuery = AV,
+            AVResponse = AV,
+            ResponseData = AV
         };
 
         public enum QueryResult

@@ -9,5 +9,8 @@ namespace LorreTro.CommonHelpers
         Running,
         Ready,
         Expired,
+        // Names the schedule passes use: waiting for the next run, and no run left.
+        Idle = Ready,
+        Ended = Expired,
     }
 }

@@ -383,18 +383,17 @@ namespace LorreTro.RulesManagement.Install
 
         void ApplyConnectionSettings(DatabaseConnectionSettings connectionInfo)
         {
-            // The leading backslash is there because each name is appended directly to the
-            // assembly's directory path.
+            // Each name is combined with the assembly's directory path.
             string[] filesList =
                 {
-                    "\\galtavex.VirtualFirewall.ManagementConsole.exe.config",
-                    "\\galtavex.VirtualFirewall.Manager.exe.config"
+                    "galtavex.VirtualFirewall.ManagementConsole.exe.config",
+                    "galtavex.VirtualFirewall.Manager.exe.config"
                 };
 
             foreach (string fileName in filesList)
             {
                 XmlDocument confXml = new XmlDocument();
-                string configPath = new FileInfo(GetType().Assembly.Location).DirectoryName + fileName;
+                string configPath = Path.Combine(new FileInfo(GetType().Assembly.Location).DirectoryName, fileName);
 
                 // A config file that is missing is skipped without an error.
                 if (File.Exists(configPath))

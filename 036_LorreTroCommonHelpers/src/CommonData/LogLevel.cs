@@ -9,5 +9,7 @@ namespace LorreTro.CommonHelpers.CommonData
         Allowed,
         All,
         NoLog,
+        // The name the service reads: only dropped packets are logged.
+        DropedPackets = Filtered,
     }
 }

@@ -21,5 +21,7 @@ namespace LorreTro.CommonHelpers.CommonData
         XmasScan,
         InvalidFlags,
         Max,
+        // Event 5152: the packet matched a blocking filter.
+        PacketIsMatched = Block,
     }
 }

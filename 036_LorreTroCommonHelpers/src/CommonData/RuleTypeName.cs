@@ -9,5 +9,7 @@ namespace LorreTro.CommonHelpers.CommonData
         ARP,
         BroadcastIP,
         Default,
+        // No rule type known, e.g. a drop read from the Security log; stays within the byte the event encodes.
+        Invalid,
     }
 }

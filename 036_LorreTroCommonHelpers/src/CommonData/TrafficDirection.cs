@@ -9,5 +9,10 @@ namespace LorreTro.CommonHelpers.CommonData
         Inbound,
         Outbound,
         Any,
+        // Names the rules API and the service use; Incoming | Outgoing is Any.
+        None = Unknown,
+        Invalid = Unknown,
+        Incoming = Inbound,
+        Outgoing = Outbound,
     }
 }
