@@ -23,7 +23,12 @@ namespace LorreTro.RulesManagement
             Ready = 0,
             Running, 
             Paused,
-            Completed
+            Completed,
+            // Names the antivirus scheduler reads: no reply, and a scan that was stopped or ran to
+            // its end (the engine reports both as Completed). Nothing replies Disabled.
+            Unknown = Invalid,
+            Stopped = Completed,
+            Disabled
         }
 
         private const String All = "All";
