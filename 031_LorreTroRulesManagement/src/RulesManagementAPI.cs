@@ -7,9 +7,10 @@ using System.Xml;
 using System.Net;
 
 using LorreTro.CommonHelpers;
-using LorreTro.CommonHelpers.CommonNames;
+using static LorreTro.CommonHelpers.CommonNames;
 using LorreTro.CommonHelpers.CommonData;
 using LorreTro.VirtualFirewall.Diagnostic.ExceptionHandling;
+using Port = LorreTro.VirtualFirewall.CommonDataTypes.Port;
 
 namespace LorreTro.RulesManagement
 {
@@ -22,7 +23,12 @@ namespace LorreTro.RulesManagement
             Ready = 0,
             Running, 
             Paused,
-            Completed
+            Completed,
+            // Names the antivirus scheduler reads: no reply, and a scan that was stopped or ran to
+            // its end (the engine reports both as Completed). Nothing replies Disabled.
+            Unknown = Invalid,
+            Stopped = Completed,
+            Disabled
         }
 
         private const String All = "All";
@@ -382,7 +388,7 @@ namespace LorreTro.RulesManagement
         private static string GetServiceConfigPath()
         {
             string assemblyPath = Path.GetDirectoryName(typeof(RulesManagementAPI).Assembly.Location);
-            return assemblyPath + @"\5nine.VirtualFirewall.Manager.exe.config";
+            return Path.Combine(assemblyPath, ServiceConfigFile);
         }
 
         /// <summary>
