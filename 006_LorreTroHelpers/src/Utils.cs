@@ -69,6 +69,40 @@ namespace LorreTro.Helpers
             return count > 0 ? ((currentNum - 1) * 100 + progress) / count : progress;
         }
 
+        /// <summary>
+        /// The value of the key in the section of an INI file (boot.ini and the like) as
+        /// GetPrivateProfileString reads it: names compared without case, the value trimmed and
+        /// taken out of its quotes, at most size - 1 characters; null when the file, section or
+        /// key is missing.
+        /// </summary>
+        public static string ReadIniEntry(string file, string section, string key, int size)
+        {
+            if (!File.Exists(file))
+                return null;
+
+            string current = null;
+            foreach (var rawLine in File.ReadAllLines(file, System.Text.Encoding.Default))
+            {
+                var line = rawLine.Trim();
+                if (line.StartsWith("[") && line.EndsWith("]"))
+                {
+                    current = line.Substring(1, line.Length - 2).Trim();
+                    continue;
+                }
+
+                var eq = line.IndexOf('=');
+                if (eq <= 0 || !string.Equals(current, section, StringComparison.OrdinalIgnoreCase) ||
+                    !string.Equals(line.Substring(0, eq).Trim(), key, StringComparison.OrdinalIgnoreCase))
+                    continue;
+
+                var value = line.Substring(eq + 1).Trim();
+                if (value.Length > 1 && (value[0] == '"' || value[0] == '\'') && value[value.Length - 1] == value[0])
+                    value = value.Substring(1, value.Length - 2);
+                return value.Length < size ? value : value.Substring(0, Math.Max(0, size - 1));
+            }
+            return null;
+        }
+
         public static T GetNonPublicField<T>(string fieldName, object obj)
         {
             return (T)FindNonPublicField(fieldName, obj).GetValue(obj);

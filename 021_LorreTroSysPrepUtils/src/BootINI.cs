@@ -3,7 +3,7 @@ using System;
 using System.IO;
 using System.Reflection;
 using LorreTro.Helpers;
-using LorreTro.ImageTools;
+using DiscUtils;
 using log4net;
 
 namespace LorreTro.SysPrepUtils

@@ -1,8 +1,8 @@
 using System;
 using System.IO;
-using System.Security.AccessControl;
-using LorreTro.ImageTools;
-using LorreTro.ImageTools.Ntfs;
+using DiscUtils.Core.WindowsSecurity.AccessControl;
+using DiscUtils;
+using DiscUtils.Ntfs;
 using LorreTro.Virtualization.Exceptions;
 using System.Collections.Generic;
 using System.Linq;

@@ -16,6 +16,11 @@ namespace LorreTro.SysPrepUtils.BCD
         /// <summary>
         /// Specifies that this application is no supported by the library
         /// </summary>
-        Other
+        Other,
+
+        // The names the BCD constants (Constants.GetBootAppType) use for the same types.
+        WinLoader = Winload,
+        NtLdr = Ntldr,
+        Unsupported = Other
     }
 }

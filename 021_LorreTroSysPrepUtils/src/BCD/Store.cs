@@ -5,6 +5,7 @@ using System.Reflection;
 using LorreTro.WMI.Bcd;
 using log4net;
 using System.Linq;
+using Object = LorreTro.WMI.Bcd.Object;
 
 namespace LorreTro.SysPrepUtils.BCD
 {
@@ -78,7 +79,9 @@ namespace LorreTro.SysPrepUtils.BCD
             }
             catch (Exception e)
             {
+                // Logged, then passed on: a store that did not open has nothing to work on.
                 Log.Error(e);
+                throw;
             }
         }
 

@@ -19,11 +19,10 @@ namespace LorreTro.SysPrepUtils.ConfigHelpers
             _props.Add(key, value);
         }
 
-        public bool TryGetValue(string key, ref string value)
+        public bool TryGetValue(string key, out string value)
         {
-            // A null caller value becomes empty, so value is never null after the call, even when
-            // the key is missing.
-            value = value ?? String.Empty;
+            // Empty when the key is missing, so value is never null after the call.
+            value = String.Empty;
             string val;
             bool res = _props.TryGetValue(key, out val);
             if (res)
@@ -58,7 +57,7 @@ namespace LorreTro.SysPrepUtils.ConfigHelpers
         public string GetMACAddress(string key)
         {
             var macAddr = String.Empty;
-            if (TryGetValue(key, ref macAddr) && !String.IsNullOrEmpty(macAddr))
+            if (TryGetValue(key, out macAddr) && !String.IsNullOrEmpty(macAddr))
             {
                 try
                 {

@@ -6,10 +6,10 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using LorreTro.Helpers;
-using LorreTro.ImageTools;
-using LorreTro.ImageTools.Fat;
-using LorreTro.ImageTools.Ntfs;
-using LorreTro.ImageTools.Partitions;
+using DiscUtils;
+using DiscUtils.Fat;
+using DiscUtils.Ntfs;
+using DiscUtils.Partitions;
 using LorreTro.SysPrepUtils.BCD;
 
 namespace LorreTro.SysPrepUtils.ConfigHelpers
@@ -30,7 +30,7 @@ namespace LorreTro.SysPrepUtils.ConfigHelpers
             public string Caption = String.Empty;
             public string BootDevice = String.Empty;
             public bool Is64s;
-            public NativeMethods.ProductType ProductType = NativeMethods.ProductType.Server;
+            public LorreTro.WMI.ProductType ProductType = LorreTro.WMI.ProductType.Server;
             public uint MemoryInMB;
             public uint NumberOfProcessors;
             public int ServicePackMajorVersion;
@@ -134,7 +134,7 @@ namespace LorreTro.SysPrepUtils.ConfigHelpers
                 OSLanguage = props.GetInt32("OSLanguage", 0);
                 Is64s = props.GetBoolean("Is64s", false);
                 SuiteMask = props.GetInt32("SuiteMask", 0);
-                ProductType = (NativeMethods.ProductType) props.GetInt32("ProductType", (int) NativeMethods.ProductType.Server);
+                ProductType = (LorreTro.WMI.ProductType) props.GetInt32("ProductType", (int) LorreTro.WMI.ProductType.Server);
                 UpdateExeVolatile = props.GetInt32("UpdateExeVolatile", 0);
                 DoesPendingFileRenameApply = props.GetBoolean("DoesPendingFileRenameApply", false);
             }
@@ -694,6 +694,13 @@ namespace LorreTro.SysPrepUtils.ConfigHelpers
         #region ctor
         private static readonly log4net.ILog Log = log4net.LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
+        static SystemInformation()
+        {
+            // The VHD format is an assembly of its own, which VirtualDisk.OpenDisk finds only once
+            // registered.
+            DiscUtils.Setup.SetupHelper.RegisterAssembly(typeof(DiscUtils.Vhd.Disk).Assembly);
+        }
+
         private const string GuidPartitionTableTag = "GPT: Basic Data";
 
         public System CoreSystem;
@@ -895,8 +902,8 @@ namespace LorreTro.SysPrepUtils.ConfigHelpers
                             partProps.Add("Guid", partGuid.ToGuid().ToString("B"));
                             partProps.Add("DiskGuid", diskGuid.ToGuid().ToString("B"));
                             partProps.Add("Type", isWindowsBasicData ? GuidPartitionTableTag : partitionInfo.TypeAsString);
-                            partProps.Add("Size", ((ulong)partitionInfo.SectorCount * (ulong)vd.Geometry.BytesPerSector).ToString(CultureInfo.InvariantCulture));
-                            partProps.Add("StartingOffset", ((ulong)partitionInfo.FirstSector * (ulong)vd.Geometry.BytesPerSector).ToString(CultureInfo.InvariantCulture));
+                            partProps.Add("Size", ((ulong)partitionInfo.SectorCount * (ulong)vd.SectorSize).ToString(CultureInfo.InvariantCulture));
+                            partProps.Add("StartingOffset", ((ulong)partitionInfo.FirstSector * (ulong)vd.SectorSize).ToString(CultureInfo.InvariantCulture));
 
                             // EFI system partitions, and MBR partitions marked active, count as
                             // bootable. A GPT partition that is not EFI is never bootable.
@@ -915,7 +922,7 @@ namespace LorreTro.SysPrepUtils.ConfigHelpers
                                 {
                                     using(var stream = partitionInfo.Open())
                                     {
-                                        var bytesPerSector = (int)vd.Geometry.BytesPerSector;
+                                        var bytesPerSector = (int)vd.SectorSize;
                                         var bootSector = new byte[bytesPerSector];
                                         // Only the first sector is read, and the result of Read is
                                         // not checked. A short read leaves the rest of the buffer
@@ -1002,7 +1009,7 @@ namespace LorreTro.SysPrepUtils.ConfigHelpers
                                             // This is set again for each EFI volume, so the last
                                             // EFI volume on the disk decides it. It is never reset
                                             // by volumes that are not EFI.
-                                            hasEFIVolume = fs.DirectoryExists(Constants.EfiMicrosoft) && fs.DirectoryExists(Constants.EfiBoot);
+                                            hasEFIVolume = fs.DirectoryExists(BCD.Constants.EfiMicrosoft) && fs.DirectoryExists(BCD.Constants.EfiBoot);
                                         }
 
                                         if (isWindowsBasicData)
@@ -1015,7 +1022,7 @@ namespace LorreTro.SysPrepUtils.ConfigHelpers
                                         // path on this and every later volume. Otherwise it is
                                         // looked for at the boot path. The order in which volumes
                                         // are listed changes the result.
-                                        var sourceBcd = hasEFIVolume ? Constants.EfiBootMgr : Constants.BootBcd;
+                                        var sourceBcd = hasEFIVolume ? BCD.Constants.EfiBootMgr : BCD.Constants.BootBcd;
                                         hasBCD = fs.FileExists(sourceBcd);
 
                                         if (hasBCD)
@@ -1065,7 +1072,7 @@ namespace LorreTro.SysPrepUtils.ConfigHelpers
 
                             volumeProps.Add("DriveType", ((int)DriveType.Fixed).ToString(CultureInfo.InvariantCulture));
                             volumeProps.Add("VolumeSerialNumber", volume.Identity);
-                            volumeProps.Add("BytesPerSector", ((int) vd.Geometry.BytesPerSector).ToString(CultureInfo.InvariantCulture));
+                            volumeProps.Add("BytesPerSector", ((int) vd.SectorSize).ToString(CultureInfo.InvariantCulture));
                             volumeProps.Add("Size", volume.Length.ToString(CultureInfo.InvariantCulture));
                             volumeProps.Add("WindowsDrive", isWindowsBasicData.ToString(CultureInfo.InvariantCulture));
                             if (isWindowsBasicData) 

@@ -28,6 +28,13 @@ namespace LorreTro.Virtualization.Exceptions
 		public ErrorInfo Error { get; }
 
 		/// <summary>
+		/// The code of the error (what a helper process returns as its exit code).
+		/// </summary>
+		public ErrorCode LorreTroError => Error?.Code ?? ErrorCode.UnknownError;
+
+		public string ErrorMessage => Message;
+
+		/// <summary>
 		/// The code with its parameters, e.g. "ObjectNotFound (Path: C:\t)".
 		/// </summary>
 		private static string FormatMessage(ErrorInfo error)

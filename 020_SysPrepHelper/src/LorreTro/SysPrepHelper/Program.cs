@@ -105,6 +105,9 @@ namespace LorreTro.SysPrepHelper
                             Log.Debug(opMessageErr, ex);
                             throw new LorreTroException(new ErrorInfo(ErrorCode.ClusterAddNode, new[] { "Node", accessObject, "Error", errorMessage, $"{opMessageErr}. Error: {errorMessage}" }), ex);
                         }
+
+                        // The cluster refused the node.
+                        throw new LorreTroException(new ErrorInfo(ErrorCode.ClusterAddNode, new[] { "Node", accessObject, opMessageErr }));
                     }
 
                     /* 01.СДУ.201417.2.3.48 */
@@ -129,6 +132,9 @@ namespace LorreTro.SysPrepHelper
                             Log.Debug(opMessageErr, ex);
                             throw new LorreTroException(new ErrorInfo(ErrorCode.ClusterRemoveNode, new[] { "Node", accessObject, "Error", errorMessage, $"{opMessageErr}. Error: {errorMessage}" }), ex);
                         }
+
+                        // The cluster refused the node.
+                        throw new LorreTroException(new ErrorInfo(ErrorCode.ClusterRemoveNode, new[] { "Node", accessObject, opMessageErr }));
                     }
 
                     /* 01.СДУ.201417.2.3.60 */
@@ -236,7 +242,7 @@ namespace LorreTro.SysPrepHelper
                                     var sourceFileName = accessObject;
                                     var destinationFileName = args[3].Trim(ignoredChars);
 
-                                    if (!File.Exists(sourceFileName))
+                                    if (!File.Exists(Environment.ExpandEnvironmentVariables(sourceFileName)))
                                         throw new FileNotFoundException(string.Format("Source file for copy operation: '{0}' is not found", sourceFileName), sourceFileName);
 
                                     var sourceFileInfo = new FileInfo(Environment.ExpandEnvironmentVariables(sourceFileName));
@@ -334,13 +340,13 @@ namespace LorreTro.SysPrepHelper
                         {
                             const string err = "IO error during access to template storage";
                             Log.Debug(err, ex);
-                            throw new LorreTroException(new ErrorInfo(ErrorCode.TemplateStorageIoError, new[] { "Path", accessObject, "Error", ex.Message, "VMId", "VMId", vmId.ToString("B"), "Account", Utils.GetCurrentUserAccount(), $"{err} '{accessObject}' using account '{Utils.GetCurrentUserAccount()}'. Error: {ex.Message}" }), ex);
+                            throw new LorreTroException(new ErrorInfo(ErrorCode.TemplateStorageIoError, new[] { "Path", accessObject, "Error", ex.Message, "VMId", vmId.ToString("B"), "Account", Utils.GetCurrentUserAccount(), $"{err} '{accessObject}' using account '{Utils.GetCurrentUserAccount()}'. Error: {ex.Message}" }), ex);
                         }
                         catch (Exception ex)
                         {
                             var err = "Failed to access template storage";
                             Log.Debug(err, ex);
-                            throw new LorreTroException(new ErrorInfo(ErrorCode.TemplateStorageNotAccessible, new[] { "Path", accessObject, "Error", ex.Message, "VMId", "VMId", vmId.ToString("B"), $"{err} '{accessObject}'. Error: {ex.Message}" }), ex);
+                            throw new LorreTroException(new ErrorInfo(ErrorCode.TemplateStorageNotAccessible, new[] { "Path", accessObject, "Error", ex.Message, "VMId", vmId.ToString("B"), $"{err} '{accessObject}'. Error: {ex.Message}" }), ex);
                         }
                     }
                     #endregion
@@ -361,7 +367,7 @@ namespace LorreTro.SysPrepHelper
                         }
                         catch (IOException ex)
                         {
-                            throw new LorreTroException(new ErrorInfo(ErrorCode.VmIoError, new[] { "Error", ex.Message, "VMId", "VMId", vmId.ToString("B"), $"IO error occurred during VM preparation. Error: {ex.Message}" }), ex);
+                            throw new LorreTroException(new ErrorInfo(ErrorCode.VmIoError, new[] { "Error", ex.Message, "VMId", vmId.ToString("B"), $"IO error occurred during VM preparation. Error: {ex.Message}" }), ex);
                         }
                         finally
                         {

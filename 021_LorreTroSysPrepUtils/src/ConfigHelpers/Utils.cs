@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 
-namespace LorreTro.Virtualization.SysPrepUtils.ConfigHelpers
+namespace LorreTro.SysPrepUtils.ConfigHelpers
 {
     public static class Utils
     {

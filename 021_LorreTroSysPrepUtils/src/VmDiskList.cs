@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using System.Management;
-using LorreTro.Virtualization.SysPrepUtils.ConfigHelpers;
+using LorreTro.SysPrepUtils.ConfigHelpers;
 
-namespace LorreTro.Virtualization.SysPrepUtils
+namespace LorreTro.SysPrepUtils
 {
     /// <summary>
     /// Pairs a WMI scope with the virtual hard disk paths of one virtual machine.

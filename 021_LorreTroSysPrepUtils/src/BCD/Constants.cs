@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-namespace LorreTro.Virtualization.SysPrepUtils.BCD
+namespace LorreTro.SysPrepUtils.BCD
 {
 	/// <summary>
 	/// Constants and enums for working with the BCD store.
@@ -10,9 +10,10 @@ namespace LorreTro.Virtualization.SysPrepUtils.BCD
 	{
 		/// <summary>
 		/// Declared before Efi and DefaultBcdDir, but those are const and inlined at compile time,
-		/// so this initializer does not see a null. Yields "EFI\MICROS~1\boot" as a short 8.3 name.
+		/// so this initializer does not see a null. Yields "EFI\Microsoft\boot": DiscUtils finds FAT
+		/// entries by their long names only, not by the 8.3 name "MICROS~1".
 		/// </summary>
-		public static readonly string EfiMicrosoft = Path.Combine( Constants.Efi, "MICROS~1", Constants.DefaultBcdDir );
+		public static readonly string EfiMicrosoft = Path.Combine( Constants.Efi, "Microsoft", Constants.DefaultBcdDir );
 
 		public static readonly string EfiBoot = Path.Combine( "EFI", "boot" );
 
