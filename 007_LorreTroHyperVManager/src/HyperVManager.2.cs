@@ -57,7 +57,7 @@ namespace LorreTro.HyperVManager
 
                     // Only VMs that the inventory knows and that are running are candidates.
                     // Unknown ids drop out silently.
-                    List<VMInfo> vmInfoToMove = vmsToMove.Select(p => Info.GetVmInfo(p)).Where(p => p != null && p.IsRunning).ToList();
+                    List<VMInfo> vmInfoToMove = vmsToMove.Select(p => GetVmInfo(host, p)).Where(p => p != null && p.IsRunning).ToList();
 
                     if (!vmInfoToMove.Any())
                     {
@@ -85,7 +85,7 @@ namespace LorreTro.HyperVManager
                             }
                         }
 
-                        foreach (Host node in existingHosts.Where(p => _clusterManager.OwnerNodeExists(hostVmList, p)))
+                        foreach (Host node in existingHosts.Where(p => p.IsCluster() && p.ClusterId == host.ClusterId))
                         {
                             IList<VMInfo> targetNodeVms = null;
 
@@ -249,11 +249,12 @@ namespace LorreTro.HyperVManager
 
         public Guid CheckMove(string groupName)
         {
-            // Guid.Empty means the move is still running. The entry stays until a completed result
-            // is read, and reading it frees the group for a new StartMove.
-            if (!_groupMigration[groupName].IsCompleted) return Guid.Empty;
+            // Guid.Empty means the move is still running, or none is registered for the group. The
+            // entry stays until a completed result is read, and reading it frees the group for a
+            // new StartMove.
+            if (!_groupMigration.TryGetValue(groupName, out var migration) || !migration.IsCompleted) return Guid.Empty;
 
-            Guid taskGuid = _groupMigration[groupName].GetResult();
+            Guid taskGuid = migration.GetResult();
             _groupMigration.Remove(groupName);
             
             return taskGuid;

@@ -5,23 +5,15 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using LorreTro.Clustering.Managers;
-using LorreTro.FailoverClustering.Managers;
-using LorreTro.FailoverClustering.Objects;
 using LorreTro.Helpers;
 using LorreTro.Manager.Interfaces;
 using LorreTro.Manager.Tools;
-using LorreTro.SysPrepUtils;
 using LorreTro.Virtualization;
 using LorreTro.Virtualization.Enums;
-using LorreTro.Virtualization.Extensions;
-using LorreTro.Virtualization.Repair;
 using LorreTro.Virtualization.Replication;
-using LorreTro.Virtualization.Services;
 using LorreTro.WMI;
 using LorreTro.WMI.Exceptions;
 using log4net;
-using LorreTro.Virtualization.Tools;
 
 #endregion
 

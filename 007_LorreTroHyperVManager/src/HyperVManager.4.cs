@@ -26,7 +26,7 @@ namespace LorreTro.HyperVManager
         /// <param name="host"></param>
         /// <param name="ct"></param>
         /// <returns></returns>
-        private async Task CheckVirtualManagementServiceStateAsync(Host host, CancellationToken ct)
+        public async Task CheckVmmsServiceStateAsync(Host host, CancellationToken ct = default(CancellationToken))
         {
             // Stays true only when the filter below matches. Any other failure is swallowed and
             // reported to UpdateHostState as false.
@@ -98,7 +98,7 @@ namespace LorreTro.HyperVManager
         #endregion
 
         #region Class implementation
-        public Task<uint> RebootHostAsync(Host host)
+        public Task<uint> RebootAsync(Host host)
         {
             if (host == null)
                 throw new ArgumentNullException(nameof(host));
@@ -113,12 +113,12 @@ namespace LorreTro.HyperVManager
             }).ContinueWith(t => res);
         }
 
-        public Task<uint> PowerOffHostAsync(Host host)
+        public Task<uint> ShutdownAsync(Host host)
         {
             if (host == null)
                 throw new ArgumentNullException(nameof(host));
 
-            // Same pattern as RebootHostAsync: 0 is returned when the shutdown task fails.
+            // Same pattern as RebootAsync: 0 is returned when the shutdown task fails.
             uint res = 0;
             return Task.Run(async () =>
             {

@@ -55,7 +55,7 @@ namespace LorreTro.HyperVManager
 
                     if (processorSettings.Modified)
                     {
-                        await ((ProcessorSettings)processorSettings.AdditionalInfo).SaveSettingsAsync(vsms, vm.ToString(), settings, false).ConfigureAwait(false);
+                        await ((ProcessorSettings)processorSettings.AdditionalInfo).SaveSettingsAsync(vsms, vm.ToString(), settings).ConfigureAwait(false);
                     }
 
                     if (memorySettings.Modified)

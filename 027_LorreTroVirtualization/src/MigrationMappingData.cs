@@ -7,5 +7,15 @@ namespace LorreTro.Virtualization
     /// </summary>
     public class MigrationMappingData
     {
+        /// <summary>
+        /// Some network adapter of the VM has no switch of the same name on the destination.
+        /// </summary>
+        public bool NeedsAdapterRemap { get; set; }
+
+        /// <summary>
+        /// Some Fibre Channel adapter of the VM has no virtual SAN of the same name on the
+        /// destination.
+        /// </summary>
+        public bool NeedsFcRemap { get; set; }
     }
 }

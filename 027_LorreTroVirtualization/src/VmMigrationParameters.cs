@@ -17,6 +17,16 @@ namespace LorreTro.Virtualization
         public VmMigrationType MigrationType { get; set; }
 
         public MovingVirtualDisk[] MovingDisks { get; set; }
+
+        /// <summary>
+        /// Destination folders of the VM's configuration, checkpoints and smart paging file; null
+        /// keeps the VM's own.
+        /// </summary>
+        public string VirtualMachinePath { get; set; }
+
+        public string SnapshotPath { get; set; }
+
+        public string SmartPagingFilePath { get; set; }
     }
 
     /// <summary>

@@ -47,6 +47,27 @@ namespace LorreTro.WMI
         }
 
         /// <summary>
+        /// Free bytes of the host's drive that holds <paramref name="path"/> (X:\...), from its
+        /// Win32_LogicalDisk; 0 when the path is on no drive of the host (a UNC path).
+        /// </summary>
+        public static ulong GetPathFreeSpace(this ManagementScope scope, string path)
+        {
+            if (!PathHelpers.IsLocalPath(path))
+                return 0;
+
+            using (var disks = scope.GetScope(WmiConnectionType.CimV2).GetWmiObjects("Win32_LogicalDisk", $"DeviceID = '{path.Substring(0, 2)}'"))
+            {
+                foreach (var disk in disks.Cast<ManagementObject>())
+                {
+                    using (disk)
+                        return disk.TryGetPropertyValue<ulong>("FreeSpace");
+                }
+            }
+
+            return 0;
+        }
+
+        /// <summary>
         /// The GUID of a volume device id such as \\?\Volume{guid}\; Guid.Empty when there is none.
         /// </summary>
         private static Guid GetVolumeGuid(string deviceId)

@@ -35,6 +35,18 @@ namespace LorreTro.Virtualization.Enums
 		/// machines' storage in a very strict manner(data integrity
 		/// overhunts performance).
 		/// </summary>
-		StorageDeepCheck = 32772
+		StorageDeepCheck = 32772,
+
+		/// <summary>
+		/// The manager's move (VmMigrationParameters, IHyperVManager.MigrateVmAsync), a flag
+		/// outside the values above: the VM moves with its storage to another host.
+		/// </summary>
+		Move = 0x10000,
+
+		/// <summary>
+		/// A flag of the manager's move: the VM keeps its network adapter settings (no remap to
+		/// the destination's switches).
+		/// </summary>
+		KeepNetworkSettings = 0x20000
 	}
 }
