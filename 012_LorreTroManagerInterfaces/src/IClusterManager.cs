@@ -115,5 +115,11 @@ namespace LorreTro.Manager.Interfaces
         Task BringOnline(Guid clusterId, Guid vmId);
 
         Task TakeOffline(Guid clusterId, Guid vmId);
+
+        /// <summary>
+        /// Whether the node is a node of the cluster a clustered machine of the list runs on
+        /// (one of its possible owners), as the cluster's nodes were last listed.
+        /// </summary>
+        bool OwnerNodeExists(IEnumerable<VMInfo> vmList, Host node);
     }
 }

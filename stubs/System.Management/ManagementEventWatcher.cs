@@ -1,7 +1,9 @@
 // Stands in for System.Management (the Windows WMI service, with a Hyper-V host behind it):
 // event subscriptions. SELECT * FROM __InstanceOperationEvent (or its Creation, Modification,
 // Deletion subclasses) [WITHIN n] [WHERE TargetInstance ISA 'Class' ...] sees each change of the
-// host's model as it happens; events are delivered on a background thread, in order.
+// host's model as it happens; SELECT * FROM MSCluster_Event (or a subclass) sees each change of a
+// cluster's nodes, groups and resources as the cluster event it is (ClusterModel.ClusterEvent);
+// events are delivered on a background thread, in order.
 using System.Collections.Concurrent;
 using System.ComponentModel;
 using System.Threading;
@@ -137,20 +139,30 @@ namespace System.Management
 			var ns = scope.Namespace;
 			var q = WqlQuery.Parse(query.QueryString) as WqlSelect ?? throw ManagementException.For(ManagementStatus.InvalidQuery);
 			var eventClass = ns.FindClass(q.ClassName) ?? throw ManagementException.For(ManagementStatus.InvalidClass);
-			if (!eventClass.IsA("__InstanceOperationEvent"))
+			bool cluster = eventClass.IsA("MSCluster_Event");
+			if (!cluster && !eventClass.IsA("__InstanceOperationEvent"))
 				throw ManagementException.For(eventClass.IsA("__Event") ? ManagementStatus.NotSupported : ManagementStatus.NotEventClass);
 			var sub = new Subscription { Repository = repo };
 			sub.Listener = change =>
 			{
 				if (!change.Namespace.Equals(ns.Name, StringComparison.OrdinalIgnoreCase)) return;
-				var kind = ns.FindClass(change.Kind);
-				if (kind == null || !kind.IsA(eventClass.Name)) return;
-				var e = new CimData(kind);
-				e.Values["TargetInstance"] = Embedded(change.Target);
-				if (change.Previous != null && kind.FindProperty("PreviousInstance") != null)
-					e.Values["PreviousInstance"] = Embedded(change.Previous);
-				if (kind.FindProperty("TIME_CREATED") != null)
-					e.Values["TIME_CREATED"] = (ulong)DateTime.UtcNow.ToFileTimeUtc();
+				CimData e;
+				if (cluster)
+				{
+					e = ClusterModel.ClusterEvent(ns, change);
+					if (e == null || !e.Class.IsA(eventClass.Name)) return;
+				}
+				else
+				{
+					var kind = ns.FindClass(change.Kind);
+					if (kind == null || !kind.IsA(eventClass.Name)) return;
+					e = new CimData(kind);
+					e.Values["TargetInstance"] = Embedded(change.Target);
+					if (change.Previous != null && kind.FindProperty("PreviousInstance") != null)
+						e.Values["PreviousInstance"] = Embedded(change.Previous);
+					if (kind.FindProperty("TIME_CREATED") != null)
+						e.Values["TIME_CREATED"] = (ulong)DateTime.UtcNow.ToFileTimeUtc();
+				}
 				bool match;
 				try
 				{

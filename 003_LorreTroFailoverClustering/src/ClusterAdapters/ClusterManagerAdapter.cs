@@ -18,10 +18,10 @@ using LorreTro.Clustering.Enums;
 using LorreTro.FailoverClustering.ClusterHelpers;
 using LorreTro.FailoverClustering.ClusterObjects;
 using LorreTro.FailoverClustering.EventsHelpers;
-using LorreTro.FailoverClustering.Extensions;
 using LorreTro.FailoverClustering.QueryHelpers;
 using LorreTro.FailoverClustering.StorageHelpers;
 using LorreTro.Manager.Interfaces;
+using LorreTro.Manager.Interfaces.ClusterDefinitions;
 using LorreTro.Virtualization;
 using LorreTro.Virtualization.Enums;
 using LorreTro.Virtualization.Exceptions;
@@ -33,9 +33,10 @@ using LorreTro.FailoverClustering.Enums;
 using LorreTro.FailoverClustering.ExceptionsHelpers;
 using LorreTro.FailoverClustering.SafeHelpers;
 using LorreTro.Helpers;
-using LorreTro.Virtualization.Interfaces;
-using LorreTro.WMI.ExceptionsHelpers;
 using BitConverter = System.BitConverter;
+// The cluster's own migration state and resource kinds, not the Hyper-V ones of LorreTro.Virtualization.Enums.
+using MigrationState = LorreTro.FailoverClustering.Enums.ClusterMigrationState;
+using ClusterResourceTypeKind = LorreTro.Clustering.Enums.ResourceKind;
 
 namespace LorreTro.FailoverClustering.ClusterAdapters
 {
@@ -1017,7 +1018,7 @@ namespace LorreTro.FailoverClustering.ClusterAdapters
                 // Throws when no group of the replica broker type exists. The broker resource is
                 // then found both by the group's name and by its resource type.
                 if (resourceGroup == null)
-                    throw new InstanceNotFoundException("Hyper-V Replica Broker role is not found");
+                    throw InstanceNotFound.Create("Hyper-V Replica Broker role is not found");
                 var groupResource = new ResourceGroup(resourceGroup);
                 var groupName = groupResource.Name;
                 var managementObjectBroker = WmiHelper.GetFirstWmiObject(scopeVirt,

@@ -1,5 +1,4 @@
 using LorreTro.FailoverClustering.Enums;
-using LorreTro.FailoverClustering.ClusterAdapters.ClusterApi.Api;
 using LorreTro.FailoverClustering.Helpers;
 
 namespace LorreTro.FailoverClustering.ClusterAdapters

@@ -11,15 +11,11 @@ using System.Threading.Tasks;
 using LorreTro.Clustering;
 using LorreTro.Clustering.ClusterObjects;
 using LorreTro.Clustering.Enums;
-using LorreTro.Clustering.Exceptions;
-using LorreTro.Clustering.Helpers;
-using LorreTro.Clustering.WMI;
 using LorreTro.FailoverClustering.EventsHelpers;
 using LorreTro.FailoverClustering.ExtensionHelpers;
-using LorreTro.FailoverClustering.MethodsHelpers;
 using LorreTro.FailoverClustering.ClusterHelpers;
-using LorreTro.FailoverClustering.ProgressHelpers;
 using LorreTro.Manager.Interfaces;
+using LorreTro.Manager.Interfaces.ClusterDefinitions;
 using LorreTro.Virtualization;
 using LorreTro.Virtualization.Replication;
 using log4net;
@@ -588,6 +584,16 @@ namespace LorreTro.FailoverClustering.ClusterAdapters
             lock (SyncInit)
             {
                 _failedClusters.Clear();
+            }
+        }
+
+        public bool OwnerNodeExists(IEnumerable<VMInfo> vmList, Host node)
+        {
+            lock (_syncClusterNodes)
+            {
+                IReadOnlyList<Host> nodes;
+                return vmList.Where(vm => vm.IsClustered).Any(vm => _clusterNodes.TryGetValue(vm.Host.ClusterId ?? Guid.Empty, out nodes)
+                    && nodes.Any(n => string.Equals(n.ObjectName, node.ObjectName, StringComparison.OrdinalIgnoreCase)));
             }
         }
 

@@ -1,7 +1,6 @@
 using System.Management;
 using LorreTro.Clustering;
 using LorreTro.Clustering.ClusterObjects;
-using LorreTro.Clustering.WMI;
 
 namespace LorreTro.FailoverClustering.ClusterAdapters
 {

@@ -8,6 +8,23 @@ namespace LorreTro.Manager.Interfaces.ClusterDefinitions
 	/// </summary>
 	public class DiskVolume
 	{
+		public DiskVolume()
+		{
+		}
+
+		/// <summary>
+		/// A volume of a cluster disk (the failover cluster manager gives the sizes in MB).
+		/// </summary>
+		public DiskVolume(Guid id, string name, string path, string fileSystem, ulong freeSpace, ulong size)
+		{
+			Id = id;
+			Name = name;
+			Path = path;
+			FileSystem = fileSystem;
+			FreeSpace = freeSpace;
+			Size = size;
+		}
+
 		public Guid Id { get; set; }
 		public string Name { get; set; }
 		public string Path { get; set; }
