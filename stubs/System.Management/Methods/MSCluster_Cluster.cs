@@ -1,7 +1,7 @@
-// Stands in for the Windows WMI service with a failover cluster behind it: joining and evicting
-// nodes, MSCluster_Cluster.AddNode / EvictNode (root\MSCluster of the node that answers for the
-// cluster). A node joins when it is a host that answers (a host file of its name) and is not a
-// node yet; it joins Up. An evicted node leaves with its MSCluster_ClusterToNode link.
+// Stands in for the Windows WMI service with a Hyper-V host behind it: the methods of
+// MSCluster_Cluster (root\MSCluster), applied to the cluster model (ClusterModel).
+using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Runtime.InteropServices;
 
@@ -9,57 +9,85 @@ namespace System.Management
 {
 	internal static class MSCluster_Cluster
 	{
-		// Win32 codes the cluster service gives: RPC_S_SERVER_UNAVAILABLE, ERROR_CLUSTER_NODE_EXISTS,
-		// ERROR_CLUSTER_NODE_NOT_FOUND.
-		private const uint ServerUnavailable = 1722, NodeExists = 5040, NodeNotFound = 5042;
-
+		/// <summary>
+		/// AddNode(NodeName): the host of that name becomes a node (Up, the next number) when it
+		/// answers (else 1722) and has the Failover Clustering feature (else 1060); 5040 when it
+		/// already is one.
+		/// </summary>
 		[CimMethod("MSCluster_Cluster", "AddNode")]
 		private static void AddNode(MethodCall call)
 		{
 			var repo = call.Repository;
 			var ns = call.Namespace;
-			var name = (call.Arg<string>("NodeName") ?? string.Empty).Trim().Split('.')[0].ToUpperInvariant();
-			if (Node(call, name) != null)
+			string name = call["NodeName"] as string;
+			if (string.IsNullOrEmpty(name))
 			{
-				call.ReturnValue = NodeExists;
+				call.ReturnValue = ClusterModel.InvalidParameter;
 				return;
 			}
+			CimRepository host;
 			try
 			{
-				HostDirectory.Get(name);
+				host = HostDirectory.Get(name);
 			}
 			catch (COMException)
 			{
-				call.ReturnValue = ServerUnavailable;
+				call.ReturnValue = ClusterModel.ServerUnavailable;
 				return;
 			}
-			var ids = repo.InstancesOf(ns, "MSCluster_Node").Select(n => uint.TryParse(n.Get("Id") as string, out uint id) ? id : 0u);
-			var node = repo.Create(ns, "MSCluster_Node", new Collections.Generic.Dictionary<string, object>
+			if (ClusterModel.Node(repo, ns, name) != null || ClusterModel.Node(repo, ns, host.HostName) != null)
 			{
-				["Name"] = name, ["Id"] = (ids.DefaultIfEmpty(0u).Max() + 1).ToString(), ["State"] = 0u,
-				["NodeWeight"] = 1u, ["DynamicWeight"] = 1u, ["NodeDrainStatus"] = 0u
+				call.ReturnValue = ClusterModel.NodeExists;
+				return;
+			}
+			var cimv2 = host.FindNamespace(@"root\cimv2");
+			if (cimv2 == null || !host.InstancesOf(cimv2, "Win32_ServerFeature").Any(f => CimValue.SameValue(f.Get("Name"), "Failover Clustering")))
+			{
+				call.ReturnValue = ClusterModel.ServiceMissing;
+				return;
+			}
+			var version = (host.InstancesOf(cimv2, "Win32_OperatingSystem").FirstOrDefault()?.Get("Version") as string ?? "0.0.0").Split('.')
+				.Select(p => uint.TryParse(p, NumberStyles.Integer, CultureInfo.InvariantCulture, out uint n) ? n : 0u).Concat(new uint[3]).ToArray();
+			int number = ClusterModel.Nodes(repo, ns).Select(n => int.TryParse(n.Get("Id") as string, out int i) ? i : 0).DefaultIfEmpty(0).Max() + 1;
+			var node = repo.Create(ns, "MSCluster_Node", new Dictionary<string, object>
+			{
+				["Name"] = host.HostName, ["Id"] = number.ToString(CultureInfo.InvariantCulture), ["State"] = ClusterModel.NodeUp,
+				["NodeWeight"] = 1u, ["DynamicWeight"] = 1u, ["NodeDrainStatus"] = 0u,
+				["MajorVersion"] = version[0], ["MinorVersion"] = version[1], ["BuildNumber"] = version[2]
 			});
-			HyperVModel.Associate(repo, ns, "MSCluster_ClusterToNode", "Antecedent", call.Target, "Dependent", node);
+			repo.Create(ns, "MSCluster_ClusterToNode", new Dictionary<string, object> { ["Antecedent"] = call.Target.FullPath, ["Dependent"] = node.FullPath });
 		}
 
+		/// <summary>
+		/// EvictNode(NodeName): the node leaves the cluster; the groups on it move to another Up
+		/// node first (5005 when there is none). 5042 for a name that is no node.
+		/// </summary>
 		[CimMethod("MSCluster_Cluster", "EvictNode")]
 		private static void EvictNode(MethodCall call)
 		{
 			var repo = call.Repository;
 			var ns = call.Namespace;
-			var node = Node(call, (call.Arg<string>("NodeName") ?? string.Empty).Trim().Split('.')[0]);
+			var node = ClusterModel.Node(repo, ns, call["NodeName"] as string);
 			if (node == null)
 			{
-				call.ReturnValue = NodeNotFound;
+				call.ReturnValue = ClusterModel.NodeNotFound;
 				return;
 			}
-			foreach (var link in repo.References(ns, node, "MSCluster_ClusterToNode", null))
-				repo.Delete(link);
+			string name = (string)node.Get("Name");
+			var groups = repo.InstancesOf(ns, "MSCluster_ResourceGroup").Where(g => CimValue.SameValue(g.Get("OwnerNode"), name)).ToList();
+			if (groups.Count > 0)
+			{
+				var target = ClusterModel.OtherUpNode(repo, ns, name);
+				if (target == null)
+				{
+					call.ReturnValue = ClusterModel.NoNodeAvailable;
+					return;
+				}
+				foreach (var group in groups) ClusterModel.MoveGroup(repo, ns, group, (string)target.Get("Name"));
+			}
+			ClusterModel.TakeDrained(repo, name);
+			foreach (var link in repo.References(ns, node, null, null)) repo.Delete(link);
 			repo.Delete(node);
 		}
-
-		private static CimData Node(MethodCall call, string name) =>
-			call.Repository.InstancesOf(call.Namespace, "MSCluster_Node")
-				.FirstOrDefault(n => string.Equals(n.Get("Name") as string, name, StringComparison.OrdinalIgnoreCase));
 	}
 }
