@@ -87,8 +87,9 @@ namespace System.Management
 					["TimeOfLastStateChange"] = ManagementDateTimeConverter.ToDmtfDateTime(DateTime.Now),
 					["OnTimeInMilliseconds"] = target == Running || target == Paused ? vm.Get("OnTimeInMilliseconds") ?? 0UL : 0UL
 				});
-				// The guest's shutdown service answers only while the guest runs.
-				foreach (var component in repo.Associators(ns, vm, "Msvm_SystemDevice", "Msvm_ShutdownComponent", null, null))
+				// The guest's shutdown and data exchange services answer only while the guest runs.
+				foreach (var component in repo.Associators(ns, vm, "Msvm_SystemDevice", "Msvm_ShutdownComponent", null, null)
+					.Concat(repo.Associators(ns, vm, "Msvm_SystemDevice", "Msvm_KvpExchangeComponent", null, null)))
 					repo.Set(component, new Dictionary<string, object> { ["EnabledState"] = target == Running ? Running : Off });
 			}, jobType: 2);
 		}

@@ -48,6 +48,8 @@ namespace System.Management
 					["OnTimeInMilliseconds"] = 0UL
 				});
 				repo.Set(component, new Dictionary<string, object> { ["EnabledState"] = HyperVModel.Off });
+				foreach (var kvp in repo.Associators(ns, vm, "Msvm_SystemDevice", "Msvm_KvpExchangeComponent", null, null))
+					repo.Set(kvp, new Dictionary<string, object> { ["EnabledState"] = HyperVModel.Off });
 			});
 		}
 	}
