@@ -814,7 +814,9 @@ namespace LorreTro.Manager.Interfaces
                 {
                     taskCheck = new AsyncLazy<ManagementServiceBase>(async () =>
                     {
-                        var virtScope = await GetScopeAsync(IsAtLeastWin2012 ? WmiConnectionType.RootVirtualV2 : WmiConnectionType.RootVirtual);
+                        // The host's version is known only once it is connected: GetScopeAsync
+                        // picks v2 from 2012 for RootVirtualDefault after connecting.
+                        var virtScope = await GetScopeAsync(WmiConnectionType.RootVirtualDefault);
                         return (ManagementServiceBase)Activator.CreateInstance(typeof(T), virtScope);
                     });
                     _dictLazyCheck[serviceType] = taskCheck;

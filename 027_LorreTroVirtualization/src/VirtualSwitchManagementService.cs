@@ -1700,11 +1700,17 @@ namespace LorreTro.Virtualization
             return switchIds;
         }
 
+        /// <summary>
+        /// The switch's extensions in the order the switch applies them (its settings'
+        /// ExtensionOrder).
+        /// </summary>
         public NetworkExtension[] GetSwitchExtensions(NetworkSwitchId switchId)
         {
             var extensions = new List<NetworkExtension>();
+            string[] order;
             using (var sw = GetSwitchById(switchId.Id))
             using (var sExtensions = sw.RetryGetRelated("Msvm_EthernetSwitchExtension"))
+            using (var setting = sw.RetryGetFirstRelated("Msvm_VirtualEthernetSwitchSettingData", "Msvm_SettingsDefineState"))
             {
                 foreach (ManagementObject sExtension in sExtensions.Cast<ManagementObject>())
                 {
@@ -1713,9 +1719,17 @@ namespace LorreTro.Virtualization
                         extensions.Add(new NetworkExtension(sExtension));
                     }
                 }
+
+                order = (setting.TryGetPropertyValue<string[]>("ExtensionOrder") ?? new string[0])
+                        .Select(p => new ManagementPath(p).RelativePath).ToArray();
             }
 
-            return extensions.ToArray();
+            // An extension the order does not name comes last.
+            return extensions.OrderBy(e =>
+            {
+                var i = Array.FindIndex(order, p => string.Equals(p, new ManagementPath(e.ObjectPath).RelativePath, StringComparison.OrdinalIgnoreCase));
+                return i < 0 ? int.MaxValue : i;
+            }).ToArray();
         }
 
         /// <summary>

@@ -123,6 +123,21 @@ namespace LorreTro.WMI
         }
 
         /// <summary>
+        /// Deletes a folder of the host with what it holds.
+        /// </summary>
+        /// <exception cref="InvalidOperationException">The host reports a failure.</exception>
+        public static void DeleteFolder(this ManagementScope scope, string path)
+        {
+            using (var folder = scope.GetScope(WmiConnectionType.CimV2).GetFirstWmiObject("Win32_Directory", $"Name = '{(path.Length > 3 ? path.TrimEnd(Separator) : path).EscapePath()}'"))
+            using (var outParams = folder.RetryInvokeMethod("Delete", (ManagementBaseObject)null))
+            {
+                var code = outParams.GetReturnValue();
+                if (code != 0)
+                    throw new InvalidOperationException($"Delete of '{path}' failed on '{scope.GetServer()}'. Error code: {code}");
+            }
+        }
+
+        /// <summary>
         /// The size in bytes of a file of the host.
         /// </summary>
         /// <exception cref="ArgumentException">The path is not a full path on a drive of the host.</exception>
