@@ -189,12 +189,15 @@ namespace LorreTro.Manager.Tools
 			internal set { _programDataPath = value; }
 		}
 
+		private static string _managerConfigurationPath;
+
 		/// <summary>
 		/// The Manager's configuration file, beside the programs.
 		/// </summary>
 		public static string ManagerConfigurationPath
 		{
-			get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "galtavex.Manager.exe.config"); }
+			get { return _managerConfigurationPath ?? Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "galtavex.Manager.exe.config"); }
+			internal set { _managerConfigurationPath = value; }
 		}
 
 		/// <summary>
