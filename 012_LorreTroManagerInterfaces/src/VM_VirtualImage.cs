@@ -165,6 +165,7 @@ namespace LorreTro.Manager.Interfaces
                     this.SchemaVersion = settings.SchemaVersion;
                     this.TemplateName = settings.TemplateName;
                     this.Notes = settings.Notes;
+                    this.OsVersion = settings.OsVersion;
                     this.NewVmSettings = settings.NewVmSettings;
                     this.TemplateDirectory = Path.GetDirectoryName(templateFile);
                 }

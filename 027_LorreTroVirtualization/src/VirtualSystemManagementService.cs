@@ -101,6 +101,15 @@ namespace LorreTro.Virtualization
             return result?.FirstOrDefault();
         }
 
+        /// <summary>
+        /// Sets the notes of a VM's (or checkpoint's) settings as GetNotes reads them: one string
+        /// in v1, an array of one in v2.
+        /// </summary>
+        public static void SetNotes(ManagementBaseObject managementObject, string notes, bool isV2)
+        {
+            managementObject["Notes"] = isV2 ? (object)new[] { notes ?? string.Empty } : notes;
+        }
+
         private SnapshotNode GetSnapshotNode(ManagementObject snapshotObject, string snapshotType)
         {
             var node = new SnapshotNode
@@ -357,7 +366,8 @@ namespace LorreTro.Virtualization
             return ModifyVirtualSystemAsync(vm.ToString(), settings.GetCimText());
         }
 
-        public Task<InvokeResult> ModifyVirtualSystemAsync(string vmPath, string settings)
+        /// <exception cref="InvokeMethodException">The host refuses the change.</exception>
+        public async Task<InvokeResult> ModifyVirtualSystemAsync(string vmPath, string settings)
         {
             // V2 passes only the settings, which name their own system. V1 also needs the computer
             // system path.
@@ -366,8 +376,20 @@ namespace LorreTro.Virtualization
             {
                 if(!IsV2) inParams["ComputerSystem"] = vmPath;
                 inParams[IsV2 ? "SystemSettings" : "SystemSettingData"] = settings;
-                return InvokeMethodAsync(methodName, inParams);
+                return ThrowIfRefused(methodName, await InvokeMethodAsync(methodName, inParams).ConfigureAwait(false));
             }
+        }
+
+        /// <summary>
+        /// A code other than Completed, which the host answers at once for a change it refuses
+        /// (a parameter that names nothing, a state that forbids it), as the exception callers
+        /// take for a failed Hyper-V operation; a job that fails throws while it is awaited.
+        /// </summary>
+        private InvokeResult ThrowIfRefused(string methodName, InvokeResult result)
+        {
+            if (result.WmiReturnCode != WmiReturnCode.Completed)
+                throw new InvokeMethodException(methodName, Scope, result.WmiReturnCode);
+            return result;
         }
 
         public async Task<bool> ExportVmAsync(ManagementObject vm, string exportDirectory, Func<string, int, Task> progressReport = null, CancellationToken ct = new CancellationToken())
@@ -873,13 +895,14 @@ namespace LorreTro.Virtualization
             }
         }
 
-        public Task DestroyVirtualSystemAsync(string vmPath)
+        /// <exception cref="InvokeMethodException">The host refuses, e.g. for a VM that runs.</exception>
+        public async Task DestroyVirtualSystemAsync(string vmPath)
         {
             var methodName = IsV2 ? "DestroySystem" : "DestroyVirtualSystem";
             using (var inParams = ManagementServiceInstance.RetryGetMethodParameters(methodName))
             {
                 inParams[IsV2 ? "AffectedSystem" : "ComputerSystem"] = vmPath;
-                return InvokeMethodAsync(methodName, inParams);
+                ThrowIfRefused(methodName, await InvokeMethodAsync(methodName, inParams).ConfigureAwait(false));
             }
         }
 
@@ -1218,14 +1241,15 @@ namespace LorreTro.Virtualization
             return VirtualSystemManagementResources.GetDefaultResource(Scope, resourceType, resourceSubType, resourseClassName);
         }
 
-        public Task ModifyVirtualSystemResourcesAsync(string vmPath, params string[] resources)
+        /// <exception cref="InvokeMethodException">The host refuses the change.</exception>
+        public async Task ModifyVirtualSystemResourcesAsync(string vmPath, params string[] resources)
         {
             var methodName = IsV2 ? "ModifyResourceSettings" : "ModifyVirtualSystemResources";
             using(var inParams = ManagementServiceInstance.RetryGetMethodParameters(methodName))
             {
                 if(!IsV2) inParams["ComputerSystem"] = vmPath;
                 inParams[VirtCommonHelper.GetResourceSettingsProperty(IsV2)] = resources;
-                return InvokeMethodAsync(methodName, inParams);
+                ThrowIfRefused(methodName, await InvokeMethodAsync(methodName, inParams).ConfigureAwait(false));
             }
         }
 

@@ -301,7 +301,8 @@ namespace System.Management
 
 		/// <summary>
 		/// A new resource from the host's Default definition of it (Microsoft:Definition\&lt;id&gt;\Default),
-		/// else from <paramref name="fallback"/>; InstanceID holds the part after the system id.
+		/// else from <paramref name="fallback"/> (whose Address a controller keeps either way); InstanceID
+		/// holds the part after the system id.
 		/// </summary>
 		private static CimData DefaultResource(CimRepository repo, CimNamespace ns, string className, string rest, Dictionary<string, object> fallback)
 		{
@@ -310,7 +311,11 @@ namespace System.Management
 			var definition = HyperVModel.FindById(repo, ns, className, "Microsoft:Definition\\" + guid + "\\Default");
 			CimData r;
 			if (definition != null && definition.Class == cls)
+			{
 				lock (repo.Sync) r = definition.Clone();
+				// A controller's number is its own (IDE Controller 0, 1), not the definition's.
+				if (fallback.TryGetValue("Address", out object address)) r.Values["Address"] = address;
+			}
 			else
 			{
 				r = new CimData(cls);
