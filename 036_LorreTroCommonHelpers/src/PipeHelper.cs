@@ -76,6 +76,19 @@ namespace LorreTro.CommonHelpers
 
         public void PipeServer()
         {
+            // Mono: the server instances of one name share one listening socket, closed with the
+            // last of them, so clients that connect between two instances would be dropped unread.
+            // One idle instance keeps it open while the loop runs.
+            NamedPipeServerStream keeper = null;
+            try
+            {
+                if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+                    keeper = new NamedPipeServerStream(_pipeName, PipeDirection.InOut, -1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous, BUFFER_SIZE, BUFFER_SIZE);
+            }
+            catch (IOException)
+            {
+            }
+
             // A new pipe instance is made for each connection, so one client is served at a time;
             // the loop ends only on stop or thread abort.
             while (true)
@@ -147,6 +160,8 @@ namespace LorreTro.CommonHelpers
                     ExceptionPolicy.HandleException(ex);
                 }
             } //while
+
+            if (keeper != null) keeper.Dispose();
         } //PipeServer
 
         public static void SendMessage(string strPipeName, T messageData)

@@ -283,7 +283,9 @@ namespace LorreTro
                         LogLevel = LogEntryLevel.Info,
                     };
 
-                    settings.ConfigureLog4Net();
+                    // Under the lock: another thread's first call may be reading the appenders below.
+                    lock (sync)
+                        settings.ConfigureLog4Net();
                 }
 
                 // Two threads reaching here together still create only one dictionary.

@@ -88,7 +88,7 @@ namespace vFWAVService
                 string cmd = data.Information;
                 if (cmd.Contains('|'))
                 {
-                    string[] cmdData = cmd.Split(new string[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
+                    string[] cmdData = cmd.Split(new string[] { "|" }, StringSplitOptions.None);
                     if (cmdData.Length > 0) cmd = cmdData[0];
                     if (cmdData.Length > 1) path = cmdData[1];
                     if (cmdData.Length > 2) quarantinePath = cmdData[2];
@@ -107,6 +107,7 @@ namespace vFWAVService
                     }
 
                     vFWHostAntivirus av = null;
+                    lock (AVHostList)
                     if (AVHostList.ContainsKey(hv.ComputerId)) av = AVHostList[hv.ComputerId];
                     else av = new vFWHostAntivirus(hv, OnHostScanCompleteCallback);
 
@@ -115,6 +116,7 @@ namespace vFWAVService
                     {
                         case "Start":
                             av.Start(path, isOnAccess);
+                            lock (AVHostList)
                             if (!AVHostList.ContainsKey(hv.ComputerId))
                                 AVHostList.Add(hv.ComputerId, av);
                             break;
@@ -151,6 +153,7 @@ namespace vFWAVService
                     }
 
                     vFWAntivirus av = null;
+                    lock (AVList)
                     if (AVList.ContainsKey(data.VMId)) av = AVList[data.VMId];
                     else av = new vFWAntivirus(vm, OnScanCompleteCallback);
 
@@ -159,6 +162,7 @@ namespace vFWAVService
                     {
                         case "Start":
                             av.Start(path, quarantinePath);
+                            lock (AVList)
                             if (!AVList.ContainsKey(data.VMId))
                                 AVList.Add(data.VMId, av);
                             break;
@@ -210,10 +214,12 @@ namespace vFWAVService
             }
 
             // Stopping all scans added to list.
+            lock (AVList)
             foreach (KeyValuePair<Guid, vFWAntivirus> pair in AVList)
             {
                 pair.Value.Stop(null);
             }
+            lock (AVHostList)
             foreach (KeyValuePair<Guid, vFWHostAntivirus> pair in AVHostList)
             {
                 pair.Value.Stop(null);
@@ -226,6 +232,7 @@ namespace vFWAVService
         /// <param name="vmId"></param>
         private void OnScanCompleteCallback(Guid vmId)
         {
+            lock (AVList)
             if (AVList.ContainsKey(vmId))
             {
                 AVList.Remove(vmId);
@@ -238,6 +245,7 @@ namespace vFWAVService
         /// <param name="hostId"></param>
         private void OnHostScanCompleteCallback(Guid hostId)
         {
+            lock (AVHostList)
             if (AVHostList.ContainsKey(hostId))
             {
                 AVHostList.Remove(hostId);
@@ -258,12 +266,12 @@ namespace vFWAVService
         }
 
         /// <summary>
-        /// Implicit pregeneration the service name "Service1"
+        /// Implicit pregeneration the service name, the one the installer registers
         /// </summary>
         private void InitializeComponent()
         {
             components = new System.ComponentModel.Container();
-            this.ServiceName = "Service1";
+            this.ServiceName = "galtaVexAntivirus";
         }
     }
 }

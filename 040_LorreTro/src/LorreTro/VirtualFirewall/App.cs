@@ -4,7 +4,7 @@ using System.Text;
 using System.Threading;
 using System.ServiceModel;
 using LorreTro.ImageTools;
-using LorreTro.ImageTools.VHD;
+using DiscUtils;
 using LorreTro.VirtualFirewall.Diagnostic;
 using LorreTro.VirtualFirewall.Diagnostic.ExceptionHandling;
 using LorreTro.CommonHelpers;
@@ -159,7 +159,7 @@ namespace LorreTro.VirtualFirewall
             GCHandle.Alloc((object)addLogStringDelegate);
             IntPtr intPtr = Marshal.GetFunctionPointerForDelegate((Delegate)addLogStringDelegate);
             CurrentState = AVState.Ready;
-            *(int*)((byte*)AVEngine + 4) = (int)intPtr.ToPointer();
+            *(IntPtr*)((byte*)AVEngine + 4) = intPtr;
             // Initialize events
             StopEvent = new EventWaitHandle(false, EventResetMode.AutoReset);
             PauseEvent = new EventWaitHandle(false, EventResetMode.AutoReset);
@@ -246,8 +246,36 @@ namespace LorreTro.VirtualFirewall
             return true;
         }
 
+        /// <summary>
+        /// Scans the host's local fixed drives with the extensions given to Start.
+        /// </summary>
         public void WorkingThreadMethod(object obj)
         {
+            bool completed = true;
+            FilesScanned = ThreatsFound = 0;
+            try
+            {
+                foreach (string drive in GetHostDrives())
+                {
+                    string root = HostFiles.LocalPath(HVInfo.Name, drive);
+                    if (System.IO.Directory.Exists(root) && !(completed = ScanDirectory(root, root, (string)obj)))
+                        break;
+                }
+            }
+            catch (Exception ex)
+            {
+                if (ex is ThreadAbortException) return;
+                ExceptionPolicy.HandleException(ex);
+                WriteLog("Host scan failed: " + ex.Message);
+            }
+
+            // A stopped scan was reported by Stop.
+            if (completed)
+            {
+                CurrentState = AVState.Completed;
+                OutputAllLogs("Anti-Malware Host Scan completed.", string.Format("{0} files scanned, {1} threats found.", FilesScanned, ThreatsFound));
+            }
+            if (OnHostScanComplete != null) OnHostScanComplete(HVInfo.ComputerId);
         }
 
         public AVState GetCurrentState()

@@ -4,7 +4,7 @@ using System.Text;
 using System.Threading;
 using System.ServiceModel;
 using LorreTro.ImageTools;
-using LorreTro.ImageTools.VHD;
+using DiscUtils;
 using LorreTro.VirtualFirewall.Diagnostic;
 using LorreTro.VirtualFirewall.Diagnostic.ExceptionHandling;
 using LorreTro.VirtualFirewall.Diagnostic.Logging;
@@ -191,7 +191,7 @@ namespace LorreTro.VirtualFirewall
             GCHandle.Alloc((object)addLogStringDelegate);
             IntPtr intPtr = Marshal.GetFunctionPointerForDelegate((Delegate)addLogStringDelegate);
             CurrentState = AVState.Ready;
-            *(int*)((byte*)AVEngine + 4) = (int)intPtr.ToPointer();
+            *(IntPtr*)((byte*)AVEngine + 4) = intPtr;
             // Initialize events
             StopEvent = new EventWaitHandle(false, EventResetMode.AutoReset);
             PauseEvent = new EventWaitHandle(false, EventResetMode.AutoReset);
