@@ -66,7 +66,9 @@ namespace LorreTro.HyperVManager
                         vsms.Refresh();
                         isServiceRunning = vsms.Started;
                     }
-                    catch (System.Management.Instrumentation.InstanceNotFoundException) { }
+                    // InstanceNotFoundException (System.Core of the .NET Framework, not of Mono)
+                    // is tested by its name, so that the method compiles on Mono as well.
+                    catch (Exception e) when (e.GetType().FullName == "System.Management.Instrumentation.InstanceNotFoundException") { }
                     catch (ManagementException mex) when (mex.ErrorCode == ManagementStatus.NotFound) { }
 
                     if (!isServiceRunning)

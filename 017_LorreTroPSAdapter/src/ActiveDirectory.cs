@@ -30,6 +30,24 @@ namespace LorreTro.PSAdapter
                 );
         }
 
+        /// <summary>
+        /// The distinguished name of the computer's Active Directory object.
+        /// </summary>
+        public async Task<string> GetComputerDistinguishedName(string computerName)
+        {
+            using (var pipeline = _connector.Runspace.CreatePipeline())
+            {
+                var command = new Command("Get-ADComputer");
+                command.Parameters.Add("Identity", computerName);
+                pipeline.Commands.Add(command);
+
+                var resultPipeline = await pipeline.InvokeTaskAsync().ConfigureAwait(false);
+                PowerShellConnector.ThrowExceptionIfError(resultPipeline, String.Format("Failed to find computer {0}", computerName));
+
+                return resultPipeline.Output.Read().Members["DistinguishedName"].Value as string;
+            }
+        }
+
         public async Task<string[]> GetDelegateInfo(string distinguishedName)
         {
             using (var pipeline = _connector.Runspace.CreatePipeline())

@@ -78,9 +78,13 @@ namespace LorreTro.Virtualization
 			Dispose(false);
 		}
 
+		/// <summary>
+		/// Reads the service again, Started with it.
+		/// </summary>
 		public void Refresh()
 		{
 			ManagementServiceInstance.RetryGet();
+			Started = ManagementServiceInstance.TryGetPropertyValue<bool>("Started");
 		}
 
 		public ManagementObject CreateManagementObject(string path)

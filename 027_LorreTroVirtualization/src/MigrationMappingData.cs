@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+
 namespace LorreTro.Virtualization
 {
     /// <summary>
@@ -7,6 +10,17 @@ namespace LorreTro.Virtualization
     /// </summary>
     public class MigrationMappingData
     {
+        /// <summary>
+        /// The VM (and the planned VM it becomes on the destination).
+        /// </summary>
+        public Guid VmId { get; set; }
+
+        /// <summary>
+        /// Each network adapter's port (InstanceID of its Msvm_EthernetPortAllocationSettingData)
+        /// with the path of the destination's switch of the same name; null where there is none.
+        /// </summary>
+        public Dictionary<string, string> AdapterSwitches { get; } = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+
         /// <summary>
         /// Some network adapter of the VM has no switch of the same name on the destination.
         /// </summary>

@@ -60,6 +60,23 @@ namespace LorreTro.WMI
             return GetValue<ManagementBaseObject>(WmiMethodName.GetSecurityDecsriptor, WmiPropertyName.Descriptor, regkey, valueName);
         }
 
+        /// <summary>
+        /// The names of the key's subkeys.
+        /// </summary>
+        public string[] EnumKey(string regkey)
+        {
+            using (var managementClass = WmiHelper.CreateManagementClass(Scope, "StdRegProv"))
+            using (var inParams = managementClass.RetryGetMethodParameters(WmiMethodName.EnumKey.ToString()))
+            {
+                inParams[WmiPropertyName.hDefKey.ToString()] = (UInt32)Hive;
+                inParams[WmiPropertyName.sSubKeyName.ToString()] = regkey;
+                using (var outParams = InvokeMethod(managementClass, WmiMethodName.EnumKey.ToString(), inParams, KeyValueNameToString(regkey, string.Empty)))
+                {
+                    return outParams.TryGetPropertyValue<string[]>(WmiPropertyName.sNames.ToString(), false) ?? new string[0];
+                }
+            }
+        }
+
         public void SetBinaryValue(string regkey, string valueName, byte[] value)
         {
             SetValue(WmiMethodName.SetBinaryValue, WmiPropertyName.uValue, regkey, valueName, value);
@@ -191,6 +208,7 @@ namespace LorreTro.WMI
             sValueName,
             uValue,
             sValue,
+            sNames,
             Descriptor
         }
 
@@ -209,7 +227,8 @@ namespace LorreTro.WMI
             SetMultiStringValue,
             SetQWORDValue,
             SetStringValue,
-            SetSecurityDecsriptor
+            SetSecurityDecsriptor,
+            EnumKey
         }
 
     }

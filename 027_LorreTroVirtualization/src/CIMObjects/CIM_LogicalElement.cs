@@ -64,7 +64,7 @@ namespace LorreTro.Virtualization.CIMObjects
 		}
 
 		public string CreationClassName { get; }
-		public bool Started { get; }
+		public bool Started { get; protected set; }
 		public string SystemCreationClassName { get; }
 		public string SystemName { get; }
 

@@ -33,6 +33,24 @@ namespace LorreTro.Virtualization.Replication
         }
 
         /// <summary>
+        /// Writes the host's Replica server settings.
+        /// </summary>
+        public async Task<InvokeResult> ModifyServiceSettingsAsync(ReplicationSettings replicationSettings)
+        {
+            using (var settings = ManagementServiceInstance.RetryGetFirstRelated(VirtualClassName.ReplicationServiceSettingData, VirtualClassName.ElementSettingData))
+            using (var inParams = ManagementServiceInstance.RetryGetMethodParameters("ModifyServiceSettings"))
+            {
+                settings["RecoveryServerEnabled"] = replicationSettings.RecoveryServerEnabled;
+                settings["AllowedAuthenticationType"] = (ushort)replicationSettings.AllowedAuthenticationType;
+                settings["HttpPort"] = replicationSettings.HttpPort;
+                settings["HttpsPort"] = replicationSettings.HttpsPort;
+                settings["DefaultStorageLocation"] = replicationSettings.DefaultStorageLocation;
+                inParams["SettingData"] = settings.GetCimText();
+                return await InvokeMethodAsync("ModifyServiceSettings", inParams).ConfigureAwait(false);
+            }
+        }
+
+        /// <summary>
         /// Enables replication of the VM with <paramref name="data"/>, written into the VM's
         /// replication settings.
         /// </summary>

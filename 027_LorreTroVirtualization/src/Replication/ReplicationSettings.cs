@@ -5,7 +5,8 @@ namespace LorreTro.Virtualization.Replication
 
     /// <summary>
     /// The host's Replica server settings (Msvm_ReplicationServiceSettingData): whether it takes
-    /// replicas, with which authentication and on which ports.
+    /// replicas, with which authentication and on which ports. Changed values are written by
+    /// ReplicationService.ModifyServiceSettingsAsync.
     /// </summary>
     public class ReplicationSettings
     {
@@ -18,14 +19,14 @@ namespace LorreTro.Virtualization.Replication
             DefaultStorageLocation = settings.TryGetPropertyValue<string>("DefaultStorageLocation");
         }
 
-        public bool RecoveryServerEnabled { get; }
+        public bool RecoveryServerEnabled { get; set; }
 
-        public ReplicationAuthenticationType AllowedAuthenticationType { get; }
+        public ReplicationAuthenticationType AllowedAuthenticationType { get; set; }
 
-        public ushort HttpPort { get; }
+        public ushort HttpPort { get; set; }
 
-        public ushort HttpsPort { get; }
+        public ushort HttpsPort { get; set; }
 
-        public string DefaultStorageLocation { get; }
+        public string DefaultStorageLocation { get; set; }
     }
 }

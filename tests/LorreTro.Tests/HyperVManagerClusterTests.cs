@@ -1,0 +1,148 @@
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.Linq;
+using System.Management;
+using System.Threading;
+using System.Threading.Tasks;
+using LorreTro.Clustering.Enums;
+using LorreTro.FailoverClustering.ExceptionsHelpers;
+using LorreTro.Helpers;
+using LorreTro.Manager.Interfaces;
+using LorreTro.Virtualization;
+using LorreTro.Virtualization.Replication;
+using LorreTro.WMI;
+using Xunit;
+using VmMigrationType = LorreTro.Virtualization.Enums.VmMigrationType;
+
+namespace LorreTro.Tests
+{
+    /// <summary>
+    /// The engine's cluster, migration and replication jobs as the plug-ins call them, on the
+    /// stand-in hosts: HVHOST01 (web01 running), HVHOST02 (Replica server, takes migrations) and
+    /// the cluster HVCLU01 of HVNODE01 and HVNODE02.
+    /// </summary>
+    [Collection("WMI host")]
+    public class HyperVManagerClusterTests
+    {
+        private static readonly Guid Web01 = new Guid("6A7C2B1E-3F4D-4E5A-9B8C-1D2E3F4A5B6C");
+
+        internal static VMInfo Vm(Host host, Guid vmId) =>
+            new VMInfo(host, new ComputerSystem(host.GetVmById(host.GetScope(WmiConnectionType.RootVirtualDefault), vmId)));
+
+        private static ManagementObject HyperVVm(string host, Guid vmId) =>
+            WmiHelper.GetScope(host, WmiConnectionType.VirtualizationV2).GetFirstOrDefaultWmiObject("Msvm_ComputerSystem", $"Name = '{vmId.ToString().ToUpperInvariant()}'");
+
+        private static void WaitFor(Func<bool> condition)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!condition() && watch.Elapsed < TimeSpan.FromSeconds(20))
+                Thread.Sleep(50);
+            Assert.True(condition());
+        }
+
+        /// <summary>The fixture's datacenter with the cluster HVCLU01 added to it.</summary>
+        private static Cluster AddCluster(ManagerOnStandIn fixture)
+        {
+            var cluster = new Cluster { Id = Guid.NewGuid(), Address = "HVCLU01", DatacenterId = fixture.Host.DatacenterId.Value };
+            fixture.Info.AddCluster(cluster);
+            return cluster;
+        }
+
+        [Fact]
+        public async Task ReplicationIsEnabledToTheReplicaServer()
+        {
+            using (var fixture = new ManagerOnStandIn())
+            {
+                var web01 = Vm(fixture.Host, Web01);
+
+                await fixture.Manager.EnableReplicationAsync(web01, new ReplicationSettingData("hvhost02", ReplicationAuthenticationType.Kerberos,
+                    null, 80, null, false, 1, 0, ReplicationInterval.FiveMinutes));
+
+                using (var replica = HyperVVm("hvhost02", Web01))
+                    Assert.Equal(2, Convert.ToInt32(replica["ReplicationMode"]));
+                using (var primary = HyperVVm("hvhost01", Web01))
+                    Assert.Equal(1, Convert.ToInt32(primary["ReplicationMode"]));
+                Assert.Equal(BackgroundTaskStatus.Completed, fixture.Manager.TaskList.Single().GeneralStatus);
+            }
+        }
+
+        [Fact]
+        public async Task ClusterNodesAreListedPausedAndResumed()
+        {
+            using (var fixture = new ManagerOnStandIn())
+            {
+                var cluster = AddCluster(fixture);
+                var changed = new ConcurrentQueue<Tuple<string, NodeState>>();
+                fixture.Manager.HostStateChanged += (s, e) => changed.Enqueue(Tuple.Create(e.Host.ObjectName, e.Host.State));
+                ClusterNodesUpdatedEventArgs listed = null;
+                fixture.Manager.ClusterNodeChanged += (s, e) => listed = e;
+
+                var nodes = await fixture.Manager.GetClusterHostsAsync(cluster);
+
+                Assert.Equal(new[] { "HVNODE01", "HVNODE02" }, nodes.Select(n => n.ObjectName).OrderBy(n => n));
+                Assert.Equal(nodes.Count, fixture.Info.ListDatacenter().Single().Clusters.Single().Hosts.Count);
+                Assert.All(nodes, n => Assert.Equal(cluster.Id, n.ClusterId));
+                Assert.Same(cluster, listed.Cluster);
+                var node1 = nodes.Single(n => n.ObjectName == "HVNODE01");
+
+                await fixture.Manager.PauseAsync(node1, true);
+                Assert.Equal(NodeState.Paused, await fixture.Manager.GetHostState(node1));
+                WaitFor(() => changed.Contains(Tuple.Create("HVNODE01", NodeState.Paused)));
+
+                await fixture.Manager.ResumeAsync(node1);
+                Assert.Equal(NodeState.Up, await fixture.Manager.GetHostState(node1));
+                WaitFor(() => node1.State == NodeState.Up);
+                Assert.All(fixture.Manager.TaskList, t => Assert.Equal(BackgroundTaskStatus.Completed, t.GeneralStatus));
+            }
+        }
+
+        [Fact]
+        public async Task NodeOutsideTheClusterIsRefused()
+        {
+            using (var fixture = new ManagerOnStandIn())
+            {
+                var cluster = AddCluster(fixture);
+                await fixture.Manager.GetClusterHostsAsync(cluster);
+                var outsider = new Host(Guid.NewGuid(), "hvhost02", "HVHOST02", "HVHOST02", null, cluster) { ClusterId = cluster.Id };
+
+                await Assert.ThrowsAsync<ClusterObjectNotFoundException>(() => fixture.Manager.PauseAsync(outsider, true));
+                await Assert.ThrowsAsync<ClusterObjectNotFoundException>(() => fixture.Manager.GetHostState(outsider));
+                Assert.Equal(BackgroundTaskStatus.Failed, fixture.Manager.TaskList.Single().GeneralStatus);
+            }
+        }
+
+        [Fact]
+        public async Task VmMovesWithItsStorageToAnotherHost()
+        {
+            using (var fixture = new ManagerOnStandIn())
+            {
+                var web01 = Vm(fixture.Host, Web01);
+                var destination = new Host("hvhost02", "hvhost02");
+                string disk;
+                using (var settings = web01.GetSettings())
+                using (var disks = VirtCommonHelper.GetVhdSettingsCollectionFromVirtualMachineSettings(settings))
+                    disk = disks.Single().GetConnection();
+                var parameters = new VmMigrationParameters(VmMigrationType.Move | VmMigrationType.KeepNetworkSettings)
+                {
+                    MovingDisks = new[] { new MovingVirtualDisk(disk, @"D:\Moved\web01.vhdx") },
+                    VirtualMachinePath = @"D:\Moved",
+                    SnapshotPath = @"D:\Moved",
+                    SmartPagingFilePath = @"D:\Moved"
+                };
+
+                using (var result = await fixture.Manager.MigrateVmAsync(web01, parameters, destination, CancellationToken.None, null, null))
+                    Assert.Equal(WmiReturnCode.Completed, result.WmiReturnCode);
+
+                Assert.Null(HyperVVm("hvhost01", Web01));
+                var moved = Vm(destination, Web01);
+                using (var settings = moved.GetSettings())
+                using (var disks = VirtCommonHelper.GetVhdSettingsCollectionFromVirtualMachineSettings(settings))
+                {
+                    Assert.Equal(@"D:\Moved", settings["ConfigurationDataRoot"]);
+                    Assert.Equal(@"D:\Moved\web01.vhdx", disks.Single().GetConnection());
+                }
+            }
+        }
+    }
+}
