@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Management;
@@ -9,11 +10,11 @@ using LorreTro.Clustering.Enums;
 using LorreTro.FailoverClustering.ExceptionsHelpers;
 using LorreTro.Helpers;
 using LorreTro.Manager.Interfaces;
+using LorreTro.Manager.Interfaces.Optimizer;
 using LorreTro.Virtualization;
 using LorreTro.Virtualization.Replication;
 using LorreTro.WMI;
 using Xunit;
-using VmMigrationType = LorreTro.Virtualization.Enums.VmMigrationType;
 
 namespace LorreTro.Tests
 {
@@ -26,9 +27,6 @@ namespace LorreTro.Tests
     public class HyperVManagerClusterTests
     {
         private static readonly Guid Web01 = new Guid("6A7C2B1E-3F4D-4E5A-9B8C-1D2E3F4A5B6C");
-
-        internal static VMInfo Vm(Host host, Guid vmId) =>
-            new VMInfo(host, new ComputerSystem(host.GetVmById(host.GetScope(WmiConnectionType.RootVirtualDefault), vmId)));
 
         private static ManagementObject HyperVVm(string host, Guid vmId) =>
             WmiHelper.GetScope(host, WmiConnectionType.VirtualizationV2).GetFirstOrDefaultWmiObject("Msvm_ComputerSystem", $"Name = '{vmId.ToString().ToUpperInvariant()}'");
@@ -54,7 +52,7 @@ namespace LorreTro.Tests
         {
             using (var fixture = new ManagerOnStandIn())
             {
-                var web01 = Vm(fixture.Host, Web01);
+                var web01 = fixture.Manager.GetVmInfo(fixture.Host, Web01);
 
                 await fixture.Manager.EnableReplicationAsync(web01, new ReplicationSettingData("hvhost02", ReplicationAuthenticationType.Kerberos,
                     null, 80, null, false, 1, 0, ReplicationInterval.FiveMinutes));
@@ -113,35 +111,30 @@ namespace LorreTro.Tests
         }
 
         [Fact]
-        public async Task VmMovesWithItsStorageToAnotherHost()
+        public async Task OptimizerMovesAVmWithItsStorageToAnotherHost()
         {
             using (var fixture = new ManagerOnStandIn())
             {
-                var web01 = Vm(fixture.Host, Web01);
-                var destination = new Host("hvhost02", "hvhost02");
-                string disk;
-                using (var settings = web01.GetSettings())
-                using (var disks = VirtCommonHelper.GetVhdSettingsCollectionFromVirtualMachineSettings(settings))
-                    disk = disks.Single().GetConnection();
-                var parameters = new VmMigrationParameters(VmMigrationType.Move | VmMigrationType.KeepNetworkSettings)
-                {
-                    MovingDisks = new[] { new MovingVirtualDisk(disk, @"D:\Moved\web01.vhdx") },
-                    VirtualMachinePath = @"D:\Moved",
-                    SnapshotPath = @"D:\Moved",
-                    SmartPagingFilePath = @"D:\Moved"
-                };
+                var destination = new Host("hvhost02", "hvhost02") { DatacenterId = fixture.Host.DatacenterId };
+                fixture.Info.AddHost(destination);
+                await fixture.Host.GetScopeAsync();
+                await destination.GetScopeAsync();
 
-                using (var result = await fixture.Manager.MigrateVmAsync(web01, parameters, destination, CancellationToken.None, null, null))
-                    Assert.Equal(WmiReturnCode.Completed, result.WmiReturnCode);
+                fixture.Manager.StartMove(fixture.Host.Uuid, "Lab", new[] { Web01 },
+                    new Dictionary<Guid, string> { [destination.Uuid] = @"D:\Moved" }, new List<MigrationRule>());
+                Guid moved = Guid.Empty;
+                WaitFor(() => moved != Guid.Empty || (moved = fixture.Manager.CheckMove("Lab")) != Guid.Empty);
 
+                Assert.Equal(fixture.Host.Uuid, moved);
                 Assert.Null(HyperVVm("hvhost01", Web01));
-                var moved = Vm(destination, Web01);
-                using (var settings = moved.GetSettings())
+                var web01 = fixture.Manager.GetVmInfo(destination, Web01);
+                using (var settings = web01.GetSettings())
                 using (var disks = VirtCommonHelper.GetVhdSettingsCollectionFromVirtualMachineSettings(settings))
                 {
                     Assert.Equal(@"D:\Moved", settings["ConfigurationDataRoot"]);
                     Assert.Equal(@"D:\Moved\web01.vhdx", disks.Single().GetConnection());
                 }
+                Assert.Equal(BackgroundTaskStatus.Completed, fixture.Manager.TaskList.Single().GeneralStatus);
             }
         }
     }
