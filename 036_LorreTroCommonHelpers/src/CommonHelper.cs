@@ -151,7 +151,11 @@ namespace LorreTro.CommonHelpers
             Unknown,
             Creation,
             Modification,
-            Deletion
+            Deletion,
+            // Names the manager service uses.
+            Create = Creation,
+            Modify = Modification,
+            Remove = Deletion
         }
         /// <summary>
         /// Maps a WMI event to the kind of change by its class name; any other class is logged and

@@ -14,6 +14,12 @@ namespace LorreTro.CommonHelpers
 	[DataContract]
 	[XmlInclude(typeof(DailyRecurrence))]
 	[XmlInclude(typeof(MonthlyDOWRecurrence))]
+	// The same patterns for the data contract serializer (schedules over WCF).
+	[KnownType(typeof(MonthlyRecurrence))]
+	[KnownType(typeof(WeeklyRecurrence))]
+	[KnownType(typeof(MinuteRecurrence))]
+	[KnownType(typeof(DailyRecurrence))]
+	[KnownType(typeof(MonthlyDOWRecurrence))]
 	public class RecurrencePattern
 	{
 		[XmlAttribute]

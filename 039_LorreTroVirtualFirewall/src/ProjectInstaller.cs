@@ -46,6 +46,9 @@ namespace LorreTro.VirtualFirewall
 			}
 		}
 
+#if LICENSE_DIALOG
+		// Out of the build: the installer's licence dialog, which nothing invokes; its SelectLicenseDialog
+		// and RegistrationData are nowhere in the tree.
 		internal class LicenseInvoker
 		{
 			internal nint PtrMsiWnd;
@@ -184,6 +187,7 @@ namespace LorreTro.VirtualFirewall
 				}
 			}
 		}
+#endif
 
 		private const int WaitServiceTimeout = 5000;
 
@@ -928,6 +932,8 @@ namespace LorreTro.VirtualFirewall
 			return logLevel;
 		}
 
+#if LICENSE_DIALOG
+		// Out of the build with LicenseInvoker, for which it was meant: RegistrationData is nowhere in the tree.
 		private RegistrationData GetDefaultRegistrationData()
 		{
 			RegistrationData defaultData = null;
@@ -994,6 +1000,7 @@ namespace LorreTro.VirtualFirewall
 
 			return defaultData;
 		}
+#endif
 
 		/// <summary>
 		/// Returns null when the key is absent, unlike the indexer use elsewhere.

@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Forms;
 
 using LorreTro.CommonHelpers.CommonData;
 using LorreTro.CommonHelpers.CommonForms;
 using LorreTro.VirtualFirewall.Diagnostic.ExceptionHandling;
+using LorreTro.VirtualFirewall.CommonUIItems.RemoteInstaller;
 
 namespace LorreTro.VirtualFirewall.Forms
 {
@@ -100,7 +102,8 @@ namespace LorreTro.VirtualFirewall.Forms
             AddHostForm form = new AddHostForm();
             if (form.ShowDialog() == DialogResult.OK)
             {
-                AddItems(form.SelectedHosts);
+                // The dialog gives its hosts in the common data types' form of the settings.
+                AddItems(form.SelectedHosts.Select(o => new HostConnectionSettings(o.HostName, o.UserName, o.Password)));
             }
         }
 

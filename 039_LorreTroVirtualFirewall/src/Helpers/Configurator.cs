@@ -32,6 +32,8 @@ namespace LorreTro.VirtualFirewall.Helpers
             conn.Close();
         }
         
+#if SQLCE_CHECK
+        // Out of the build: nothing calls it, and the Wow64 registry helper it needs is in no part.
         /// <summary>
         /// The key is opened through the Wow64 helper so that the check can find the registry entry
         /// from either process bitness.
@@ -43,6 +45,7 @@ namespace LorreTro.VirtualFirewall.Helpers
                 return key != null;
             }
         }
+#endif
 
         public static string AssemblyPath
         {

@@ -1,10 +1,10 @@
 using System;
 using System.Globalization;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Collections.Generic;
 
-using LorreTro.VirtualFirewall.Messaging;
 using LorreTro.VirtualFirewall.Diagnostic.Logging;
 using LorreTro.VirtualFirewall.Diagnostic.ExceptionHandling;
 using LorreTro.VirtualFirewall.Watchers;
@@ -13,6 +13,7 @@ using LorreTro.RulesManagement;
 using LorreTro.CommonHelpers;
 using LorreTro.CommonHelpers.Watchers;
 using LorreTro.CommonHelpers.CommonData;
+using CommonData = LorreTro.CommonHelpers.CommonData;
 using System.Management;
 
 namespace LorreTro.VirtualFirewall.Helpers
@@ -70,7 +71,11 @@ namespace LorreTro.VirtualFirewall.Helpers
 
             // watch for VM changes on host
             watchers.Add(new VMComputerSystemWatcher(hvInfo, UpdateVMComputerSystem));
-            watchers.Add(new VFWEventLogWatcher(hvInfo, UpdateLogHandler));
+            // The Security log reader (System.Diagnostics.Eventing.Reader) is Windows only.
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+            {
+                watchers.Add(CreateEventLogWatcher());
+            }
             // watch for host performance
             if (ConfigParameters.HostPerformanceMonitoringEnabled)
             {
@@ -84,6 +89,16 @@ namespace LorreTro.VirtualFirewall.Helpers
             EventLogUpdaterThread = new Thread(EventLogUpdate);
             EventLogUpdaterThread.Start();
 
+        }
+
+        /// <summary>
+        /// Made apart from the other watchers: where the event log reader is missing, its type does
+        /// not load, and a method naming it cannot be compiled at all.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private IWatcher CreateEventLogWatcher()
+        {
+            return new VFWEventLogWatcher(hvInfo, UpdateLogHandler);
         }
 
         /// <summary>
@@ -213,9 +228,13 @@ namespace LorreTro.VirtualFirewall.Helpers
 
                         if (!running)
                         {
-                            // A new engine is created on every restart. The watchers run only once
-                            // the firewall has started, because their handlers use
-                            // FilteringEngine.
+                            // A new engine is created on every restart, the one before released
+                            // first. The watchers run only once the firewall has started, because
+                            // their handlers use FilteringEngine.
+                            if (FilteringEngine != null)
+                            {
+                                FilteringEngine.Dispose();
+                            }
                             FilteringEngine = new Engine(HVInfo);
                             // try to start watchers on host
 							if (FilteringEngine.StartFirewall())

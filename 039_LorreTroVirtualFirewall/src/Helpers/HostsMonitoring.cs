@@ -62,8 +62,8 @@ namespace LorreTro.VirtualFirewall.Helpers
         /// </summary>
         private void MainServiceThread()
         {
-            // Any exception here is handled and the thread ends without setting stopedEvent, so a
-            // later Stop waits forever.
+            // Any exception here is handled and ends the thread, setting stopedEvent so that a
+            // later Stop does not wait forever.
             try
             {
                 // Hosts are started under the lock so AddHostToMonitoring cannot change the list
@@ -139,6 +139,7 @@ namespace LorreTro.VirtualFirewall.Helpers
             catch (Exception exc)
             {
                 ExceptionPolicy.HandleException(exc);
+                stopedEvent.Set();
             }
         }
 

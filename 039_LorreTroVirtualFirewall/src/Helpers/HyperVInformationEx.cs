@@ -6,7 +6,6 @@ using System.Threading;
 using LorreTro.CommonHelpers;
 using System.Globalization;
 using LorreTro.VirtualFirewall.Diagnostic.Logging;
-using LorreTro.LicenseVerifier;
 using LorreTro.VirtualFirewall.Diagnostic.ExceptionHandling;
 
 namespace LorreTro.VirtualFirewall.Helpers

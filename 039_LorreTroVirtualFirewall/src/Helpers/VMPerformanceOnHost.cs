@@ -8,6 +8,7 @@ using LorreTro.VirtualFirewall.Diagnostic.ExceptionHandling;
 using LorreTro.VirtualFirewall.Diagnostic.Logging;
 using LorreTro.RulesManagement;
 using System.ComponentModel;
+using KvpItemsClass = LorreTro.Virtualization.KvpItemsClass;
 
 namespace LorreTro.VirtualFirewall.Helpers
 {

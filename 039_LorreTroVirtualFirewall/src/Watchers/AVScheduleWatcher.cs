@@ -8,6 +8,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using LorreTro.CommonHelpers;
 using LorreTro.CommonHelpers.Watchers;
+using CommonData = LorreTro.CommonHelpers.CommonData;
 using LorreTro.VirtualFirewall.Helpers;
 using LorreTro.VirtualFirewall.Diagnostic;
 using LorreTro.VirtualFirewall.Diagnostic.Logging;

@@ -8,9 +8,7 @@ using System.ServiceModel;
 using System.Threading;
 using System.Security.Permissions;
 
-using LorreTro.VirtualFirewall.Filters;
 using LorreTro.VirtualFirewall.Helpers;
-using LorreTro.VirtualFirewall.Messaging;
 using LorreTro.VirtualFirewall.Diagnostic.Logging;
 using LorreTro.VirtualFirewall.Diagnostic.ExceptionHandling;
 using System.Management;
@@ -18,6 +16,7 @@ using System.Collections.Generic;
 using LorreTro.RulesManagement;
 using LorreTro.CommonHelpers;
 using LorreTro.CommonHelpers.CommonData;
+using CommonData = LorreTro.CommonHelpers.CommonData;
 using LorreTro.CommonHelpers.Watchers;
 
 namespace LorreTro.VirtualFirewall.Watchers

@@ -106,42 +106,42 @@ namespace LorreTro.VirtualFirewall.Watchers
                 if (trends.TryGetValue(machineId, out resourcesUtilizationLoad))
                 {
                     int cpuUtilization;
-                    if (resourcesUtilizationLoad.TryGetValue(ResourceType.Processor, out cpuUtilization))
+                    if (resourcesUtilizationLoad.TryGetValue(ResourceType.CPU, out cpuUtilization))
                     {
                         if (cpuUtilization > ConfigParameters.ProcessorOverload &&
                             ConfigParameters.ProcessorOverload < 100)
                         {
-                            overloadedResources.Add(ResourceType.Processor);
+                            overloadedResources.Add(ResourceType.CPU);
                         }
                     }
 
                     int memoryUtilization;
-                    if (resourcesUtilizationLoad.TryGetValue(ResourceType.Memory, out memoryUtilization))
+                    if (resourcesUtilizationLoad.TryGetValue(ResourceType.RAM, out memoryUtilization))
                     {
                         if (memoryUtilization > ConfigParameters.MemoryOverload &&
                             ConfigParameters.MemoryOverload < 100)
                         {
-                            overloadedResources.Add(ResourceType.Memory);
+                            overloadedResources.Add(ResourceType.RAM);
                         }
                     }
 
                     int diskUtilization;
-                    if (resourcesUtilizationLoad.TryGetValue(ResourceType.Storage, out diskUtilization))
+                    if (resourcesUtilizationLoad.TryGetValue(ResourceType.HDD, out diskUtilization))
                     {
                         if (diskUtilization > ConfigParameters.DiskOverload &&
                             ConfigParameters.DiskOverload < 100)
                         {
-                            overloadedResources.Add(ResourceType.Storage);
+                            overloadedResources.Add(ResourceType.HDD);
                         }
                     }
 
                     int networkUtilization;
-                    if (resourcesUtilizationLoad.TryGetValue(ResourceType.Network, out networkUtilization))
+                    if (resourcesUtilizationLoad.TryGetValue(ResourceType.NET, out networkUtilization))
                     {
                         if (networkUtilization > ConfigParameters.NetworkOverload &&
                             ConfigParameters.NetworkOverload < 100)
                         {
-                            overloadedResources.Add(ResourceType.Network);
+                            overloadedResources.Add(ResourceType.NET);
                         }
                     }
                 }

@@ -4,7 +4,7 @@ using System.Diagnostics.Eventing.Reader;
 using LorreTro.VirtualFirewall.Helpers;
 using System.Xml;
 using LorreTro.CommonHelpers.CommonData;
-using LorreTro.CommonHelpers.CommonNames;
+using static LorreTro.CommonHelpers.CommonNames;
 using LorreTro.CommonHelpers;
 using LorreTro.CommonHelpers.Watchers;
 using System.Net;
