@@ -690,7 +690,8 @@ namespace LorreTro.VirtualFirewall.Watchers
         private enum AVCommand { Query, Start, Stop, Pause, Resume }
 
         /// <summary>
-        /// Maps the agent's reply onto queue states. Stopped or Disabled counts as a finished scan.
+        /// Maps the agent's reply onto queue states. Ready (no scan of that machine left in the
+        /// agent), Stopped or Disabled counts as a finished scan.
         /// Any other reply becomes FatalError. An exception becomes StartError for Start and
         /// NotRetrieved for anything else, so failures are retried rather than ending the schedule.
         /// </summary>
@@ -730,6 +731,7 @@ namespace LorreTro.VirtualFirewall.Watchers
                             return VMQueueItem.AVState.Running;
                         case VFAVState.Paused:
                             return VMQueueItem.AVState.Paused;
+                        case VFAVState.Ready:
                         case VFAVState.Stopped:
                         case VFAVState.Disabled:
                             return VMQueueItem.AVState.NotRunning;

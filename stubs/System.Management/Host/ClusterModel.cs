@@ -130,9 +130,10 @@ namespace System.Management
 					VirtualSystemCopy.Remove(parts);
 				}
 			}
+			// The group first: a watcher that sees a resource change reads the group's owner.
+			repo.Set(group, new Dictionary<string, object> { ["OwnerNode"] = nodeName });
 			foreach (var resource in ResourcesOf(repo, ns, group))
 				repo.Set(resource, new Dictionary<string, object> { ["OwnerNode"] = nodeName });
-			repo.Set(group, new Dictionary<string, object> { ["OwnerNode"] = nodeName });
 		}
 
 		public static void NoteDrained(CimRepository repo, string nodeName, IEnumerable<string> groups) =>
