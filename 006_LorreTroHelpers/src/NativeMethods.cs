@@ -8,7 +8,8 @@ namespace LorreTro.Helpers
 {
     /// <summary>
     /// The Windows calls the helpers make, declared as Windows has them. The class is public only
-    /// for RECT, which callers pass to Utils.GetWindowRect; the calls themselves stay internal.
+    /// for RECT, which callers pass to Utils.GetWindowRect, and GetServers; the calls themselves
+    /// stay internal.
     /// </summary>
     public static class NativeMethods
     {
@@ -18,6 +19,7 @@ namespace LorreTro.Helpers
         private const string Shell32 = "shell32.dll";
         private const string Shlwapi = "shlwapi.dll";
         private const string User32 = "user32.dll";
+        private const string Odbc32 = "odbc32.dll";
 
         internal const int ERROR_NOT_SUPPORTED = 50;
 
@@ -260,6 +262,79 @@ namespace LorreTro.Helpers
 
         [DllImport(User32)]
         internal static extern uint MapVirtualKey(uint uCode, uint uMapType);
+
+        #endregion
+
+        #region odbc32
+
+        private const short SQL_HANDLE_ENV = 1;
+        private const short SQL_HANDLE_DBC = 2;
+        private const int SQL_ATTR_ODBC_VERSION = 200;
+        private const int SQL_OV_ODBC3 = 3;
+        private const short SQL_SUCCESS = 0;
+        private const short SQL_NEED_DATA = 99;
+        private const short BROWSE_RESULT_SIZE = 1024;
+
+        [DllImport(Odbc32)]
+        private static extern short SQLAllocHandle(short handleType, IntPtr inputHandle, out IntPtr outputHandle);
+
+        [DllImport(Odbc32)]
+        private static extern short SQLSetEnvAttr(IntPtr environmentHandle, int attribute, IntPtr valuePtr, int stringLength);
+
+        [DllImport(Odbc32)]
+        private static extern short SQLFreeHandle(short handleType, IntPtr handle);
+
+        [DllImport(Odbc32, CharSet = CharSet.Ansi)]
+        private static extern short SQLBrowseConnect(IntPtr connectionHandle, StringBuilder inConnectionString, short inStringLength,
+            StringBuilder outConnectionString, short bufferLength, out short outStringLength);
+
+        /// <summary>
+        /// SQL Server instances the ODBC "SQL Server" driver finds on the network
+        /// (SQLBrowseConnect answers "SERVER:Server={a,b,...};..."); empty when none.
+        /// </summary>
+        public static string[] GetServers()
+        {
+            string list = string.Empty;
+            IntPtr environment = IntPtr.Zero;
+            IntPtr connection = IntPtr.Zero;
+            try
+            {
+                if (SQLAllocHandle(SQL_HANDLE_ENV, IntPtr.Zero, out environment) == SQL_SUCCESS)
+                {
+                    SQLSetEnvAttr(environment, SQL_ATTR_ODBC_VERSION, new IntPtr(SQL_OV_ODBC3), 0);
+                    if (SQLAllocHandle(SQL_HANDLE_DBC, environment, out connection) == SQL_SUCCESS)
+                    {
+                        StringBuilder inString = new StringBuilder("DRIVER=SQL SERVER");
+                        StringBuilder outString = new StringBuilder(BROWSE_RESULT_SIZE);
+                        short length;
+                        if (SQLBrowseConnect(connection, inString, (short)inString.Length, outString, BROWSE_RESULT_SIZE, out length) == SQL_NEED_DATA)
+                        {
+                            if (length > BROWSE_RESULT_SIZE)
+                            {
+                                outString = new StringBuilder(length + 1);
+                                SQLBrowseConnect(connection, inString, (short)inString.Length, outString, (short)(length + 1), out length);
+                            }
+                            list = outString.ToString();
+                            int start = list.IndexOf('{') + 1;
+                            int end = list.IndexOf('}', start);
+                            list = (start > 0 && end > start) ? list.Substring(start, end - start) : string.Empty;
+                        }
+                    }
+                }
+            }
+            finally
+            {
+                if (connection != IntPtr.Zero)
+                {
+                    SQLFreeHandle(SQL_HANDLE_DBC, connection);
+                }
+                if (environment != IntPtr.Zero)
+                {
+                    SQLFreeHandle(SQL_HANDLE_ENV, environment);
+                }
+            }
+            return list.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+        }
 
         #endregion
     }

@@ -23,6 +23,7 @@ using log4net;
 using log4net.Core;
 using Microsoft.Deployment.WindowsInstaller;
 using Microsoft.Win32;
+using View = Microsoft.Deployment.WindowsInstaller.View;
 
 namespace Installators
 {

@@ -359,7 +359,7 @@ namespace LorreTro.CommonHelpers.Installer
             try
             {
                 // Any failure during discovery is treated as finding no instances.
-                instanceNames = NativeMethods.GetServers();
+                instanceNames = LorreTro.Helpers.NativeMethods.GetServers();
             }
             catch
             {
