@@ -7,7 +7,6 @@ using LorreTro.Manager.Plugins;
 using DevExpress.XtraEditors;
 using DevExpress.XtraEditors.Repository;
 using LorreTro.Virtualization.Replication;
-using LorreTro.Manager.Base;
 using DevExpress.XtraGrid.Columns;
 using System.Threading.Tasks;
 using DevExpress.XtraGrid;
@@ -15,12 +14,10 @@ using DevExpress.XtraGrid.Views.Grid;
 using DevExpress.XtraGrid.Views.Layout;
 using DevExpress.XtraGrid.Views.Card;
 using LorreTro.Manager.Tools;
-using LorreTro.Virtualization.Replication.Auth.Certificate;
-using LorreTro.Manager.Replication;
 
 namespace LorreTro.HyperVManager.Plugin
 {
-    public partial class DevxHyperVManagerPlugin : EmptyPlugin
+    public partial class HyperVManagerPlugin : EmptyPlugin
     {
         /// <summary>
         /// Every handler returns early when the free edition blocks the Replication feature.
@@ -63,7 +60,7 @@ namespace LorreTro.HyperVManager.Plugin
             var scope = vmInfo.Scope;
             Host host;
             string customHost = null;
-            using (var selectHost = new SelectHost(Info, vmInfo))
+            using (var selectHost = new SelectHost(HyperVManager.Info, vmInfo))
             {
                 if (selectHost.ShowDialog() != DialogResult.OK)
                     return;
@@ -145,7 +142,7 @@ namespace LorreTro.HyperVManager.Plugin
 
             // Pause asks for the Suspended state rather than stopping replication, so it can later
             // be moved back to Replicating.
-            await vmReplInfo.RequestReplicationStateChange(scope, vmInfo.Host.GetHostObjectPath(scope), ReplicationRequestedState.Suspended, false);
+            await vmReplInfo.RequestReplicationStateChange(scope, vmInfo.Host.GetHostObjectPath(scope), ReplicationRequestedState.Suspend, false);
         }
 
         private async void UnplannedFailoverMenuItemClick(object sender, EventArgs e)

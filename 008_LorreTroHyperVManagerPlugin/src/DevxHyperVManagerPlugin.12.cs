@@ -15,33 +15,7 @@ using ILog = log4net.ILog;
 
 namespace LorreTro.HyperVManager.Plugin {
 	public partial class DevxHyperVManagerPlugin : EmptyPlugin {
-		private delegate Task<bool> WorkActionAsyncDelegate(Host host, Guid vmId);
-		private delegate bool WorkActionConditionDelegate(VMInfo vmInfo);
 
-		private async void _vmList_FocusedNodeChanged(object sender, FocusedRowChangedEventArgs e) {
-			// Cancelling the old source first makes any background refresh still running for the
-			// previous selection stop at its next cancellation check before new work starts.
-			_cancellationTokenSourceSelectionChanged.Cancel();
-			_cancellationTokenSourceSelectionChanged = new CancellationTokenSource();
-			var vmInfo = (VMInfo)gridViewVmList.GetRow(e.FocusedRowHandle);
-			var selectedVmInfos = GetSelectedVmInfos();
-			var vmInfos = selectedVmInfos != null ? selectedVmInfos.ToList() : new List<VMInfo>();
-			// With no multi-selection reported, the focused row alone is used; nothing happens
-			// when neither exists.
-			if(vmInfos.Count == 0 && null != vmInfo) vmInfos.Add(vmInfo);
-			if(0 == vmInfos.Count) return;
-
-			var firstvmInfo = vmInfos.First();
-			// The token is captured locally so this run keeps checking its own source after a
-			// later selection replaces the field.
-			var vmIdsCts = _cancellationTokenSourceSelectionChanged.Token;
-			// The info panel receives the list only for a multi-selection; a single machine is
-			// passed as null.
-			await UpdateInfoPanelAsync(vmInfos.Count != 1 ? vmInfos : null, vmIdsCts);
-
-			if(tabControlInfo.SelectedTab == tabPageReplication) ClearReplicationInfoPanel();
-			treeSnapshots.Nodes.Clear();
-			UpdateToolbarAndMenuSnap();
 			Task.Run(async () => {
 				if(vmIdsCts.IsCancellationRequested) return;
 				// Every control access from the worker thread goes through Invoke, and the refresh

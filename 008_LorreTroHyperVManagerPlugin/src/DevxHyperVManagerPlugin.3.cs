@@ -93,15 +93,6 @@ namespace LorreTro.HyperVManager.Plugin
       }
     }
 
-    private async void toolStripButtonEditVM_Click(object sender, EventArgs e)
-    {
-      await EditVmAsync(sender);
-    }
-
-    private async void editVMToolStripMenuItem_Click(object sender, EventArgs e)
-    {
-      await EditVmAsync(sender);
-    }
 
     /// <summary>
     /// Any exception escapes this async void handler; there is no catch, only cursor restore and
@@ -147,14 +138,6 @@ namespace LorreTro.HyperVManager.Plugin
       }
     }
 
-    private async void toolStripButtonMove_Click(object sender, EventArgs e)
-    {
-      await MoveVmsAsync(sender);
-    }
-    private async void moveVMToolStripMenuItem_Click(object sender, EventArgs e)
-    {
-      await MoveVmsAsync(sender);
-    }
 
     /// <summary>
     /// Moves each selected VM, asking for a destination once per VM. A running VM is stopped before
@@ -1115,77 +1098,6 @@ namespace LorreTro.HyperVManager.Plugin
      });
     }
 
-    /// <summary>
-    /// Applies _snapshotsCollapsed to the layout. The minimum sizes are set first, because the
-    /// SplitterDistance assignments below are constrained by Panel2MinSize.
-    /// </summary>
-    private void ExpandCollapseSnapshots()
-    {
-      SetPanelMinSize();
-      if (_snapshotsCollapsed)
-      {
-        HideToolbarAndMenuSnap();
-        // Collapsed: the splitter is pushed down so Panel2 keeps only the info panel plus the
-        // snapshot toolbar. For example, with panels of 400 and 300, info 200 and toolbar 25, the
-        // distance is 400+300-200-25 = 475.
-        splitContainer1.SplitterDistance = splitContainer1.Panel1.Size.Height + splitContainer1.Panel2.Size.Height - panelInfo.Size.Height - toolStripSnap.Height;
-        panelSnapshot.Height = toolStripSnap.Height;
-      }
-      else
-      {
-        // Expanding restores the last distance the user dragged to; SplitterMoved records it only
-        // while expanded, so the collapsed position never overwrites it.
-        splitContainer1.SplitterDistance = _splitterDistance;
-        UpdateToolbarAndMenuSnap();
-      }
-
-      sliderSnapshotsToolStripButton.Image = _snapshotsCollapsed ? Resources.arrow_down : Resources.arrow_up;
-      // The splitter is locked while collapsed so the user cannot drag the snapshot panel open
-      // without the toggle button.
-      splitContainer1.IsSplitterFixed = _snapshotsCollapsed;
-    }
-
-    private void sliderSnapshotsToolStripButton_Click(object sender, EventArgs e)
-    {
-      _snapshotsCollapsed = !_snapshotsCollapsed;
-      ExpandCollapseSnapshots();
-    }
-
-    /// <summary>
-    /// Recomputed on every resize because the collapsed distance depends on the current panel
-    /// heights.
-    /// </summary>
-    private void HyperVManagerPlugin_Resize(object sender, EventArgs e)
-    {
-      ExpandCollapseSnapshots();
-    }
-
-    private void splitContainer1_SplitterMoved(object sender, SplitterEventArgs e)
-    {
-      // Only expanded positions are remembered, since the collapsed position is derived and would
-      // otherwise replace the user's choice.
-      if (!_snapshotsCollapsed)
-        _splitterDistance = splitContainer1.SplitterDistance;
-    }
-
-    /// <summary>
-    /// Minimum sizes are refreshed before the drag is applied, so the limits match the current
-    /// collapsed state.
-    /// </summary>
-    private void splitContainer1_SplitterMoving(object sender, SplitterCancelEventArgs e)
-    {
-      SetPanelMinSize();
-    }
-
-    private void SetPanelMinSize()
-    {
-      // Expanded, the snapshot panel is kept at least 80 pixels tall; collapsed, only the
-      // toolbar's minimum height.
-      panelSnapshot.MinimumSize = _snapshotsCollapsed ? new Size(0, toolStripSnap.MinimumSize.Height) : new Size(0, 80);
-      // Panel2's minimum is the sum of the panels it must show in the current mode, which keeps
-      // the splitter from hiding the info panel.
-      splitContainer1.Panel2MinSize = _snapshotsCollapsed ? panelInfo.MinimumSize.Height + toolStripSnap.MinimumSize.Height : panelSnapshot.MinimumSize.Height + panelInfo.MinimumSize.Height;
-    }
 
     private async void toolStripMenuItemConnectViaRdp_Click(object sender, EventArgs e)
     {
@@ -1396,15 +1308,6 @@ namespace LorreTro.HyperVManager.Plugin
      });
     }
 
-    /// <summary>
-    /// Runs synchronously on the UI thread with no refresh afterwards.
-    /// </summary>
-    private void reverseReplicationToolStripMenuItem_Click(object sender, EventArgs e)
-    {
-      var vmInfos = GetVmInfosFromSender(sender);
-      var vmInfo = vmInfos.Single();
-      EnableReplication.InitiateReverseReplication(vmInfo, HyperVManager, null);
-    }
 
     private async void cancelFailoverToolStripMenuItem_Click(object sender, EventArgs e)
     {

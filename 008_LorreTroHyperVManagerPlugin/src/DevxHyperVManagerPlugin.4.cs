@@ -317,44 +317,6 @@ namespace LorreTro.HyperVManager.Plugin
             devPath.Dispose();
         }
 
-        private void gridViewVmList_CustomUnboundColumnData(object sender, CustomColumnDataEventArgs e)
-        {
-            if (e.Column.FieldName == "VmImage" && e.IsGetData)
-            {
-                // The row is cast straight to VMInfo, so the grid's data source must hold only
-                // VMInfo items.
-                var vmInfo = (VMInfo)e.Row;
-
-                var iconKey = vmInfo.GetVmImageKey();
-
-                e.Value = Images.GetSharedImage(iconKey);
-            }
-        }
-
-        private void gridViewVmList_MouseDown(object sender, MouseEventArgs e)
-        {
-
-            if (e.Button == MouseButtons.Right)
-            {
-
-                var view = gridViewVmList;
-                {
-                    MethodInvoker mi = null;
-
-                    GridHitInfo hi = view.CalcHitInfo(new Point(e.X, e.Y));
-                    if (hi.InDataRow)
-                        if (hi.HitTest == GridHitTest.Row || hi.HitTest == GridHitTest.RowCell ||
-                            hi.HitTest == GridHitTest.RowIndicator)
-                        {
-                            // The menu is shown through BeginInvoke so that it opens after the
-                            // grid has finished handling the mouse press.
-                            if (mi == null) mi = () => contextMenuButton.Show(Cursor.Position);
-                            BeginInvoke(mi);
-                        }
-                }
-            }
-        }
-
         private void gridViewVmList_FocusedRowChanged(object sender, FocusedRowChangedEventArgs e)
         {
 
@@ -407,63 +369,5 @@ namespace LorreTro.HyperVManager.Plugin
             BeginInvoke(mi);
         }
 
-        private void gridViewVmList_KeyDown(object sender, KeyEventArgs e)
-        {
-            // Ctrl+A is handled independently of the F2, Delete and Enter chain below. Each of
-            // those actions fires only when the command state allows it.
-            if (e.Modifiers == Keys.Control && e.KeyCode == Keys.A)
-                gridViewVmList.SelectAll();
-
-            if (e.KeyCode == Keys.F2 && _vmCommandState.IsAvailable(VmAction.Rename))
-                toolStripButtonRenameVM_Click(sender, e);
-            else if (e.KeyCode == Keys.Delete && _vmCommandState.IsAvailable(VmAction.Delete))
-                toolStripButtonDeleteVM_Click(sender, e);
-            else if (e.KeyCode == Keys.Return && _vmCommandState.IsAvailable(VmAction.Connect))
-                toolStripButtonConnect_Click(sender, e);
-        }
-
-        private void gridViewVmList_DoubleClick(object sender, EventArgs e)
-        {
-            toolStripButtonConnect_Click(this, EventArgs.Empty);
-        }
-
-        private void gridViewVmList_CustomColumnDisplayText(object sender, CustomColumnDisplayTextEventArgs e)
-        {
-            // int.MinValue marks a row with no data-source index, such as the filter row, so it is
-            // skipped.
-            if (e.ListSourceRowIndex != int.MinValue)
-            {
-                if (e.Column == gridColumnMemory || e.Column == gridColumnMemoryDemand || e.Column == gridColumnCPUUsage || e.Column == gridColumnUptime)
-                {
-                    int rowH = gridViewVmList.GetRowHandle(e.ListSourceRowIndex);
-                    var row = (VMInfo)gridViewVmList.GetRow(rowH);
-                    // Memory, memory demand, CPU and uptime are blanked for machines that are not
-                    // running, so stale figures are not shown.
-                    if (!row.IsRunning)
-                        e.DisplayText = string.Empty;
-                }
-            }
-        }
-
-        private void toolStripMenuItemExport_Click(object sender, EventArgs e)
-        {
-            Export(sender);
-        }
-
-        private void toolStripButtonExport_Click(object sender, EventArgs e)
-        {
-            Export(sender);
-        }
-
-        protected override void Dispose(bool disposing)
-        {
-            if (disposing)
-            {
-                if (!(null == components))
-                    components.Dispose();
-            }
-
-            base.Dispose(disposing);
-        }
     }
 }

@@ -10,7 +10,6 @@ using log4net;
 using LorreTro.Clustering;
 using LorreTro.Clustering.ClusterObjects;
 using LorreTro.Helpers;
-using LorreTro.HyperVManager.Plugin.LibraryTemplates;
 using LorreTro.Manager.Interfaces;
 using LorreTro.Manager.Plugins;
 using LorreTro.Manager.Tools;
@@ -18,12 +17,11 @@ using LorreTro.UI;
 using LorreTro.Virtualization;
 using Timer = System.Windows.Forms.Timer;
 using System.Windows.Forms;
-using LorreTro.FileManager;
 using System.Diagnostics;
 
 namespace LorreTro.HyperVManager.Plugin
 {
-    public partial class DevxHyperVManagerPlugin : EmptyPlugin
+    public partial class HyperVManagerPlugin : EmptyPlugin
     {
         private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);       
         private static readonly object SyncTransferDiskPath = new object();
@@ -35,7 +33,7 @@ namespace LorreTro.HyperVManager.Plugin
         /// Any exception not handled inside a case is logged and shown once to the user by the
         /// outer catch.
         /// </summary>
-        async Task<object> ProcessActionAsync(string actionName, object context = null)
+        public override async Task<object> ProcessActionAsync(string actionName, object context = null)
         {
             try
             {
@@ -63,7 +61,7 @@ namespace LorreTro.HyperVManager.Plugin
                             // it throws, the outer catch reports the action as failed and no
                             // dialog is shown.
                             await this.HyperVManager.CheckVmmsServiceStateAsync(host);
-                            using (var form = new CreateVm(this, host))
+                            using (var form = new CreateVm(this.HyperVManager, host))
                             {
                                 form.ShowDialog();
                             }
@@ -275,7 +273,7 @@ namespace LorreTro.HyperVManager.Plugin
                         {
                             // The licence check runs before the host check, so the free-version
                             // block applies even when no usable host is selected.
-                            if (this.HyperVManager.LicenseHelper.BlockInFreeVersion(Feature.ImportVma))
+                            if (this.HyperVManager.LicenseHelper.BlockInFreeVersion(Feature.ImportVm))
                             {
                                 return null;
                             }
@@ -435,10 +433,10 @@ namespace LorreTro.HyperVManager.Plugin
                                     case VmAction.TurnOff:
                                         toolStripButtonTurnOff_Click(vm, null);
                                         break;
-                                    case VmAction.Shutdow:
+                                    case VmAction.Shutdown:
                                         toolStripButtonShutdown_Click(vm, null);
                                         break;
-                                    case VmAction.SaveState:
+                                    case VmAction.Save:
                                         toolStripButtonSave_Click(vm, null);
                                         break;
                                     case VmAction.Pause:
@@ -450,10 +448,10 @@ namespace LorreTro.HyperVManager.Plugin
                                     case VmAction.Resume:
                                         toolStripButtonResume_Click(vm, null);
                                         break;
-                                    case VmAction.TakeSnapshot:
+                                    case VmAction.Checkpoint:
                                         toolStripButtonSnapshot_Click(vm, null);
                                         break;
-                                    case VmAction.RevertSnapshot:
+                                    case VmAction.Revert:
                                         toolStripButtonRevert_Click(vm, null);
                                         break;
                                     case VmAction.Rename:
@@ -469,7 +467,7 @@ namespace LorreTro.HyperVManager.Plugin
                                         toolStripButtonEditVM_Click(vm, null);
                                         break;
                                     case VmAction.ConnectViaRdp:
-                                        toolStripButtonConnect_Click(vm, null);
+                                        toolStripMenuItemConnectViaRdp_Click(vm, null);
                                         break;
                                 }
                             }
@@ -506,9 +504,8 @@ namespace LorreTro.HyperVManager.Plugin
                     MessageBoxButtons.OK, MessageBoxIcon.Stop);
             }
 
-            // Reached after every break and after a caught exception, so callers get a Task rather
-            // than null on those paths; the awaited result is a fresh object, not a dialog value.
-            return Task.Run(() => new object());
+            // Reached after every break and after a caught exception: nothing to give back.
+            return null;
         }
     }
 }

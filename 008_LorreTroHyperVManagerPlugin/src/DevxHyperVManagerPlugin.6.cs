@@ -30,28 +30,6 @@ namespace LorreTro.HyperVManager.Plugin
 
         #region Create checkpoint
 
-        private async Task CreateCheckpoint(VMInfo vmInfo)
-        {
-            const string methodName = "Create checkpoint";
-
-            try
-            {
-                // The snapshot tree is reloaded only after the checkpoint call completes, so it
-                // includes the new checkpoint.
-                var snapshotEx = await HyperVManager.SnapshotVmAsync(vmInfo.Host, vmInfo.VmId).ConfigureAwait(false);
-                await UpdateSnapshotTreeAsync(vmInfo, true).ConfigureAwait(false);
-            }
-            catch (HyperVException ex)
-            {
-                // Hyper-V errors are shown to the user; any other exception is only logged.
-                Log.Warn(ex.Message);
-                ShowMessageBox(ex.Message, methodName, MessageBoxButtons.OK, MessageBoxIcon.Error);
-            }
-            catch (Exception ex)
-            {
-                Log.Error(ex);
-            }
-        }
 
         #endregion
 
@@ -59,57 +37,6 @@ namespace LorreTro.HyperVManager.Plugin
 
         #region Methods
 
-        /// <summary>
-        /// Runs on every idle pass; the _onIdleActive flag keeps a new pass from starting while the
-        /// awaits of the previous one are still pending.
-        /// </summary>
-        private async void OnIdle(object sender, EventArgs e)
-        {
-            if (_onIdleActive) return;
-            // Set before the first await, so a re-entrant idle event during the refresh returns at
-            // once.
-            _onIdleActive = true;
-
-            try
-            {
-                // Update state of existing machine in the list.
-                await UpdateVmListStateAsync(_vmInfoList, true, _cancellationTokenSourceObjectChanged.Token).ConfigureAwait(false);
-
-                // The token is taken before the UI task starts, so a later selection change
-                // cancels this thumbnail refresh instead of one started afterwards.
-                var ct = _cancellationTokenSourceSelectionChanged.Token;
-                // Selection is read on the UI scheduler; Unwrap makes the outer await wait for the
-                // inner async lambda, not just for it to start.
-                await _uiFactory
-                    .StartNew(async () =>
-                    {
-                        var vmInfos = GetSelectedVmInfos();
-                        if (null == vmInfos) return;
-
-                        // Nothing is refreshed when no selected machine has a host that is up.
-                        var vm = vmInfos.FirstOrDefault(item => item.Host.IsUp());
-                        if (null == vm) return;
-
-                        await UpdateThumbnailAsync(vmInfos.First(), ct);
-                    }, ct)
-                    .Unwrap()
-                    .ConfigureAwait(false);
-
-            }
-            catch (OperationCanceledException)
-            {
-            }
-            catch (Exception ex)
-            {
-                Log.Error(ex);
-            }
-            finally
-            {
-                // Reset in finally so a cancelled or failed pass never blocks later idle
-                // refreshes.
-                _onIdleActive = false;
-            }
-        }
 
         #endregion
 
@@ -119,31 +46,6 @@ namespace LorreTro.HyperVManager.Plugin
 
         #region Methods
 
-        /// <summary>
-        /// A null node list means there is nothing to refresh.
-        /// </summary>
-        private async void OnClusterNodesUpdated(object sender, ClusterNodesUpdatedEventArgs e)
-        {
-            if (null == e.Nodes) return;
-
-            // Check if current node is updated.
-            View.UpdateSelectedHosts();
-
-            // Check cluster nodes and update VmList for every node.
-
-            await e.Nodes.ForEachAsync(Action).ConfigureAwait(false);
-            return;
-
-            // Each node gets a clone of Host with only Id replaced, so the shared Host object is
-            // not changed.
-            void Action(Host h)
-            {
-                var host = Host.Clone();
-                host.Id = h.Id;
-
-                GetVmInfos(host);
-            }
-        }
 
         #endregion
 
@@ -175,23 +77,6 @@ namespace LorreTro.HyperVManager.Plugin
             }
         }
 
-        /// <summary>
-        /// Summary updates only for machines on a selected host; cancellation from a newer object
-        /// change is expected and swallowed.
-        /// </summary>
-        private async void OnVmStateChanged(object sender, VmStateChangedEventArgs e)
-        {
-            try
-            {
-                if (IsHostSelected(e.VmInfo.Host))
-                {
-                    await UpdateSummaryInformationAsync(e.VmInfo, _cancellationTokenSourceObjectChanged.Token).ConfigureAwait(false);
-                }
-            }
-            catch (OperationCanceledException)
-            {
-            }
-        }
 
         #endregion
 
@@ -201,25 +86,6 @@ namespace LorreTro.HyperVManager.Plugin
 
         #region Methods
 
-        private void OnVmListChanged(object sender, VmListChangedEventArgs e)
-        {
-            // Update panel list.
-            View.UpdateVmList(e);
-
-            // Object change is raised only when a node is selected and the list belongs to a
-            // selected host.
-            if (null != View.SelectedNode)
-            {
-                try
-                {
-                    if (IsHostSelected(e.Host)) OnObjectChanged(true);
-                }
-                catch (Exception ex)
-                {
-                    Log.Error(ex);
-                }
-            }
-        }
 
         #endregion
 
@@ -246,5 +112,116 @@ namespace LorreTro.HyperVManager.Plugin
 
         #endregion
         #endregion
+
+        private async void OnVmStateChanged(object sender, VmStateChangedEventArgs e)
+        {
+            // Events for hosts that aren't selected are dropped, because the grid shows only the
+            // selected hosts.
+            if (IsHostSelected(e.Host))
+            {
+                // The _vmCommandState.RemoveIfNeeded(vmInfo); works only for selected 
+                var vmInfo = new VMInfo(e.Host, e.VmId) { VmState = e.State };
+
+                // Reads the list through reflection by field name, so renaming _vmInfoList or its
+                // inner _list field breaks this at runtime with a null reference, not at compile
+                // time. The inner value has to be a SynchronizedView<VMInfo>, or the cast throws.
+                var f = this.GetType().GetField("_vmInfoList", BindingFlags.NonPublic | BindingFlags.Instance);
+                var l = f.GetValue(this);
+                var ff = l.GetType().GetField("_list", BindingFlags.NonPublic | BindingFlags.Instance);
+                var list = ((SynchronizedView<VMInfo>)ff.GetValue(l)).GetView();
+
+                VMInfo foundvmInfo = null;
+                // Only a row already in the list is updated. A machine that isn't listed yet is
+                // skipped here, and only its command state is cleared below.
+                foundvmInfo = list.FirstOrDefault(v => v.VmId == e.VmId);
+                if (null != foundvmInfo)
+                {
+                    foundvmInfo.VmState = e.State;
+                    try
+                    {
+                        // The generation is read again on every state change. Any failure leaves
+                        // the label empty rather than letting the exception escape this async void
+                        // handler, where it could take down the process.
+                        foundvmInfo.Generation = await e.Host.HyperVManager.WmiFacade.GetGenerationAsync(e.VmId) + " Generation";
+                    }
+                    catch (System.Exception)
+                    {
+                        foundvmInfo.Generation = "";
+                    }
+                }
+
+                // Uses the new VMInfo built from the event, not the listed row, so the command
+                // state is cleared even when no row matched.
+                _vmCommandState.RemoveIfNeeded(vmInfo);
+                UpdateToolbar();
+                UpdateContainers();
+            }
+        }
+
+        private void OnVmListChanged(object sender, VmListChangedEventArgs e)
+        {
+            // The event can arrive off the UI thread, so the reload and the view clearing are
+            // marshalled through the UI task factory.
+            _uiFactory.StartNew(() =>
+            {
+                if (IsHostSelected(e.Host))
+                {
+                    UpdateData();
+                    ClearView();
+                }
+            });
+        }
+
+        public override async void OnObjectChanged(bool isActive)
+        {
+            // Outside the standard host list view, calls are set up again and the view is cleared,
+            // even when the plugin is becoming inactive.
+            if (!(View.SelectionType == HostSelectionMode.STANDARD_HOST_LIST_VIEW))
+            {
+                InitCalls();
+                ClearView();
+            }
+            if (isActive)
+            {
+                ResetViews();
+                InitGridView();
+                InitCalls();
+                // Order matters
+                await UpdateDataAsync();
+                // Filtering columns and the saved column options need the data loaded first, which
+                // is why this runs after the await.
+                RegisterFilteringColumns();
+                if (ApplicationData.Current.RoamingSettings.GetValueOrDefault(ShowGroupPanelSettingName, false))
+                    gridViewVmList.OptionsView.ShowGroupPanel = true;
+                // The column may be missing from the grid, so it is checked before its visibility
+                // is set from settings.
+                if (gridViewVmList.Columns.ColumnByFieldName(nameStatusInfo) != null)
+                    gridViewVmList.Columns.ColumnByFieldName(nameStatusInfo).Visible = ApplicationData.Current.RoamingSettings.GetValueOrDefault(ErrorColumnEnabled, false);
+                gridViewVmList.OptionsView.ColumnAutoWidth = ApplicationData.Current.RoamingSettings.GetValueOrDefault(ColumnsUseAutoWidthSettingName, false);
+            }
+        }
+
+        private async Task DeleteVmAndDisks(VMInfo vm, IReadOnlyCollection<string> disks)
+        {
+            if (null == vm || null == disks)
+            {
+                return;
+            }
+            if (!await vm.Host.HyperVManager.CanChangeVmStateAsync(vm.VmId, VmAction.Delete))
+            {
+                ShowMessageBox("Unable to delete the virtual machine.", MessageBoxIcon.Error);
+                return;
+            }
+            try
+            {
+                var fileManager = new VirtualFileManage(vm.Host.HyperVManager);
+                await fileManager.DeleteVmAndDisksAsync(vm.VmId, disks);
+                await SyncSelectedVm2Host();
+            }
+            catch (Exception exception)
+            {
+                ExceptionBox.ProcessException(new[] {exception}, "Delete VM and disks failed.");
+            }
+        }
     }
 }

@@ -11,13 +11,16 @@ namespace LorreTro.HyperVManager.Plugin
     using System.Windows.Forms;
     using DevExpress.XtraGrid.Columns;
     using DevExpress.XtraGrid.Views.Base;
+    using DevExpress.XtraGrid.Views.Grid.ViewInfo;
     using Helpers;
     using Manager.Interfaces;
     using Manager.Plugins;
+    using Manager.Tools;
+    using UI;
 
     using Virtualization.Exceptions;
 
-    public partial class DevxHyperVManagerPlugin : EmptyPlugin
+    public partial class HyperVManagerPlugin : EmptyPlugin
     {
         /// <summary>
         /// Reloads the selected machines from their hosts, replaces the cached list and refreshes
@@ -157,18 +160,10 @@ namespace LorreTro.HyperVManager.Plugin
                 {
                     try
                     {
-                        using (var vmPsObj = vmInfo.GetSettings())
                         {
-                            var vsms = vmInfo.Host.GetVsms();
-
-                            if (vsms == null)
-                            {
-                                return null;
-                            }
-
                             // The request size of 160 by 120 must match the bitmap size and the
                             // copy length below.
-                            byte[] data = vsms.GetVirtualSystemThumbnailImageAsync(vmPsObj.Path.Path, 160, 120).GetResult();
+                            byte[] data = HyperVManager.GetVirtualSystemThumbnailImageAsync(vmInfo.Host, vmInfo.VmId, 160, 120).GetResult();
                             if (data == null)
                             {
                                 return null;
@@ -222,5 +217,467 @@ namespace LorreTro.HyperVManager.Plugin
                 }
             }, ct).ConfigureAwait(false);
         }
+
+      private void ClearView()
+      {
+         try
+         {
+            _uiFactory.StartNew(() =>
+            {
+               using (new WaitCursor())
+               {
+                  gridControlVmList.DataSource = new List<VMInfo>();
+                  treeSnapshots.Nodes.Clear();
+                  UpdateInfoPanelAsync(null, CancellationToken.None).WaitFinished();
+                  UpdateToolbarAndMenuVm();
+               }
+            }).WaitFinished();
+         }
+         catch (Exception e)
+         {
+            Log.Error(e);
+         }
+      }
+
+      private void UpdateToolbar()
+      {
+         toolStripDropDownButtonConnect.Visible = _vmCommandState.IsAvailable(VmAction.Connect);
+         toolStripMenuItemConnectViaRdp.Enabled = _vmCommandState.IsAvailable(VmAction.ConnectViaRdp);
+
+         toolStripButtonMountTransferDisk.Visible =
+            _vmCommandState.IsAvailable(VmAction.MountTransferDisk) &&
+            !_vmCommandState.IsAvailable(VmAction.UnmountTransferDisk);
+         toolStripButtonUnmountTransferDisk.Visible =
+            _vmCommandState.IsAvailable(VmAction.MountTransferDisk) && _vmCommandState.IsAvailable(VmAction.UnmountTransferDisk);
+
+         toolStripButtonMove.Visible = _vmCommandState.IsAvailable(VmAction.Move);
+         toolStripButtonMoveStorage.Visible = _vmCommandState.IsAvailable(VmAction.MoveVmStorage);
+
+         toolStripButtonExport.Visible = _vmCommandState.IsAvailable(VmAction.Export);
+         toolStripButtonClone.Visible = _vmCommandState.IsAvailable(VmAction.Clone);
+         toolStripButtonMoveWizard.Visible = _vmCommandState.IsAvailable(VmAction.MoveWizard);
+         toolStripButtonEditVM.Visible = _vmCommandState.IsAvailable(VmAction.Edit);
+
+         toolStripButtonStart.Visible = _vmCommandState.IsAvailable(VmAction.Start);
+         toolStripButtonTurnOff.Visible = _vmCommandState.IsAvailable(VmAction.TurnOff);
+         toolStripButtonShutdown.Visible = _vmCommandState.IsAvailable(VmAction.Shutdown);
+         toolStripButtonSave.Visible = _vmCommandState.IsAvailable(VmAction.Save);
+         toolStripButtonPause.Visible = _vmCommandState.IsAvailable(VmAction.Pause);
+         toolStripButtonReset.Visible = _vmCommandState.IsAvailable(VmAction.Reset);
+         toolStripButtonResume.Visible = _vmCommandState.IsAvailable(VmAction.Resume);
+         toolStripButtonSnapshot.Visible = _vmCommandState.IsAvailable(VmAction.Checkpoint);
+         toolStripButtonRevert.Visible = _vmCommandState.IsAvailable(VmAction.Revert);
+         toolStripButtonRenameVM.Visible = _vmCommandState.IsAvailable(VmAction.Rename);
+         toolStripButtonDeleteVM.Visible = _vmCommandState.IsAvailable(VmAction.Delete);
+         toolStripButtonDeleteSavedState.Visible = _vmCommandState.IsAvailable(VmAction.DeleteSavedState);
+
+
+         // This block recomputes the transfer disk buttons set above: with no mount action both
+         // are hidden, otherwise exactly one of mount and unmount is shown.
+         if (!_vmCommandState.IsAvailable(VmAction.MountTransferDisk))
+            toolStripButtonMountTransferDisk.Visible =
+            toolStripButtonUnmountTransferDisk.Visible = false;
+         else
+         {
+            toolStripButtonMountTransferDisk.Visible =
+               !_vmCommandState.IsAvailable(VmAction.UnmountTransferDisk);
+            toolStripButtonUnmountTransferDisk.Visible = _vmCommandState.IsAvailable(VmAction.UnmountTransferDisk);
+         }
+
+         toolStripButtonIntegrationsServices.Visible = _vmCommandState.IsAvailable(VmAction.IntegrationServices);
+      }
+
+      private void UpdateMenu(VmCommandState vmCommandState)
+      {
+         connectToolStripMenuItem.Visible = vmCommandState.IsAvailable(VmAction.Connect);
+         connectViaRDPToolStripMenuItem.Enabled = vmCommandState.IsAvailable(VmAction.ConnectViaRdp);
+         editVMToolStripMenuItem.Visible = vmCommandState.IsAvailable(VmAction.Edit);
+
+         // Move
+         exportToolStripMenuItem.Visible = vmCommandState.IsAvailable(VmAction.Export);
+         cloneToolStripMenuItem.Visible = vmCommandState.IsAvailable(VmAction.Clone);
+         enableReplicationToolStripMenuItem.Visible = vmCommandState.IsAvailable(VmAction.EnableReplication);
+         // Replication submenu
+         replicationToolStripMenuItem.Visible = vmCommandState.IsAvailable(VmAction.ReplicationStats) || vmCommandState.IsAvailable(VmAction.RemoveReplication);
+         viewReplicationHealthToolStripMenuItem.Visible = vmCommandState.IsAvailable(VmAction.ReplicationStats);
+         removeReplicationToolStripMenuItem.Visible = vmCommandState.IsAvailable(VmAction.RemoveReplication);
+         // end Replication submenu
+         moveVMToolStripMenuItem.Visible = vmCommandState.IsAvailable(VmAction.Move);
+         moveVMStorageToolStripMenuItem.Visible = vmCommandState.IsAvailable(VmAction.MoveVmStorage);
+         moveWizardToolStripMenuItem.Visible = vmCommandState.IsAvailable(VmAction.MoveWizard);
+
+         // Resource
+         addVMToClusterToolStripMenuItem.Visible = vmCommandState.IsAvailable(VmAction.AddVmToCluster);
+         removeVMFromClusterToolStripMenuItem.Visible = vmCommandState.IsAvailable(VmAction.RemoveVmFromCluster);
+         updateVMToolStripMenuItem.Visible = vmCommandState.IsAvailable(VmAction.UpdateVm);
+
+         setIPAddressToolStripMenuItem.Visible = vmCommandState.IsAvailable(VmAction.SetIpAddress);
+
+         mountTransferDiskToolStripMenuItem.Visible =
+            vmCommandState.IsAvailable(VmAction.MountTransferDisk) &&
+            !vmCommandState.IsAvailable(VmAction.UnmountTransferDisk);
+         unMountTransferDiskToolStripMenuItem.Visible = vmCommandState.IsAvailable(VmAction.MountTransferDisk) &&
+                                                        vmCommandState.IsAvailable(VmAction.UnmountTransferDisk);
+
+
+         startToolStripMenuItem.Visible = vmCommandState.IsAvailable(VmAction.Start);
+         turnOffToolStripMenuItem.Visible = vmCommandState.IsAvailable(VmAction.TurnOff);
+         shutdownToolStripMenuItem.Visible = vmCommandState.IsAvailable(VmAction.Shutdown);
+         saveToolStripMenuItem.Visible = vmCommandState.IsAvailable(VmAction.Save);
+         pauseToolStripMenuItem.Visible = vmCommandState.IsAvailable(VmAction.Pause);
+         resetToolStripMenuItem.Visible = vmCommandState.IsAvailable(VmAction.Reset);
+         resumeToolStripMenuItem.Visible = vmCommandState.IsAvailable(VmAction.Resume);
+
+         snapshotToolStripMenuItem.Visible = vmCommandState.IsAvailable(VmAction.Checkpoint);
+         revertToolStripMenuItem.Visible = vmCommandState.IsAvailable(VmAction.Revert);
+         renameVMToolStripMenuItem.Visible = vmCommandState.IsAvailable(VmAction.Rename);
+         deleteVMToolStripMenuItem.Visible = vmCommandState.IsAvailable(VmAction.Delete);
+         deleteSavedStateToolStripMenuItem.Visible = vmCommandState.IsAvailable(VmAction.DeleteSavedState);
+
+         insertIntegrationServicesDiskToolStripMenuItem.Visible = vmCommandState.IsAvailable(VmAction.IntegrationServices);
+         sysPrepToolStripMenuItem.Visible = vmCommandState.IsAvailable(VmAction.SysPrep);
+         makeTemplateToolStripMenuItem.Visible = vmCommandState.IsAvailable(VmAction.SysPrep);
+
+         // separators
+
+         bool isConnected = vmCommandState.IsAvailable(VmAction.Connect);
+         bool showReplicationStrip = isConnected && (vmCommandState.IsAvailable(VmAction.ReplicationStats) || vmCommandState.IsAvailable(VmAction.RemoveReplication));
+         replicationToolStripSeparator.Visible = showReplicationStrip;
+
+         bool showMoveStrip = isConnected && (vmCommandState.IsAvailable(VmAction.Export) ||
+            vmCommandState.IsAvailable(VmAction.Clone) ||
+            vmCommandState.IsAvailable(VmAction.EnableReplication) ||
+            vmCommandState.IsAvailable(VmAction.MoveWizard) ||
+            vmCommandState.IsAvailable(VmAction.Move) ||
+            vmCommandState.IsAvailable(VmAction.MoveVmStorage) ||
+            vmCommandState.IsAvailable(VmAction.AddVmToCluster) ||
+            vmCommandState.IsAvailable(VmAction.RemoveVmFromCluster) ||
+            vmCommandState.IsAvailable(VmAction.UpdateVm) ||
+            vmCommandState.IsAvailable(VmAction.SetIpAddress));
+         moveToolStripSeparator.Visible = showMoveStrip;
+
+
+         bool showMountStrip = isConnected && vmCommandState.IsAvailable(VmAction.MountTransferDisk);
+         mountToolStripSeparator.Visible = showMountStrip;
+
+         bool showInsertStrip = isConnected && vmCommandState.IsAvailable(VmAction.IntegrationServices);
+         insertToolStripSeparator.Visible = showInsertStrip;
+
+         sysPrepToolStripSeparator.Visible = vmCommandState.IsAvailable(VmAction.SysPrep);
+      }
+      private void UpdateMenuState(VmCommandState menuState, VMInfo vmInfo)
+      {
+         menuState.UpdateVmCommandState(vmInfo, HyperVManager.LocalOperatingSystem.IsFullGui);
+
+         UpdateTransferDiskMenuItems(menuState, vmInfo);
+      }
+      private void UpdateToolbarAndMenuVm()
+      {
+         // The command state is reset first so actions from a previous selection cannot leak into
+         // this one.
+         _vmCommandState.Reset();
+
+         IReadOnlyList<VMInfo> selectedVMs = GetSelectedVmInfos();
+         // With nothing selected the toolbar is redrawn from the empty state, hiding every VM
+         // command.
+         if (null == selectedVMs || !selectedVMs.Any())
+         {
+            toolStripLabelVM.Text = "VM";
+            UpdateToolbar();
+            return;
+         }
+
+         bool isSingleVmSelected = selectedVMs.Count == 1;
+         toolStripLabelVM.Text = isSingleVmSelected ? selectedVMs.First().VmName : "Multiple VM";
+
+         if (isSingleVmSelected)
+         {
+            // Single VM is selected
+
+            VMInfo vmInfo = selectedVMs.Single();
+
+            UpdateMenuState(_vmCommandState, vmInfo);
+
+            UpdateToolbar();
+
+            return;
+         }
+
+
+         // Multiple VMs are selected
+
+         bool anyPaused = false;
+         bool anySaved = false;
+         bool anyRunning = false;
+         bool anyStopped = false;
+
+         bool pendingState = false;
+         bool anyClusterMoveEnabled = false;
+
+         // The first selected VM's cluster is the reference; when it is null, cluster move stays
+         // disabled for the whole multi-selection.
+         Cluster firstVmCluster = selectedVMs.Select(vm => vm.Host.Cluster).FirstOrDefault();
+         bool allClusteredOnTheSameClusters = null != firstVmCluster && selectedVMs.Where(vm => vm.IsClustered && null != vm.Host.Cluster).All(vm => vm.Host.Cluster == firstVmCluster);
+
+         bool allUnknown = true;
+         bool allDegraded = true;
+
+         // selectedVMs.Length == 0 handled above
+
+         VMInfo info;
+         foreach (VMInfo vm in selectedVMs)
+         {
+            info = vm;
+
+            allUnknown &= info.IsUnknown;
+            allDegraded &= info.IsDegraded;
+
+            if (info.IsClustered && null != info.Host.Cluster)
+            {
+               allClusteredOnTheSameClusters &= info.Host.Cluster == firstVmCluster;
+            }
+
+            // VMs that are in service are skipped entirely and affect no action except the
+            // unknown, degraded and cluster checks made above.
+            if (info.IsInService)
+            {
+               continue;
+            }
+
+            // A degraded VM contributes only to the pending state, not to paused, saved, running
+            // or stopped, so it never enables state-changing actions by itself.
+            bool applyPendingState = info.IsDegraded;
+
+            anyPaused |= !applyPendingState && info.IsPaused;
+            anySaved |= !applyPendingState && info.IsSaved;
+            anyRunning |= !applyPendingState && info.IsRunning;
+            anyStopped |= !applyPendingState && info.IsStopped;
+
+            pendingState |= applyPendingState;
+            anyClusterMoveEnabled |= info.IsClusterMoveEnabled;
+         }
+
+         // When every selected VM is unknown no action is added, so after the Reset at the top all
+         // commands stay unavailable.
+         if (!allUnknown)
+         {
+            if (!isSingleVmSelected)
+               _vmCommandState.AddVmAction(VmAction.Connect, true);
+
+            _vmCommandState.AddVmAction(
+               VmAction.Save,
+               !allDegraded && (anyPaused || anyRunning));
+
+            _vmCommandState.AddVmAction(
+               VmAction.Reset,
+               !allDegraded && (anyPaused || anyRunning));
+
+            _vmCommandState.AddVmAction(
+               VmAction.Resume,
+               allDegraded ? false : anyPaused);
+
+            _vmCommandState.AddVmAction(
+               VmAction.Start,
+               !allDegraded && (anySaved || anyStopped));
+
+            _vmCommandState.AddVmAction(
+               VmAction.Checkpoint,
+               !allDegraded && (anySaved || anyRunning || anyStopped));
+
+            _vmCommandState.AddVmAction(
+               VmAction.Delete,
+               (pendingState || anyStopped || anySaved) && !ProductInfo.IsCyleno());
+
+            _vmCommandState.AddVmAction(
+               VmAction.DeleteSavedState,
+               allDegraded ? false : anySaved);
+
+            _vmCommandState.AddVmAction(
+               VmAction.TurnOff,
+               !allDegraded && (anyRunning || anyPaused));
+
+            _vmCommandState.AddVmAction(
+               VmAction.Shutdown,
+               allDegraded ? false : anyRunning);
+
+            _vmCommandState.AddVmAction(
+               VmAction.Pause,
+               allDegraded ? false : anyRunning);
+
+            _vmCommandState.AddVmAction(
+               VmAction.Move, !allClusteredOnTheSameClusters ? false : anyClusterMoveEnabled);
+         }
+
+         if (isSingleVmSelected)
+         {
+            UpdateTransferDiskMenuItems(_vmCommandState, selectedVMs.Single());
+         }
+
+         UpdateToolbar();
+      }
+      private static void UpdateTransferDiskMenuItems(VmCommandState vmCommandState, VMInfo vmInfo)
+      {
+         try
+         {
+            if (null == vmInfo)
+            {
+               return;
+            }
+
+            // Disk lock status
+            string diskPath = GetTransferDiskPath(vmInfo.Host);
+
+            if (string.IsNullOrEmpty(diskPath))
+            {
+               vmCommandState.AddVmAction(VmAction.MountTransferDisk, false);
+               vmCommandState.AddVmAction(VmAction.UnmountTransferDisk, false);
+               return;
+            }
+
+            Locker locker;
+            // The unmount action is offered only when the lock belongs to this tool and its
+            // recorded VM id and name both match the selected VM; any other lock holder leaves
+            // unmount disabled.
+            if ((FileLocker.IsLocked(diskPath, out locker) && null != locker) || (null != locker && locker.VMId == vmInfo.VmId.ToString()))
+            {
+               vmCommandState.AddVmAction(
+                  VmAction.UnmountTransferDisk,
+                  (locker.Who == "HyperVmanager" && locker.VMId == vmInfo.VmId.ToString() && locker.VMName == vmInfo.VmName));
+            }
+            else
+            {
+               vmCommandState.AddVmAction(VmAction.UnmountTransferDisk, false);
+            }
+         }
+         catch (Exception e)
+         {
+            Log.Error("UpdateTransferDiskMenuItems failed", e);
+         }
+      }
+
+        private void gridViewVmList_CustomUnboundColumnData(object sender, CustomColumnDataEventArgs e)
+        {
+            if (e.Column.FieldName == "VmImage" && e.IsGetData)
+            {
+                // The row is cast straight to VMInfo, so the grid's data source must hold only
+                // VMInfo items.
+                var vmInfo = (VMInfo)e.Row;
+
+                var iconKey = vmInfo.GetVmImageKey();
+
+                e.Value = Images.GetSharedImage(iconKey);
+            }
+        }
+
+        private void gridViewVmList_MouseDown(object sender, MouseEventArgs e)
+        {
+
+            if (e.Button == MouseButtons.Right)
+            {
+
+                var view = gridViewVmList;
+                {
+                    MethodInvoker mi = null;
+
+                    GridHitInfo hi = view.CalcHitInfo(new Point(e.X, e.Y));
+                    if (hi.InDataRow)
+                        if (hi.HitTest == GridHitTest.Row || hi.HitTest == GridHitTest.RowCell ||
+                            hi.HitTest == GridHitTest.RowIndicator)
+                        {
+                            // The menu is shown through BeginInvoke so that it opens after the
+                            // grid has finished handling the mouse press.
+                            if (mi == null) mi = () => ShowVmContextMenu(null, Cursor.Position);
+                            BeginInvoke(mi);
+                        }
+                }
+            }
+        }
+
+
+        private void gridViewVmList_KeyDown(object sender, KeyEventArgs e)
+        {
+            // Ctrl+A is handled independently of the F2, Delete and Enter chain below. Each of
+            // those actions fires only when the command state allows it.
+            if (e.Modifiers == Keys.Control && e.KeyCode == Keys.A)
+                gridViewVmList.SelectAll();
+
+            if (e.KeyCode == Keys.F2 && _vmCommandState.IsAvailable(VmAction.Rename))
+                toolStripButtonRenameVM_Click(sender, e);
+            else if (e.KeyCode == Keys.Delete && _vmCommandState.IsAvailable(VmAction.Delete))
+                toolStripButtonDeleteVM_Click(sender, e);
+            else if (e.KeyCode == Keys.Return && _vmCommandState.IsAvailable(VmAction.Connect))
+                toolStripButtonConnect_Click(sender, e);
+        }
+
+        private void gridViewVmList_DoubleClick(object sender, EventArgs e)
+        {
+            toolStripButtonConnect_Click(this, EventArgs.Empty);
+        }
+
+        private void gridViewVmList_CustomColumnDisplayText(object sender, CustomColumnDisplayTextEventArgs e)
+        {
+            // int.MinValue marks a row with no data-source index, such as the filter row, so it is
+            // skipped.
+            if (e.ListSourceRowIndex != int.MinValue)
+            {
+                if (e.Column == gridColumnMemory || e.Column == gridColumnMemoryDemand || e.Column == gridColumnCPUUsage || e.Column == gridColumnUptime)
+                {
+                    int rowH = gridViewVmList.GetRowHandle(e.ListSourceRowIndex);
+                    var row = (VMInfo)gridViewVmList.GetRow(rowH);
+                    // Memory, memory demand, CPU and uptime are blanked for machines that are not
+                    // running, so stale figures are not shown.
+                    if (!row.IsRunning)
+                        e.DisplayText = string.Empty;
+                }
+            }
+        }
+
+        private void toolStripMenuItemExport_Click(object sender, EventArgs e)
+        {
+            Export(sender);
+        }
+
+        private void toolStripButtonExport_Click(object sender, EventArgs e)
+        {
+            Export(sender);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                if (!(null == components))
+                    components.Dispose();
+            }
+
+            base.Dispose(disposing);
+        }
+
+		private async void gridViewVmList_FocusedRowChanged(object sender, FocusedRowChangedEventArgs e) {
+			// Cancelling the old source first makes any background refresh still running for the
+			// previous selection stop at its next cancellation check before new work starts.
+			_cancellationTokenSourceSelectionChanged.Cancel();
+			_cancellationTokenSourceSelectionChanged = new CancellationTokenSource();
+			var vmInfo = (VMInfo)gridViewVmList.GetRow(e.FocusedRowHandle);
+			var selectedVmInfos = GetSelectedVmInfos();
+			var vmInfos = selectedVmInfos != null ? selectedVmInfos.ToList() : new List<VMInfo>();
+			// With no multi-selection reported, the focused row alone is used; nothing happens
+			// when neither exists.
+			if(vmInfos.Count == 0 && null != vmInfo) vmInfos.Add(vmInfo);
+			if(0 == vmInfos.Count) return;
+
+			var firstvmInfo = vmInfos.First();
+			// The token is captured locally so this run keeps checking its own source after a
+			// later selection replaces the field.
+			var vmIdsCts = _cancellationTokenSourceSelectionChanged.Token;
+			UpdateToolbarAndMenuVm();
+			// The info panel shows one machine's details, or the multiple-selection panel.
+			await UpdateInfoPanelAsync(vmInfos, vmIdsCts);
+
+			if(tabControlInfo.SelectedTab == tabPageReplication) ClearReplicationInfoPanel();
+			treeSnapshots.Nodes.Clear();
+			UpdateToolbarAndMenuSnap();
+			if(vmInfos.Count == 1) await UpdateSnapshotTreeAsync(firstvmInfo, false);
+		}
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Globalization;
 using System.Linq;
 using System.Management;
@@ -16,7 +17,7 @@ using LorreTro.Virtualization.Replication;
 
 namespace LorreTro.HyperVManager.Plugin
 {
-    public partial class DevxHyperVManagerPlugin : EmptyPlugin
+    public partial class HyperVManagerPlugin : EmptyPlugin
     {
         #region Private Methods (Hyper-V Methods)
 
@@ -121,7 +122,7 @@ namespace LorreTro.HyperVManager.Plugin
                 // Cancellation is checked before each slow fetch, so a newer selection can abandon
                 // this one before the labels are overwritten with stale data.
                 ct.ThrowIfCancellationRequested();
-                SetVhdPathLabel(await vmInfo.GetVhdPathAsync(ct));
+                SetVhdPathLabel((await vmInfo.GetVhdPathAsync(ct)).Split(new[] { "; " }, StringSplitOptions.RemoveEmptyEntries));
                 const string integrationServicesVersion = "IntegrationServicesVersion";
                 const string osName = "OSName";
                 const string osVersion = "OSVersion";
@@ -263,7 +264,7 @@ namespace LorreTro.HyperVManager.Plugin
                     {
                         // Only root entries flagged IsSnapshot become nodes. The ternary below is
                         // therefore always true, and the tooltip is the snapshot's notes.
-                        var treeNode = new TreeNode(snapshotNode.GetName(), 0, 0)
+                        var treeNode = new TreeNode(snapshotNode.Name, 0, 0)
                         {
                             Tag = snapshotNode,
                             ToolTipText = (snapshotNode.IsSnapshot ? snapshotNode.Notes : null),
@@ -285,5 +286,267 @@ namespace LorreTro.HyperVManager.Plugin
         }
 
         #endregion Private Methods (Snapshots)
+
+      private static void SetTooltip(ToolTip tooltip, Control control, string tooltipText = null)
+      {
+         try
+         {
+            tooltip.SetToolTip(control, tooltipText);
+         }
+         catch (InvalidOperationException)
+         { }
+      }
+
+      private void SetVhdPathLabel(IReadOnlyCollection<string> paths = null)
+      {
+         if (InvokeRequired)
+         {
+            // Re-posts itself to the UI thread; the handle check below skips the update when the
+            // form has no window yet.
+            BeginInvoke(new Action<IReadOnlyCollection<string>>(SetVhdPathLabel), paths);
+         }
+         else
+         {
+            if (!IsHandleCreated)
+               return;
+
+            // A null path list means loading; an empty list shows a blank label with no tooltip.
+            labelVhdPath.Text = (paths == null) ? "Loading ..." : String.Empty;
+            SetTooltip(toolTipVhdPath, labelVhdPath, null);
+            if (paths != null && paths.Count > 0)
+            {
+               string shortPath = paths.First();
+               // Only the first path is shown, with a count of the rest, e.g. three paths show the
+               // first plus "(+ 2 more ...)"; the tooltip lists them all one per line.
+               if (paths.Count > 1) shortPath += string.Format(" (+ {0} more ...)", paths.Count - 1);
+               labelVhdPath.Text = shortPath;
+               SetTooltip(toolTipVhdPath, labelVhdPath, String.Join(Environment.NewLine, paths));
+            }
+         }
+      }
+
+      private void ClearReplicationInfoPanel()
+      {
+         labelReplicationMode.Text = Resources.NotEnabled;
+         labelReplicationState.Text = Resources.NotEnabled;
+         labelReplicationHealth.Text = Resources.NotApplicable;
+         labelPrimaryServer.Text = String.Empty;
+         labelReplicaServer.Text = String.Empty;
+         labelLastSynchronized.Text = Resources.NotApplicable;
+
+         labelExtendedReplicationStateR.Visible = false;
+         labelExtendedReplicationState.Visible = false;
+         labelExtendedReplicationHealthR.Visible = false;
+         labelExtendedReplicationHealth.Visible = false;
+         labelExtendedReplicaServerR.Visible = false;
+         labelExtendedReplicaServer.Visible = false;
+         labelExtendedLastSynchronizedR.Visible = false;
+         labelExtendedLastSynchronized.Visible = false;
+
+         labelExtendedReplicationState.Text = Resources.NotEnabled;
+         labelExtendedReplicationHealth.Text = Resources.NotApplicable;
+         labelExtendedReplicaServer.Text = String.Empty;
+         labelExtendedLastSynchronized.Text = Resources.NotApplicable;
+      }
+
+      private void UpdateVmImage(Image b)
+      {
+         // The old image is disposed before it is replaced, so the caller hands ownership of the
+         // new image to the control.
+         if (null != vmImage.Image)
+            vmImage.Image.Dispose();
+
+         vmImage.Image = b;
+      }
+
+      private Task UpdateSnapshotTreeUiAsync(IEnumerable<SnapshotNode> rootSnapshotNodes, Guid vmId)
+      {
+         return _uiFactory.StartNew(() =>
+         {
+            if (Disposing || IsDisposed || treeSnapshots.IsDisposed)
+            {
+               return;
+            }
+
+            treeSnapshots.BeginUpdate();
+
+            try
+            {
+               treeSnapshots.AllowDrop = false;
+               treeSnapshots.Nodes.Clear();
+
+               // The tree is cleared before this check, so an empty or null list leaves an empty
+               // tree.
+               if (null == rootSnapshotNodes || !rootSnapshotNodes.Any())
+               {
+                  return;
+               }
+
+               foreach (SnapshotNode snapshot in rootSnapshotNodes)
+               {
+                  // Image index 0 marks a snapshot and 1 any other node; notes are shown as the
+                  // tooltip for snapshots only.
+                  int imageIndex = snapshot.IsSnapshot ? 0 : 1;
+                  var node = new TreeNode(snapshot.Name, imageIndex, imageIndex)
+                  {
+                     Tag = snapshot,
+                     ToolTipText = snapshot.IsSnapshot ? snapshot.Notes : null
+                  };
+
+                  treeSnapshots.Nodes.Add(node);
+
+                  UpdateSnapshotTreeNode(node);
+               }
+            }
+            finally
+            {
+               treeSnapshots.EndUpdate();
+            }
+         });
+      }
+
+      /// <summary>
+      /// Child nodes are added recursively, so the depth of the recursion equals the depth of the
+      /// snapshot tree.
+      /// </summary>
+      private static void UpdateSnapshotTreeNode(TreeNode node)
+      {
+         var snapshot = (SnapshotNode)node.Tag;
+         if (null != snapshot && null != snapshot.Nodes)
+         {
+            foreach (SnapshotNode child in snapshot.Nodes)
+            {
+               int imageIndex = child.IsSnapshot ? 0 : 1;
+               var childNode = new TreeNode(child.Name, imageIndex, imageIndex)
+               {
+                  Tag = child,
+                  ToolTipText = child.IsSnapshot ? child.Notes : null
+               };
+
+               node.Nodes.Add(childNode);
+               UpdateSnapshotTreeNode(childNode);
+            }
+         }
+      }
+      private void HideToolbarAndMenuSnap()
+      {
+         // The first toolbar item is always left visible; every other button is hidden before
+         // being re-enabled.
+         foreach (var buttonSnap in toolStripSnap.Items.OfType<ToolStripItem>().Skip(1))
+         {
+            var button = buttonSnap as ToolStripButton;
+            if (null != button)
+               button.Visible = false;
+         }
+
+         foreach (ToolStripMenuItem menuItemSnap in contextMenuStripSnapshot.Items)
+         {
+            menuItemSnap.Visible = false;
+         }
+      }
+      private void UpdateToolbarAndMenuSnap()
+      {
+         HideToolbarAndMenuSnap();
+
+         IReadOnlyList<VMInfo> selectedVMs = GetSelectedVmInfos();
+         if (null != selectedVMs)
+         {
+            // With several VMs selected the snapshot tree is replaced by the multi-selection panel
+            // and no snapshot action is shown.
+            if (selectedVMs.Count > 1)
+            {
+               treeSnapshots.Visible = false;
+               multipleSelectPanelSnapshot.Visible = true;
+               return;
+            }
+            treeSnapshots.Visible = true;
+            multipleSelectPanelSnapshot.Visible = false;
+         }
+
+         if (null != treeSnapshots.SelectedNode)
+         {
+            var currentNode = (SnapshotNode)treeSnapshots.SelectedNode.Tag;
+            // Snapshot Node
+            if (currentNode.IsSnapshot)
+            {
+               toolStripButtonApply.Visible = applyToolStripMenuItem.Visible = true;
+               toolStripButtonRenameSnap.Visible = renameSnapToolStripMenuItem.Visible = true;
+               toolStripButtonDeleteSnap.Visible = deleteSnapToolStripMenuItem.Visible = true;
+               toolStripButtonDeleteSnapTree.Visible = deleteWithSubreeToolStripMenuItem.Visible = true;
+            }
+         }
+      }
+
+    /// <summary>
+    /// Applies _snapshotsCollapsed to the layout. The minimum sizes are set first, because the
+    /// SplitterDistance assignments below are constrained by Panel2MinSize.
+    /// </summary>
+    private void ExpandCollapseSnapshots()
+    {
+      SetPanelMinSize();
+      if (_snapshotsCollapsed)
+      {
+        HideToolbarAndMenuSnap();
+        // Collapsed: the splitter is pushed down so Panel2 keeps only the info panel plus the
+        // snapshot toolbar. For example, with panels of 400 and 300, info 200 and toolbar 25, the
+        // distance is 400+300-200-25 = 475.
+        splitContainer1.SplitterDistance = splitContainer1.Panel1.Size.Height + splitContainer1.Panel2.Size.Height - panelInfo.Size.Height - toolStripSnap.Height;
+        panelSnapshot.Height = toolStripSnap.Height;
+      }
+      else
+      {
+        // Expanding restores the last distance the user dragged to; SplitterMoved records it only
+        // while expanded, so the collapsed position never overwrites it.
+        splitContainer1.SplitterDistance = _splitterDistance;
+        UpdateToolbarAndMenuSnap();
+      }
+
+      sliderSnapshotsToolStripButton.Image = _snapshotsCollapsed ? Resources.arrow_down : Resources.arrow_up;
+      // The splitter is locked while collapsed so the user cannot drag the snapshot panel open
+      // without the toggle button.
+      splitContainer1.IsSplitterFixed = _snapshotsCollapsed;
+    }
+
+    private void sliderSnapshotsToolStripButton_Click(object sender, EventArgs e)
+    {
+      _snapshotsCollapsed = !_snapshotsCollapsed;
+      ExpandCollapseSnapshots();
+    }
+
+    /// <summary>
+    /// Recomputed on every resize because the collapsed distance depends on the current panel
+    /// heights.
+    /// </summary>
+    private void HyperVManagerPlugin_Resize(object sender, EventArgs e)
+    {
+      ExpandCollapseSnapshots();
+    }
+
+    private void splitContainer1_SplitterMoved(object sender, SplitterEventArgs e)
+    {
+      // Only expanded positions are remembered, since the collapsed position is derived and would
+      // otherwise replace the user's choice.
+      if (!_snapshotsCollapsed)
+        _splitterDistance = splitContainer1.SplitterDistance;
+    }
+
+    /// <summary>
+    /// Minimum sizes are refreshed before the drag is applied, so the limits match the current
+    /// collapsed state.
+    /// </summary>
+    private void splitContainer1_SplitterMoving(object sender, SplitterCancelEventArgs e)
+    {
+      SetPanelMinSize();
+    }
+
+    private void SetPanelMinSize()
+    {
+      // Expanded, the snapshot panel is kept at least 80 pixels tall; collapsed, only the
+      // toolbar's minimum height.
+      panelSnapshot.MinimumSize = _snapshotsCollapsed ? new Size(0, toolStripSnap.MinimumSize.Height) : new Size(0, 80);
+      // Panel2's minimum is the sum of the panels it must show in the current mode, which keeps
+      // the splitter from hiding the info panel.
+      splitContainer1.Panel2MinSize = _snapshotsCollapsed ? panelInfo.MinimumSize.Height + toolStripSnap.MinimumSize.Height : panelSnapshot.MinimumSize.Height + panelInfo.MinimumSize.Height;
+    }
     }
 }

@@ -12,8 +12,6 @@ using DevExpress.XtraTab;
 using LorreTro.HyperVManager.Plugin.Properties;
 using LorreTro.Manager.Interfaces;
 using LorreTro.Manager.Plugins;
-using LorreTro.Environment.WMI;
-using LorreTro.Environment.WMI.Clustering;
 using LorreTro.UI;
 using LorreTro.Virtualization;
 using LorreTro.Virtualization.Exceptions;
@@ -22,11 +20,13 @@ using LorreTro.Manager.Tools;
 using LorreTro.Helpers;
 using System.Threading.Tasks;
 using System.Linq.Expressions;
+using System.Net;
+using LorreTro.Virtualization.Enums;
 #endregion
 
 namespace LorreTro.HyperVManager.Plugin
 {
-    public partial class DevxHyperVManagerPlugin : EmptyPlugin
+    public partial class HyperVManagerPlugin : EmptyPlugin
     {
         private async void OnEditVm(object sender, EventArgs e)
         {
@@ -56,7 +56,7 @@ namespace LorreTro.HyperVManager.Plugin
                     // ConfigureAwait(false) means the snapshot tree refresh may continue off the
                     // UI thread; UpdateSnapshotTreeAsync does its own UI work through Task.Run and
                     // _uiFactory.
-                    await UpdateSummaryInformationAsync(vmInfo, _cancellationTokenSourceObjectChanged.Token).ConfigureAwait(false);
+                    await UpdateVmListStateAsync(new[] { vmInfo }, true, _cancellationTokenSourceObjectChanged.Token).ConfigureAwait(false);
                     await UpdateSnapshotTreeAsync(vmInfo, true).ConfigureAwait(false);
                 }
             }
@@ -86,7 +86,7 @@ namespace LorreTro.HyperVManager.Plugin
                         var vmInfos = new List<VMInfo> { vmInfo };
                         await HyperVManager.GetVmStatusesAsync(vmInfos, ct);
                         await UpdateInfoPanelAsync(vmInfos, ct);
-                        SetVhdPathLabel(await vmInfo.GetVhdPathAsync(ct));
+                        SetVhdPathLabel((await vmInfo.GetVhdPathAsync(ct)).Split(new[] { "; " }, StringSplitOptions.RemoveEmptyEntries));
                     }, ct).Unwrap();
                 }
                 catch (VmNotFoundException ex)
@@ -153,5 +153,157 @@ namespace LorreTro.HyperVManager.Plugin
         }
 
         #endregion
+
+    private async void toolStripButtonEditVM_Click(object sender, EventArgs e)
+    {
+      await EditVmAsync(sender);
+    }
+
+    private async void editVMToolStripMenuItem_Click(object sender, EventArgs e)
+    {
+      await EditVmAsync(sender);
+    }
+
+    private async void toolStripButtonMove_Click(object sender, EventArgs e)
+    {
+      await MoveVmsAsync(sender);
+    }
+    private async void moveVMToolStripMenuItem_Click(object sender, EventArgs e)
+    {
+      await MoveVmsAsync(sender);
+    }
+
+    /// <summary>
+    /// Runs synchronously on the UI thread with no refresh afterwards.
+    /// </summary>
+    private void reverseReplicationToolStripMenuItem_Click(object sender, EventArgs e)
+    {
+      var vmInfos = GetVmInfosFromSender(sender);
+      var vmInfo = vmInfos.Single();
+      EnableReplication.InitiateReverseReplication(vmInfo, HyperVManager, null);
+    }
+
+        private async void SetupNetworkAdapterConfiguration(object sender, EventArgs e)
+        {
+            if (HyperVManager.LicenseHelper.BlockInFreeVersion(Feature.MaintenanceMode)) return;
+
+            IReadOnlyList<VMInfo> infos;
+            try
+            {
+                infos = GetVmInfosFromSender(sender);
+                // The dialog edits exactly one VM; with no selection or several selected VMs the
+                // command does nothing.
+                if (infos == null || infos.Count != 1) return;
+
+                VMInfo info = infos.Single();
+                List<NetworkAdapterId> adapterIds;
+                using (new WaitCursor())
+                {
+                    adapterIds = HyperVManager.GetEthernetSynthetic(info).ToList();
+                }
+                if (!adapterIds.Any())
+                {
+                    MessageBox.Show(Resources.VmHasNoNetworkAdapters, ProductName, MessageBoxButtons.OK, MessageBoxIcon.Information);
+                    return;
+                }
+
+                // Adapters attached to the "not connected" switch cannot carry a guest
+                // configuration, so only connected ones are offered.
+                List<NetworkAdapterId> connectedAdapterIds = adapterIds.Where(a => !a.SwitchId.Equals(NetworkSwitchId.NotConnectedSwitchId)).ToList();
+                if (!connectedAdapterIds.Any())
+                {
+                    MessageBox.Show(Resources.VmHasNoConnectedNetworkAdapters, ProductName, MessageBoxButtons.OK, MessageBoxIcon.Information);
+                    return;
+                }
+
+                NetworkAdapterId networkAdapterId = connectedAdapterIds.First();
+                // The selection dialog appears only when there is a choice; a single connected
+                // adapter is used directly.
+                if (connectedAdapterIds.Count > 1)
+                {
+                    using (var form = new SelectNetworkAdapter(connectedAdapterIds))
+                    {
+                        if (form.ShowDialog() != DialogResult.OK) return;
+
+                        networkAdapterId = form.SelectedAdapter;
+                    }
+                }
+
+                GuestNetworkAdapterConfiguration configuration;
+                using (var waitCursor = new WaitCursor())
+                {
+                    IReadOnlyList<GuestNetworkAdapterConfiguration> adapterConfigurations = HyperVManager.GetNetworkAdapterConfiguration(info, networkAdapterId);
+                    // Only configurations whose protocol type casts to 4096 or 4098 are accepted;
+                    // if none match, the user is told and nothing is written.
+                    configuration = adapterConfigurations == null ? null : adapterConfigurations.FirstOrDefault(c => (int)c.ProtocolIFType == 4096 || (int)c.ProtocolIFType == 4098);
+                    if (null == configuration)
+                    {
+                        // The wait cursor is restored before the message box so the dialog is not
+                        // shown under a busy cursor; disposing the WaitCursor afterwards happens
+                        // on return.
+                        waitCursor.Restore();
+                        MessageBox.Show(Resources.AdapterNetworkConfigurationNotFound, ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        return;
+                    }
+                }
+                using (var ipAddressForm = new IpAddressForm(configuration))
+                {
+                    if (ipAddressForm.ShowDialog() == DialogResult.OK)
+                    {
+                        // The chosen configuration is cleared and then rebuilt from the form, so
+                        // any field not set below is left as Clear() leaves it.
+                        configuration.Clear();
+
+                        configuration.ProtocolIFType = ProtocolType.IPv4;
+                        configuration.DHCPEnabled = ipAddressForm.IpAuto;
+
+                        if (!configuration.DHCPEnabled)
+                        {
+                            configuration.IPAddresses = new[] {ipAddressForm.IpAddress.ToString()};
+                            configuration.Subnets = new[] {ipAddressForm.SubnetMask.ToString()};
+                            configuration.DefaultGateways = ipAddressForm.DefaultGateway.Equals(new IPAddress(0)) ? new string[0] : new[] {ipAddressForm.DefaultGateway.ToString()};
+                        }
+                        else
+                        {
+                            configuration.IPAddresses = new string[0];
+                            configuration.Subnets = new string[0];
+                            configuration.DefaultGateways = new string[0];
+                        }
+
+                        var dnsServers = new List<string>();
+                        if (!ipAddressForm.DnsAuto)
+                        {
+                            // Zero DNS addresses are skipped, so entering only an alternate server
+                            // yields a single-entry list; with DnsAuto set the list stays empty.
+                            if (!ipAddressForm.DnsPreferred.Equals(new IPAddress(0))) dnsServers.Add(ipAddressForm.DnsPreferred.ToString());
+                            if (!ipAddressForm.DnsAlternate.Equals(new IPAddress(0))) dnsServers.Add(ipAddressForm.DnsAlternate.ToString());
+                        }
+                        configuration.DNSServers = dnsServers.ToArray();
+
+                        try
+                        {
+                            bool isSuccess = await HyperVManager.SetNetworkAdapterConfiguration(info, configuration).ConfigureAwait(false);
+
+                            // The summary is refreshed before the failure message is shown, so it
+                            // runs whether or not the set succeeded.
+                            await UpdateVmListStateAsync(new[] { info }, true, _cancellationTokenSourceObjectChanged.Token).ConfigureAwait(false);
+
+                            if (!isSuccess) MessageBox.Show(Resources.FailedToSetAdapterConfiguration, ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        }
+                        catch (HyperVException exception)
+                        {
+                            Log.Warn(exception.Message);
+                            MessageBox.Show(string.Format("{0} Error: {1}", Resources.FailedToSetAdapterConfiguration, exception.Message), ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        }
+                    }
+                }
+            }
+            catch (OperationCanceledException) { }
+            catch (Exception exception)
+            {
+                Log.Error(exception);
+                ProductInfo.MsgBoxErrorDetailsInLog(Resources.ErrorSetAdapterConfiguration);
+            }
+        }
     }
 }

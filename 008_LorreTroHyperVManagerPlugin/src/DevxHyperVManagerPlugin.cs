@@ -13,7 +13,6 @@ namespace LorreTro.HyperVManager.Plugin
     using DevExpress.XtraGrid.Views.Base;
     using System.Threading;
 
-    using LorreTro.FileManager;
     using LorreTro.Helpers;
     using LorreTro.Helpers.Storage;
     using LorreTro.Manager.Interfaces;
@@ -26,50 +25,23 @@ namespace LorreTro.HyperVManager.Plugin
 
     using log4net;
 
-    public partial class DevxHyperVManagerPlugin : EmptyPlugin
+    public partial class HyperVManagerPlugin : EmptyPlugin
     {
+        /// <summary>
+        /// Summary updates only for machines on a selected host; cancellation from a newer object
+        /// change is expected and swallowed.
+        /// </summary>
         private async void OnVmStateChanged(object sender, VmStateChangedEventArgs e)
         {
-            // Events for hosts that aren't selected are dropped, because the grid shows only the
-            // selected hosts.
-            if (IsHostSelected(e.Host))
+            try
             {
-                // The _vmCommandState.RemoveIfNeeded(vmInfo); works only for selected 
-                var vmInfo = new VMInfo(e.Host, e.VmId) { VmState = e.State };
-
-                // Reads the list through reflection by field name, so renaming _vmInfoList or its
-                // inner _list field breaks this at runtime with a null reference, not at compile
-                // time. The inner value has to be a SynchronizedView<VMInfo>, or the cast throws.
-                var f = this.GetType().GetField("_vmInfoList", BindingFlags.NonPublic | BindingFlags.Instance);
-                var l = f.GetValue(this);
-                var ff = l.GetType().GetField("_list", BindingFlags.NonPublic | BindingFlags.Instance);
-                var list = ((SynchronizedView<VMInfo>)ff.GetValue(l)).GetView();
-
-                VMInfo foundvmInfo = null;
-                // Only a row already in the list is updated. A machine that isn't listed yet is
-                // skipped here, and only its command state is cleared below.
-                foundvmInfo = list.FirstOrDefault(v => v.VmId == e.VmId);
-                if (null != foundvmInfo)
+                if (IsHostSelected(e.VmInfo.Host))
                 {
-                    foundvmInfo.VmState = e.State;
-                    try
-                    {
-                        // The generation is read again on every state change. Any failure leaves
-                        // the label empty rather than letting the exception escape this async void
-                        // handler, where it could take down the process.
-                        foundvmInfo.Generation = await e.Host.HyperVManager.WmiFacade.GetGenerationAsync(e.VmId) + " Generation";
-                    }
-                    catch (System.Exception)
-                    {
-                        foundvmInfo.Generation = "";
-                    }
+                    await UpdateVmListStateAsync(new[] { e.VmInfo }, true, _cancellationTokenSourceObjectChanged.Token).ConfigureAwait(false);
                 }
-
-                // Uses the new VMInfo built from the event, not the listed row, so the command
-                // state is cleared even when no row matched.
-                _vmCommandState.RemoveIfNeeded(vmInfo);
-                UpdateToolbar();
-                UpdateContainers();
+            }
+            catch (OperationCanceledException)
+            {
             }
         }
 
@@ -80,16 +52,22 @@ namespace LorreTro.HyperVManager.Plugin
 
         private void OnVmListChanged(object sender, VmListChangedEventArgs e)
         {
-            // The event can arrive off the UI thread, so the reload and the view clearing are
-            // marshalled through the UI task factory.
-            _uiFactory.StartNew(() =>
+            // Update panel list.
+            View.UpdateVmList(e);
+
+            // Object change is raised only when a node is selected and the list belongs to a
+            // selected host.
+            if (null != View.SelectedNode)
             {
-                if (IsHostSelected(e.Host))
+                try
                 {
-                    UpdateData();
-                    ClearView();
+                    if (IsHostSelected(e.Host)) OnObjectChanged(true);
                 }
-            });
+                catch (Exception ex)
+                {
+                    Log.Error(ex);
+                }
+            }
         }
 
         private void ClearVmInfoList()
@@ -110,31 +88,12 @@ namespace LorreTro.HyperVManager.Plugin
 
         public override async void OnObjectChanged(bool isActive)
         {
-            // Outside the standard host list view, calls are set up again and the view is cleared,
-            // even when the plugin is becoming inactive.
-            if (!(View.SelectionType == HostSelectionMode.STANDARD_HOST_LIST_VIEW))
-            {
-                InitCalls();
-                ClearView();
-            }
+            // A newer selection cancels the work started for the previous one; the list of the
+            // new selection is loaded only while this tab is the one shown.
+            _cancellationTokenSourceObjectChanged.Cancel();
+            _cancellationTokenSourceObjectChanged = new CancellationTokenSource();
             if (isActive)
-            {
-                ResetViews();
-                InitGridView();
-                InitCalls();
-                // Order matters
-                await UpdateDataAsync();
-                // Filtering columns and the saved column options need the data loaded first, which
-                // is why this runs after the await.
-                RegisterFilteringColumns();
-                if (ApplicationData.Current.RoamingSettings.GetValueOrDefault(ShowGroupPanelSettingName, false))
-                    gridViewVmList.OptionsView.ShowGroupPanel = true;
-                // The column may be missing from the grid, so it is checked before its visibility
-                // is set from settings.
-                if (gridViewVmList.Columns.ColumnByFieldName(nameStatusInfo) != null)
-                    gridViewVmList.Columns.ColumnByFieldName(nameStatusInfo).Visible = ApplicationData.Current.RoamingSettings.GetValueOrDefault(ErrorColumnEnabled, false);
-                gridViewVmList.OptionsView.ColumnAutoWidth = ApplicationData.Current.RoamingSettings.GetValueOrDefault(ColumnsUseAutoWidthSettingName, false);
-            }
+                await UpdateVmListAsync(true, _cancellationTokenSourceObjectChanged.Token).ConfigureAwait(false);
         }
 
         private async void toolStripButtonConnect_Click(object sender, EventArgs e)
@@ -142,14 +101,17 @@ namespace LorreTro.HyperVManager.Plugin
             var vmInfos = GetVmInfosFromSender(sender);
             if (null != vmInfos)
             {
-                if (ConfirmAction(VmAction.StartVm, vmInfos, ConfirmationDialog.ConfirmationStartOnConnect))
+                if (ConfirmAction(VmAction.Start, vmInfos, ConfirmationDialog.ConfirmationStartOnConnect))
                 {
                     await ProcessWorkActionAsync(
                         sender,
-                        HyperVManager.StartAsync,
+                        HyperVManager.StartVmAsync,
                         vmInfos,
                         vmInfo => vmInfo.IsStartable || vmInfo.IsSaved || vmInfo.IsPaused);
                 }
+
+                // The guest console is opened for the selected VMs, whether or not they were started.
+                await ProcessActionAsync(PluginActionName.GuestConsole);
 
                 // In VMs selection mode the selected machine is synced back to its host after the
                 // start attempt. This runs even when the user declined the confirmation.
@@ -164,7 +126,7 @@ namespace LorreTro.HyperVManager.Plugin
             {
                 await ProcessWorkActionAsync(
                     sender,
-                    HyperVManager.StartAsync, 
+                    HyperVManager.StartVmAsync, 
                     vmInfos, 
                     vmInfo => vmInfo.IsStartable || vmInfo.IsSaved || vmInfo.IsPaused);
             }
@@ -179,7 +141,7 @@ namespace LorreTro.HyperVManager.Plugin
                 {
                     await ProcessWorkActionAsync(
                         sender,
-                        HyperVManager.TurnOffAsync, 
+                        HyperVManager.StopVmAsync, 
                         vmInfos, 
                         vmInfo => vmInfo.Host.IsVmmsRunning && (vmInfo.IsRunning || vmInfo.IsCritical));
 
@@ -199,7 +161,7 @@ namespace LorreTro.HyperVManager.Plugin
                         // block each other.
                         var task = Task.Factory.StartNew(() =>
                         {
-                            vmInfo.Host.HyperVManager.ResetMountState2ScsiTransferDrive(currentVmInfo.VmId);
+                            ResetMountState2ScsiTransferDrive(currentVmInfo);
                         });
                         tasks[task] = vmInfo;
                     }
@@ -229,7 +191,7 @@ namespace LorreTro.HyperVManager.Plugin
                 {
                     await ProcessWorkActionAsync(
                         sender,
-                        HyperVManager.ShutdownAsync,
+                        HyperVManager.ShutdownVmAsync,
                         vmInfos,
                         vmInfo => vmInfo.Host.IsVmmsRunning && vmInfo.IsRunning);
                 }
@@ -279,18 +241,12 @@ namespace LorreTro.HyperVManager.Plugin
                     foreach (var task in tasks.Keys)
                     {
                         var vmInfo = tasks[task];
-                        // The state is captured before the refresh. If the call didn't throw yet
-                        // the state didn't change, the action is recorded as failed.
-                        var vmState = vmInfo.VmState;
+                        // The VM's new state is read from its host; the commands are then offered
+                        // for the states the selected VMs are in now.
                         UpdateVmInfo(vmInfo);
-                        _vmCommandState.RemoveIfNeeded(vmInfo);
-                        if (task.Exception == null &&
-                            vmState.Equals(vmInfo.VmState))
-                        {
-                            _vmCommandState.AddFailedVmAction(vmInfo);
-                        }
                     }
-                    UpdateToolbar();
+                    gridViewVmList.RefreshData();
+                    UpdateToolbarAndMenuVm();
                 });
             });
         }
@@ -355,7 +311,7 @@ namespace LorreTro.HyperVManager.Plugin
             {
                 await ProcessWorkActionAsync(
                     sender,
-                    HyperVManager.ExportVmAsync,
+                    HyperVManager.SaveVmAsync,
                     vmInfos,
                     vmInfo =>
                         vmInfo.Host.IsVmmsRunning && (vmInfo.IsSaveable || vmInfo.IsStopped));
@@ -369,7 +325,7 @@ namespace LorreTro.HyperVManager.Plugin
             {
                 await ProcessWorkActionAsync(
                     sender,
-                    HyperVManager.PauseAsync, 
+                    HyperVManager.PauseVmAsync, 
                     vmInfos,
                     vmInfo =>
                         vmInfo.IsPausable);
@@ -379,11 +335,11 @@ namespace LorreTro.HyperVManager.Plugin
         private async void toolStripButtonReset_Click(object sender, EventArgs e)
         {
             var vmInfos = GetVmInfosFromSender(sender);
-            if (vmInfos != null && ConfirmAction(VmAction.ResetVm, vmInfos, ConfirmationDialog.ConfirmationReset))
+            if (vmInfos != null && ConfirmAction(VmAction.Reset, vmInfos, ConfirmationDialog.ConfirmationReset))
             {
                 await ProcessWorkActionAsync(
                     sender,
-                    HyperVManager.ResetAsync, 
+                    HyperVManager.ResetVmAsync, 
                     vmInfos, 
                     vmInfo => 
                         vmInfo.Host.IsVmmsRunning && 
@@ -399,7 +355,7 @@ namespace LorreTro.HyperVManager.Plugin
             {
                 await ProcessWorkActionAsync(
                     sender,
-                    HyperVManager.SnapshotAsync, 
+                    async (host, vmId) => { await CreateCheckpoint(vmInfos.First(v => v.VmId == vmId && v.Host == host)); return true; }, 
                     vmInfos, 
                     vmInfo => 
                         vmInfo.CanCreateSnapshots);
@@ -414,11 +370,12 @@ namespace LorreTro.HyperVManager.Plugin
                 // Revert works on exactly one machine. Single() throws if the sender resolves to
                 // more than one.
                 var vmInfo = vmInfos.Single();
-                if (ConfirmAction(VmAction.RevertSnapshot, new List<VMInfo> { vmInfo }, ConfirmationDialog.ConfirmationRevert))
+                if (ConfirmAction(VmAction.Revert, new List<VMInfo> { vmInfo }, ConfirmationDialog.ConfirmationRevert))
                 {
                     try
                     {
-                        await vmInfo.Host.HyperVManager.RecoverySnapshotAsync(vmInfo.VmId);
+                        var lastCheckpointId = HyperVManager.GetSnapshots(vmInfo.Host, vmInfo.VmId).First(s => !s.IsSnapshot).ParentId;
+                        await RevertToSnapshotAsync(vmInfo, lastCheckpointId, "Revert");
                     }
                     catch (Exception ex)
                     {
@@ -428,7 +385,7 @@ namespace LorreTro.HyperVManager.Plugin
                     {
                         // The transfer disk mount state is reset whether the revert succeeded or
                         // failed.
-                        vmInfo.Host.HyperVManager.ResetMountState2ScsiTransferDrive(vmInfo.VmId);
+                        ResetMountState2ScsiTransferDrive(vmInfo);
                     }
                 }
             }
@@ -437,36 +394,11 @@ namespace LorreTro.HyperVManager.Plugin
         private async void toolStripButtonRenameVM_Click(object sender, EventArgs e)
         {
             var vmInfos = GetVmInfosFromSender(sender);
-            // Renaming is skipped for standalone machines, judged only by the first selected
-            // machine's host.
-            if (null != vmInfos && false == vmInfos.First().Host.IsStandaloneMachine)
+            if (null != vmInfos)
             {
                 await ProcessWorkActionAsync(
                     sender,
                     (host, vmId) => RenameVmAsync(host, vmId), vmInfos);
-            }
-        }
-
-        private async Task DeleteVmAndDisks(VMInfo vm, IReadOnlyCollection<string> disks)
-        {
-            if (null == vm || null == disks)
-            {
-                return;
-            }
-            if (!await vm.Host.HyperVManager.CanChangeVmStateAsync(vm.VmId, VmAction.DeleteVm))
-            {
-                ShowMessageBox("Unable to delete the virtual machine.", MessageBoxIcon.Error);
-                return;
-            }
-            try
-            {
-                var fileManager = new VirtualFileManage(vm.Host.HyperVManager);
-                await fileManager.DeleteVmAndDisksAsync(vm.VmId, disks);
-                await SyncSelectedVm2Host();
-            }
-            catch (Exception exception)
-            {
-                ExceptionBox.ProcessException(new[] {exception}, "Delete VM and disks failed.");
             }
         }
 
@@ -477,21 +409,18 @@ namespace LorreTro.HyperVManager.Plugin
             {
                 try
                 {
-                    // The state is captured before the cluster resource is taken offline, so a
-                    // powered-on machine can be returned to the same state before it is deleted.
-                    var state = vmInfo.Host.HyperVManager.GetVmState(vmInfo.VmId);
-                    await vmInfo.Host.HyperVManager.OfflineCluster(vmInfo.VmId);
-                    if (state != VmState.PoweredOff)
-                    {
-                        await vmInfo.Host.HyperVManager.ChangeVmStateAsync(vmInfo.VmId, state);
-                    }
-                    // AllowDelete may still veto the deletion after the state changes above, and
-                    // those changes are not undone.
+                    // The disks are read before the VM is gone; the VM is turned off first.
+                    var disks = HyperVManager.GetVirtualDiskPaths(vmInfo.Host, vmInfo.VmId);
+                    if (!vmInfo.IsStopped)
+                        await HyperVManager.StopVmAsync(vmInfo.Host, vmInfo.VmId);
+                    // AllowDelete may still veto the deletion after the turn-off, which is not
+                    // undone.
                     if (false == AllowDelete(vmInfo))
                     {
                         return;
                     }
-                    await vmInfo.Host.HyperVManager.DeleteClusterVm(vmInfo.VmId, deleteWithDisks);
+                    await HyperVManager.DeleteVmAsync(vmInfo.Host, vmInfo.VmId, vmInfo.VmName, true);
+                    if (deleteWithDisks) await HyperVManager.DeleteFiles(vmInfo.Host, disks);
                     await SyncSelectedVm2Host();
                 }
                 catch (Exception exception)
@@ -527,17 +456,17 @@ namespace LorreTro.HyperVManager.Plugin
                 {
                     try
                     {
-                        var state = vmInfo.Host.HyperVManager.GetVmState(vmInfo.VmId);
-                        await vmInfo.Host.HyperVManager.ChangeVmStateAsync(vmInfo.VmId, VmAction.TurnOff);
-                        if (state != VmState.PoweredOff)
-                        {
-                            await vmInfo.Host.HyperVManager.ChangeVmStateAsync(vmInfo.VmId, state);
-                        }
+                        var options = vmInfo.GetManagementOptions();
+                        var disks = HyperVManager.GetVirtualDiskPaths(vmInfo.Host, vmInfo.VmId);
+                        if (!vmInfo.IsStopped)
+                            await HyperVManager.StopVmAsync(vmInfo.Host, vmInfo.VmId);
                         if (false == AllowDelete(vmInfo))
                         {
                             return;
                         }
-                        await vmInfo.Host.HyperVManager.DeleteVm(vmInfo.VmId, deleteWithDisks, deleteFolder);
+                        await HyperVManager.DeleteVmAsync(vmInfo.Host, vmInfo.VmId, vmInfo.VmName, false);
+                        if (deleteFolder) HyperVManager.ClearVmFolder(options, vmInfo.Host, disks.ToList());
+                        else if (deleteWithDisks) await HyperVManager.DeleteFiles(vmInfo.Host, disks);
                         await SyncSelectedVm2Host();
                     }
                     catch (Exception exception)
@@ -602,13 +531,16 @@ namespace LorreTro.HyperVManager.Plugin
                 case VmAction.Shutdown:
                     return "Are you sure you want to shut down the operating system in the selected virtual machine(s)?";
 
-                case VmAction.RevertSnapshot:
+                case VmAction.Revert:
                     return "Are you sure you want to revert this virtual machine to its previous checkpoint?";
 
-                case VmAction.ResetVm:
+                case VmAction.Start:
+                    return "Do you want to start the selected virtual machine(s) before connecting?";
+
+                case VmAction.Reset:
                     return "Are you sure you want to reset the selected virtual machine(s)?";
 
-                // Only TurnOff, Shutdown, RevertSnapshot and ResetVm have texts. Calling
+                // Only TurnOff, Shutdown, Revert, Reset and Start (on connect) have texts. Calling
                 // ConfirmAction with any other action throws unless its setting skips the dialog.
                 default:
                     throw new InvalidOperationException(string.Format("Unknown VM action {0}", action.AsString()));
@@ -630,7 +562,7 @@ namespace LorreTro.HyperVManager.Plugin
                     {
                         // The delete is marked as in progress while the options dialog is open and
                         // cleared afterwards. An exception skips the clearing.
-                        _vmCommandState.AddVmAction(VmAction.DeleteVm, true);
+                        _vmCommandState.AddVmAction(VmAction.Delete, true);
                         UpdateToolbar();
 
                         var dialogResult = form.ShowDialog();
@@ -639,7 +571,7 @@ namespace LorreTro.HyperVManager.Plugin
                             await DeleteVmWithOptions(vmInfo, form.GetDeleteWithDisks(), form.GetDeleteFolder(), caption);
                         }
 
-                        _vmCommandState.AddVmAction(VmAction.DeleteVm, false);
+                        _vmCommandState.AddVmAction(VmAction.Delete, false);
                         UpdateToolbar();
                     }
                 }
@@ -656,16 +588,18 @@ namespace LorreTro.HyperVManager.Plugin
             toolStripButtonStart_Click(this, EventArgs.Empty);
         }
 
-        private void toolStripButtonDeleteSavedState_Click(object sender, EventArgs e)
+        private async void toolStripButtonDeleteSavedState_Click(object sender, EventArgs e)
         {
             var vmInfos = GetVmInfosFromSender(sender);
             if (null != vmInfos)
             {
-                // Turn-off is delegated only when some selected machine is not degraded.
+                // The saved state is discarded by turning the saved machines off; this is done
+                // only when some selected machine is not degraded.
                 var allController = vmInfos.All(vm => vm.IsDegraded);
                 if (!allController)
                 {
-                    toolStripButtonTurnOff_Click(sender, e);
+                    await ProcessWorkActionAsync(sender, HyperVManager.StopVmAsync, vmInfos,
+                        vmInfo => vmInfo.Host.IsVmmsRunning && vmInfo.IsSaved);
                 }
             }
         }
@@ -681,7 +615,8 @@ namespace LorreTro.HyperVManager.Plugin
                 {
                     try
                     {
-                        await snapshot.Apply();
+                        var vmInfo = GetSelectedVmInfos().Single();
+                        await RevertToSnapshotAsync(vmInfo, snapshot.Id, caption);
                     }
                     catch (Exception ex)
                     {
@@ -702,8 +637,9 @@ namespace LorreTro.HyperVManager.Plugin
                     {
                         try
                         {
-                            await snapshot.Rename(newSnapForm.tBSnapshotName.Text, newSnapForm.TBSnapshotNotes.Text);
-                            SnapshotsVis();
+                            var vmInfo = GetSelectedVmInfos().Single();
+                            await HyperVManager.RenameSnapshotAsync(vmInfo.Host, vmInfo.VmId, snapshot.Id, newSnapForm.tBSnapshotName.Text, true, newSnapForm.TBSnapshotNotes.Text);
+                            await UpdateSnapshotTreeAsync(vmInfo, false);
                         }
                         catch(Exception ex)
                         {
@@ -717,17 +653,18 @@ namespace LorreTro.HyperVManager.Plugin
         private async void toolStripButtonDeleteSnap_Click(object sender, EventArgs e)
         {
             var snapshot = GetSelectedSnapshotNode();
+            var vmInfo = GetSelectedVmInfos()?.Single();
             try
             {
-                if (null != snapshot && false == snapshot.IsBase)
+                if (null != snapshot && snapshot.IsSnapshot)
                 {
-                    // Defaults to true, so the dialog appears only after the setting has been
-                    // stored as false.
-                    bool allowDelete = ApplicationData.Current.RoamingSettings.GetValueOrDefault(ConfirmationDialog.ConfirmationDeleteSnapshot, true);
+                    // As in ConfirmAction, a true setting means the user turned the confirmation
+                    // off; by default the dialog appears.
+                    bool allowDelete = ApplicationData.Current.RoamingSettings.GetValueOrDefault(ConfirmationDialog.ConfirmationDeleteSnapshot, false);
 
                     if (!allowDelete)
                     {
-                        ConfirmationDialog dlg = new ConfirmationDialog("Are you sure you want to delete {0}?");
+                        ConfirmationDialog dlg = new ConfirmationDialog(string.Format("Are you sure you want to delete {0}?", snapshot.Name));
                         if (dlg.ShowDialog() !=  DialogResult.OK)
                         {
                             return;
@@ -735,23 +672,17 @@ namespace LorreTro.HyperVManager.Plugin
                     }
 
                     // Selection moves to the parent before the delete, so the tree doesn't keep
-                    // the node being removed selected. Line 665 then clears the parent's tag.
+                    // the node being removed selected; the tree is then read again.
                     treeSnapshots.SelectedNode = treeSnapshots.SelectedNode.Parent;
-                    await snapshot.Delete();
-                    treeSnapshots.SelectedNode.Tag = null;
-                    snapshot.Tag = null;
-                    snapshot.Nodes.Clear();
-                    snapshot.Dispose();
-                    SnapshotsVis();
-                    UpdateVmState(GetReferredVm());
-                    ApplyChangedIfNeeded(_treeSnapshotSelectedVm);
+                    await HyperVManager.DeleteSnapshotAsync(vmInfo, snapshot.Id);
+                    await UpdateSnapshotTreeAsync(vmInfo, true);
                 }
             }
             catch (Exception ex)
             {
                 // The machine state is refreshed even on failure, because a partial delete may
                 // already have changed it.
-                UpdateVmState(GetReferredVm());
+                UpdateVmInfo(vmInfo);
                 ExceptionBox.ProcessException(new[] { ex }, "Delete failed.");
             }
         }
@@ -759,15 +690,16 @@ namespace LorreTro.HyperVManager.Plugin
         private async void toolStripButtonDeleteTree_Click(object sender, EventArgs e)
         {
             var snapshot = GetSelectedSnapshotNode();
+            var vmInfo = GetSelectedVmInfos()?.Single();
             try
             {
-                if ((null != snapshot) && (false == snapshot.IsBase))
+                if ((null != snapshot) && snapshot.IsSnapshot)
                 {
-                    bool allowDelete = ApplicationData.Current.RoamingSettings.GetValueOrDefault(ConfirmationDialog.ConfirmationDeleteTree, true);
+                    bool allowDelete = ApplicationData.Current.RoamingSettings.GetValueOrDefault(ConfirmationDialog.ConfirmationDeleteTree, false);
 
                     if (!allowDelete)
                     {
-                        using (var dlg = new ConfirmationDialog("Are you sure you want to delete {0} and it's child snapshots?"))
+                        using (var dlg = new ConfirmationDialog(string.Format("Are you sure you want to delete {0} and it's child snapshots?", snapshot.Name)))
                         {
                             if (dlg.ShowDialog() != DialogResult.OK)
                             {
@@ -779,16 +711,14 @@ namespace LorreTro.HyperVManager.Plugin
                     // As with a single delete, selection moves to the parent first. Here the node
                     // is not disposed before the tree refreshes.
                     treeSnapshots.SelectedNode = treeSnapshots.SelectedNode.Parent;
-                    await snapshot.Delete();
+                    await HyperVManager.DeleteSnapshotTreeAsync(vmInfo, snapshot.Id);
                     
-                    SnapshotsVis();
-                    UpdateVmState(GetReferredVm());
-                    ApplyChangedIfNeeded(_treeSnapshotSelectedVm);
+                    await UpdateSnapshotTreeAsync(vmInfo, true);
                 }
             }
             catch (Exception ex)
             {
-                UpdateVmState(GetReferredVm());
+                UpdateVmInfo(vmInfo);
                 ExceptionBox.ProcessException(new[] { ex }, "Delete failed.");
             }
         }
@@ -850,7 +780,7 @@ namespace LorreTro.HyperVManager.Plugin
                         using (new WaitCursor())
                         {
                             HyperVManager.UnMountVhdFromScsiAsync(vmInfo.Host, vmInfo.VmId, transferDiskPath).WaitFinished();
-                            _vmCommandState.AddVmAction(VmAction.UnMountTransferDisk, false);
+                            _vmCommandState.AddVmAction(VmAction.UnmountTransferDisk, false);
                             UpdateToolbar();
                         }
                         // The lock is released only after the unmount wait succeeds. If it throws,
@@ -868,7 +798,7 @@ namespace LorreTro.HyperVManager.Plugin
 
         private void toolStripButtonMountTransferDisk_Click(object sender, EventArgs e)
         {
-            if (HyperVManager.LicenseHelper.BlockInFreeVersion(Feature.TransferDisk))
+            if (HyperVManager.LicenseHelper.BlockInFreeVersion(Feature.VirtualTransferDisk))
                 return;
             try
             {
@@ -951,7 +881,7 @@ namespace LorreTro.HyperVManager.Plugin
                         });
                         using (new WaitCursor())
                         {
-                            HyperVManager.MountVhd2ScsiToVmAsync(vmInfo.Host, vmInfo.VmId, transferDiskPath)
+                            HyperVManager.MountVhdScsiToVmAsync(vmInfo.Host, vmInfo.VmId, transferDiskPath)
                                 .WaitFinished();
                         }
                     }
@@ -972,7 +902,7 @@ namespace LorreTro.HyperVManager.Plugin
                                 string.Format("Transfer disk is fail to mount to {0}.", vmInfo.VmName)), ex);
                     }
                     // Marks the disk as mounted, which enables the unmount command.
-                    _vmCommandState.AddVmAction(VmAction.UnMountTransferDisk, true);
+                    _vmCommandState.AddVmAction(VmAction.UnmountTransferDisk, true);
                     UpdateToolbar();
                     ShowMessageBox(string.Format("Transfer disk is successfully mounted to {0}.", vmInfo.VmName),
                         "Information", MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -987,6 +917,107 @@ namespace LorreTro.HyperVManager.Plugin
             {
                 Log.Error(ex);
                 ProductInfo.MsgBoxErrorDetailsInLog(string.Format("Transfer disk mount failed: {0}", ex.Message));
+            }
+        }
+
+
+		private delegate Task<bool> WorkActionAsyncDelegate(Host host, Guid vmId);
+		private delegate bool WorkActionConditionDelegate(VMInfo vmInfo);
+
+        private async Task CreateCheckpoint(VMInfo vmInfo)
+        {
+            const string methodName = "Create checkpoint";
+
+            try
+            {
+                // The snapshot tree is reloaded only after the checkpoint call completes, so it
+                // includes the new checkpoint.
+                var snapshotEx = await HyperVManager.SnapshotVmAsync(vmInfo.Host, vmInfo.VmId).ConfigureAwait(false);
+                await UpdateSnapshotTreeAsync(vmInfo, true).ConfigureAwait(false);
+            }
+            catch (HyperVException ex)
+            {
+                // Hyper-V errors are shown to the user; any other exception is only logged.
+                Log.Warn(ex.Message);
+                ShowMessageBox(ex.Message, methodName, MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex);
+            }
+        }
+
+        /// <summary>
+        /// Runs on every idle pass; the _onIdleActive flag keeps a new pass from starting while the
+        /// awaits of the previous one are still pending.
+        /// </summary>
+        private async void OnIdle(object sender, EventArgs e)
+        {
+            if (_onIdleActive) return;
+            // Set before the first await, so a re-entrant idle event during the refresh returns at
+            // once.
+            _onIdleActive = true;
+
+            try
+            {
+                // Update state of existing machine in the list.
+                await UpdateVmListStateAsync(_vmInfoList, true, _cancellationTokenSourceObjectChanged.Token).ConfigureAwait(false);
+
+                // The token is taken before the UI task starts, so a later selection change
+                // cancels this thumbnail refresh instead of one started afterwards.
+                var ct = _cancellationTokenSourceSelectionChanged.Token;
+                // Selection is read on the UI scheduler; Unwrap makes the outer await wait for the
+                // inner async lambda, not just for it to start.
+                await _uiFactory
+                    .StartNew(async () =>
+                    {
+                        var vmInfos = GetSelectedVmInfos();
+                        if (null == vmInfos) return;
+
+                        // Nothing is refreshed when no selected machine has a host that is up.
+                        var vm = vmInfos.FirstOrDefault(item => item.Host.IsUp());
+                        if (null == vm) return;
+
+                        await UpdateThumbnailAsync(vmInfos.First(), ct);
+                    }, ct)
+                    .Unwrap()
+                    .ConfigureAwait(false);
+
+            }
+            catch (OperationCanceledException)
+            {
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex);
+            }
+            finally
+            {
+                // Reset in finally so a cancelled or failed pass never blocks later idle
+                // refreshes.
+                _onIdleActive = false;
+            }
+        }
+
+        /// <summary>
+        /// A null node list means there is nothing to refresh.
+        /// </summary>
+        private async void OnClusterNodeChanged(object sender, ClusterNodesUpdatedEventArgs e)
+        {
+            if (null == e.Nodes) return;
+
+            // Check if current node is updated.
+            View.UpdateSelectedHosts();
+
+            // Check cluster nodes and update VmList for every node.
+
+            await e.Nodes.ForEachAsync(Action).ConfigureAwait(false);
+            return;
+
+            // The manager reads each node's VM list again.
+            Task Action(Host h)
+            {
+                return HyperVManager.UpdateHostVmListAsync(h);
             }
         }
     }

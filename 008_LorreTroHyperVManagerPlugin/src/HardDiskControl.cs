@@ -58,7 +58,7 @@ namespace LorreTro.HyperVManager.Plugin
       {
         // The generation is read at click time, so the dialog reflects the machine's current
         // generation.
-        using(var dlg = new DiskAdvancedFeatures(settings.DiskInfo.IopsSettings, _generationDelegate() == VirtualSystemSubType.Microsoft10))
+        using(var dlg = new DiskAdvancedFeatures(settings.DiskInfo.IopsSettings, _generationDelegate() == VirtualSystemSubType.Generation2))
         {
           if(dlg.ShowDialog(this) == DialogResult.OK)
             settings.DiskInfo.IopsSettings = dlg.GetIopsSettings();

@@ -6,18 +6,13 @@ using System.Management;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using LorreTro.Clustering.ClusterObjects;
-using LorreTro.Manager.Plugins.Helpers;
-using LorreTro.Manager.Plugins.Helpers.ColumnStore;
-using LorreTro.UI.Menu;
 using LorreTro.Helpers;
 using LorreTro.Manager.Tools;
 using LorreTro.Virtualization;
 using LorreTro.WMI;
 using LorreTro.Manager.Interfaces;
 using LorreTro.Manager.Plugins;
-using LorreTro.Manager.Plugins.Helpers.NodeConfig;
 using LorreTro.UI;
-using LorreTro.Virtualization.InfrastructureIntegration;
 using LorreTro.Virtualization.Replication;
 using log4net;
 
@@ -240,7 +235,7 @@ namespace LorreTro.HyperVManager.Plugin
         /// </summary>
         private void Export(object sender)
         {
-            if (HyperVManager.LicenseHelper.BlockInFreeVersion(Feature.Export))
+            if (HyperVManager.LicenseHelper.BlockInFreeVersion(Feature.CloneAndExport))
                 return; // terminate action
 
             IReadOnlyList<VMInfo> vms = GetVmInfosFromSender(sender);
@@ -268,7 +263,7 @@ namespace LorreTro.HyperVManager.Plugin
         /// </summary>
         private void Clone(object sender)
         {
-            if (HyperVManager.LicenseHelper.BlockInFreeVersion(Feature.Export))
+            if (HyperVManager.LicenseHelper.BlockInFreeVersion(Feature.CloneAndExport))
                 return; // terminate action
 
             IReadOnlyList<VMInfo> vms = GetVmInfosFromSender(sender);
@@ -378,7 +373,7 @@ namespace LorreTro.HyperVManager.Plugin
 
         private async void enableReplicationToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            if (HyperVManager.LicenseHelper.BlockInFreeVersion(Feature.ReplicationManagement))
+            if (HyperVManager.LicenseHelper.BlockInFreeVersion(Feature.Replication))
                 return; // terminate action
 
             IReadOnlyList<VMInfo> vmInfos = GetVmInfosFromSender(sender);
@@ -388,7 +383,7 @@ namespace LorreTro.HyperVManager.Plugin
             var vmInfo = vmInfos.Single();
             string customDestination = null;
             Host destination;
-            using (var dlg = new SelectHost(Info, vmInfo))
+            using (var dlg = new SelectHost(HyperVManager.Info, vmInfo))
             {
                 if (dlg.ShowDialog() != DialogResult.OK)
                     return;
@@ -411,7 +406,7 @@ namespace LorreTro.HyperVManager.Plugin
 
         private async void removeReplicationToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            if (HyperVManager.LicenseHelper.BlockInFreeVersion(Feature.ReplicationManagement))
+            if (HyperVManager.LicenseHelper.BlockInFreeVersion(Feature.Replication))
                 return; // terminate action
 
             IReadOnlyList<VMInfo> vmInfos = GetVmInfosFromSender(sender);
@@ -449,7 +444,7 @@ namespace LorreTro.HyperVManager.Plugin
 
         private async void viewReplicationHealthToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            if (HyperVManager.LicenseHelper.BlockInFreeVersion(Feature.ReplicationManagement))
+            if (HyperVManager.LicenseHelper.BlockInFreeVersion(Feature.Replication))
                 return; // terminate action
 
             IReadOnlyList<VMInfo> vmInfos = GetVmInfosFromSender(sender);
@@ -470,7 +465,7 @@ namespace LorreTro.HyperVManager.Plugin
 
         private async void extendReplicationToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            if (HyperVManager.LicenseHelper.BlockInFreeVersion(Feature.ReplicationManagement))
+            if (HyperVManager.LicenseHelper.BlockInFreeVersion(Feature.Replication))
                 return; // terminate action
 
             IReadOnlyList<VMInfo> vmInfos = GetVmInfosFromSender(sender);
@@ -479,7 +474,7 @@ namespace LorreTro.HyperVManager.Plugin
             var scope = vmInfo.Scope;
             string customDestination = null;
             Host destination;
-            using (var dlg = new SelectHost(Info, vmInfo))
+            using (var dlg = new SelectHost(HyperVManager.Info, vmInfo))
             {
                 if (dlg.ShowDialog() != DialogResult.OK)
                     return;
@@ -560,7 +555,7 @@ namespace LorreTro.HyperVManager.Plugin
 
                 // Extend Replication
                 extendReplicationToolStripMenuItem.Visible = info.ReplicationState == ReplicationState.Replicating
-                    && info.ReplicaExtendedType == ReplicaExtended.Extended;
+                    && info.ReplicaExtendedType == ReplicaExtended.Available;
 
                 // Pause VM replication
                 pauseReplicationToolStripMenuItem.Visible = info.ReplicationState == ReplicationState.Replicating;
@@ -620,7 +615,7 @@ namespace LorreTro.HyperVManager.Plugin
 
         private async void startInitialReplicationToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            if (HyperVManager.LicenseHelper.BlockInFreeVersion(Feature.ReplicationManagement))
+            if (HyperVManager.LicenseHelper.BlockInFreeVersion(Feature.Replication))
                 return; // terminate action
 
             IReadOnlyList<VMInfo> vms = GetVmInfosFromSender(sender);

@@ -3,21 +3,17 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using LorreTro.HyperVManager.Plugin.Helpers;
 using LorreTro.HyperVManager.Plugin.Properties;
 using LorreTro.Manager.Interfaces;
 using LorreTro.Manager.Plugins;
 using LorreTro.Manager.Tools;
 using LorreTro.UI;
-using LorreTro.UI.Controllers;
-using LorreTro.UI.SysPrepIntegration;
 using LorreTro.Virtualization;
 using Itenso.Configuration;
 using LorreTro.Helpers;
 using DevExpress.XtraGrid.Views.Grid;
 using System.Security.Principal;
 using System.Linq.Expressions;
-using LorreTro.Manager.Scripting.Functions;
 using System.Drawing;
 using DevExpress.XtraGrid.Columns;
 
@@ -48,7 +44,7 @@ namespace LorreTro.HyperVManager.Plugin {
         /// </summary>
         private readonly object _syncVmInfoList = new object();
 
-        private IList<VMInfo> _vmInfoList = new List<VMInfo>();
+        private List<VMInfo> _vmInfoList = new List<VMInfo>();
 
         private readonly VmCommandState _vmCommandState = new VmCommandState();
 

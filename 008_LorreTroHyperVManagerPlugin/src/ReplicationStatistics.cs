@@ -45,7 +45,7 @@ namespace LorreTro.HyperVManager.Plugin
 
             // This condition must match the early return in the Load handler. If they differ, a
             // tab is either shown empty or filled while detached.
-            if (_info.ReplicaExtendedType != ReplicaExtended.Chained || _info.ExtendedReplica == null)
+            if (_info.ReplicaExtendedType != ReplicaExtended.Extending || _info.ExtendedReplica == null)
                 tabControl.TabPages.Remove(tabPageExtended);
         }
 
@@ -135,7 +135,7 @@ namespace LorreTro.HyperVManager.Plugin
 
                 // This is the same test as in the constructor. When it fails the Extended tab was
                 // already removed, so nothing more is queried.
-                if (_info.ReplicaExtendedType != ReplicaExtended.Chained || _info.ExtendedReplica == null) return;
+                if (_info.ReplicaExtendedType != ReplicaExtended.Extending || _info.ExtendedReplica == null) return;
                 {
                     // This is the second blocking query, run only for a chained extended replica.
                     var tuple = _hyperVManager.GetReplicationStatisticsAsync(_info, _vm, true).GetResult();

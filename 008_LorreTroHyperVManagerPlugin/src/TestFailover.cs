@@ -5,16 +5,13 @@ using System.Reflection;
 using System.Windows.Forms;
 
 using LorreTro.Manager.Interfaces;
-using LorreTro.Manager.Plugin;
 using LorreTro.Manager.Tools;
 using LorreTro.UI;
 using LorreTro.Virtualization;
 using LorreTro.Virtualization.Replication;
-using LorreTro.Virtualization.Tasks;
 
 using log4net;
 
-using VMMgmt.Manager.Plugin.API;
 
 namespace LorreTro.HyperVManager.Plugin
 {

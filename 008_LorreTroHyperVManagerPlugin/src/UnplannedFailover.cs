@@ -6,7 +6,6 @@ using System.Reflection;
 using System.Windows.Forms;
 
 using LorreTro.Manager.Interfaces;
-using LorreTro.Manager.Plugin;
 using LorreTro.Manager.Tools;
 using LorreTro.UI;
 using LorreTro.Virtualization;
@@ -14,7 +13,6 @@ using LorreTro.Virtualization.Replication;
 using LorreTro.WMI;
 
 using log4net;
-using VMMgmt.Manager.Plugin.API;
 
 namespace LorreTro.HyperVManager.Plugin
 {

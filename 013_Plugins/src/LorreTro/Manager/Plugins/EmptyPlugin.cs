@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Windows.Forms;
+using Itenso.Configuration;
 using LorreTro.Manager.Interfaces;
 using LorreTro.UI;
 
@@ -13,6 +14,18 @@ namespace LorreTro.Manager.Plugins
     /// </summary>
     public abstract class EmptyPlugin : UserControl, IPlugin
     {
+        protected EmptyPlugin()
+        {
+            Settings = new ApplicationSettings(this);
+        }
+
+        /// <summary>
+        /// The plug-in's layout values kept between sessions, in a section named after its type:
+        /// the plug-in adds its settings in its constructor; they are loaded when its control
+        /// first loads and saved when it is unloaded.
+        /// </summary>
+        protected ApplicationSettings Settings { get; private set; }
+
         /// <summary>
         /// The Manager's tree, set by Init.
         /// </summary>
@@ -36,11 +49,13 @@ namespace LorreTro.Manager.Plugins
         }
 
         /// <summary>
-        /// View and HyperVManager stay set, so a plug-in can still detach from them after
-        /// calling this.
+        /// Saves the plug-in's settings (a plug-in with none writes nothing). View and HyperVManager
+        /// stay set, so a plug-in can still detach from them after calling this.
         /// </summary>
         public virtual void OnUnload()
         {
+            if (Settings.Settings.Count > 0)
+                Settings.Save();
         }
 
         public virtual void OnRefresh()
@@ -81,12 +96,13 @@ namespace LorreTro.Manager.Plugins
         }
 
         /// <summary>
-        /// Restores the plug-in's stored layout; runs on the UI thread when the tab's control is
-        /// first loaded. The base stores no layout of its own; a plug-in that sizes its panels from
-        /// the restored layout does so after calling it.
+        /// Restores the plug-in's stored layout (its Settings); runs on the UI thread when the tab's
+        /// control is first loaded. A plug-in that sizes its panels from the restored layout does so
+        /// after calling it.
         /// </summary>
         protected virtual void LoadSettings()
         {
+            Settings.Load();
         }
 
         protected override void OnLoad(EventArgs e)

@@ -1,0 +1,367 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using DevExpress.XtraGrid;
+using DevExpress.XtraGrid.Views.Grid;
+using LorreTro.HyperVManager.Plugin;
+using LorreTro.Manager.Interfaces;
+using LorreTro.Manager.Plugins;
+using LorreTro.Manager.Tools;
+using LorreTro.UI;
+using LorreTro.Virtualization;
+using LorreTro.Virtualization.Enums;
+using Xunit;
+
+namespace LorreTro.Tests
+{
+    /// <summary>
+    /// The Hyper-V Manager tab (008) as the Manager loads it: created on a UI thread, given the
+    /// manager's tree (here a plain view of one selected host) and the engine over the stand-in
+    /// host HVHOST01 (web01 running, db01 off, test01 saved) through IPlugin.Init; the Manager then
+    /// tells it the selection changed. Dialogs the jobs open are answered as a user would.
+    /// </summary>
+    [Collection("WMI host")]
+    public class HyperVManagerPluginTests
+    {
+        private static readonly Guid Web01 = new Guid("6A7C2B1E-3F4D-4E5A-9B8C-1D2E3F4A5B6C");
+        private static readonly Guid Db01 = new Guid("8B9D4C3F-5A6E-4F7B-8C9D-2E3F4A5B6C7D");
+        private static readonly Guid Test01 = new Guid("9C0E5D4A-6B7F-4A8C-9DAE-3F4A5B6C7D8E");
+
+        [Fact]
+        public void GridListsTheHostsVmsWithTheirStates()
+        {
+            PluginOnUi.Run(async ui =>
+            {
+                await ui.SelectHostAsync();
+
+                Assert.Equal(new[] { "db01:Off", "test01:Saved", "web01:Running" },
+                    ui.Rows.Select(v => v.VmName + ":" + v.StateText).OrderBy(s => s));
+            });
+        }
+
+        [Fact]
+        public void StartFromTheToolbarReachesTheVm()
+        {
+            PluginOnUi.Run(async ui =>
+            {
+                await ui.SelectHostAsync();
+                await ui.SelectVmAsync(Db01);
+                var start = ui.Item("toolStripButtonStart");
+                await PluginOnUi.WaitForAsync(() => start.Available);
+
+                start.PerformClick();
+
+                await PluginOnUi.WaitForAsync(() => ui.Vm(Db01).State == VmComputerSystemState.Running);
+                await PluginOnUi.WaitForAsync(() => ui.Rows.Single(v => v.VmId == Db01).IsRunning);
+            });
+        }
+
+        /// <summary>
+        /// The actions the Manager's tree sends (ExecVmAction); turning off asks first.
+        /// </summary>
+        [Theory]
+        [InlineData(VmAction.Save, "6A7C2B1E-3F4D-4E5A-9B8C-1D2E3F4A5B6C", VmComputerSystemState.Saved)]
+        [InlineData(VmAction.Pause, "6A7C2B1E-3F4D-4E5A-9B8C-1D2E3F4A5B6C", VmComputerSystemState.Paused)]
+        [InlineData(VmAction.TurnOff, "6A7C2B1E-3F4D-4E5A-9B8C-1D2E3F4A5B6C", VmComputerSystemState.Off)]
+        [InlineData(VmAction.Start, "9C0E5D4A-6B7F-4A8C-9DAE-3F4A5B6C7D8E", VmComputerSystemState.Running)]
+        [InlineData(VmAction.DeleteSavedState, "9C0E5D4A-6B7F-4A8C-9DAE-3F4A5B6C7D8E", VmComputerSystemState.Off)]
+        public void ExecVmActionChangesTheVmsState(VmAction action, string vmId, VmComputerSystemState expected)
+        {
+            PluginOnUi.Run(async ui =>
+            {
+                await ui.SelectHostAsync();
+                var vm = ui.Rows.Single(v => v.VmId == new Guid(vmId));
+
+                await ui.Plugin.ProcessActionAsync(PluginActionName.ExecVmAction, Tuple.Create(action, vm));
+
+                await PluginOnUi.WaitForAsync(() => ui.Vm(vm.VmId).State == expected);
+            });
+        }
+
+        [Fact]
+        public void CheckpointCreatedFromThePluginAppearsInItsTree()
+        {
+            PluginOnUi.Run(async ui =>
+            {
+                await ui.SelectHostAsync();
+                await ui.SelectVmAsync(Web01);
+
+                ui.Item("toolStripButtonSnapshot").PerformClick();
+
+                await PluginOnUi.WaitForAsync(() => ui.Manager.GetSnapshots(ui.Host, Web01).Any(s => s.IsSnapshot));
+                await PluginOnUi.WaitForAsync(() => ui.Checkpoints.Nodes.Count == 1 && ((SnapshotNode)ui.Checkpoints.Nodes[0].Tag).IsSnapshot);
+            });
+        }
+
+        private static IPlugin Plugin(PluginOnUi ui) => ui.Plugin;
+    }
+
+    /// <summary>
+    /// Runs a test body on a UI thread of its own with the plug-in on a form, over the engine on a
+    /// private copy of the stand-in host. A timer answers the dialogs that open meanwhile: message
+    /// boxes are closed (their text kept in Messages), other forms go to the Answer callback.
+    /// </summary>
+    internal sealed class PluginOnUi : IManagerObjectView
+    {
+        private readonly ManagerOnStandIn _setup;
+        private readonly Form _form;
+
+        private PluginOnUi(ManagerOnStandIn setup, Form form)
+        {
+            _setup = setup;
+            _form = form;
+            Plugin = new HyperVManagerPlugin { Dock = DockStyle.Fill };
+            form.Controls.Add(Plugin);
+        }
+
+        public HyperVManagerPlugin Plugin { get; }
+
+        public IHyperVManager Manager => _setup.Manager;
+
+        public Host Host => _setup.Host;
+
+        public ManagerOnStandIn Setup => _setup;
+
+        /// <summary>The texts of the message boxes shown by the plug-in or through the view.</summary>
+        public List<string> Messages { get; } = new List<string>();
+
+        /// <summary>What the view's message boxes answer.</summary>
+        public DialogResult ViewAnswer { get; set; } = DialogResult.Yes;
+
+        /// <summary>Fills and closes a dialog the job opened; by default OK is clicked.</summary>
+        public Action<Form> Answer { get; set; } = form => Click(form, "buttonOk");
+
+        public static void Run(Func<PluginOnUi, Task> body)
+        {
+            Exception failure = null;
+            var log = new log4net.Appender.MemoryAppender { Threshold = log4net.Core.Level.Warn };
+            var repository = (log4net.Repository.Hierarchy.Hierarchy)log4net.LogManager.GetRepository();
+            repository.Root.AddAppender(log);
+            repository.Configured = true;
+            using (var setup = new ManagerOnStandIn())
+            {
+                var thread = new Thread(() =>
+                {
+                    // Mono's WindowsFormsSynchronizationContext posts to the thread that first
+                    // used it in the process; this thread's context posts to its own form.
+                    var autoInstall = WindowsFormsSynchronizationContext.AutoInstall;
+                    WindowsFormsSynchronizationContext.AutoInstall = false;
+                    try
+                    {
+                    using (var form = new Form { Width = 1000, Height = 700, ShowInTaskbar = false })
+                    {
+                        form.CreateControl();
+                        SynchronizationContext.SetSynchronizationContext(new FormContext(form));
+                        Application.ThreadException += (s, e) => failure = failure ?? e.Exception;
+                        var ui = new PluginOnUi(setup, form);
+                        var timer = new System.Windows.Forms.Timer { Interval = 100 };
+                        timer.Tick += (s, e) => ui.AnswerDialogs();
+                        form.Load += async (s, e) =>
+                        {
+                            try
+                            {
+                                timer.Start();
+                                await setup.Manager.CheckVmmsServiceStateAsync(setup.Host);
+                                await Task.Run(() => ui.Plugin.Init(ui, setup.Manager, null));
+                                await body(ui);
+                            }
+                            catch (Exception ex)
+                            {
+                                failure = failure == null ? ex : new AggregateException(failure, ex);
+                            }
+                            finally
+                            {
+                                timer.Stop();
+                                form.Close();
+                            }
+                        };
+                        Application.Run(form);
+                    }
+                    }
+                    finally
+                    {
+                        WindowsFormsSynchronizationContext.AutoInstall = autoInstall;
+                    }
+                });
+                thread.SetApartmentState(ApartmentState.STA);
+                thread.Start();
+                if (!thread.Join(TimeSpan.FromMinutes(3)))
+                    throw new Xunit.Sdk.XunitException("The UI thread did not end. Open: " +
+                        string.Join("; ", Application.OpenForms.Cast<Form>().Select(f => f.GetType().Name + " " + string.Join(" ", f.Controls.Cast<Control>().Select(c => c.Text)))) +
+                        " Failure: " + failure + " Log: " + string.Join(Environment.NewLine, log.GetEvents().Select(e => e.RenderedMessage + " " + e.ExceptionObject)));
+            }
+            repository.Root.RemoveAppender(log);
+            if (failure != null)
+                throw new Xunit.Sdk.XunitException("The test failed on the UI thread: " + failure + Environment.NewLine +
+                    string.Join(Environment.NewLine, log.GetEvents().Select(e => e.RenderedMessage + " " + e.ExceptionObject)));
+        }
+
+        private bool _answering;
+
+        private sealed class FormContext : SynchronizationContext
+        {
+            private readonly Control _control;
+
+            public FormContext(Control control)
+            {
+                _control = control;
+            }
+
+            public override void Post(SendOrPostCallback d, object state) => _control.BeginInvoke(d, state);
+
+            public override void Send(SendOrPostCallback d, object state) => _control.Invoke(d, state);
+
+            public override SynchronizationContext CreateCopy() => this;
+        }
+
+        private void AnswerDialogs()
+        {
+            if (_answering)
+                return;
+            _answering = true;
+            try
+            {
+                foreach (var dialog in Application.OpenForms.Cast<Form>().Where(f => f != _form && f.Visible && f.Modal).ToList())
+                {
+                    if (dialog.GetType().Name.Contains("MessageBox"))
+                    {
+                        Messages.Add(string.Join(" ", dialog.Controls.Cast<Control>().Select(c => c.Text)));
+                        dialog.Close();
+                    }
+                    else
+                        Answer(dialog);
+                }
+            }
+            finally
+            {
+                _answering = false;
+            }
+        }
+
+        public static T Find<T>(Control parent, string name) where T : Control
+        {
+            return (T)parent.Controls.Find(name, true).Single();
+        }
+
+        public static void Click(Form form, string buttonName)
+        {
+            Find<Button>(form, buttonName).PerformClick();
+        }
+
+        public GridView Grid => (GridView)Find<GridControl>(Plugin, "gridControlVmList").MainView;
+
+        public IReadOnlyList<VMInfo> Rows
+        {
+            get
+            {
+                var rows = new List<VMInfo>();
+                for (var handle = 0; Grid.GetRow(handle) is VMInfo vm; handle++)
+                    rows.Add(vm);
+                return rows;
+            }
+        }
+
+        public TreeView Checkpoints => Find<TreeView>(Plugin, "treeSnapshots");
+
+        /// <summary>The toolbar and menu item of the plug-in by its designer name.</summary>
+        public ToolStripItem Item(string name)
+        {
+            var strips = new[] { "toolStripVM", "toolStripSnap" }.Select(n => Find<ToolStrip>(Plugin, n)).ToList();
+            foreach (var strip in strips)
+                foreach (ToolStripItem item in strip.Items)
+                {
+                    if (item.Name == name)
+                        return item;
+                    if (item is ToolStripDropDownItem dropDown)
+                        foreach (ToolStripItem child in dropDown.DropDownItems)
+                            if (child.Name == name)
+                                return child;
+                }
+            throw new InvalidOperationException("No item " + name);
+        }
+
+        /// <summary>The tree selects the host; the Manager tells the plug-in (on a pool thread).</summary>
+        public async Task SelectHostAsync()
+        {
+            await Task.Run(() => Plugin.OnObjectChanged(true));
+            await WaitForAsync(() => Rows.Count == 3);
+        }
+
+        /// <summary>Focuses the VM's row, as a click on it does.</summary>
+        public async Task SelectVmAsync(Guid vmId)
+        {
+            var rows = Rows.ToList();
+            Grid.FocusedRowHandle = rows.FindIndex(v => v.VmId == vmId);
+            await WaitForAsync(() => Plugin.IsHandleCreated);
+        }
+
+        public VMInfo Vm(Guid vmId) => Manager.GetVmInfo(Host, vmId);
+
+        public static async Task WaitForAsync(Func<bool> condition, [System.Runtime.CompilerServices.CallerLineNumber] int line = 0)
+        {
+            var end = DateTime.UtcNow.AddSeconds(60);
+            while (!condition())
+            {
+                if (DateTime.UtcNow > end)
+                    throw new TimeoutException("The condition of line " + line + " was not met.");
+                await Task.Delay(50);
+            }
+        }
+
+        #region IManagerObjectView
+
+        private object Selected => (object)SelectedVm ?? Host;
+
+        public object SelectedObject => Selected;
+
+        public TreeNode SelectedNode => new TreeNode { Tag = Selected };
+
+        public HostSelectionMode SelectionType => HostSelectionMode.STANDARD_HOST_LIST_VIEW;
+
+        public bool InvokeRequired => _form.InvokeRequired;
+
+        public bool InvokePossible => _form.IsHandleCreated && !_form.IsDisposed;
+
+        public object Invoke(Delegate d) => _form.Invoke(d);
+
+        public T GetSelected<T>() where T : class => Selected as T;
+
+        public void UpdateSelectedHosts()
+        {
+        }
+
+        public Task<object> ProcessActionAsync(string pluginName, string actionName, object context = null) =>
+            Plugin.ProcessActionAsync(actionName, context);
+
+        public DialogResult ShowMessageBox(string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon, MessageBoxDefaultButton defaultButton)
+        {
+            Messages.Add(text);
+            return ViewAnswer;
+        }
+
+        public void ControlSaveLayout(Control control, string prefixName)
+        {
+        }
+
+        public void ControlRestoreLayout(Control control, string prefixName)
+        {
+        }
+
+        public Host[] SelectedHosts => new[] { Host };
+
+        public VMInfo SelectedVm { get; set; }
+
+        public Task<IReadOnlyList<VMInfo>> GetSelectedVmInfoListAsync() => Manager.GetAllVmListAsync(null, null, Host, SelectedVm);
+
+        public void UpdateVmList(VmListChangedEventArgs e)
+        {
+        }
+
+        public VMInfo UpdateVm(VMInfo vmInfo) => vmInfo;
+
+        #endregion
+    }
+}
