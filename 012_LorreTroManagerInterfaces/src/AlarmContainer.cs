@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Windows.Forms;
 using LorreTro.Manager.Interfaces.Optimizer;
 using LorreTro.Virtualization.Performance;
 
@@ -66,6 +69,22 @@ namespace LorreTro.Manager.Interfaces
             // Adds FullDescription in parentheses only when it differs, e.g. "CPU high (CPU 95% on
             // host)".
             return FullDescription != null && FullDescription != Description ? string.Format("{0} ({1})", Description, FullDescription) : Description;
+        }
+
+        /// <summary>
+        /// A row of an alarm list: time, (host,) level, source, description and repeats; the image
+        /// is the level's (0 critical .. 3 information) and the Tag the alarm.
+        /// </summary>
+        public ListViewItem ToListViewItem(bool showHost)
+        {
+            var texts = new List<string> { EventTime.ToString(CultureInfo.CurrentCulture) };
+            if (showHost)
+                texts.Add(Host);
+            texts.Add(Level.ToString());
+            texts.Add(Source);
+            texts.Add(GetInfo());
+            texts.Add(RepeatCount.ToString(CultureInfo.CurrentCulture));
+            return new ListViewItem(texts.ToArray(), (int)Level - (int)EventLevels.Critical) { Tag = this };
         }
     }
 }

@@ -13,8 +13,6 @@ using LorreTro.Manager.Interfaces;
 using LorreTro.Manager.Interfaces.Optimizer;
 using LorreTro.Manager.Plugins;
 using LorreTro.UI;
-using LorreTro.UI.TreeViewContainers;
-using LorreTro.UI.Views.Context;
 using LorreTro.Virtualization.Performance;
 using log4net;
 
@@ -82,6 +80,7 @@ namespace LorreTro.Monitor.Plugin
         {
             // Cancels running loads before the base unload runs.
             _cts.Cancel();
+            _liveDataTimer?.Dispose();
             base.OnUnload();
 
             var localSettings = ApplicationData.Current.RoamingSettings;
@@ -132,14 +131,16 @@ namespace LorreTro.Monitor.Plugin
                     {
                         // _imageButtonState row 0 holds the host view's filters and row 1 the VM
                         // view's; true means hidden. Columns 0 and 1 toggle host and VM sources,
-                        // and the Level value indexes the same row. The host list needs both the
-                        // level and the source kind to be shown.
-                        if (!_imageButtonState[0, (int)container.Level] && 
+                        // columns 2-4 the levels: alerts (critical and error), warnings and
+                        // information. The host list needs both the level and the source kind to
+                        // be shown.
+                        var levelColumn = Math.Max(2, (int)container.Level);
+                        if (!_imageButtonState[0, levelColumn] && 
                             (!_imageButtonState[0, 0] && !container.IsVm || !_imageButtonState[0, 1] && container.IsVm))
                                 listViewAlerts.Items.Add(container.ToListViewItem(false));
 
                         if (_selectedVm != null && 
-                            container.IsVm && container.VmId == _selectedVm.VmId && !_imageButtonState[1, (int)container.Level]) 
+                            container.IsVm && container.VmId == _selectedVm.VmId && !_imageButtonState[1, levelColumn]) 
                                 listViewVmAlarms.Items.Add(container.ToListViewItem(false));
                     }
                 }
@@ -274,13 +275,19 @@ namespace LorreTro.Monitor.Plugin
                 _cts.Cancel();
                 _cts = new CancellationTokenSource();
                 ct = _cts.Token;
+                _hostId = new KeyValuePair<Guid, string>(host.Uuid, host.ToString());
 
                 // The VM list is fetched off the UI thread, and SelectVm is then marshalled back
                 // through _uiFactory.
                 await Task.Run(() => UpdateVmList(host, ct), ct);
                 ct.ThrowIfCancellationRequested();
 
-                _uiFactory.StartNew(() => SelectVm(vmInfo), ct);
+                _uiFactory.StartNew(() =>
+                {
+                    SelectVm(vmInfo);
+                    UpdateAlerts();
+                }, ct);
+                FillLiveCharts();
             }
             catch (OperationCanceledException)
             {
@@ -571,7 +578,8 @@ namespace LorreTro.Monitor.Plugin
             SilentChangeComboSelectedIndex(comboBox, val);
 
             var toDateTime = DateTime.Now;
-            var fromDateTime = toDateTime - GetValueFromCombo(comboBox);
+            var interval = GetValueFromCombo(comboBox);
+            var fromDateTime = interval == TimeSpan.MaxValue ? DateTime.MinValue : toDateTime - interval;
 
             SetDateEditControls(tabPage.Controls.OfType<DateEdit>(), fromDateTime, toDateTime);
             LoadHistoryData(tabPage, counterType);

@@ -44,6 +44,14 @@ namespace LorreTro.Monitor.Plugin
 
         private const int ImageButtonCount = 5;
 
+        private static readonly ILog Log = LogManager.GetLogger(typeof(MonitorPlugin));
+
+        /// <summary>
+        /// How often the live charts take the engine's newest samples of the host.
+        /// </summary>
+        private static readonly TimeSpan LiveDataInterval = TimeSpan.FromSeconds(5);
+        private Timer _liveDataTimer;
+
         private readonly Dictionary<CounterType, ChartControl> _chartDict = new Dictionary<CounterType, ChartControl>();
         private readonly Dictionary<CounterType, ChartControl> _chartDictVm = new Dictionary<CounterType, ChartControl>();
 
@@ -265,6 +273,39 @@ namespace LorreTro.Monitor.Plugin
 			HyperVManager.MonitorAlarm += HyperVManager_MonitorAlarm;
 			HyperVManager.OptimizerSettingsChanged += HyperVManager_OptimizerSettingsChanged;
 			HyperVManager.SeekForAlarms();
+			_liveDataTimer = new Timer(p => FillLiveCharts(), null, LiveDataInterval, LiveDataInterval);
+        }
+
+        /// <summary>
+        /// The live feed: the engine's newest samples of the selected host (MonitorData, read under
+        /// SyncMonitorData) drawn by FillCharts on the UI thread.
+        /// </summary>
+        private void FillLiveCharts()
+        {
+            var hostUuid = _hostId.Key;
+            if (hostUuid == Guid.Empty || _vmPerformance == null)
+                return;
+
+            List<MonitorData> data;
+            lock (HyperVManager.SyncMonitorData)
+            {
+                if (!HyperVManager.MonitorData.TryGetValue(hostUuid, out var samples))
+                    return;
+                data = samples.ToList();
+            }
+
+            var ct = _cts.Token;
+            _uiFactory.StartNew(() =>
+            {
+                try
+                {
+                    if (hostUuid == _hostId.Key)
+                        FillCharts(data, ct);
+                }
+                catch (OperationCanceledException)
+                {
+                }
+            }, ct);
         }
 
         private void UpdateOptions()
@@ -425,7 +466,8 @@ namespace LorreTro.Monitor.Plugin
 
         private void HyperVManager_MonitorAlarm(object sender, EventArgs e)
         {
-            UpdateAlerts();
+            // Raised on the thread that brought the samples (or the alarm) to the engine.
+            _uiFactory.StartNew(UpdateAlerts);
         }
 
         public override string GetName()

@@ -47,6 +47,49 @@ namespace LorreTro.WMI
         }
 
         /// <summary>
+        /// The cluster shared volumes the host (or the cluster) sees, by their path
+        /// (C:\ClusterStorage\VolumeN), from the partitions of root\MSCluster; none for a host
+        /// outside a cluster, which has no such namespace.
+        /// </summary>
+        public static Task<Dictionary<string, DiskInfo>> GetCsvDisksAsync(this ManagementScope scope, CancellationToken ct = default(CancellationToken))
+        {
+            return Task.Run(() =>
+            {
+                var result = new Dictionary<string, DiskInfo>(StringComparer.OrdinalIgnoreCase);
+                try
+                {
+                    using (var volumes = scope.GetScope(WmiConnectionType.Cluster).GetWmiObjects("MSCluster_ClusterSharedVolume"))
+                    {
+                        foreach (var volume in volumes.Cast<ManagementObject>())
+                        {
+                            using (volume)
+                            using (var partitions = volume.GetRelated("MSCluster_DiskPartition", "MSCluster_ClusterSharedVolumeToPartition", null, null, null, null, false, null))
+                            {
+                                foreach (var partition in partitions.Cast<ManagementObject>())
+                                {
+                                    using (partition)
+                                    {
+                                        ct.ThrowIfCancellationRequested();
+                                        var path = partition.TryGetPropertyValue<string>("Path");
+                                        Guid.TryParse(partition.TryGetPropertyValue<string>("VolumeGuid"), out var volumeGuid);
+                                        // The partition gives its sizes in MB.
+                                        result[path] = new DiskInfo(path, volumeGuid, partition.TryGetPropertyValue<ulong>("TotalSize") * 1024 * 1024,
+                                            partition.TryGetPropertyValue<ulong>("FreeSpace") * 1024 * 1024);
+                                    }
+                                }
+                            }
+                        }
+                    }
+                }
+                catch (ManagementException ex) when (ex.ErrorCode == ManagementStatus.InvalidNamespace)
+                {
+                }
+
+                return result;
+            }, ct);
+        }
+
+        /// <summary>
         /// Free bytes of the host's drive that holds <paramref name="path"/> (X:\...), from its
         /// Win32_LogicalDisk; 0 when the path is on no drive of the host (a UNC path).
         /// </summary>

@@ -28,5 +28,11 @@ namespace LorreTro.Virtualization.Performance
 		/// Dynamic counters has different settings and depend on number of devices.
 		/// </summary>
 		DiskStart = 100,
+
+		/// <summary>
+		/// The Monitor's name for the dynamic counters as one group: every counter from DiskStart
+		/// on shares the thresholds kept under it.
+		/// </summary>
+		Total = DiskStart,
 	}
 }

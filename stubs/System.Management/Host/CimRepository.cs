@@ -145,6 +145,7 @@ namespace System.Management
 			var cls = ns.FindClass(path.ClassName);
 			if (cls == null) return null;
 			CIM_LogicalFile.Refresh(this, ns, cls);
+			PerfFormattedData.Refresh(this, ns, cls);
 			lock (Sync)
 			{
 				if (path.IsSingleton || (cls.IsSingleton && path.Keys.Count == 0))

@@ -57,7 +57,9 @@ namespace LorreTro.Optimizer.Service
             _ctsStop = new CancellationTokenSource();
 
             _signal.Reset();
-            _pipeThread = new Thread( async () => {
+            // The loop runs to its end on this thread (AsyncPump), so Stop joins it after the
+            // pipe is closed.
+            _pipeThread = new Thread(() => AsyncPump.Run(async () => {
                 try
                 {
                     // Only one server instance, so a single client is served at a time.
@@ -136,7 +138,7 @@ namespace LorreTro.Optimizer.Service
                     // Releases Start so it can report the failure.
                     startChecker.Set();
                 }
-            })
+            }))
             {
                 Name = string.Format("Optimizer named pipe server thread for pipe: '{0}'", _pipeName),
                 IsBackground = true

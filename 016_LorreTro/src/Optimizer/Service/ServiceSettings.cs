@@ -291,7 +291,9 @@ namespace LorreTro.Optimizer.Service
                                 || ex is InvalidOperationException
                                 || ex is TimeoutException
                                 || ex is UnauthorizedAccessException
-                                || ex is InstanceNotFoundException
+                                // By name: Mono's System.Core lacks InstanceNotFoundException, and a
+                                // method naming the type could not be compiled there.
+                                || ex.GetType().FullName == "System.Management.Instrumentation.InstanceNotFoundException"
                                 || ex is IOException
                                 || ex is COMException
                                 || ex.IsShuttingDown())
