@@ -166,7 +166,8 @@ namespace LorreTro.Monitor.Plugin
             this.labelError.Name = "labelError";
             this.labelError.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
             //
-            // tabControl1: pages tagged "counter type:where" (All, Host or Vm); the Total pages first
+            // tabControl1: pages tagged "counter type:where" (All, Host or Vm); the Total pages first.
+            // Its SelectedIndexChanged is attached once the pages of the selection are in (AddTabControlPages).
             //
             this.tabControl1.Controls.Add(this.TotalHost);
             this.tabControl1.Controls.Add(this.TotalVm);
@@ -179,7 +180,6 @@ namespace LorreTro.Monitor.Plugin
             this.tabControl1.Dock = System.Windows.Forms.DockStyle.Fill;
             this.tabControl1.Name = "tabControl1";
             this.tabControl1.SelectedIndex = 0;
-            this.tabControl1.SelectedIndexChanged += new System.EventHandler(this.tabControl1_SelectedIndexChanged);
             //
             // TotalHost
             //

@@ -81,8 +81,9 @@ namespace LorreTro.WMI
                         }
                     }
                 }
-                catch (ManagementException ex) when (ex.ErrorCode == ManagementStatus.InvalidNamespace)
+                catch (Exception ex) when ((ex as ManagementException ?? ex.InnerException as ManagementException)?.ErrorCode == ManagementStatus.InvalidNamespace)
                 {
+                    // The connect's error comes wrapped (WmiManagementException).
                 }
 
                 return result;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -57,14 +58,33 @@ namespace LorreTro.Tests
         }
 
         /// <summary>
-        /// Runs the body on a UI thread of its own (STA, Windows Forms context), as the Manager's.
+        /// The UI thread's context: what is posted to it runs when the thread pumps (PumpUntil).
+        /// Mono's Windows Forms context marshals to the first thread that made it, for the whole
+        /// process, so each test's UI thread has this one.
+        /// </summary>
+        private sealed class UiContext : SynchronizationContext
+        {
+            private readonly ConcurrentQueue<Tuple<SendOrPostCallback, object>> _posted = new ConcurrentQueue<Tuple<SendOrPostCallback, object>>();
+
+            public override void Post(SendOrPostCallback d, object state) => _posted.Enqueue(Tuple.Create(d, state));
+
+            public void RunPosted()
+            {
+                while (_posted.TryDequeue(out var item))
+                    item.Item1(item.Item2);
+            }
+        }
+
+        /// <summary>
+        /// Runs the body on a UI thread of its own (STA), as the Manager's.
         /// </summary>
         private static void OnUiThread(Action body)
         {
             Exception error = null;
             var thread = new Thread(() =>
             {
-                SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+                WindowsFormsSynchronizationContext.AutoInstall = false;
+                SynchronizationContext.SetSynchronizationContext(new UiContext());
                 try
                 {
                     body();
@@ -86,14 +106,18 @@ namespace LorreTro.Tests
             var deadline = DateTime.Now.AddSeconds(60);
             while (!condition() && DateTime.Now < deadline)
             {
+                ((UiContext)SynchronizationContext.Current).RunPosted();
                 Application.DoEvents();
                 Thread.Sleep(20);
             }
             Assert.True(condition());
         }
 
-        [Fact]
-        public void MonitorTabShowsTheHostsSamplesFedThroughTheEngineAndItsAlarm()
+        /// <summary>
+        /// The Monitor tab with the stand-in host selected, once the engine (its host up, the
+        /// monitor database made as the Manager makes it) has been given the samples.
+        /// </summary>
+        private static void ShowHost(Action<ManagerOnStandIn> feed, Action<MonitorPlugin> check)
         {
             using (var engine = new ManagerOnStandIn())
             {
@@ -102,33 +126,20 @@ namespace LorreTro.Tests
                 ProductInfo.ManagerConfigurationPath = path;
                 try
                 {
+                    LorreTro.HyperVManager.DatabaseOperator.CreateDatabaseTables(LorreTro.HyperVManager.HyperVManager.MonitorDatabase, false);
                     engine.Host.GetScopeAsync().GetAwaiter().GetResult();
                     engine.Host.State = NodeState.Up;
-                    ApplicationData.Current.RoamingSettings.Values[SettingNames.MonitorNotificationHostCritCpu] = 90;
-                    var now = DateTime.Now;
-                    engine.Manager.ProcessMonitorData(Enumerable.Range(0, 3).Select(i => new MonitorData(engine.Host.Uuid,
-                        new[] { 91f + i, 40f, 1000f, 2000f, 50f }, new VmMonitorData[0], new List<DiskInfo>()) { Timestamp = now.AddSeconds(i - 3) }).ToList());
-
+                    feed(engine);
                     OnUiThread(() =>
                     {
                         using (var form = new Form())
                         {
-                            var view = new TreeView { Selected = engine.Host };
                             var plugin = new MonitorPlugin { Dock = DockStyle.Fill };
                             form.Controls.Add(plugin);
                             form.Show();
-                            plugin.Init(view, engine.Manager, null);
+                            plugin.Init(new TreeView { Selected = engine.Host }, engine.Manager, null);
                             plugin.BeforeObjectChanged(true);
-
-                            var cpu = Control<ChartControl>(plugin, "chartControlCpu");
-                            var alerts = Control<ListView>(plugin, "listViewAlerts");
-                            PumpUntil(() => cpu.Series[0].Points.Count == 3 && alerts.Items.Count > 0);
-                            Assert.Equal(new[] { 91.0, 92, 93 }, cpu.Series[0].Points.Select(p => p.Values[0]));
-                            Assert.Equal(2, cpu.Series[1].Points.Count);
-                            var alarm = alerts.Items.Cast<ListViewItem>().Select(p => (AlarmContainer)p.Tag)
-                                .Single(p => p.CounterType == CounterType.CPU);
-                            Assert.Equal(EventLevels.Critical, alarm.Level);
-                            Assert.Equal(engine.Host.Uuid, alarm.Notification.HostUuid);
+                            check(plugin);
                             plugin.OnUnload();
                         }
                     });
@@ -138,6 +149,56 @@ namespace LorreTro.Tests
                     ProductInfo.ManagerConfigurationPath = null;
                 }
             }
+        }
+
+        private static List<MonitorData> Samples(Guid host, DateTime from, TimeSpan step, params float[] cpu)
+        {
+            return cpu.Select((p, i) => new MonitorData(host, new[] { p, 40f, 1000f, 2000f, 50f }, new VmMonitorData[0], new List<DiskInfo>())
+            {
+                Timestamp = from + TimeSpan.FromTicks(step.Ticks * i)
+            }).ToList();
+        }
+
+        [Fact]
+        public void MonitorTabShowsTheHostsSamplesFedThroughTheEngineAndItsAlarm()
+        {
+            ShowHost(engine =>
+            {
+                ApplicationData.Current.RoamingSettings.Values[SettingNames.MonitorNotificationHostCritCpu] = 90;
+                engine.Manager.ProcessMonitorData(Samples(engine.Host.Uuid, DateTime.Now.AddSeconds(-3), TimeSpan.FromSeconds(1), 91, 92, 93));
+            }, plugin =>
+            {
+                var cpu = Control<ChartControl>(plugin, "chartControlCpu");
+                var alerts = Control<ListView>(plugin, "listViewAlerts");
+                // The samples' alarm, and the trend's (its line ends over the critical load).
+                PumpUntil(() => cpu.Series[0].Points.Count == 3 && alerts.Items.Count == 2);
+                Assert.Equal(new[] { 91.0, 92, 93 }, cpu.Series[0].Points.Select(p => p.Values[0]));
+                Assert.Equal(93, cpu.Series[1].Points[1].Values[0], 3);
+                var shown = alerts.Items.Cast<ListViewItem>().Select(p => (AlarmContainer)p.Tag).ToList();
+                var alarm = shown.Single(p => p.CounterType == CounterType.CPU);
+                Assert.Equal(EventLevels.Critical, alarm.Level);
+                Assert.Equal(CounterType.CPU, shown.Single(p => p.Notification.CustomAlarm != null).Notification.CustomAlarm.CounterType);
+            });
+        }
+
+        [Fact]
+        public void HistoryPageDrawsTheHostsHistoryFromTheMonitorDatabase()
+        {
+            var from = DateTime.Now.AddHours(-3);
+            ShowHost(engine =>
+            {
+                engine.Manager.ProcessMonitorData(Samples(engine.Host.Uuid, from, TimeSpan.FromMinutes(10), 20, 30, 40));
+                engine.Manager.FinalizeHistory();
+            }, plugin =>
+            {
+                var tabs = Control<TabControl>(plugin, "tabControl1");
+                var chart = Control<ChartControl>(plugin, "chartControl1");
+                PumpUntil(() => tabs.TabPages.Count == 5 && Control<ComboBox>(plugin, "comboBox1").SelectedIndex == 0);
+                tabs.SelectedTab = tabs.TabPages.Cast<TabPage>().Single(p => (string)p.Tag == "CPU:All");
+                // Each period of the last day, at its start and middle, on its own line.
+                PumpUntil(() => chart.Series[0].Points.Count == 4);
+                Assert.Equal(new[] { 20.0, 20, 30, 30 }, chart.Series[0].Points.Select(p => Math.Round(p.Values[0], 3)));
+            });
         }
     }
 }

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using LorreTro.Clustering.Enums;
+using LorreTro.HyperVManager;
 using LorreTro.Manager.Interfaces.Optimizer;
 using LorreTro.Manager.Tools;
 using LorreTro.Optimizer.Service;
@@ -35,6 +36,8 @@ namespace LorreTro.Tests
                 var path = Path.Combine(ProductInfo.ProgramDataPath, "galtavex.Manager.exe.config");
                 File.WriteAllText(path, "<configuration><dbConfiguration><connection provider=\"System.Data.SQLite\" /></dbConfiguration></configuration>");
                 ProductInfo.ManagerConfigurationPath = path;
+                // The Manager makes the monitor database's tables at its start.
+                DatabaseOperator.CreateDatabaseTables(HyperVManager.HyperVManager.MonitorDatabase, false);
                 Engine.Host.GetScopeAsync().GetAwaiter().GetResult();
                 Engine.Host.State = NodeState.Up;
                 Service.StartServer(Engine.Manager, true);

@@ -8,6 +8,9 @@ namespace LorreTro.Manager.Interfaces.Optimizer
     /// normal equations are built (GetApproxMatrix), brought to triangle form by Gauss
     /// elimination (ToTriangleMatrix), checked (a zero determinant has no single solution) and
     /// solved (GaussResolve); the ratios a0..an then give a0 + a1*x + ... + an*x^n.
+    /// The equations are set up in x less the first point's x (kept in a last column of row 0),
+    /// since the OLE dates of samples seconds apart differ too little for sums of their powers;
+    /// GaussResolve gives the ratios of x.
     /// </summary>
     public static class ApproxHelpers
     {
@@ -18,10 +21,12 @@ namespace LorreTro.Manager.Interfaces.Optimizer
         public static double[,] GetApproxMatrix(IList<PerformanceCounterValue> points, int degree)
         {
             var size = degree + 1;
-            var matrix = new double[size, size + 1];
+            var matrix = new double[size, size + 2];
+            var origin = points.Count > 0 ? points[0].DateTimeStamp : 0;
+            matrix[0, size + 1] = origin;
             foreach (var point in points)
             {
-                var x = point.DateTimeStamp;
+                var x = point.DateTimeStamp - origin;
                 for (var row = 0; row < size; row++)
                 {
                     for (var column = 0; column < size; column++)
@@ -41,7 +46,8 @@ namespace LorreTro.Manager.Interfaces.Optimizer
         {
             var result = inPlace ? matrix : (double[,])matrix.Clone();
             var rows = result.GetLength(0);
-            var columns = result.GetLength(1);
+            // The equations' columns; the origin's column after them stays as it is.
+            var columns = rows + 1;
             for (var pivot = 0; pivot < rows; pivot++)
             {
                 // The row with the largest value in the pivot column is taken, for precision.
@@ -98,6 +104,23 @@ namespace LorreTro.Manager.Interfaces.Optimizer
                 for (var column = row + 1; column < size; column++)
                     sum -= triangleMatrix[row, column] * result[column];
                 result[row] = sum / triangleMatrix[row, row];
+            }
+
+            // From the ratios of x - origin to those of x: a_j = sum over k >= j of b_k C(k, j) (-origin)^(k - j).
+            var origin = triangleMatrix.GetLength(1) > size + 1 ? triangleMatrix[0, size + 1] : 0;
+            if (origin != 0)
+            {
+                var shifted = result;
+                result = new double[size];
+                for (var j = 0; j < size; j++)
+                {
+                    double binomial = 1;
+                    for (var k = j; k < size; k++)
+                    {
+                        result[j] += shifted[k] * binomial * Math.Pow(-origin, k - j);
+                        binomial = binomial * (k + 1) / (k + 1 - j);
+                    }
+                }
             }
 
             return result;

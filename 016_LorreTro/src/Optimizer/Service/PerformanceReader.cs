@@ -101,7 +101,7 @@ namespace LorreTro.Optimizer.Service
                 foreach (var instance in instances.Cast<ManagementObject>())
                 {
                     using (instance)
-                        result.Add(new KeyValuePair<string, double>(instance.TryGetPropertyValue<string>("Name") ?? string.Empty,
+                        result.Add(new KeyValuePair<string, double>(instance.TryGetPropertyValue<string>("Name", true) ?? string.Empty,
                             counters.Sum(p => instance.TryGetPropertyValue<double>(p))));
                 }
             }
