@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
 using LorreTro.Manager.Interfaces.Optimizer;
 using LorreTro.Virtualization.Performance;
 
@@ -66,6 +68,19 @@ namespace LorreTro.Manager.Interfaces
             // Adds FullDescription in parentheses only when it differs, e.g. "CPU high (CPU 95% on
             // host)".
             return FullDescription != null && FullDescription != Description ? string.Format("{0} ({1})", Description, FullDescription) : Description;
+        }
+
+        /// <summary>
+        /// The alarm as a row of an alarm list: time, level, [host,] source, description (GetInfo)
+        /// and how often it repeated; the container is the row's Tag.
+        /// </summary>
+        public ListViewItem ToListViewItem(bool withHost)
+        {
+            var columns = new List<string> { EventTime.ToString("G"), Level.ToString() };
+            if (withHost)
+                columns.Add(Host);
+            columns.AddRange(new[] { Source, GetInfo(), RepeatCount.ToString() });
+            return new ListViewItem(columns.ToArray()) { Tag = this };
         }
     }
 }

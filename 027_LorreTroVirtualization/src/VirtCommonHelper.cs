@@ -457,6 +457,30 @@ namespace LorreTro.Virtualization
         }
 
         /// <summary>
+        /// The files of the VM besides its virtual hard disks: the configuration file of the VM and
+        /// of each checkpoint, with the runtime state (.vmrs) and guest state (.vmgs) files that lie
+        /// beside a .vmcx configuration; each once.
+        /// </summary>
+        public static IReadOnlyList<string> GetAllVmConfigRelatedFiles(this ManagementObject vm)
+        {
+            var paths = new List<string>();
+            using (var settings = GetVmAndSnapshotSettings(vm))
+            {
+                foreach (var configurationFile in settings.Select(p => p.GetPropertyValueOrDefault("ConfigurationFile") as string).Where(p => !string.IsNullOrEmpty(p)))
+                {
+                    paths.Add(configurationFile);
+                    if (configurationFile.EndsWith(".vmcx", StringComparison.OrdinalIgnoreCase))
+                    {
+                        var name = configurationFile.Substring(0, configurationFile.Length - ".vmcx".Length);
+                        paths.Add(name + ".vmrs");
+                        paths.Add(name + ".vmgs");
+                    }
+                }
+            }
+            return paths.Distinct(StringComparer.OrdinalIgnoreCase).ToList();
+        }
+
+        /// <summary>
         /// The ResourceSubType of a resource in the schema: "Microsoft:Hyper-V:{name}" in v2,
         /// "Microsoft {name}" in v1.
         /// </summary>

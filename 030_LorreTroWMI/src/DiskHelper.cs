@@ -4,6 +4,7 @@ using System.Linq;
 using System.Management;
 using System.Threading;
 using System.Threading.Tasks;
+using LorreTro.WMI.Exceptions;
 
 namespace LorreTro.WMI
 {
@@ -40,6 +41,49 @@ namespace LorreTro.WMI
                                 volume.TryGetPropertyValue<ulong>("Capacity"), volume.TryGetPropertyValue<ulong>("FreeSpace"));
                         }
                     }
+                }
+
+                return result;
+            }, ct);
+        }
+
+        /// <summary>
+        /// The cluster shared volumes the host (or the cluster) reaches, by path (e.g.
+        /// C:\ClusterStorage\Volume1), from root\MSCluster: each MSCluster_ClusterSharedVolume with
+        /// the sizes of its partition (given in MB); none on a host without the failover cluster
+        /// provider.
+        /// </summary>
+        public static Task<Dictionary<string, DiskInfo>> GetCsvDisksAsync(this ManagementScope scope, CancellationToken ct = default(CancellationToken))
+        {
+            return Task.Run(() =>
+            {
+                var result = new Dictionary<string, DiskInfo>(StringComparer.OrdinalIgnoreCase);
+                try
+                {
+                    using (var volumes = scope.GetScope(WmiConnectionType.Cluster).GetWmiObjects("MSCluster_ClusterSharedVolume"))
+                    {
+                        foreach (var volume in volumes.Cast<ManagementObject>())
+                        {
+                            using (volume)
+                            using (var partitions = volume.RetryGetRelated("MSCluster_DiskPartition", "MSCluster_ClusterSharedVolumeToPartition"))
+                            {
+                                ct.ThrowIfCancellationRequested();
+                                var path = volume.TryGetPropertyValue<string>("VolumeName");
+                                foreach (var partition in partitions.Cast<ManagementObject>())
+                                {
+                                    using (partition)
+                                    {
+                                        Guid.TryParse(partition.TryGetPropertyValue<string>("VolumeGuid"), out var volumeGuid);
+                                        result[path] = new DiskInfo(path, volumeGuid, partition.TryGetPropertyValue<uint>("TotalSize") * 1048576UL,
+                                            partition.TryGetPropertyValue<uint>("FreeSpace") * 1048576UL, true);
+                                    }
+                                }
+                            }
+                        }
+                    }
+                }
+                catch (WmiManagementException ex) when (ex.ErrorCode == ManagementStatus.InvalidNamespace)
+                {
                 }
 
                 return result;

@@ -45,6 +45,19 @@ namespace LorreTro.WMI
             return !string.IsNullOrEmpty(path) && path.Length >= 3 && char.IsLetter(path[0]) && path[1] == ':' && path[2] == Separator;
         }
 
+        /// <summary>
+        /// The root of a path of the host as Windows gives it, whatever system this process runs
+        /// on: "X:\" of X:\..., "\\server\share" of a UNC path, else empty.
+        /// </summary>
+        public static string GetPathRoot(this string path)
+        {
+            if (IsLocalPath(path))
+                return path.Substring(0, 3);
+
+            var parts = IsUncPath(path) ? path.Substring(2).Split(Separator) : new string[0];
+            return parts.Length >= 2 ? @"\\" + parts[0] + Separator + parts[1] : string.Empty;
+        }
+
         private static bool IsRootedPath(string path)
         {
             return IsUncPath(path) || IsLocalPath(path);

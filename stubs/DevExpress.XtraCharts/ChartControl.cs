@@ -1,6 +1,7 @@
 // Stands in for DevExpress.XtraCharts.ChartControl: draws its series with GDI+. Pie and doughnut
 // series fill the chart with one slice a point; the others share an XY diagram whose arguments
 // (DateTime or text) run across and values up, with grid lines, constant lines and a legend.
+// Titles stand centred above.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -45,6 +46,7 @@ namespace DevExpress.XtraCharts
             _root = new Root(this);
             Series = new SeriesCollection { Owner = _root };
             Legend = new Legend { Owner = _root };
+            Titles = new ChartTitleCollection { Owner = _root };
             _xyDiagram = new XYDiagram { Owner = _root };
             _simpleDiagram = new SimpleDiagram { Owner = _root };
             Size = new Size(300, 200);
@@ -56,6 +58,8 @@ namespace DevExpress.XtraCharts
         public Diagram Diagram => IsPie ? (Diagram)_simpleDiagram : _xyDiagram;
 
         public Legend Legend { get; }
+
+        public ChartTitleCollection Titles { get; }
 
         public void BeginInit() => _initCount++;
 
@@ -86,6 +90,12 @@ namespace DevExpress.XtraCharts
             var g = e.Graphics;
             g.SmoothingMode = SmoothingMode.AntiAlias;
             var bounds = Rectangle.Inflate(ClientRectangle, -6, -6);
+            foreach (var title in Titles)
+            {
+                var size = g.MeasureString(title.Text, Font);
+                g.DrawString(title.Text, Font, Brushes.Black, bounds.X + (bounds.Width - size.Width) / 2, bounds.Y);
+                bounds = new Rectangle(bounds.X, bounds.Y + (int)Math.Ceiling(size.Height) + 2, bounds.Width, bounds.Height - (int)Math.Ceiling(size.Height) - 2);
+            }
             if (bounds.Width < 20 || bounds.Height < 20)
                 return;
             if (IsPie)

@@ -408,6 +408,22 @@ namespace DevExpress.XtraCharts
             set { _visible = value; Changed(); }
         }
     }
+
+    /// <summary>A title drawn centred above the diagram.</summary>
+    public class ChartTitle : ChartElement
+    {
+        private string _text = string.Empty;
+
+        public string Text
+        {
+            get => _text;
+            set { _text = value ?? string.Empty; Changed(); }
+        }
+    }
+
+    public class ChartTitleCollection : ChartElementCollection<ChartTitle>
+    {
+    }
 }
 
 namespace DevExpress.Charts.Native

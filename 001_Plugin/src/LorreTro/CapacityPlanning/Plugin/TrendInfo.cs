@@ -4,7 +4,8 @@ using System.Linq;
 using System.Text;
 using LorreTro.Helpers;
 using LorreTro.Manager.Interfaces;
-using LorreTro.Manager.Tools.Images;
+using LorreTro.Manager.Tools;
+using static LorreTro.Manager.Tools.Images;
 using LorreTro.Virtualization.Performance;
 
 namespace LorreTro.CapacityPlanning.Plugin

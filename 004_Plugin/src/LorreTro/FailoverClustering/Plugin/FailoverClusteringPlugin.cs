@@ -29,9 +29,9 @@ namespace LorreTro.FailoverClustering.Plugin
 			return "Failover Cluster Manager";
 		}
 
-		public override void OnObjectChanged()
+		public override void OnObjectChanged(bool isActive)
 		{
-			base.OnObjectChanged();
+			base.OnObjectChanged(isActive);
 
 			try
 			{
@@ -184,7 +184,6 @@ namespace LorreTro.FailoverClustering.Plugin
 			// toolStripButtonRefresh
 			// 
 			this.toolStripButtonRefresh.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Text;
-			this.toolStripButtonRefresh.Image = ((System.Drawing.Image)(resources.GetObject( "toolStripButtonRefresh.Image" )));
 			this.toolStripButtonRefresh.ImageTransparentColor = System.Drawing.Color.Magenta;
 			this.toolStripButtonRefresh.Name = "toolStripButtonRefresh";
 			this.toolStripButtonRefresh.Size = new System.Drawing.Size( 50, 22 );

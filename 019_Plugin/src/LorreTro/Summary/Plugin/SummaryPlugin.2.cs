@@ -11,7 +11,7 @@ using System.Reflection;
 using SummaryObjects = LorreTro.Clustering.ClusterObjects.Summary;
 
 using ChartControl = DevExpress.XtraCharts.ChartControl;
-using XtraChartControl = LorreTro.UI.LorreTroChartControl;
+using XtraChartControl = DevExpress.XtraCharts.ChartControl;
 using DevExpress.XtraCharts;
 using LorreTro.Clustering;
 using LorreTro.Clustering.ClusterObjects;
@@ -31,8 +31,6 @@ namespace LorreTro.Summary.Plugin
     #endregion
     public partial class SummaryPlugin : EmptyPlugin
     {
-        private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
-
         #region GetClustersSummaryInfo (utilized because can't use dynamic objects with async / await pattern)
 
         /// <summary>

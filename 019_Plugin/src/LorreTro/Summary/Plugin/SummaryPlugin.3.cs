@@ -6,6 +6,7 @@ using DevExpress.XtraCharts;
 using LorreTro.Clustering.ClusterObjects;
 using LorreTro.Helpers;
 using LorreTro.Manager.Interfaces;
+using LorreTro.Manager.Interfaces.ClusterDefinitions;
 using LorreTro.Manager.Plugins;
 using LorreTro.Summary.Plugin.Properties;
 using LorreTro.WMI;
@@ -364,6 +365,8 @@ namespace LorreTro.Summary.Plugin
                                     labelHypervisorPresent.Text = _hostInfo.HypervisorPresent.ToString();
                                     labelIsVm.Text = _hostInfo.IsVM.ToString();
                                     labelPartOfDomain.Text = _hostInfo.PartOfDomain.ToString();
+                                    labelIPAddresses.Text = _ipsText;
+                                    toolTipIpAddresses.SetToolTip(labelIPAddresses, _ipsText);
                                 }
                             }
                         }

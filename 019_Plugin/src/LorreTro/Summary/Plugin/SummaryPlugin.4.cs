@@ -8,6 +8,7 @@ using System.Windows.Forms;
 using LorreTro.Clustering;
 using LorreTro.Clustering.ClusterObjects;
 using LorreTro.Helpers;
+using LorreTro.Manager.Interfaces.ClusterDefinitions;
 using LorreTro.Manager.Plugins;
 using LorreTro.WMI;
 
@@ -42,6 +43,8 @@ namespace LorreTro.Summary.Plugin
                     if(_serverInfo != null)
                         HyperVManager.UpdateServerInfoParameters(_serverInfo, admScope);
                 }
+                else
+                    await LoadHostDetailsAsync(ct).ConfigureAwait(false);
             }
 
             if(_vm != null)

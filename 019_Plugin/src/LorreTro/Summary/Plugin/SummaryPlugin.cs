@@ -5,6 +5,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Drawing;
 using System.Linq;
 using System.Management;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -16,7 +17,6 @@ using LorreTro.Manager.Interfaces;
 using LorreTro.Manager.Plugins;
 using LorreTro.Manager.Tools;
 using LorreTro.UI;
-using LorreTro.UI.Helpers;
 using LorreTro.Virtualization;
 
 using log4net;
@@ -30,7 +30,7 @@ namespace LorreTro.Summary.Plugin
 	[PluginAppliesTo(typeof(Cluster), typeof(Datacenter), typeof(Host), typeof(VMInfo))]
 	public partial class SummaryPlugin : EmptyPlugin
 	{
-		private enum Mode { Unknown, Vm, Host, Cluster, Dc }
+		private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
 		private Manager.Interfaces.Cluster _cluster;
 		private Datacenter _dc;
@@ -303,10 +303,10 @@ namespace LorreTro.Summary.Plugin
 			}
 		}
 
-		private Task UpdateHostInfoAsync(CancellationToken ct)
+		private Task LoadHostDetailsAsync(CancellationToken ct)
 		{
 			if (_mode != Mode.Host)
-				return Extensions.CompletedTask;
+				return Task.CompletedTask;
 
 			// Host details and server info load in parallel; each task writes its own field and
 			// logs its own failures instead of faulting the combined task.
@@ -344,6 +344,7 @@ namespace LorreTro.Summary.Plugin
 					ct.ThrowIfCancellationRequested();
 
 					_hostInfo = _host.GetHostInfo();
+					_ipsText = string.Join(", ", _host.GetIpAddressesAsync(ct).GetAwaiter().GetResult());
 
 					ct.ThrowIfCancellationRequested();
 

@@ -49,8 +49,8 @@ namespace LorreTro.Summary.Plugin
             var vmCommands = new VmCommandState();
             vmCommands.UpdateVmCommandState(vmInfo, false);
             // TakeWhile relies on enum declaration order: only actions declared before
-            // ConnectToVmMachine are offered, and None is dropped.
-            return ((VmAction[])Enum.GetValues(typeof(VmAction))).TakeWhile(vmAction => vmAction != VmAction.ConnectToVmMachine).Where(vmAction => vmAction != VmAction.None && vmCommands.IsAvailable(vmAction)).ToList();
+            // Connect are offered, and Unknown is dropped.
+            return ((VmAction[])Enum.GetValues(typeof(VmAction))).TakeWhile(vmAction => vmAction != VmAction.Connect).Where(vmAction => vmAction != VmAction.Unknown && vmCommands.IsAvailable(vmAction)).ToList();
         }
 
         public bool UpdateInfo()
@@ -171,7 +171,7 @@ namespace LorreTro.Summary.Plugin
             var folders = new Dictionary<string, List<string>>();
             foreach (var filePath in filePaths)
             {
-                var folderPath = Path.GetPathRoot(filePath);
+                var folderPath = filePath.GetPathRoot();
                 if (csvPaths.Any())
                 {
                     foreach (var csvPath in csvPaths)

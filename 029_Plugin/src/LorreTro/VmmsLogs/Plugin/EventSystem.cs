@@ -18,7 +18,7 @@ namespace LorreTro.VmmsLogs.Plugin
 
         public byte Level { get; set; }
 
-        public byte Task { get; set; }
+        public ushort Task { get; set; }
 
         public byte Opcode { get; set; }
 
@@ -27,10 +27,9 @@ namespace LorreTro.VmmsLogs.Plugin
         public EventSystemTimeCreated TimeCreated { get; set; }
 
         /// <summary>
-        /// Values outside 0 to 65535 fail deserialization, since XmlSerializer cannot fit them into
-        /// a ushort.
+        /// The record's number in its log, which runs past 65535 (a UInt64 in the event schema).
         /// </summary>
-        public ushort EventRecordID { get; set; }
+        public ulong EventRecordID { get; set; }
 
         public object Correlation { get; set; }
 
