@@ -1,7 +1,7 @@
 // Stands in for DevExpress.XtraCharts.ChartControl: draws its series with GDI+. Pie and doughnut
 // series fill the chart with one slice a point; the others share an XY diagram whose arguments
 // (DateTime or text) run across and values up, with grid lines, constant lines and a legend.
-// Titles stand centred above.
+// Titles stand centred above; a named palette gives the series (or a pie's points) their colours.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -15,7 +15,7 @@ namespace DevExpress.XtraCharts
 {
     public class ChartControl : Control, ISupportInitialize
     {
-        private static readonly Color[] Palette =
+        private static readonly Color[] DefaultColors =
         {
             Color.FromArgb(0x4F, 0x81, 0xBD), Color.FromArgb(0xC0, 0x50, 0x4D), Color.FromArgb(0x9B, 0xBB, 0x59),
             Color.FromArgb(0xF7, 0x96, 0x46), Color.FromArgb(0x80, 0x64, 0xA2), Color.FromArgb(0x4B, 0xAC, 0xC6),
@@ -38,6 +38,7 @@ namespace DevExpress.XtraCharts
         private readonly XYDiagram _xyDiagram;
         private readonly SimpleDiagram _simpleDiagram;
         private int _initCount;
+        private string _paletteName;
 
         public ChartControl()
         {
@@ -61,6 +62,20 @@ namespace DevExpress.XtraCharts
 
         public ChartTitleCollection Titles { get; }
 
+        /// <summary>The palettes by name; PaletteName picks the one the series (or a pie's points) take their colours from in turn.</summary>
+        public PaletteRepository PaletteRepository { get; } = new PaletteRepository();
+
+        public string PaletteName
+        {
+            get => _paletteName;
+            set { _paletteName = value; OnModelChanged(); }
+        }
+
+        private Color PaletteColor(int index) =>
+            _paletteName != null && PaletteRepository.TryGetValue(_paletteName, out var palette) && palette.Entries.Length > 0
+                ? palette.Entries[index % palette.Entries.Length].Color
+                : DefaultColors[index % DefaultColors.Length];
+
         public void BeginInit() => _initCount++;
 
         public void EndInit()
@@ -81,8 +96,8 @@ namespace DevExpress.XtraCharts
                 Invalidate();
         }
 
-        private static Color SeriesColor(Series series, int index) =>
-            series.View.Color.IsEmpty ? Palette[index % Palette.Length] : series.View.Color;
+        private Color SeriesColor(Series series, int index) =>
+            series.View.Color.IsEmpty ? PaletteColor(index) : series.View.Color;
 
         protected override void OnPaint(PaintEventArgs e)
         {
@@ -112,7 +127,7 @@ namespace DevExpress.XtraCharts
                 for (int i = 0; i < pies[0].Points.Count; i++)
                 {
                     var point = pies[0].Points[i];
-                    legend.Add(new KeyValuePair<string, Color>(point.Argument, point.Color.IsEmpty ? Palette[i % Palette.Length] : point.Color));
+                    legend.Add(new KeyValuePair<string, Color>(point.Argument, point.Color.IsEmpty ? PaletteColor(i) : point.Color));
                 }
             var area = DrawLegend(g, bounds, legend);
             if (pies.Count == 0)
@@ -140,7 +155,7 @@ namespace DevExpress.XtraCharts
                         float sweep = (float)(Math.Max(0, points[i].Value) / total * 360.0);
                         if (sweep <= 0)
                             continue;
-                        var color = points[i].Color.IsEmpty ? Palette[i % Palette.Length] : points[i].Color;
+                        var color = points[i].Color.IsEmpty ? PaletteColor(i) : points[i].Color;
                         using (var brush = new SolidBrush(color))
                             g.FillPie(brush, pie, start, sweep);
                         g.DrawPie(Pens.White, pie, start, sweep);

@@ -424,6 +424,34 @@ namespace DevExpress.XtraCharts
     public class ChartTitleCollection : ChartElementCollection<ChartTitle>
     {
     }
+
+    /// <summary>A named list of colours.</summary>
+    public class Palette
+    {
+        public Palette(string name, params PaletteEntry[] entries)
+        {
+            Name = name;
+            Entries = entries;
+        }
+
+        public string Name { get; }
+
+        public PaletteEntry[] Entries { get; }
+    }
+
+    public class PaletteEntry
+    {
+        public PaletteEntry(Color color)
+        {
+            Color = color;
+        }
+
+        public Color Color { get; }
+    }
+
+    public class PaletteRepository : Dictionary<string, Palette>
+    {
+    }
 }
 
 namespace DevExpress.Charts.Native

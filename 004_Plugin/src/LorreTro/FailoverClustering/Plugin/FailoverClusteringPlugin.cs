@@ -126,7 +126,8 @@ namespace LorreTro.FailoverClustering.Plugin
 						// path. A null path becomes empty.
 						var pathCol = new System.Windows.Forms.ListViewItem.ListViewSubItem { Name = "VolumePath", Text = !string.IsNullOrEmpty( volume.FriendlyVolumeName ) ? string.Format( "{0} ({1})", volume.FriendlyVolumeName, volume.Path ?? string.Empty ) : volume.Path ?? string.Empty };
 						idx.SubItems.Add( pathCol );
-						var infoCol = new System.Windows.Forms.ListViewItem.ListViewSubItem { Name = "DiskInfo", Text = string.Format( "{0} {1} free of {2}", volume.FileSystem, volume.FreeSpace.ToPrettySize(0), volume.Size.ToPrettySize(0) ) };
+						// The volume's sizes are in MB.
+						var infoCol = new System.Windows.Forms.ListViewItem.ListViewSubItem { Name = "DiskInfo", Text = string.Format( "{0} {1} free of {2}", volume.FileSystem, (volume.FreeSpace * 1048576).ToPrettySize(0), (volume.Size * 1048576).ToPrettySize(0) ) };
 						idx.SubItems.Add( infoCol );
 					}
 				}

@@ -285,6 +285,8 @@ namespace LorreTro.Summary.Plugin
             this.splitContainer1.Name = "splitContainer1";
             this.splitContainer1.Orientation = System.Windows.Forms.Orientation.Horizontal;
             this.splitContainer1.Panel1.Controls.Add(this.tableLayoutPanelDc);
+            // The list fills what the row of the title and the filter buttons leaves.
+            this.splitContainer1.Panel2.Padding = new System.Windows.Forms.Padding(3, 28, 3, 3);
             this.splitContainer1.Panel2.Controls.Add(this.listViewDcAlarms);
             this.splitContainer1.Panel2.Controls.Add(this.pictureBoxDcInfo);
             this.splitContainer1.Panel2.Controls.Add(this.pictureBoxDcWarning);
@@ -317,6 +319,12 @@ namespace LorreTro.Summary.Plugin
             this.chartControlDcHostsHealth.Name = "chartControlDcHostsHealth";
             this.chartControlDcHostsHealth.Series.Add(new DevExpress.XtraCharts.Series("Hosts", DevExpress.XtraCharts.ViewType.Pie));
             this.chartControlDcHostsHealth.Titles.Add(new DevExpress.XtraCharts.ChartTitle { Text = "Hosts" });
+            // Error, healthy, warning: the order DoUpdate adds the points in.
+            this.chartControlDcHostsHealth.PaletteRepository.Add("Health", new DevExpress.XtraCharts.Palette("Health",
+                new DevExpress.XtraCharts.PaletteEntry(System.Drawing.Color.Firebrick),
+                new DevExpress.XtraCharts.PaletteEntry(System.Drawing.Color.ForestGreen),
+                new DevExpress.XtraCharts.PaletteEntry(System.Drawing.Color.Orange)));
+            this.chartControlDcHostsHealth.PaletteName = "Health";
             // 
             // chartControlDcClustersHealth
             // 
@@ -324,6 +332,12 @@ namespace LorreTro.Summary.Plugin
             this.chartControlDcClustersHealth.Name = "chartControlDcClustersHealth";
             this.chartControlDcClustersHealth.Series.Add(new DevExpress.XtraCharts.Series("Clusters", DevExpress.XtraCharts.ViewType.Pie));
             this.chartControlDcClustersHealth.Titles.Add(new DevExpress.XtraCharts.ChartTitle { Text = "Clusters" });
+            // Error, healthy, warning: the order DoUpdate adds the points in.
+            this.chartControlDcClustersHealth.PaletteRepository.Add("Health", new DevExpress.XtraCharts.Palette("Health",
+                new DevExpress.XtraCharts.PaletteEntry(System.Drawing.Color.Firebrick),
+                new DevExpress.XtraCharts.PaletteEntry(System.Drawing.Color.ForestGreen),
+                new DevExpress.XtraCharts.PaletteEntry(System.Drawing.Color.Orange)));
+            this.chartControlDcClustersHealth.PaletteName = "Health";
             // 
             // chartControlDcVmsHealth
             // 
@@ -331,6 +345,12 @@ namespace LorreTro.Summary.Plugin
             this.chartControlDcVmsHealth.Name = "chartControlDcVmsHealth";
             this.chartControlDcVmsHealth.Series.Add(new DevExpress.XtraCharts.Series("Virtual machines", DevExpress.XtraCharts.ViewType.Pie));
             this.chartControlDcVmsHealth.Titles.Add(new DevExpress.XtraCharts.ChartTitle { Text = "Virtual machines" });
+            // Error, healthy, warning: the order DoUpdate adds the points in.
+            this.chartControlDcVmsHealth.PaletteRepository.Add("Health", new DevExpress.XtraCharts.Palette("Health",
+                new DevExpress.XtraCharts.PaletteEntry(System.Drawing.Color.Firebrick),
+                new DevExpress.XtraCharts.PaletteEntry(System.Drawing.Color.ForestGreen),
+                new DevExpress.XtraCharts.PaletteEntry(System.Drawing.Color.Orange)));
+            this.chartControlDcVmsHealth.PaletteName = "Health";
             // 
             // labelDcLatestAlarms
             // 
@@ -436,9 +456,7 @@ namespace LorreTro.Summary.Plugin
             this.columnHeader14,
             this.columnHeader24});
             this.listViewDcAlarms.ContextMenuStrip = this.contextMenuStripListView;
-            this.listViewDcAlarms.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) | System.Windows.Forms.AnchorStyles.Left) | System.Windows.Forms.AnchorStyles.Right)));
-            this.listViewDcAlarms.Location = new System.Drawing.Point(3, 30);
-            this.listViewDcAlarms.Size = new System.Drawing.Size(794, 300);
+            this.listViewDcAlarms.Dock = System.Windows.Forms.DockStyle.Fill;
             this.listViewDcAlarms.FullRowSelect = true;
             this.listViewDcAlarms.HideSelection = false;
             this.listViewDcAlarms.Name = "listViewDcAlarms";
@@ -488,6 +506,8 @@ namespace LorreTro.Summary.Plugin
             this.splitContainer2.Name = "splitContainer2";
             this.splitContainer2.Orientation = System.Windows.Forms.Orientation.Horizontal;
             this.splitContainer2.Panel1.Controls.Add(this.splitContainer5);
+            // The list fills what the row of the title and the filter buttons leaves.
+            this.splitContainer2.Panel2.Padding = new System.Windows.Forms.Padding(3, 28, 3, 3);
             this.splitContainer2.Panel2.Controls.Add(this.listViewClusterAlarms);
             this.splitContainer2.Panel2.Controls.Add(this.pictureBoxClusterInfo);
             this.splitContainer2.Panel2.Controls.Add(this.pictureBoxClusterWarning);
@@ -641,6 +661,12 @@ namespace LorreTro.Summary.Plugin
             this.chartControlClusterNodesHealth.Name = "chartControlClusterNodesHealth";
             this.chartControlClusterNodesHealth.Series.Add(new DevExpress.XtraCharts.Series("Nodes", DevExpress.XtraCharts.ViewType.Pie));
             this.chartControlClusterNodesHealth.Titles.Add(new DevExpress.XtraCharts.ChartTitle { Text = "Nodes" });
+            // Error, healthy, warning: the order DoUpdate adds the points in.
+            this.chartControlClusterNodesHealth.PaletteRepository.Add("Health", new DevExpress.XtraCharts.Palette("Health",
+                new DevExpress.XtraCharts.PaletteEntry(System.Drawing.Color.Firebrick),
+                new DevExpress.XtraCharts.PaletteEntry(System.Drawing.Color.ForestGreen),
+                new DevExpress.XtraCharts.PaletteEntry(System.Drawing.Color.Orange)));
+            this.chartControlClusterNodesHealth.PaletteName = "Health";
             // 
             // chartControlClusterVmsHealth
             // 
@@ -648,6 +674,12 @@ namespace LorreTro.Summary.Plugin
             this.chartControlClusterVmsHealth.Name = "chartControlClusterVmsHealth";
             this.chartControlClusterVmsHealth.Series.Add(new DevExpress.XtraCharts.Series("Virtual machines", DevExpress.XtraCharts.ViewType.Pie));
             this.chartControlClusterVmsHealth.Titles.Add(new DevExpress.XtraCharts.ChartTitle { Text = "Virtual machines" });
+            // Error, healthy, warning: the order DoUpdate adds the points in.
+            this.chartControlClusterVmsHealth.PaletteRepository.Add("Health", new DevExpress.XtraCharts.Palette("Health",
+                new DevExpress.XtraCharts.PaletteEntry(System.Drawing.Color.Firebrick),
+                new DevExpress.XtraCharts.PaletteEntry(System.Drawing.Color.ForestGreen),
+                new DevExpress.XtraCharts.PaletteEntry(System.Drawing.Color.Orange)));
+            this.chartControlClusterVmsHealth.PaletteName = "Health";
             // 
             // labelClusterLatestAlarms
             // 
@@ -740,9 +772,7 @@ namespace LorreTro.Summary.Plugin
             this.columnHeader17,
             this.columnHeader25});
             this.listViewClusterAlarms.ContextMenuStrip = this.contextMenuStripListView;
-            this.listViewClusterAlarms.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) | System.Windows.Forms.AnchorStyles.Left) | System.Windows.Forms.AnchorStyles.Right)));
-            this.listViewClusterAlarms.Location = new System.Drawing.Point(3, 30);
-            this.listViewClusterAlarms.Size = new System.Drawing.Size(794, 180);
+            this.listViewClusterAlarms.Dock = System.Windows.Forms.DockStyle.Fill;
             this.listViewClusterAlarms.FullRowSelect = true;
             this.listViewClusterAlarms.HideSelection = false;
             this.listViewClusterAlarms.Name = "listViewClusterAlarms";
@@ -792,6 +822,8 @@ namespace LorreTro.Summary.Plugin
             this.splitContainer6.Name = "splitContainer6";
             this.splitContainer6.Orientation = System.Windows.Forms.Orientation.Horizontal;
             this.splitContainer6.Panel1.Controls.Add(this.splitContainer8);
+            // The list fills what the row of the title and the filter buttons leaves.
+            this.splitContainer6.Panel2.Padding = new System.Windows.Forms.Padding(3, 28, 3, 3);
             this.splitContainer6.Panel2.Controls.Add(this.listViewHostAlarms);
             this.splitContainer6.Panel2.Controls.Add(this.pictureBoxHostInfo);
             this.splitContainer6.Panel2.Controls.Add(this.pictureBoxHostWarning);
@@ -948,6 +980,7 @@ namespace LorreTro.Summary.Plugin
             this.tableLayoutPanelHost.Controls.Add(this.label4, 0, 0);
             this.tableLayoutPanelHost.Controls.Add(this.labelHypervisorPresent, 1, 0);
             this.tableLayoutPanelHost.Controls.Add(this.buttonRdpConnect, 2, 0);
+            this.tableLayoutPanelHost.SetRowSpan(this.buttonRdpConnect, 2);
             this.tableLayoutPanelHost.Controls.Add(this.label6, 0, 1);
             this.tableLayoutPanelHost.Controls.Add(this.labelIsVm, 1, 1);
             this.tableLayoutPanelHost.Controls.Add(this.label7, 0, 2);
@@ -1012,7 +1045,7 @@ namespace LorreTro.Summary.Plugin
             // 
             // buttonRdpConnect
             // 
-            this.buttonRdpConnect.AutoSize = true;
+            this.buttonRdpConnect.Dock = System.Windows.Forms.DockStyle.Fill;
             this.buttonRdpConnect.Name = "buttonRdpConnect";
             this.buttonRdpConnect.Text = "Remote desktop";
             this.buttonRdpConnect.UseVisualStyleBackColor = true;
@@ -1025,6 +1058,12 @@ namespace LorreTro.Summary.Plugin
             this.chartControlHostVmsHealth.Name = "chartControlHostVmsHealth";
             this.chartControlHostVmsHealth.Series.Add(new DevExpress.XtraCharts.Series("Virtual machines", DevExpress.XtraCharts.ViewType.Pie));
             this.chartControlHostVmsHealth.Titles.Add(new DevExpress.XtraCharts.ChartTitle { Text = "Virtual machines" });
+            // Error, healthy, warning: the order DoUpdate adds the points in.
+            this.chartControlHostVmsHealth.PaletteRepository.Add("Health", new DevExpress.XtraCharts.Palette("Health",
+                new DevExpress.XtraCharts.PaletteEntry(System.Drawing.Color.Firebrick),
+                new DevExpress.XtraCharts.PaletteEntry(System.Drawing.Color.ForestGreen),
+                new DevExpress.XtraCharts.PaletteEntry(System.Drawing.Color.Orange)));
+            this.chartControlHostVmsHealth.PaletteName = "Health";
             // 
             // labelHostLatestAlarms
             // 
@@ -1117,9 +1156,7 @@ namespace LorreTro.Summary.Plugin
             this.columnHeader23,
             this.columnHeader26});
             this.listViewHostAlarms.ContextMenuStrip = this.contextMenuStripListView;
-            this.listViewHostAlarms.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) | System.Windows.Forms.AnchorStyles.Left) | System.Windows.Forms.AnchorStyles.Right)));
-            this.listViewHostAlarms.Location = new System.Drawing.Point(3, 30);
-            this.listViewHostAlarms.Size = new System.Drawing.Size(794, 180);
+            this.listViewHostAlarms.Dock = System.Windows.Forms.DockStyle.Fill;
             this.listViewHostAlarms.FullRowSelect = true;
             this.listViewHostAlarms.HideSelection = false;
             this.listViewHostAlarms.Name = "listViewHostAlarms";
@@ -1181,7 +1218,7 @@ namespace LorreTro.Summary.Plugin
             this.splitContainer10.Panel1.Controls.Add(this.labelVmGeneral);
             this.splitContainer10.Panel2.Controls.Add(this.splitContainer11);
             this.splitContainer10.Size = new System.Drawing.Size(800, 600);
-            this.splitContainer10.SplitterDistance = 250;
+            this.splitContainer10.SplitterDistance = 230;
             // 
             // labelVmGeneral
             // 
@@ -1225,7 +1262,7 @@ namespace LorreTro.Summary.Plugin
             this.splitContainer11.Panel1.Controls.Add(this.labelDataStorage);
             this.splitContainer11.Panel2.Controls.Add(this.splitContainer12);
             this.splitContainer11.Size = new System.Drawing.Size(800, 600);
-            this.splitContainer11.SplitterDistance = 110;
+            this.splitContainer11.SplitterDistance = 200;
             // 
             // labelDataStorage
             // 
@@ -1277,7 +1314,7 @@ namespace LorreTro.Summary.Plugin
             this.splitContainer12.Panel2.Controls.Add(this.listViewVmNetworkInfo);
             this.splitContainer12.Panel2.Controls.Add(this.labelNetworkInfo);
             this.splitContainer12.Size = new System.Drawing.Size(800, 600);
-            this.splitContainer12.SplitterDistance = 110;
+            this.splitContainer12.SplitterDistance = 300;
             // 
             // labelConfigStorage
             // 
@@ -1350,6 +1387,8 @@ namespace LorreTro.Summary.Plugin
             this.splitContainer13.Orientation = System.Windows.Forms.Orientation.Horizontal;
             this.splitContainer13.Panel1.Controls.Add(this.panelVmCommands);
             this.splitContainer13.Panel1.Controls.Add(this.labelVmCommands);
+            // The list fills what the row of the title and the filter buttons leaves.
+            this.splitContainer13.Panel2.Padding = new System.Windows.Forms.Padding(3, 28, 3, 3);
             this.splitContainer13.Panel2.Controls.Add(this.listViewVmAlarms);
             this.splitContainer13.Panel2.Controls.Add(this.pictureBoxVmInfo);
             this.splitContainer13.Panel2.Controls.Add(this.pictureBoxVmWarning);
@@ -1463,9 +1502,7 @@ namespace LorreTro.Summary.Plugin
             this.columnHeader30,
             this.columnHeader31});
             this.listViewVmAlarms.ContextMenuStrip = this.contextMenuStripListView;
-            this.listViewVmAlarms.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) | System.Windows.Forms.AnchorStyles.Left) | System.Windows.Forms.AnchorStyles.Right)));
-            this.listViewVmAlarms.Location = new System.Drawing.Point(3, 30);
-            this.listViewVmAlarms.Size = new System.Drawing.Size(270, 180);
+            this.listViewVmAlarms.Dock = System.Windows.Forms.DockStyle.Fill;
             this.listViewVmAlarms.FullRowSelect = true;
             this.listViewVmAlarms.HideSelection = false;
             this.listViewVmAlarms.Name = "listViewVmAlarms";

@@ -205,7 +205,7 @@ namespace LorreTro.Summary.Plugin
 			// be created on the UI thread for _uiFactory to marshal work back to it.
 			_uiFactory = new TaskFactory(TaskScheduler.FromCurrentSynchronizationContext());
 
-			// Rows follow Mode order after Unknown (Dc, Cluster, Host, Vm), each with
+			// Rows follow Mode order (Dc, Cluster, Host, Vm), each with
 			// ImageButtonCount slots; null marks a slot that mode has no button for. Each button's
 			// Tag must hold an integer string indexing imageListButtons, or int.Parse throws here
 			// in the constructor.
