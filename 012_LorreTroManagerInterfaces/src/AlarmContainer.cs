@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Windows.Forms;
 using LorreTro.Manager.Interfaces.Optimizer;
 using LorreTro.Virtualization.Performance;
@@ -72,19 +71,16 @@ namespace LorreTro.Manager.Interfaces
         }
 
         /// <summary>
-        /// A row of an alarm list: time, (host,) level, source, description and repeats; the image
-        /// is the level's (0 critical .. 3 information) and the Tag the alarm.
+        /// The alarm as a row of an alarm list: time, level, [host,] source, description (GetInfo)
+        /// and how often it repeated; the container is the row's Tag.
         /// </summary>
-        public ListViewItem ToListViewItem(bool showHost)
+        public ListViewItem ToListViewItem(bool withHost)
         {
-            var texts = new List<string> { EventTime.ToString(CultureInfo.CurrentCulture) };
-            if (showHost)
-                texts.Add(Host);
-            texts.Add(Level.ToString());
-            texts.Add(Source);
-            texts.Add(GetInfo());
-            texts.Add(RepeatCount.ToString(CultureInfo.CurrentCulture));
-            return new ListViewItem(texts.ToArray(), (int)Level - (int)EventLevels.Critical) { Tag = this };
+            var columns = new List<string> { EventTime.ToString("G"), Level.ToString() };
+            if (withHost)
+                columns.Add(Host);
+            columns.AddRange(new[] { Source, GetInfo(), RepeatCount.ToString() });
+            return new ListViewItem(columns.ToArray()) { Tag = this };
         }
     }
 }

@@ -1,25 +1,20 @@
-using System;
 using System.Drawing;
 using System.Windows.Forms;
 
 namespace LorreTro.UI
 {
     /// <summary>
-    /// A tab control whose tab headers are hidden at run time: the pages are the steps (or views)
-    /// a form switches between with SelectTab, and only the selected page shows. In the designer
-    /// the headers stay visible so each page can be edited.
+    /// A TabControl whose tab headers are hidden at run time: its pages are the views or steps of
+    /// a screen, switched from code with SelectTab. The designer still shows the headers.
     /// </summary>
     public class WizardPages : TabControl
     {
-        protected override void OnCreateControl()
+        public WizardPages()
         {
-            if (!DesignMode)
-            {
-                Appearance = TabAppearance.FlatButtons;
-                ItemSize = new Size(0, 1);
-                SizeMode = TabSizeMode.Fixed;
-            }
-            base.OnCreateControl();
+            // Flat headers of no width and one pixel high leave nothing to see or click.
+            Appearance = TabAppearance.FlatButtons;
+            ItemSize = new Size(0, 1);
+            SizeMode = TabSizeMode.Fixed;
         }
     }
 }

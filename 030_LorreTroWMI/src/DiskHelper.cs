@@ -4,6 +4,7 @@ using System.Linq;
 using System.Management;
 using System.Threading;
 using System.Threading.Tasks;
+using LorreTro.WMI.Exceptions;
 
 namespace LorreTro.WMI
 {
@@ -47,9 +48,10 @@ namespace LorreTro.WMI
         }
 
         /// <summary>
-        /// The cluster shared volumes the host (or the cluster) sees, by their path
-        /// (C:\ClusterStorage\VolumeN), from the partitions of root\MSCluster; none for a host
-        /// outside a cluster, which has no such namespace.
+        /// The cluster shared volumes the host (or the cluster) reaches, by path (e.g.
+        /// C:\ClusterStorage\Volume1), from root\MSCluster: each MSCluster_ClusterSharedVolume with
+        /// the sizes of its partition (given in MB); none on a host without the failover cluster
+        /// provider.
         /// </summary>
         public static Task<Dictionary<string, DiskInfo>> GetCsvDisksAsync(this ManagementScope scope, CancellationToken ct = default(CancellationToken))
         {
@@ -63,27 +65,25 @@ namespace LorreTro.WMI
                         foreach (var volume in volumes.Cast<ManagementObject>())
                         {
                             using (volume)
-                            using (var partitions = volume.GetRelated("MSCluster_DiskPartition", "MSCluster_ClusterSharedVolumeToPartition", null, null, null, null, false, null))
+                            using (var partitions = volume.RetryGetRelated("MSCluster_DiskPartition", "MSCluster_ClusterSharedVolumeToPartition"))
                             {
+                                ct.ThrowIfCancellationRequested();
+                                var path = volume.TryGetPropertyValue<string>("VolumeName");
                                 foreach (var partition in partitions.Cast<ManagementObject>())
                                 {
                                     using (partition)
                                     {
-                                        ct.ThrowIfCancellationRequested();
-                                        var path = partition.TryGetPropertyValue<string>("Path");
                                         Guid.TryParse(partition.TryGetPropertyValue<string>("VolumeGuid"), out var volumeGuid);
-                                        // The partition gives its sizes in MB.
-                                        result[path] = new DiskInfo(path, volumeGuid, partition.TryGetPropertyValue<ulong>("TotalSize") * 1024 * 1024,
-                                            partition.TryGetPropertyValue<ulong>("FreeSpace") * 1024 * 1024);
+                                        result[path] = new DiskInfo(path, volumeGuid, partition.TryGetPropertyValue<uint>("TotalSize") * 1048576UL,
+                                            partition.TryGetPropertyValue<uint>("FreeSpace") * 1048576UL, true);
                                     }
                                 }
                             }
                         }
                     }
                 }
-                catch (Exception ex) when ((ex as ManagementException ?? ex.InnerException as ManagementException)?.ErrorCode == ManagementStatus.InvalidNamespace)
+                catch (WmiManagementException ex) when (ex.ErrorCode == ManagementStatus.InvalidNamespace)
                 {
-                    // The connect's error comes wrapped (WmiManagementException).
                 }
 
                 return result;
