@@ -6,6 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using LorreTro.Clustering.Enums;
 using LorreTro.HyperVManager;
+using LorreTro.Manager.Interfaces;
 using LorreTro.Manager.Interfaces.Optimizer;
 using LorreTro.Manager.Tools;
 using LorreTro.Optimizer.Service;
@@ -113,6 +114,30 @@ namespace LorreTro.Tests
                 optimizer.Service.StopServer();
                 var history = manager.GetMonitorHistoryData(DateTime.Now.AddHours(-1), DateTime.Now, CounterType.Memory, host, web01.VmId);
                 Assert.Equal(4096, history.Last().Ratios.GetApproximatedValue(DateTime.Now.ToOADate()), 3);
+            }
+        }
+
+        [Fact]
+        public void OptimizerMovesTheBusiestVmOffAHostOverItsMaximumLoad()
+        {
+            using (var optimizer = new OptimizerOnStandIn())
+            {
+                var engine = optimizer.Engine;
+                var destination = new Host("hvhost02", "hvhost02") { DatacenterId = engine.Host.DatacenterId };
+                engine.Info.AddHost(destination);
+                destination.GetScopeAsync().GetAwaiter().GetResult();
+                destination.State = NodeState.Up;
+
+                // HVHOST01's processors are 6% given to web01: over its maximum, within HVHOST02's.
+                object MaxCpu(Host host, int load) => new
+                {
+                    HostUuid = host.Uuid,
+                    CustomSettings = new object[] { new { Type = "DynamicOptimization", MaxLoad = new { CPU = load } } }
+                };
+                Ask(Query(ActionType.SetOptions, new { Interval = 1, History = 1 }),
+                    Query(ActionType.SetHost, MaxCpu(engine.Host, 1)), Query(ActionType.SetHost, MaxCpu(destination, 90)));
+
+                WaitFor(() => engine.Manager.ListAllVmInfo(destination).VmInfoList.Any(p => p.VmId == Guid.Parse(Web01)));
             }
         }
 
