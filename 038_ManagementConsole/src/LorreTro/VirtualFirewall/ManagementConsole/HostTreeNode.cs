@@ -5,6 +5,8 @@ using System.Windows.Forms;
 using LorreTro.VirtualFirewall.ManagementConsole.Forms;
 using LorreTro.VirtualFirewall.Diagnostic;
 using System.Threading;
+using LorreTro.VirtualFirewall.CommonUIItems;
+using ExceptionHandling = LorreTro.VirtualFirewall.Diagnostic.ExceptionHandling;
 
 namespace LorreTro.VirtualFirewall.ManagementConsole
 {
@@ -123,7 +125,8 @@ namespace LorreTro.VirtualFirewall.ManagementConsole
                 MessageBox.Show("Failed to get settings from host.");
             }
 
-            ServerPropertiesForm srvForm = new ServerPropertiesForm(_HostData.ManagementClient, _HostData.Settings, isDefaultMonitoringOn);
+            // The dialog takes the common data types' form of the settings.
+            ServerPropertiesForm srvForm = new ServerPropertiesForm(new CommonDataTypes.HostConnectionSettings(_HostData.Settings.HostName, _HostData.Settings.UserName, _HostData.Settings.Password), isDefaultMonitoringOn);
 
             if (srvForm.ShowDialog(_ParentForm) == DialogResult.OK) 
             {
