@@ -328,8 +328,8 @@ namespace LorreTro.HyperVManager.Plugin
                                     {
                                         ShowMessageBox("Multiple VM selected", ProductInfo.GetProductTitle(),
                                             MessageBoxButtons.OK, MessageBoxIcon.Stop);
-                                        // This break leaves the switch, so the method returns the
-                                        // final placeholder task.
+                                        // This break leaves the switch, so the method returns
+                                        // null.
                                         break;
                                     }
 

@@ -210,8 +210,7 @@ namespace LorreTro.HyperVManager.Plugin
             var tasks = new Dictionary<Task<bool>, VMInfo>();
             foreach (var vmInfo in vmInfos)
             {
-                // Machines that fail the condition are skipped without any message. If every
-                // machine fails it, ContinueWhenAll gets an empty array.
+                // Machines that fail the condition are skipped without any message.
                 if (null != condition && false == condition(vmInfo)) continue;
 
                 var task = actionAsync(vmInfo.Host, vmInfo.VmId);
@@ -229,6 +228,10 @@ namespace LorreTro.HyperVManager.Plugin
             {
                 operationFailed = failedMessage;
             }
+
+            // ContinueWhenAll refuses an empty array: with no machine meeting the condition there
+            // is nothing to wait for (Connect then goes on to the console of a running machine).
+            if (0 == tasks.Count) return Task.FromResult(false);
 
             return Task.Factory.ContinueWhenAll(tasks.Keys.ToArray(), updateTasks =>
             {
@@ -951,7 +954,7 @@ namespace LorreTro.HyperVManager.Plugin
         /// Runs on every idle pass; the _onIdleActive flag keeps a new pass from starting while the
         /// awaits of the previous one are still pending.
         /// </summary>
-        private async void OnIdle(object sender, EventArgs e)
+        public override async void OnIdle()
         {
             if (_onIdleActive) return;
             // Set before the first await, so a re-entrant idle event during the refresh returns at

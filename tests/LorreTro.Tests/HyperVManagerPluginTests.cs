@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Management;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -9,10 +12,12 @@ using DevExpress.XtraGrid.Views.Grid;
 using LorreTro.HyperVManager.Plugin;
 using LorreTro.Manager.Interfaces;
 using LorreTro.Manager.Plugins;
+using LorreTro.Helpers.Storage;
 using LorreTro.Manager.Tools;
 using LorreTro.UI;
 using LorreTro.Virtualization;
 using LorreTro.Virtualization.Enums;
+using LorreTro.WMI;
 using Xunit;
 
 namespace LorreTro.Tests
@@ -86,13 +91,331 @@ namespace LorreTro.Tests
         {
             PluginOnUi.Run(async ui =>
             {
+                var before = ui.Manager.GetSnapshots(ui.Host, Web01).Where(s => s.IsSnapshot).Select(s => s.Id).ToList();
                 await ui.SelectHostAsync();
                 await ui.SelectVmAsync(Web01);
 
                 ui.Item("toolStripButtonSnapshot").PerformClick();
 
-                await PluginOnUi.WaitForAsync(() => ui.Manager.GetSnapshots(ui.Host, Web01).Any(s => s.IsSnapshot));
-                await PluginOnUi.WaitForAsync(() => ui.Checkpoints.Nodes.Count == 1 && ((SnapshotNode)ui.Checkpoints.Nodes[0].Tag).IsSnapshot);
+                await PluginOnUi.WaitForAsync(() => ui.CheckpointCount(Web01) == before.Count + 1);
+                var created = ui.Manager.GetSnapshots(ui.Host, Web01).Single(s => s.IsSnapshot && !before.Contains(s.Id)).Id;
+                await PluginOnUi.WaitForAsync(() => PluginOnUi.FindNode(ui.Checkpoints.Nodes, created) != null);
+            });
+        }
+
+        [Fact]
+        public void ShutdownAsksAndShutsDownTheGuestNotTheHost()
+        {
+            PluginOnUi.Run(async ui =>
+            {
+                await ui.SelectHostAsync();
+                await ui.SelectVmAsync(Web01);
+
+                ui.Item("toolStripButtonShutdown").PerformClick();
+
+                await PluginOnUi.WaitForAsync(() => ui.Vm(Web01).State == VmComputerSystemState.Off);
+                Assert.Contains("ConfirmationDialog", ui.Opened);
+                Assert.Equal(VmComputerSystemState.Off, ui.Vm(Db01).State);
+                Assert.True(ui.Host.IsUp());
+            });
+        }
+
+        [Fact]
+        public void ResetRestartsTheRunningVm()
+        {
+            PluginOnUi.Run(async ui =>
+            {
+                await ui.SelectHostAsync();
+                await ui.SelectVmAsync(Web01);
+
+                ui.Item("toolStripButtonReset").PerformClick();
+
+                await PluginOnUi.WaitForAsync(() => Convert.ToUInt16(PluginOnUi.WmiVm(Web01)["RequestedState"]) == 11);
+                Assert.Equal(VmComputerSystemState.Running, ui.Vm(Web01).State);
+            });
+        }
+
+        [Fact]
+        public void PausedVmResumes()
+        {
+            PluginOnUi.Run(async ui =>
+            {
+                await ui.SelectHostAsync();
+                await ui.SelectVmAsync(Web01);
+
+                ui.Item("toolStripButtonPause").PerformClick();
+                await PluginOnUi.WaitForAsync(() => ui.Vm(Web01).State == VmComputerSystemState.Paused);
+                var resume = ui.Item("toolStripButtonResume");
+                await PluginOnUi.WaitForAsync(() => resume.Available);
+                resume.PerformClick();
+
+                await PluginOnUi.WaitForAsync(() => ui.Vm(Web01).State == VmComputerSystemState.Running);
+            });
+        }
+
+        [Fact]
+        public void AppliedCheckpointBringsTheVmBackToIt()
+        {
+            PluginOnUi.Run(async ui =>
+            {
+                var checkpoint = await ui.Manager.SnapshotVmAsync(ui.Host, Db01);
+                var db01 = ui.Vm(Db01);
+                await ui.Manager.RenameVmAsync(db01, "db01", "after the checkpoint", ui.Manager.GetVmNotes(db01));
+                await ui.SelectHostAsync();
+                await ui.SelectVmAsync(Db01);
+                await ui.SelectCheckpointAsync(checkpoint);
+
+                ui.Item("toolStripButtonApply").PerformClick();
+
+                await PluginOnUi.WaitForAsync(() => ui.Manager.GetVmNotes(ui.Vm(Db01)) != "after the checkpoint");
+                Assert.Contains(ui.Messages, m => m.Contains("apply"));
+            });
+        }
+
+        [Fact]
+        public void RenamedCheckpointTakesTheNameGiven()
+        {
+            PluginOnUi.Run(async ui =>
+            {
+                var checkpoint = await ui.Manager.SnapshotVmAsync(ui.Host, Web01);
+                await ui.SelectHostAsync();
+                await ui.SelectVmAsync(Web01);
+                await ui.SelectCheckpointAsync(checkpoint);
+                ui.Answer = form =>
+                {
+                    PluginOnUi.Find<TextBox>(form, "tBSnapshotName").Text = "before update";
+                    PluginOnUi.Click(form, "buttonOk");
+                };
+
+                ui.Item("toolStripButtonRenameSnap").PerformClick();
+
+                await PluginOnUi.WaitForAsync(() => ui.Manager.GetSnapshots(ui.Host, Web01).Any(s => s.Id == checkpoint && s.Name == "before update"));
+            });
+        }
+
+        /// <summary>
+        /// Deleting a checkpoint taken after another asks unless its "don't ask" setting is on; the
+        /// other checkpoint's node keeps its checkpoint (the toolbar reads it after the delete).
+        /// </summary>
+        [Theory]
+        [InlineData("toolStripButtonDeleteSnap", false)]
+        [InlineData("toolStripButtonDeleteSnap", true)]
+        [InlineData("toolStripButtonDeleteSnapTree", false)]
+        public void DeletedCheckpointLeavesTheVm(string button, bool dontAsk)
+        {
+            PluginOnUi.Run(async ui =>
+            {
+                if (dontAsk)
+                {
+                    ApplicationData.Current.RoamingSettings.Values[ConfirmationDialog.ConfirmationDeleteSnapshot] = true;
+                    ApplicationData.Current.RoamingSettings.Values[ConfirmationDialog.ConfirmationDeleteTree] = true;
+                }
+                var before = ui.CheckpointCount(Web01);
+                var checkpoint = await ui.Manager.SnapshotVmAsync(ui.Host, Web01);
+                await ui.SelectHostAsync();
+                await ui.SelectVmAsync(Web01);
+                await ui.SelectCheckpointAsync(checkpoint);
+                var parent = ui.Checkpoints.SelectedNode.Parent;
+
+                ui.Item(button).PerformClick();
+
+                await PluginOnUi.WaitForAsync(() => ui.CheckpointCount(Web01) == before);
+                Assert.DoesNotContain(ui.Manager.GetSnapshots(ui.Host, Web01), s => s.Id == checkpoint);
+                await PluginOnUi.WaitForAsync(() => PluginOnUi.FindNode(ui.Checkpoints.Nodes, checkpoint) == null);
+                Assert.NotNull(parent.Tag);
+                Assert.DoesNotContain(ui.Messages, m => m.Contains("failed"));
+                Assert.Equal(dontAsk ? 0 : 1, ui.Opened.Count(n => n == "ConfirmationDialog"));
+            });
+        }
+
+        [Fact]
+        public void RenamedVmTakesTheNameGiven()
+        {
+            PluginOnUi.Run(async ui =>
+            {
+                await ui.SelectHostAsync();
+                await ui.SelectVmAsync(Db01);
+                ui.Answer = form =>
+                {
+                    PluginOnUi.Find<TextBox>(form, "textBoxName").Text = "db02";
+                    PluginOnUi.Click(form, "buttonOk");
+                };
+
+                ui.Item("toolStripButtonRenameVM").PerformClick();
+
+                await PluginOnUi.WaitForAsync(() => (string)PluginOnUi.WmiVm(Db01)["ElementName"] == "db02");
+            });
+        }
+
+        /// <summary>
+        /// A running VM is turned off and deleted; it is not switched on again first.
+        /// </summary>
+        [Fact]
+        public void DeletedVmIsGoneFromTheHost()
+        {
+            PluginOnUi.Run(async ui =>
+            {
+                await ui.SelectHostAsync();
+                await ui.SelectVmAsync(Web01);
+
+                ui.Item("toolStripButtonDeleteVM").PerformClick();
+
+                await PluginOnUi.WaitForAsync(() => PluginOnUi.WmiVm(Web01) == null);
+                Assert.Contains("FormVmDeleteOptions", ui.Opened);
+                Assert.DoesNotContain(ui.Messages, m => m.Contains("failed"));
+                await PluginOnUi.WaitForAsync(() => ui.Rows.Count == 2);
+            });
+        }
+
+        [Fact]
+        public void InfoPanelShowsTheSelectedVm()
+        {
+            PluginOnUi.Run(async ui =>
+            {
+                await ui.SelectHostAsync();
+                await ui.SelectVmAsync(Web01);
+
+                var id = PluginOnUi.Find<Label>(ui.Plugin, "labelVmId");
+                await PluginOnUi.WaitForAsync(() => id.Text == Web01.ToString());
+                Assert.Equal("No", PluginOnUi.Find<Label>(ui.Plugin, "labelClustered").Text);
+                Assert.True(PluginOnUi.Find<Panel>(ui.Plugin, "panelVmInfo").Visible);
+            });
+        }
+
+        [Fact]
+        public void CreateVhdActionMakesTheDiskAndGivesItsPath()
+        {
+            PluginOnUi.Run(async ui =>
+            {
+                const string path = @"C:\Hyper-V\Virtual Hard Disks\new01.vhdx";
+                ui.Answer = form =>
+                {
+                    PluginOnUi.Find<TextBox>(form, "textBoxPath").Text = path;
+                    PluginOnUi.Click(form, "buttonOk");
+                };
+
+                var result = await ui.Plugin.ProcessActionAsync(PluginActionName.CreateVHD);
+
+                Assert.Equal(path, result);
+                Assert.True(System.IO.File.Exists(System.IO.Path.Combine(ui.Setup.HostsFolder, "localhost.files", "C", "Hyper-V", "Virtual Hard Disks", "new01.vhdx")));
+            });
+        }
+
+        [Fact]
+        public void RenameObjectActionGivesTheNameAndNotesEntered()
+        {
+            PluginOnUi.Run(async ui =>
+            {
+                ui.Answer = form =>
+                {
+                    PluginOnUi.Find<TextBox>(form, "textBoxName").Text = "web02";
+                    PluginOnUi.Click(form, "buttonOk");
+                };
+
+                var result = await ui.Plugin.ProcessActionAsync(PluginActionName.RenameObject,
+                    Tuple.Create("Rename virtual machine", "web01", "front end", (IWin32Window)null));
+
+                Assert.Equal(Tuple.Create("web02", "front end"), result);
+            });
+        }
+
+        /// <summary>
+        /// An action that gives nothing back (unknown, or its dialog cancelled) answers null, which
+        /// the Manager reads as "nothing done".
+        /// </summary>
+        [Fact]
+        public void ActionsThatGiveNothingBackAnswerNull()
+        {
+            PluginOnUi.Run(async ui =>
+            {
+                ui.Answer = form => PluginOnUi.Click(form, "buttonCancel");
+
+                Assert.Null(await ui.Plugin.ProcessActionAsync("NoSuchAction"));
+                Assert.Null(await ui.Plugin.ProcessActionAsync(PluginActionName.CreateVHD));
+            });
+        }
+
+        /// <summary>
+        /// The tests run as the code finds the licence (the free edition here): enabling
+        /// replication is blocked with the licence message and opens no wizard.
+        /// </summary>
+        [Fact]
+        public void EnableReplicationIsBlockedInTheFreeEdition()
+        {
+            PluginOnUi.Run(async ui =>
+            {
+                Assert.True(ui.Manager.LicenseHelper.IsFreeVersion);
+                await ui.SelectHostAsync();
+                await ui.SelectVmAsync(Web01);
+                ui.Answer = form => form.Close();
+
+                ui.Field<ToolStripMenuItem>("enableReplicationToolStripMenuItem").PerformClick();
+
+                await PluginOnUi.WaitForAsync(() => ui.Opened.Contains("MessageLinkForm"));
+                Assert.DoesNotContain("SelectHost", ui.Opened);
+                Assert.DoesNotContain("EnableReplication", ui.Opened);
+            });
+        }
+
+        /// <summary>
+        /// Connect starts the VM when it is off (asking first) and opens its guest console; a
+        /// running VM goes straight to the console. Here the console program is absent, so the
+        /// attempt ends in its error message.
+        /// </summary>
+        [Theory]
+        [InlineData("6A7C2B1E-3F4D-4E5A-9B8C-1D2E3F4A5B6C", "web01")]
+        [InlineData("8B9D4C3F-5A6E-4F7B-8C9D-2E3F4A5B6C7D", "db01")]
+        public void ConnectOpensTheGuestConsole(string vmId, string name)
+        {
+            PluginOnUi.Run(async ui =>
+            {
+                await ui.SelectHostAsync();
+                await ui.SelectVmAsync(new Guid(vmId));
+
+                ui.Item("toolStripMenuItemConnectViaConsole").PerformClick();
+
+                await PluginOnUi.WaitForAsync(() => ui.Messages.Any(m => m.Contains("VM connection can not be opened for VM '" + name + "'")));
+                await PluginOnUi.WaitForAsync(() => ui.Vm(new Guid(vmId)).State == VmComputerSystemState.Running);
+            });
+        }
+
+        /// <summary>
+        /// The manager's state event brings a change made elsewhere into the toolbar of the
+        /// selected VM.
+        /// </summary>
+        [Fact]
+        public void StateChangedElsewhereReachesTheToolbar()
+        {
+            PluginOnUi.Run(async ui =>
+            {
+                await ui.SelectHostAsync();
+                await ui.SelectVmAsync(Db01);
+                var start = ui.Item("toolStripButtonStart");
+                var turnOff = ui.Item("toolStripButtonTurnOff");
+                await PluginOnUi.WaitForAsync(() => start.Available);
+
+                await ui.Manager.StartVmAsync(ui.Host, Db01);
+                ui.Manager.UpdateState(ui.Manager.GetVmInfo(ui.Host, Db01), WmiOperation.Modified);
+
+                await PluginOnUi.WaitForAsync(() => turnOff.Available && !start.Available);
+            });
+        }
+
+        /// <summary>
+        /// The Manager's idle call (on a thread of its own) reads the listed VMs' summaries again.
+        /// </summary>
+        [Fact]
+        public void IdleCallRefreshesTheListedVms()
+        {
+            PluginOnUi.Run(async ui =>
+            {
+                await ui.SelectHostAsync();
+                var row = ui.Rows.Single(v => v.VmId == Web01);
+                var summary = row.Summary;
+
+                await Task.Run(() => ((IPlugin)ui.Plugin).OnIdle());
+
+                await PluginOnUi.WaitForAsync(() => row.Summary != null && !ReferenceEquals(row.Summary, summary));
             });
         }
 
@@ -113,7 +436,11 @@ namespace LorreTro.Tests
         {
             _setup = setup;
             _form = form;
-            Plugin = new HyperVManagerPlugin { Dock = DockStyle.Fill };
+            // The Manager's way: the type ProductInfo names, from its assembly file beside the program.
+            var info = ProductInfo.GetPluginsInfo().Single(p => p.Item1 == "LorreTro.HyperVManager.Plugin.dll");
+            var folder = Path.GetDirectoryName(new Uri(typeof(EmptyPlugin).Assembly.CodeBase).LocalPath);
+            Plugin = (HyperVManagerPlugin)Activator.CreateInstance(Assembly.LoadFrom(Path.Combine(folder, info.Item1)).GetType(info.Item2, true));
+            Plugin.Dock = DockStyle.Fill;
             form.Controls.Add(Plugin);
         }
 
@@ -128,6 +455,14 @@ namespace LorreTro.Tests
         /// <summary>The texts of the message boxes shown by the plug-in or through the view.</summary>
         public List<string> Messages { get; } = new List<string>();
 
+        /// <summary>The warnings and errors logged during the test.</summary>
+        public static log4net.Appender.MemoryAppender Logged { get; private set; }
+
+        /// <summary>The type names of the dialogs other than message boxes that opened, in order.</summary>
+        public List<string> Opened { get; } = new List<string>();
+
+        private readonly HashSet<Form> _answered = new HashSet<Form>();
+
         /// <summary>What the view's message boxes answer.</summary>
         public DialogResult ViewAnswer { get; set; } = DialogResult.Yes;
 
@@ -137,7 +472,7 @@ namespace LorreTro.Tests
         public static void Run(Func<PluginOnUi, Task> body)
         {
             Exception failure = null;
-            var log = new log4net.Appender.MemoryAppender { Threshold = log4net.Core.Level.Warn };
+            var log = Logged = new log4net.Appender.MemoryAppender { Threshold = log4net.Core.Level.Warn };
             var repository = (log4net.Repository.Hierarchy.Hierarchy)log4net.LogManager.GetRepository();
             repository.Root.AddAppender(log);
             repository.Configured = true;
@@ -224,15 +559,21 @@ namespace LorreTro.Tests
             _answering = true;
             try
             {
-                foreach (var dialog in Application.OpenForms.Cast<Form>().Where(f => f != _form && f.Visible && f.Modal).ToList())
+                foreach (var dialog in Application.OpenForms.Cast<Form>().Where(f => f != _form && f.Visible && (f.Modal || f.GetType().Name.Contains("MessageBox"))).ToList())
                 {
                     if (dialog.GetType().Name.Contains("MessageBox"))
                     {
-                        Messages.Add(string.Join(" ", dialog.Controls.Cast<Control>().Select(c => c.Text)));
+                        // Mono's message box draws its text itself: it is read from the form's fields.
+                        Messages.Add(string.Join(" ", dialog.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
+                            .Where(f => f.FieldType == typeof(string)).Select(f => (string)f.GetValue(dialog))
+                            .Concat(dialog.Controls.Cast<Control>().Select(c => c.Text))));
                         dialog.Close();
                     }
-                    else
+                    else if (_answered.Add(dialog))
+                    {
+                        Opened.Add(dialog.GetType().Name);
                         Answer(dialog);
+                    }
                 }
             }
             finally
@@ -300,13 +641,58 @@ namespace LorreTro.Tests
 
         public VMInfo Vm(Guid vmId) => Manager.GetVmInfo(Host, vmId);
 
-        public static async Task WaitForAsync(Func<bool> condition, [System.Runtime.CompilerServices.CallerLineNumber] int line = 0)
+        /// <summary>The VM as the stand-in host holds it; null when it has none.</summary>
+        public static ManagementObject WmiVm(Guid vmId)
+        {
+            using (var searcher = new ManagementObjectSearcher(new ManagementScope(@"\\hvhost01\root\virtualization\v2"),
+                new ObjectQuery("SELECT * FROM Msvm_ComputerSystem WHERE Name = '" + vmId.ToString().ToUpperInvariant() + "'")))
+                return searcher.Get().OfType<ManagementObject>().SingleOrDefault();
+        }
+
+        /// <summary>The number of checkpoints of the VM; -1 while the host is changing them.</summary>
+        public int CheckpointCount(Guid vmId)
+        {
+            try
+            {
+                return Manager.GetSnapshots(Host, vmId).Count(s => s.IsSnapshot);
+            }
+            catch (ManagementException)
+            {
+                return -1;
+            }
+        }
+
+        /// <summary>Selects the checkpoint in the tree once the tree shows it.</summary>
+        public async Task SelectCheckpointAsync(Guid id)
+        {
+            await WaitForAsync(() => FindNode(Checkpoints.Nodes, id) != null);
+            Checkpoints.SelectedNode = FindNode(Checkpoints.Nodes, id);
+        }
+
+        /// <summary>The node of the checkpoint in the tree; null when the tree has none.</summary>
+        public static TreeNode FindNode(TreeNodeCollection nodes, Guid id)
+        {
+            foreach (TreeNode node in nodes)
+            {
+                if (node.Tag is SnapshotNode snapshot && snapshot.IsSnapshot && snapshot.Id == id)
+                    return node;
+                var found = FindNode(node.Nodes, id);
+                if (found != null)
+                    return found;
+            }
+            return null;
+        }
+
+        /// <summary>A control or menu item of the plug-in by its designer field.</summary>
+        public T Field<T>(string name) => (T)typeof(HyperVManagerPlugin).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Plugin);
+
+        public static async Task WaitForAsync(Func<bool> condition, Func<string> describe = null, [System.Runtime.CompilerServices.CallerLineNumber] int line = 0)
         {
             var end = DateTime.UtcNow.AddSeconds(60);
             while (!condition())
             {
                 if (DateTime.UtcNow > end)
-                    throw new TimeoutException("The condition of line " + line + " was not met.");
+                    throw new TimeoutException("The condition of line " + line + " was not met. " + describe?.Invoke());
                 await Task.Delay(50);
             }
         }
