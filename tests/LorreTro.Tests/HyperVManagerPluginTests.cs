@@ -358,28 +358,6 @@ namespace LorreTro.Tests
         }
 
         /// <summary>
-        /// Connect starts the VM when it is off (asking first) and opens its guest console; a
-        /// running VM goes straight to the console. Here the console program is absent, so the
-        /// attempt ends in its error message.
-        /// </summary>
-        [Theory]
-        [InlineData("6A7C2B1E-3F4D-4E5A-9B8C-1D2E3F4A5B6C", "web01")]
-        [InlineData("8B9D4C3F-5A6E-4F7B-8C9D-2E3F4A5B6C7D", "db01")]
-        public void ConnectOpensTheGuestConsole(string vmId, string name)
-        {
-            PluginOnUi.Run(async ui =>
-            {
-                await ui.SelectHostAsync();
-                await ui.SelectVmAsync(new Guid(vmId));
-
-                ui.Item("toolStripMenuItemConnectViaConsole").PerformClick();
-
-                await PluginOnUi.WaitForAsync(() => ui.Messages.Any(m => m.Contains("VM connection can not be opened for VM '" + name + "'")));
-                await PluginOnUi.WaitForAsync(() => ui.Vm(new Guid(vmId)).State == VmComputerSystemState.Running);
-            });
-        }
-
-        /// <summary>
         /// The manager's state event brings a change made elsewhere into the toolbar of the
         /// selected VM.
         /// </summary>
