@@ -1305,7 +1305,7 @@ namespace LorreTro.VmConsole.Plugin {
                 if (_getHostDvdTask == null)
                     _getHostDvdTask = Task.Run(async () =>
                     {
-                        if (this.VmInfo.GetGeneration() == VirtualSystemSubType.Generation2VM)
+                        if (this.VmInfo.GetGeneration() == VirtualSystemSubType.Generation2)
                         {
                             lock (_syncDvdDriveInformation)
                             {

@@ -26,15 +26,15 @@ namespace LorreTro.UI
 
     /// <summary>
     /// Open dialog for a machine without the common dialogs (Server Core): the folders and files of
-    /// this machine as WMI lists them (Win32_Directory, CIM_DataFile). The path box takes any
-    /// folder (Enter opens it); in File mode OK returns the chosen file, in Folder mode the open
-    /// folder or the chosen one.
+    /// this machine, or of the machine a given CIMV2 scope names, as WMI lists them (Win32_Directory,
+    /// CIM_DataFile). The path box takes any folder (Enter opens it); in File mode OK returns the
+    /// chosen file, in Folder mode the open folder or the chosen one.
     /// </summary>
     public class WmiOpenFileDialog : Form
     {
         private readonly OpenDialogMode _mode;
         private readonly FileExtensions[] _filters;
-        private readonly ManagementScope _scope = WmiHelper.GetLocalScope(WmiConnectionType.CimV2);
+        private readonly ManagementScope _scope;
         private string _folder;
 
         private readonly TextBox _pathBox = new TextBox { Dock = DockStyle.Fill };
@@ -44,8 +44,9 @@ namespace LorreTro.UI
         private readonly Button _okButton = new Button { Text = "OK", Dock = DockStyle.Right, Width = 75 };
         private readonly Button _cancelButton = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Dock = DockStyle.Right, Width = 75 };
 
-        public WmiOpenFileDialog(string dir, OpenDialogMode mode, FileExtensions[] filters)
+        public WmiOpenFileDialog(string dir, OpenDialogMode mode, FileExtensions[] filters, ManagementScope scope = null)
         {
+            _scope = scope ?? WmiHelper.GetLocalScope(WmiConnectionType.CimV2);
             _mode = mode;
             _filters = filters ?? new FileExtensions[0];
 

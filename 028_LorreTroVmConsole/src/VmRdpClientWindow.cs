@@ -898,6 +898,20 @@ namespace LorreTro.VmConsole
             return new Size();
         }
 
+        /// <summary>
+        /// The plug-in has a new screenshot (its ScreenshotGenerated, raised on any thread): it is
+        /// put on the clipboard from the UI thread.
+        /// </summary>
+        private void CaptureScreen()
+        {
+            if (InvokeRequired)
+            {
+                BeginInvoke(new Action(CaptureScreen));
+                return;
+            }
+            _hvp.StoreScreenshot();
+        }
+
         private void captureScreenToolStripMenuItem_Click(object sender, EventArgs e)
         {
             var size = GetContainerSize();

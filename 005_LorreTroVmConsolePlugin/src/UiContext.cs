@@ -1,0 +1,19 @@
+namespace LorreTro.VmConsole.Plugin
+{
+    using System.Threading;
+    using System.Windows.Forms;
+
+    /// <summary>
+    /// The console's UI thread context: the plug-in is set up on the UI thread before the first
+    /// window exists, so the Windows Forms synchronization context is put in place here for the
+    /// task scheduler the plug-in builds from it.
+    /// </summary>
+    internal static class UiContext
+    {
+        public static void Initialize()
+        {
+            if (!(SynchronizationContext.Current is WindowsFormsSynchronizationContext))
+                SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+        }
+    }
+}

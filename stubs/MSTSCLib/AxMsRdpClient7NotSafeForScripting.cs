@@ -1,0 +1,191 @@
+// Stands in for the Remote Desktop ActiveX control (AxMSTSCLib.AxMsRdpClient7NotSafeForScripting)
+// as a plain control. It speaks no RDP and shows no remote screen: Connect opens a TCP connection
+// to Server on AdvancedSettings8.RDPPort in the background, then reports Connected (and keeps the
+// socket until Disconnect) or a disconnect with the reason the real control gives for the socket
+// error. Full screen maximises the owning form without borders; Ctrl+Alt+Break leaves it.
+using System;
+using System.ComponentModel;
+using System.Drawing;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using MSTSCLib;
+
+namespace AxMSTSCLib
+{
+    public class AxMsRdpClient7NotSafeForScripting : Control, ISupportInitialize, IMsRdpClientNonScriptable3
+    {
+        // Disconnect reasons of the real control: local disconnect, DNS lookup failed, socket
+        // connect failed, connection timed out.
+        private const int LocalDisconnect = 1;
+        private const int DnsLookupFailed = 260;
+        private const int SocketConnectFailed = 516;
+        private const int ConnectionTimedOut = 264;
+
+        private TcpClient _tcp;
+        private bool _fullScreen;
+        private FormBorderStyle _savedBorder;
+        private FormWindowState _savedState;
+
+        public event EventHandler OnConnecting;
+        public event EventHandler OnConnected;
+        public event EventHandler OnLoginComplete;
+        public event EventHandler OnEnterFullScreenMode;
+        public event EventHandler OnLeaveFullScreenMode;
+        public event IMsTscAxEvents_OnDisconnectedEventHandler OnDisconnected;
+        public event IMsTscAxEvents_OnRemoteDesktopSizeChangeEventHandler OnRemoteDesktopSizeChange;
+
+        public string Server { get; set; }
+        public string Domain { get; set; }
+        public string UserName { get; set; }
+        public int ColorDepth { get; set; } = 32;
+        public int DesktopWidth { get; set; }
+        public int DesktopHeight { get; set; }
+        public string FullScreenTitle { get; set; }
+        public string ConnectingText { get; set; }
+        public string ConnectedStatusText { get; set; }
+        public short Connected { get; private set; }
+        public ExtendedDisconnectReasonCode ExtendedDisconnectReason { get; private set; }
+        public IMsRdpClientAdvancedSettings7 AdvancedSettings8 { get; } = new IMsRdpClientAdvancedSettings7();
+        public IMsRdpClientSecuredSettings SecuredSettings2 { get; } = new IMsRdpClientSecuredSettings();
+
+        public IMsRdpDriveCollection DriveCollection { get; } = new DriveCollection();
+        public bool RedirectDynamicDevices { get; set; }
+        public bool RedirectDynamicDrives { get; set; }
+
+        public bool FullScreen
+        {
+            get { return _fullScreen; }
+            set
+            {
+                var form = FindForm();
+                if (value == _fullScreen || form == null)
+                {
+                    _fullScreen = value;
+                    return;
+                }
+                _fullScreen = value;
+                if (value)
+                {
+                    _savedBorder = form.FormBorderStyle;
+                    _savedState = form.WindowState;
+                    form.FormBorderStyle = FormBorderStyle.None;
+                    form.WindowState = FormWindowState.Maximized;
+                    OnEnterFullScreenMode?.Invoke(this, EventArgs.Empty);
+                }
+                else
+                {
+                    form.FormBorderStyle = _savedBorder;
+                    form.WindowState = _savedState;
+                    OnLeaveFullScreenMode?.Invoke(this, EventArgs.Empty);
+                }
+            }
+        }
+
+        public void BeginInit() { }
+
+        public void EndInit() { }
+
+        public object GetOcx() => this;
+
+        public void Connect()
+        {
+            if (Connected != 0)
+                return;
+            Connected = 2;
+            OnConnecting?.Invoke(this, EventArgs.Empty);
+            var server = Server;
+            var port = AdvancedSettings8.RDPPort;
+            Task.Run(() =>
+            {
+                var tcp = new TcpClient();
+                try
+                {
+                    if (!tcp.ConnectAsync(server, port).Wait(TimeSpan.FromSeconds(10)))
+                        throw new SocketException((int)SocketError.TimedOut);
+                    return Tuple.Create(tcp, 0);
+                }
+                catch (Exception ex)
+                {
+                    tcp.Close();
+                    var socketError = (ex.GetBaseException() as SocketException)?.SocketErrorCode;
+                    return Tuple.Create((TcpClient)null,
+                        socketError == SocketError.HostNotFound || socketError == SocketError.NoData || socketError == SocketError.TryAgain ? DnsLookupFailed
+                        : socketError == SocketError.TimedOut ? ConnectionTimedOut : SocketConnectFailed);
+                }
+            }).ContinueWith(t =>
+            {
+                if (IsDisposed)
+                {
+                    t.Result.Item1?.Close();
+                    return;
+                }
+                if (t.Result.Item1 != null)
+                {
+                    _tcp = t.Result.Item1;
+                    Connected = 1;
+                    OnConnected?.Invoke(this, EventArgs.Empty);
+                    OnLoginComplete?.Invoke(this, EventArgs.Empty);
+                    Invalidate();
+                }
+                else
+                {
+                    Connected = 0;
+                    ExtendedDisconnectReason = ExtendedDisconnectReasonCode.exDiscReasonNoInfo;
+                    OnDisconnected?.Invoke(this, new IMsTscAxEvents_OnDisconnectedEvent(t.Result.Item2));
+                }
+            }, TaskScheduler.FromCurrentSynchronizationContext());
+        }
+
+        public void Disconnect()
+        {
+            if (Connected == 0)
+                return;
+            _tcp?.Close();
+            _tcp = null;
+            Connected = 0;
+            ExtendedDisconnectReason = ExtendedDisconnectReasonCode.exDiscReasonAPIInitiatedDisconnect;
+            OnDisconnected?.Invoke(this, new IMsTscAxEvents_OnDisconnectedEvent(LocalDisconnect));
+            Invalidate();
+        }
+
+        public string GetErrorDescription(uint disconnectReason, uint extendedDisconnectReason)
+        {
+            switch (disconnectReason)
+            {
+                case LocalDisconnect:
+                    return "The connection was ended locally.";
+                case DnsLookupFailed:
+                    return $"The computer '{Server}' could not be found.\nCheck the name of the remote computer.";
+                case ConnectionTimedOut:
+                    return $"The connection to '{Server}' timed out.";
+                case SocketConnectFailed:
+                    return $"The remote computer '{Server}' could not be reached on port {AdvancedSettings8.RDPPort}.\nCheck that remote access is enabled and the computer is turned on.";
+                default:
+                    return $"The connection was ended (reason {disconnectReason}, {extendedDisconnectReason}).";
+            }
+        }
+
+        protected override void OnKeyDown(KeyEventArgs e)
+        {
+            if (_fullScreen && e.KeyData == (Keys.Control | Keys.Alt | Keys.Pause))
+                FullScreen = false;
+            base.OnKeyDown(e);
+        }
+
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            base.OnPaint(e);
+            if (Connected == 1)
+                TextRenderer.DrawText(e.Graphics, $"{Server}:{AdvancedSettings8.RDPPort} {AdvancedSettings8.PCB}\n(no remote display in this Remote Desktop stand-in)",
+                    Font, ClientRectangle, Color.Gray, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.WordBreak);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                _tcp?.Close();
+            base.Dispose(disposing);
+        }
+    }
+}

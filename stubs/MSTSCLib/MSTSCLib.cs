@@ -1,0 +1,112 @@
+// Stands in for the Remote Desktop ActiveX control's type library (MSTSCLib): the settings
+// interfaces, event argument types and disconnect reason codes the guest console uses. Codes keep
+// the values of the real library.
+using System.IO;
+using System.Linq;
+
+namespace MSTSCLib
+{
+    public enum ExtendedDisconnectReasonCode
+    {
+        exDiscReasonNoInfo = 0,
+        exDiscReasonAPIInitiatedDisconnect = 1,
+        exDiscReasonAPIInitiatedLogoff = 2,
+    }
+
+    public class IMsTscAxEvents_OnDisconnectedEvent
+    {
+        public int discReason;
+
+        public IMsTscAxEvents_OnDisconnectedEvent(int discReason)
+        {
+            this.discReason = discReason;
+        }
+    }
+
+    public class IMsTscAxEvents_OnRemoteDesktopSizeChangeEvent
+    {
+        public int width;
+        public int height;
+
+        public IMsTscAxEvents_OnRemoteDesktopSizeChangeEvent(int width, int height)
+        {
+            this.width = width;
+            this.height = height;
+        }
+    }
+
+    public delegate void IMsTscAxEvents_OnDisconnectedEventHandler(object sender, IMsTscAxEvents_OnDisconnectedEvent e);
+
+    public delegate void IMsTscAxEvents_OnRemoteDesktopSizeChangeEventHandler(object sender, IMsTscAxEvents_OnRemoteDesktopSizeChangeEvent e);
+
+    /// <summary>The advanced settings the console sets; the control keeps them as given.</summary>
+    public class IMsRdpClientAdvancedSettings7
+    {
+        public int allowBackgroundInput { get; set; }
+        public int AcceleratorPassthrough { get; set; }
+        public int Compress { get; set; }
+        public int BitmapPersistence { get; set; }
+        public int BitmapPeristence { get; set; }
+        public int BitmapCacheSize { get; set; }
+        public int BitmapVirtualCacheSize { get; set; }
+        public int CachePersistenceActive { get; set; }
+        public int RDPPort { get; set; } = 3389;
+        public int EnableWindowsKey { get; set; }
+        public int ContainerHandledFullScreen { get; set; }
+        public uint AuthenticationLevel { get; set; }
+        public bool SmartSizing { get; set; }
+        public bool EnableCredSspSupport { get; set; }
+        public bool NegotiateSecurityLayer { get; set; } = true;
+        public bool EnableAutoReconnect { get; set; }
+        public bool GrabFocusOnConnect { get; set; }
+        public bool DisplayConnectionBar { get; set; }
+        public bool RedirectDrives { get; set; }
+        public bool RedirectPrinters { get; set; }
+        public bool RedirectPorts { get; set; }
+        public bool RedirectSmartCards { get; set; }
+        public bool RedirectClipboard { get; set; }
+        public bool RedirectPOSDevices { get; set; }
+        public string PCB { get; set; }
+        public string AuthenticationServiceClass { get; set; }
+        public string ClearTextPassword { internal get; set; }
+    }
+
+    public class IMsRdpClientSecuredSettings
+    {
+        public int KeyboardHookMode { get; set; }
+    }
+
+    public interface IMsRdpDrive
+    {
+        string Name { get; }
+    }
+
+    public interface IMsRdpDriveCollection
+    {
+        uint DriveCount { get; }
+
+        IMsRdpDrive get_DriveByIndex(uint index);
+    }
+
+    public interface IMsRdpClientNonScriptable3
+    {
+        IMsRdpDriveCollection DriveCollection { get; }
+        bool RedirectDynamicDevices { get; set; }
+        bool RedirectDynamicDrives { get; set; }
+    }
+
+    /// <summary>The drives of this machine that a session could redirect.</summary>
+    internal class DriveCollection : IMsRdpDriveCollection
+    {
+        private class Drive : IMsRdpDrive
+        {
+            public string Name { get; set; }
+        }
+
+        private readonly Drive[] _drives = DriveInfo.GetDrives().Select(d => new Drive { Name = d.Name }).ToArray();
+
+        public uint DriveCount => (uint)_drives.Length;
+
+        public IMsRdpDrive get_DriveByIndex(uint index) => _drives[index];
+    }
+}
