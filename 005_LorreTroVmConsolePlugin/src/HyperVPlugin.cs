@@ -260,6 +260,9 @@ namespace LorreTro.VmConsole.Plugin {
 
             try
             {
+                // The host's VM console port (GetPort) comes with its management service's state.
+                Task.Run(() => _host.UpdateVmmsService()).Wait();
+
                 // Start WMI VM watcher
                 using (new TimeMeter("StartVmWatcher"))
                     _vmWatcherId = _hvManager.StartVmWatcher(_host, VmWatcherCallback, null);
@@ -377,15 +380,21 @@ namespace LorreTro.VmConsole.Plugin {
                         .ConfigureAwait(false);
                     if (thumbnailImage != null)
                     {
-                        var vmThumbnail = new Bitmap(containerSize.Width, containerSize.Height, System.Drawing.Imaging.PixelFormat.Format16bppRgb565);
+                        var vmThumbnail = new Bitmap(containerSize.Width, containerSize.Height, System.Drawing.Imaging.PixelFormat.Format32bppRgb);
                         var r = new Rectangle(new Point(0, 0), containerSize);
-                        var vmThumbnailBitmapData = vmThumbnail.LockBits(r, System.Drawing.Imaging.ImageLockMode.WriteOnly, System.Drawing.Imaging.PixelFormat.Format16bppRgb565);
-                        // Marshal.Copy copies width * height * 2 bytes, one per byte of a 16bpp
-                        // RGB565 pixel. A 640x480 capture copies 614400 bytes. The bitmap is
-                        // created with the same size and format, so its stride equals width * 2
-                        // when the width is even. The thumbnail array must hold at least that many
-                        // bytes, or Copy throws and the catch below only logs it.
-                        Marshal.Copy(thumbnailImage, 0, vmThumbnailBitmapData.Scan0, containerSize.Width * containerSize.Height * 2); // 2 byte per pixel
+                        var vmThumbnailBitmapData = vmThumbnail.LockBits(r, System.Drawing.Imaging.ImageLockMode.WriteOnly, System.Drawing.Imaging.PixelFormat.Format32bppRgb);
+                        // The thumbnail holds width * height 16bpp RGB565 pixels, 2 bytes each (a
+                        // 640x480 capture is 614400 bytes); each becomes one 32bpp pixel, its 5, 6
+                        // and 5 bits widened to 8 (Mono's GDI+ cannot lock or draw RGB565
+                        // bitmaps). The bitmap's stride is width * 4. A shorter thumbnail array
+                        // throws here, and the catch below only logs it.
+                        var pixels = new int[containerSize.Width * containerSize.Height];
+                        for (var i = 0; i < pixels.Length; i++)
+                        {
+                            var pixel = thumbnailImage[2 * i] | thumbnailImage[2 * i + 1] << 8;
+                            pixels[i] = (pixel >> 11 & 0x1F) * 255 / 31 << 16 | (pixel >> 5 & 0x3F) * 255 / 63 << 8 | (pixel & 0x1F) * 255 / 31;
+                        }
+                        Marshal.Copy(pixels, 0, vmThumbnailBitmapData.Scan0, pixels.Length);
                         vmThumbnail.UnlockBits(vmThumbnailBitmapData);
                         // Publish the finished bitmap only after UnlockBits, so StoreScreenshot
                         // never sees a locked or half-filled image.

@@ -12,7 +12,7 @@ namespace LorreTro.VmConsole.Plugin
     {
         public static void Initialize()
         {
-            if (!(SynchronizationContext.Current is WindowsFormsSynchronizationContext))
+            if (SynchronizationContext.Current == null)
                 SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
         }
     }

@@ -340,7 +340,7 @@ namespace System.Management
 			};
 		}
 
-		/// <summary>What every virtual machine has besides its resources: the integration services' settings, its shutdown component, its export settings and its replication defaults.</summary>
+		/// <summary>What every virtual machine has besides its resources: the integration services' settings, its shutdown component, its keyboard, its export settings and its replication defaults.</summary>
 		private static void AddSystemParts(CimRepository repo, CimNamespace ns, CimData vm, CimData settings)
 		{
 			string id = vm.Get("Name") as string;
@@ -368,6 +368,15 @@ namespace System.Management
 					["EnabledState"] = HyperVModel.State(vm) == HyperVModel.Running ? HyperVModel.Running : HyperVModel.Off
 				});
 				HyperVModel.Associate(repo, ns, "Msvm_SystemDevice", "GroupComponent", vm, "PartComponent", shutdown);
+			}
+			if (!repo.Associators(ns, vm, "Msvm_SystemDevice", "Msvm_Keyboard", null, null).Any())
+			{
+				var keyboard = repo.Create(ns, "Msvm_Keyboard", new Dictionary<string, object>
+				{
+					["SystemName"] = id, ["DeviceID"] = "Microsoft:" + id + "\\Keyboard", ["Name"] = "Keyboard", ["ElementName"] = "Keyboard",
+					["Caption"] = "Keyboard", ["EnabledState"] = HyperVModel.Running, ["UnicodeSupported"] = false
+				});
+				HyperVModel.Associate(repo, ns, "Msvm_SystemDevice", "GroupComponent", vm, "PartComponent", keyboard);
 			}
 			if (!repo.Associators(ns, vm, "Msvm_SystemExportSettingData", "Msvm_VirtualSystemExportSettingData", null, null).Any())
 			{

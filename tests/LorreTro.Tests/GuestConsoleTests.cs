@@ -1,0 +1,538 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using LorreTro.Helpers.Storage;
+using LorreTro.Manager.Interfaces;
+using LorreTro.Manager.Tools;
+using LorreTro.Virtualization;
+using LorreTro.Virtualization.Enums;
+using LorreTro.VmConsole.Plugin;
+using LorreTro.WMI;
+using Xunit;
+
+namespace LorreTro.Tests
+{
+    /// <summary>
+    /// The guest console's Hyper-V back end (005) as the console program (028) drives it: created
+    /// with new HyperVPlugin(), found by host and VM name (/console HVHOST01 web01), initialized
+    /// as the console window does, its events followed as the window follows them, over the
+    /// stand-in host HVHOST01 (web01 running, db01 off, test01 saved). Confirmations are turned
+    /// off in the settings, as "don't ask again" leaves them; other dialogs are answered.
+    /// </summary>
+    [Collection("WMI host")]
+    public class GuestConsoleTests
+    {
+        private static readonly Guid Web01 = new Guid("6A7C2B1E-3F4D-4E5A-9B8C-1D2E3F4A5B6C");
+        private static readonly Guid Db01 = new Guid("8B9D4C3F-5A6E-4F7B-8C9D-2E3F4A5B6C7D");
+
+        [Fact]
+        public void StartRunsTheVmAndConnects()
+        {
+            ConsoleOnUi.Run("db01", async c =>
+            {
+                Assert.True(c.Plugin.CanStart());
+
+                c.Plugin.Start();
+
+                await c.WaitForAsync(() => c.State == VmComputerSystemState.Running && c.Events.Contains("Connect"));
+                await c.WaitForAsync(() => c.Plugin.CanConnect() && !c.Plugin.CanStart());
+            });
+        }
+
+        [Theory]
+        [InlineData("TurnOff", VmComputerSystemState.Off)]
+        [InlineData("Shutdown", VmComputerSystemState.Off)]
+        [InlineData("Save", VmComputerSystemState.Saved)]
+        [InlineData("Pause", VmComputerSystemState.Paused)]
+        public void ActionChangesTheRunningVmsState(string action, VmComputerSystemState expected)
+        {
+            ConsoleOnUi.Run("web01", async c =>
+            {
+                typeof(HyperVPlugin).GetMethod(action).Invoke(c.Plugin, null);
+
+                await c.WaitForAsync(() => c.State == expected && c.Events.Contains("Disconnect") == (expected != VmComputerSystemState.Paused));
+            });
+        }
+
+        [Fact]
+        public void ResumeRunsThePausedVm()
+        {
+            ConsoleOnUi.Run("web01", async c =>
+            {
+                await c.Manager.PauseVmAsync(c.Host, Web01);
+                await c.WaitForAsync(() => c.Plugin.CanResume());
+
+                c.Plugin.Resume();
+
+                await c.WaitForAsync(() => c.State == VmComputerSystemState.Running);
+            });
+        }
+
+        [Fact]
+        public void ResetRestartsTheVm()
+        {
+            ConsoleOnUi.Run("web01", async c =>
+            {
+                c.Plugin.Reset();
+
+                await c.WaitForAsync(() => c.Plugin.GetStatus() == "Reseted");
+                Assert.Equal(VmComputerSystemState.Running, c.State);
+            });
+        }
+
+        [Fact]
+        public void CheckpointIsTakenAndBecomesTheRevertTarget()
+        {
+            ConsoleOnUi.Run("db01", async c =>
+            {
+                c.Plugin.Snapshot();
+
+                await c.WaitForAsync(() => c.Plugin.GetStatus() == "Checkpoint created");
+                var checkpoint = c.Manager.GetSnapshots(c.Host, Db01).Single(s => s.IsSnapshot);
+                Assert.Equal(checkpoint.Id, c.Manager.GetSnapshots(c.Host, Db01).Single(s => !s.IsSnapshot).ParentId);
+                Assert.True(c.Plugin.CanRevert());
+            });
+        }
+
+        [Fact]
+        public void RevertGoesBackToTheCheckpointAndRestartsTheVm()
+        {
+            ConsoleOnUi.Run("web01", async c =>
+            {
+                c.Plugin.Snapshot();
+                await c.WaitForAsync(() => c.Plugin.CanRevert() && c.Plugin.GetStatus() == "Checkpoint created");
+                await c.Manager.ChangeNotesAsync(c.Vm, "changed after the checkpoint", c.Manager.GetVmNotes(c.Vm));
+
+                c.Plugin.Revert();
+
+                await c.WaitForAsync(() => c.Plugin.GetStatus() == "Reverted");
+                await c.WaitForAsync(() => c.State == VmComputerSystemState.Running);
+                Assert.NotEqual("changed after the checkpoint", c.Manager.GetVmNotes(c.Vm));
+            });
+        }
+
+        [Fact]
+        public void IntegrationDiscGoesIntoTheVmsDvdDrive()
+        {
+            ConsoleOnUi.Run("dvd01", async c =>
+            {
+                c.Plugin.InsertIntegrationDisc();
+
+                await c.WaitForAsync(() => c.DvdMedia().EndsWith(@"\vmguest.iso", StringComparison.OrdinalIgnoreCase));
+            }, ConsoleOnUi.CreateVmWithDvdDrive);
+        }
+
+        [Fact]
+        public void SettingsDialogChangesTheVm()
+        {
+            ConsoleOnUi.Run("db01", async c =>
+            {
+                c.Answer = form =>
+                {
+                    ConsoleOnUi.Find<NumericUpDown>(form, "numericUpDownProcessors").Value = 3;
+                    ConsoleOnUi.Find<Button>(form, "buttonOk").PerformClick();
+                };
+
+                c.Plugin.OpenVmSettings(c.Window);
+
+                Assert.Equal("EditVm", c.Dialogs.Single());
+                await c.WaitForAsync(() => c.Processors() == 3ul);
+            });
+        }
+
+        [Fact]
+        public void AboutShowsTheProductDialog()
+        {
+            ConsoleOnUi.Run("web01", c =>
+            {
+                c.Plugin.About(c.Window);
+
+                Assert.Equal("AboutDialog", c.Dialogs.Single());
+                return Task.CompletedTask;
+            });
+        }
+
+        [Fact]
+        public void ScreenshotGoesToTheClipboard()
+        {
+            ConsoleOnUi.Run("web01", async c =>
+            {
+                Clipboard.Clear();
+                Assert.True(c.Plugin.CanCaptureScreen());
+
+                c.Plugin.CaptureScreen(64, 48);
+
+                await c.WaitForAsync(() => c.Events.Contains("Screenshot"));
+                c.Plugin.StoreScreenshot();
+                using (var image = Clipboard.GetImage())
+                    Assert.Equal(new System.Drawing.Size(64, 48), image.Size);
+            });
+        }
+
+        [Fact]
+        public void ClipboardTextIsTypedIntoTheGuest()
+        {
+            ConsoleOnUi.Run("web01", c =>
+            {
+                Clipboard.SetText("dir c:\\\r\nexit");
+
+                c.Plugin.SendClipboardText();
+
+                Assert.Equal("dir c:\\\nexit", c.TypedText());
+                Assert.Empty(c.Messages);
+                return Task.CompletedTask;
+            });
+        }
+
+        [Fact]
+        public void DvdMenuInsertsAnIsoAndEjectsIt()
+        {
+            ConsoleOnUi.Run("dvd01", async c =>
+            {
+                c.HostFile(@"C:\ISO\setup.iso");
+                c.Answer = form =>
+                {
+                    var list = ConsoleOnUi.Find<ListView>(form, null);
+                    var path = ConsoleOnUi.Find<TextBox>(form, null);
+                    if (path.Text != @"C:\ISO\")
+                    {
+                        path.Text = @"C:\ISO\";
+                        path.Focus();
+                        SendKeysTo(path, Keys.Enter);
+                        return;
+                    }
+                    list.Items.Cast<ListViewItem>().Single(i => i.Text == "setup.iso").Selected = true;
+                    form.AcceptButton.PerformClick();
+                };
+
+                var insert = await c.DvdMenuItemAsync("Insert Disk...");
+                insert.PerformClick();
+                await c.WaitForAsync(() => c.DvdMedia() == @"C:\ISO\setup.iso");
+
+                var eject = await c.DvdMenuItemAsync("Eject setup.iso");
+                eject.PerformClick();
+                await c.WaitForAsync(() => c.DvdMedia() == string.Empty);
+            }, ConsoleOnUi.CreateVmWithDvdDrive);
+        }
+
+        private static void SendKeysTo(Control control, Keys key)
+        {
+            typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(control, new object[] { new KeyEventArgs(key) });
+        }
+
+        [Fact]
+        public void RdpConnectionUsesTheHostsConsolePort()
+        {
+            ConsoleOnUi.Run("web01", c =>
+            {
+                Assert.Equal(2179u, c.Plugin.GetPort());
+                Assert.Equal("web01", c.Plugin.GetVmName());
+                return Task.CompletedTask;
+            });
+        }
+
+        [Fact]
+        public void LicenceStatusIsTheFreeEditionWithoutALicence()
+        {
+            ConsoleOnUi.Run("web01", c =>
+            {
+                Assert.Equal("Free version", c.Plugin.GetLicenceStatus());
+                return Task.CompletedTask;
+            });
+        }
+
+        [Fact]
+        public void WatcherFollowsChangesMadeOutsideTheConsole()
+        {
+            ConsoleOnUi.Run("db01", async c =>
+            {
+                await c.Manager.StartVmAsync(c.Host, Db01);
+                await c.WaitForAsync(() => c.Plugin.CanConnect() && c.Events.Contains("Connect"));
+
+                await c.Manager.RenameVmAsync(c.Vm, "db02", null, null);
+                await c.WaitForAsync(() => c.Plugin.GetVmName() == "db02" && c.Events.Contains("VmName"));
+
+                await c.Manager.StopVmAsync(c.Host, Db01);
+                await c.Manager.DeleteVmAsync(c.Host, Db01, "db02", false);
+                await c.WaitForAsync(() => c.Events.Contains("Exit"));
+            });
+        }
+    }
+
+    /// <summary>
+    /// The console program's start over the engine's stand-in setup, on a UI thread of its own: a
+    /// form stands for the console window; what the plug-in raises is recorded, its dialogs are
+    /// answered and its message boxes recorded and closed.
+    /// </summary>
+    internal sealed class ConsoleOnUi
+    {
+        private readonly ManagerOnStandIn _setup;
+        private bool _answering;
+
+        private ConsoleOnUi(ManagerOnStandIn setup, Form window)
+        {
+            _setup = setup;
+            Window = window;
+        }
+
+        public HyperVPlugin Plugin { get; private set; }
+
+        public Form Window { get; }
+
+        public IHyperVManager Manager => _setup.Manager;
+
+        public Host Host => _setup.Host;
+
+        public Guid VmId { get; private set; }
+
+        public VMInfo Vm => Manager.GetVmInfo(Host, VmId);
+
+        public VmComputerSystemState State => Vm.State;
+
+        private readonly List<string> _events = new List<string>();
+
+        /// <summary>The plug-in's events so far, by name (Connect, Disconnect, Exit, VmName, Screenshot...).</summary>
+        public List<string> Events
+        {
+            get { lock (_events) return _events.ToList(); }
+        }
+
+        public List<string> Messages { get; } = new List<string>();
+
+        /// <summary>The type names of the dialogs the plug-in opened.</summary>
+        public List<string> Dialogs { get; } = new List<string>();
+
+        /// <summary>Fills and closes a dialog the job opened; by default it is cancelled.</summary>
+        public Action<Form> Answer { get; set; } = form => form.DialogResult = DialogResult.Cancel;
+
+        public static void Run(string vmName, Func<ConsoleOnUi, Task> body, Func<ManagerOnStandIn, Task> prepare = null)
+        {
+            Exception failure = null;
+            var log = new log4net.Appender.MemoryAppender { Threshold = log4net.Core.Level.Warn };
+            var repository = (log4net.Repository.Hierarchy.Hierarchy)log4net.LogManager.GetRepository();
+            repository.Root.AddAppender(log);
+            repository.Configured = true;
+            using (var setup = new ManagerOnStandIn())
+            {
+                prepare?.Invoke(setup).Wait();
+                // The plug-in keeps the inventory it read when first loaded; it reads this one.
+                ((IDCInfo)typeof(HyperVPlugin).GetField("Info", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Reload();
+                ApplicationData.Init(Path.Combine(ProductInfo.ProgramDataPath, "roaming"));
+                var settings = ApplicationData.Current.RoamingSettings;
+                foreach (var key in new[] { "TurnOff", "Shutdown", "Reset", "Revert" })
+                    settings.Values["Confirmation." + key + "DontAsk"] = true;
+                settings.Save();
+
+                var thread = new Thread(() =>
+                {
+                    var autoInstall = WindowsFormsSynchronizationContext.AutoInstall;
+                    WindowsFormsSynchronizationContext.AutoInstall = false;
+                    try
+                    {
+                        using (var form = new Form { ShowInTaskbar = false })
+                        {
+                            form.CreateControl();
+                            SynchronizationContext.SetSynchronizationContext(new FormContext(form));
+                            Application.ThreadException += (s, e) => failure = failure ?? e.Exception;
+                            var ui = new ConsoleOnUi(setup, form);
+                            var timer = new System.Windows.Forms.Timer { Interval = 100 };
+                            timer.Tick += (s, e) => ui.AnswerDialogs();
+                            form.Load += async (s, e) =>
+                            {
+                                try
+                                {
+                                    timer.Start();
+                                    ui.Start(vmName);
+                                    await ui.WaitForAsync(() => ui.MediaMenu.Items.Count == 0 || ui.MediaMenu.Items[0].Text != "Loading...");
+                                    await body(ui);
+                                }
+                                catch (Exception ex)
+                                {
+                                    failure = failure == null ? ex : new AggregateException(failure, ex);
+                                }
+                                finally
+                                {
+                                    timer.Stop();
+                                    ui.Plugin?.Close();
+                                    form.Close();
+                                }
+                            };
+                            // Mono hands a later thread with this one's id the same application
+                            // context; it must not keep the closed form as its main form.
+                            var context = new ApplicationContext(form);
+                            Application.Run(context);
+                            context.MainForm = null;
+                        }
+                    }
+                    finally
+                    {
+                        WindowsFormsSynchronizationContext.AutoInstall = autoInstall;
+                    }
+                });
+                thread.SetApartmentState(ApartmentState.STA);
+                thread.Start();
+                if (!thread.Join(TimeSpan.FromMinutes(3)))
+                    throw new Xunit.Sdk.XunitException("The UI thread did not end. Failure: " + failure);
+            }
+            repository.Root.RemoveAppender(log);
+            if (failure != null)
+                throw new Xunit.Sdk.XunitException("The test failed on the UI thread: " + failure + Environment.NewLine +
+                    string.Join(Environment.NewLine, log.GetEvents().Select(e => e.RenderedMessage + " " + e.ExceptionObject)));
+        }
+
+        /// <summary>As Program.Main (/console host vm) and the console window's constructor do.</summary>
+        private void Start(string vmName)
+        {
+            Plugin = new HyperVPlugin();
+            var vmInfo = Plugin.RunGuestConsole("HVHOST01", vmName);
+            VmId = vmInfo.VmId;
+            Plugin.StatusUpdated += () => Record("Status");
+            Plugin.ActionItemsStateUpdated += () => Record("ActionItems");
+            Plugin.ConnectRequested += () => Record("Connect");
+            Plugin.DisconnectRequested += () => Record("Disconnect");
+            Plugin.ExitRequested += () => Record("Exit");
+            Plugin.VmNameUpdated += () => Record("VmName");
+            Plugin.ScreenshotGenerated += () => Record("Screenshot");
+            Assert.True(Plugin.Initialize(vmInfo.Host.ObjectName, vmInfo.VmId.ToString(), vmInfo.Host.Id.ToString()));
+        }
+
+        private void Record(string name)
+        {
+            lock (_events)
+                _events.Add(name);
+        }
+
+        private void AnswerDialogs()
+        {
+            if (_answering)
+                return;
+            _answering = true;
+            try
+            {
+                foreach (var dialog in Application.OpenForms.Cast<Form>().Where(f => f != Window && f.Visible && f.Modal).ToList())
+                {
+                    if (dialog.GetType().Name.Contains("MessageBox"))
+                    {
+                        Messages.Add(string.Join(" ", dialog.Controls.Cast<Control>().Select(c => c.Text)));
+                        dialog.Close();
+                    }
+                    else
+                    {
+                        if (!Dialogs.Contains(dialog.GetType().Name) || dialog.Tag == null)
+                            Dialogs.Add(dialog.GetType().Name);
+                        dialog.Tag = dialog.Tag ?? "seen";
+                        Answer(dialog);
+                    }
+                }
+            }
+            finally
+            {
+                _answering = false;
+            }
+        }
+
+        private sealed class FormContext : SynchronizationContext
+        {
+            private readonly Control _control;
+
+            public FormContext(Control control)
+            {
+                _control = control;
+            }
+
+            public override void Post(SendOrPostCallback d, object state) => _control.BeginInvoke(d, state);
+
+            public override void Send(SendOrPostCallback d, object state) => _control.Invoke(d, state);
+
+            public override SynchronizationContext CreateCopy() => this;
+        }
+
+        /// <summary>The control of the type (and name, when given) in the form.</summary>
+        public static T Find<T>(Control parent, string name) where T : Control
+        {
+            return AllControls(parent).OfType<T>().Single(c => name == null || c.Name == name);
+        }
+
+        private static IEnumerable<Control> AllControls(Control parent)
+        {
+            foreach (Control child in parent.Controls)
+            {
+                yield return child;
+                foreach (var grandChild in AllControls(child))
+                    yield return grandChild;
+            }
+        }
+
+        public async Task WaitForAsync(Func<bool> condition, [System.Runtime.CompilerServices.CallerLineNumber] int line = 0)
+        {
+            var end = DateTime.UtcNow.AddSeconds(60);
+            while (!condition())
+            {
+                if (DateTime.UtcNow > end)
+                    throw new TimeoutException("The condition of line " + line + " was not met. Events: " + string.Join(",", Events) +
+                        " Messages: " + string.Join(" | ", Messages) + " Status: " + Plugin.GetStatus());
+                await Task.Delay(50);
+            }
+        }
+
+        /// <summary>The text the guest received through its keyboard (the stand-in keeps it).</summary>
+        public string TypedText()
+        {
+            using (var vm = VirtCommonHelper.GetVmById(Host.GetScope(WmiConnectionType.RootVirtualDefault), VmId, "Msvm_ComputerSystem"))
+            using (var keyboard = VirtCommonHelper.GetComputerKeyboard(vm))
+                return keyboard["TypedText"] as string;
+        }
+
+        /// <summary>A generation 2 VM "dvd01" with a DVD drive on its SCSI controller, off.</summary>
+        public static async Task CreateVmWithDvdDrive(ManagerOnStandIn setup)
+        {
+            var memory = new MemorySettings(1024, false, 512, 2048, 20, 5000);
+            var newVm = new NewVmSettings("dvd01", @"D:\Hyper-V", new VMSettings(null, VirtualSystemSubType.Generation2, new ProcessorSettings { NumberOfProccesors = 1 }, memory),
+                null, null, false);
+            newVm.AddDvd(new DvdDriveInfo(ControllerType.SCSI));
+            await setup.Manager.CreateVmAsync(setup.Host, newVm);
+        }
+
+        /// <summary>The media in the VM's (only) DVD drive; empty when none.</summary>
+        public string DvdMedia()
+        {
+            return Manager.GetVmDvdDrivesAsync(Host, VmId).Result.Single().Connection ?? string.Empty;
+        }
+
+        public ulong? Processors()
+        {
+            return ((ProcessorSettings)Manager.GetEditVmData(Vm).Resources.Single(r => r.Resource == ResourceType.ProcessorSettings).AdditionalInfo).NumberOfProccesors;
+        }
+
+        /// <summary>Makes a file on the host (its stand-in files).</summary>
+        public void HostFile(string windowsPath)
+        {
+            var local = Path.Combine(_setup.HostsFolder, "localhost.files", windowsPath.Substring(0, 1), windowsPath.Substring(3).Replace('\\', '/'));
+            Directory.CreateDirectory(Path.GetDirectoryName(local));
+            File.WriteAllBytes(local, new byte[2048]);
+        }
+
+        /// <summary>The console's Media menu as OpenMedia shows it.</summary>
+        public ContextMenuStrip MediaMenu =>
+            (ContextMenuStrip)typeof(HyperVPlugin).GetField("_mediaMenu", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Plugin);
+
+        /// <summary>The item of the console's Media menu once it is built.</summary>
+        public async Task<ToolStripMenuItem> DvdMenuItemAsync(string text)
+        {
+            ToolStripMenuItem found = null;
+            await WaitForAsync(() =>
+            {
+                found = MediaMenu.Items.OfType<ToolStripMenuItem>().Where(i => i.Text == "DVD Drive")
+                    .SelectMany(i => i.DropDownItems.OfType<ToolStripMenuItem>()).FirstOrDefault(i => i.Text == text && i.Enabled);
+                return found != null;
+            });
+            return found;
+        }
+    }
+}
