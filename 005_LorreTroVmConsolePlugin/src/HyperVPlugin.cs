@@ -412,21 +412,19 @@ namespace LorreTro.VmConsole.Plugin {
 
         public void StoreScreenshot()
         {
-            // Taking the bitmap out of the field makes this method its owner, and it is disposed
-            // after copying. A second call without a new capture does nothing.
+            // Taking the bitmap out of the field hands it to the clipboard, which keeps it (Mono's
+            // clipboard reads the image only when it is pasted), so it is not disposed here. A
+            // second call without a new capture does nothing.
             var thumbnail = Interlocked.Exchange(ref _vmThumbnail, null);
             if (thumbnail != null)
             {
-                using (thumbnail)
+                try
                 {
-                    try
-                    {
-                        Clipboard.SetImage(thumbnail);
-                    }
-                    catch (Exception exc)
-                    {
-                        Log.Error(exc);
-                    }
+                    Clipboard.SetImage(thumbnail);
+                }
+                catch (Exception exc)
+                {
+                    Log.Error(exc);
                 }
             }
         }

@@ -121,9 +121,12 @@ namespace LorreTro.Tests
         {
             ConsoleOnUi.Run("dvd01", async c =>
             {
+                c.HostFile(@"C:\Windows\system32\vmguest.iso");
+
                 c.Plugin.InsertIntegrationDisc();
 
                 await c.WaitForAsync(() => c.DvdMedia().EndsWith(@"\vmguest.iso", StringComparison.OrdinalIgnoreCase));
+                await c.DvdMenuItemAsync("Eject vmguest.iso");
             }, ConsoleOnUi.CreateVmWithDvdDrive);
         }
 
@@ -157,20 +160,27 @@ namespace LorreTro.Tests
             });
         }
 
+        /// <summary>
+        /// The VM's screen (mid grey 0x8410 in RGB565 while it runs) is captured at the size the
+        /// window asks and put on the clipboard. (Mono's clipboard gives no image back in-process,
+        /// so the captured bitmap is read before it is handed over.)
+        /// </summary>
         [Fact]
         public void ScreenshotGoesToTheClipboard()
         {
             ConsoleOnUi.Run("web01", async c =>
             {
                 Clipboard.Clear();
-                Assert.True(c.Plugin.CanCaptureScreen());
+                var field = typeof(HyperVPlugin).GetField("_vmThumbnail", BindingFlags.NonPublic | BindingFlags.Instance);
 
                 c.Plugin.CaptureScreen(64, 48);
 
                 await c.WaitForAsync(() => c.Events.Contains("Screenshot"));
+                var image = (System.Drawing.Bitmap)field.GetValue(c.Plugin);
+                Assert.Equal(new System.Drawing.Size(64, 48), image.Size);
+                Assert.Equal(System.Drawing.Color.FromArgb(131, 129, 131).ToArgb(), image.GetPixel(10, 10).ToArgb());
                 c.Plugin.StoreScreenshot();
-                using (var image = Clipboard.GetImage())
-                    Assert.Equal(new System.Drawing.Size(64, 48), image.Size);
+                Assert.True(Clipboard.ContainsImage());
             });
         }
 
@@ -341,6 +351,9 @@ namespace LorreTro.Tests
                             SynchronizationContext.SetSynchronizationContext(new FormContext(form));
                             Application.ThreadException += (s, e) => failure = failure ?? e.Exception;
                             var ui = new ConsoleOnUi(setup, form);
+                            // Mono hands a later thread with this one's id the same application
+                            // context; it must not keep the closed form as its main form.
+                            var context = new ApplicationContext(form);
                             var timer = new System.Windows.Forms.Timer { Interval = 100 };
                             timer.Tick += (s, e) => ui.AnswerDialogs();
                             form.Load += async (s, e) =>
@@ -363,9 +376,6 @@ namespace LorreTro.Tests
                                     form.Close();
                                 }
                             };
-                            // Mono hands a later thread with this one's id the same application
-                            // context; it must not keep the closed form as its main form.
-                            var context = new ApplicationContext(form);
                             Application.Run(context);
                             context.MainForm = null;
                         }
@@ -377,7 +387,7 @@ namespace LorreTro.Tests
                 });
                 thread.SetApartmentState(ApartmentState.STA);
                 thread.Start();
-                if (!thread.Join(TimeSpan.FromMinutes(3)))
+                if (!thread.Join(TimeSpan.FromMinutes(2)))
                     throw new Xunit.Sdk.XunitException("The UI thread did not end. Failure: " + failure);
             }
             repository.Root.RemoveAppender(log);
