@@ -388,7 +388,8 @@ namespace LorreTro.Tests
                 thread.SetApartmentState(ApartmentState.STA);
                 thread.Start();
                 if (!thread.Join(TimeSpan.FromMinutes(2)))
-                    throw new Xunit.Sdk.XunitException("The UI thread did not end. Failure: " + failure);
+                    throw new Xunit.Sdk.XunitException("The UI thread did not end. Failure: " + failure + Environment.NewLine +
+                        string.Join(Environment.NewLine, log.GetEvents().Select(e => e.RenderedMessage + " " + e.ExceptionObject)));
             }
             repository.Root.RemoveAppender(log);
             if (failure != null)
