@@ -5,8 +5,8 @@ namespace LorreTro.VmConsole.Plugin
 
     /// <summary>
     /// The console's UI thread context: the plug-in is set up on the UI thread before the first
-    /// window exists, so the Windows Forms synchronization context is put in place here for the
-    /// task scheduler the plug-in builds from it.
+    /// window exists, so a Windows Forms synchronization context is put in place here, when the
+    /// thread has none yet, for the task scheduler the plug-in builds from it.
     /// </summary>
     internal static class UiContext
     {

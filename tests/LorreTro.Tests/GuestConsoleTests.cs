@@ -199,6 +199,21 @@ namespace LorreTro.Tests
             });
         }
 
+        /// <summary>A VM that is off takes no keys: the user is told, and the guest gets nothing.</summary>
+        [Fact]
+        public void ClipboardTextIsNotTypedIntoAVmThatIsOff()
+        {
+            ConsoleOnUi.Run("db01", async c =>
+            {
+                Clipboard.SetText("dir");
+
+                c.Plugin.SendClipboardText();
+
+                await c.WaitForAsync(() => c.Messages.Any());
+                Assert.Null(c.TypedText());
+            });
+        }
+
         [Fact]
         public void DvdMenuInsertsAnIsoAndEjectsIt()
         {
@@ -257,6 +272,28 @@ namespace LorreTro.Tests
             });
         }
 
+        /// <summary>
+        /// The native console's COM helper (032) loads the plug-in named by its assembly's
+        /// HyperVPlugin attribute and starts it by server, VM id and host id (028's other
+        /// argument form).
+        /// </summary>
+        [Fact]
+        public void ComHelperLoadsThePluginItsAssemblyNames()
+        {
+            ConsoleOnUi.Run("web01", async c =>
+            {
+                var helper = new LorreTro.VmConsole.DotNetHelper.HyperVHelper();
+
+                Assert.True(helper.Initialize(0, "LorreTro.VmConsole.Plugin.dll", c.Host.ObjectName, c.VmId.ToString(), c.HostId.ToString()));
+                await c.WaitForMenuAsync((HyperVPlugin)typeof(LorreTro.VmConsole.DotNetHelper.HyperVHelper)
+                    .GetField("_hv", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(helper));
+
+                Assert.Equal("web01", helper.GetVmName());
+                Assert.True(helper.CanTurnOff());
+                helper.Close();
+            });
+        }
+
         [Fact]
         public void WatcherFollowsChangesMadeOutsideTheConsole()
         {
@@ -300,6 +337,9 @@ namespace LorreTro.Tests
         public Host Host => _setup.Host;
 
         public Guid VmId { get; private set; }
+
+        /// <summary>The host's id as the console passes it on (Program.Main, /console form).</summary>
+        public Guid HostId { get; private set; }
 
         public VMInfo Vm => Manager.GetVmInfo(Host, VmId);
 
@@ -362,7 +402,7 @@ namespace LorreTro.Tests
                                 {
                                     timer.Start();
                                     ui.Start(vmName);
-                                    await ui.WaitForAsync(() => ui.MediaMenu.Items.Count == 0 || ui.MediaMenu.Items[0].Text != "Loading...");
+                                    await ui.WaitForMenuAsync(ui.Plugin);
                                     await body(ui);
                                 }
                                 catch (Exception ex)
@@ -403,6 +443,7 @@ namespace LorreTro.Tests
             Plugin = new HyperVPlugin();
             var vmInfo = Plugin.RunGuestConsole("HVHOST01", vmName);
             VmId = vmInfo.VmId;
+            HostId = vmInfo.Host.Id;
             Plugin.StatusUpdated += () => Record("Status");
             Plugin.ActionItemsStateUpdated += () => Record("ActionItems");
             Plugin.ConnectRequested += () => Record("Connect");
@@ -510,15 +551,15 @@ namespace LorreTro.Tests
             await setup.Manager.CreateVmAsync(setup.Host, newVm);
         }
 
-        /// <summary>The media in the VM's (only) DVD drive; empty when none.</summary>
+        /// <summary>The media in the VM's (only) DVD drive; empty when none (read off the UI thread).</summary>
         public string DvdMedia()
         {
-            return Manager.GetVmDvdDrivesAsync(Host, VmId).Result.Single().Connection ?? string.Empty;
+            return Task.Run(() => Manager.GetVmDvdDrivesAsync(Host, VmId)).Result.Single().Connection ?? string.Empty;
         }
 
         public ulong? Processors()
         {
-            return ((ProcessorSettings)Manager.GetEditVmData(Vm).Resources.Single(r => r.Resource == ResourceType.ProcessorSettings).AdditionalInfo).NumberOfProccesors;
+            return ((ProcessorSettings)Task.Run(() => Manager.GetEditVmData(Vm)).Result.Resources.Single(r => r.Resource == ResourceType.ProcessorSettings).AdditionalInfo).NumberOfProccesors;
         }
 
         /// <summary>Makes a file on the host (its stand-in files).</summary>
@@ -530,8 +571,16 @@ namespace LorreTro.Tests
         }
 
         /// <summary>The console's Media menu as OpenMedia shows it.</summary>
-        public ContextMenuStrip MediaMenu =>
-            (ContextMenuStrip)typeof(HyperVPlugin).GetField("_mediaMenu", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Plugin);
+        public ContextMenuStrip MediaMenu => MediaMenuOf(Plugin);
+
+        private static ContextMenuStrip MediaMenuOf(HyperVPlugin plugin) =>
+            (ContextMenuStrip)typeof(HyperVPlugin).GetField("_mediaMenu", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(plugin);
+
+        /// <summary>Until the plug-in has built its Media menu (it starts doing so when initialized).</summary>
+        public Task WaitForMenuAsync(HyperVPlugin plugin)
+        {
+            return WaitForAsync(() => MediaMenuOf(plugin).Items.Count == 0 || MediaMenuOf(plugin).Items[0].Text != "Loading...");
+        }
 
         /// <summary>The item of the console's Media menu once it is built.</summary>
         public async Task<ToolStripMenuItem> DvdMenuItemAsync(string text)
