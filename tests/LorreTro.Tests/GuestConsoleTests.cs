@@ -242,6 +242,8 @@ namespace LorreTro.Tests
                 var eject = await c.DvdMenuItemAsync("Eject setup.iso");
                 eject.PerformClick();
                 await c.WaitForAsync(() => c.DvdMedia() == string.Empty);
+                await c.WaitForAsync(() => c.MediaMenu.Items.OfType<ToolStripMenuItem>()
+                    .Any(i => i.DropDownItems.OfType<ToolStripMenuItem>().Any(e => e.Text == "Eject" && !e.Enabled)));
             }, ConsoleOnUi.CreateVmWithDvdDrive);
         }
 
@@ -347,6 +349,8 @@ namespace LorreTro.Tests
 
         private readonly List<string> _events = new List<string>();
 
+        private readonly List<HyperVPlugin> _plugins = new List<HyperVPlugin>();
+
         /// <summary>The plug-in's events so far, by name (Connect, Disconnect, Exit, VmName, Screenshot...).</summary>
         public List<string> Events
         {
@@ -413,6 +417,10 @@ namespace LorreTro.Tests
                                 {
                                     timer.Stop();
                                     ui.Plugin?.Close();
+                                    // The console's process would end here; the menus it made
+                                    // go with this thread, not later from the finalizer.
+                                    foreach (var plugin in ui._plugins)
+                                        MediaMenuOf(plugin)?.Dispose();
                                     form.Close();
                                 }
                             };
@@ -476,9 +484,9 @@ namespace LorreTro.Tests
                     }
                     else
                     {
-                        if (!Dialogs.Contains(dialog.GetType().Name) || dialog.Tag == null)
+                        if (dialog.Tag == null)
                             Dialogs.Add(dialog.GetType().Name);
-                        dialog.Tag = dialog.Tag ?? "seen";
+                        dialog.Tag = "seen";
                         Answer(dialog);
                     }
                 }
@@ -579,6 +587,7 @@ namespace LorreTro.Tests
         /// <summary>Until the plug-in has built its Media menu (it starts doing so when initialized).</summary>
         public Task WaitForMenuAsync(HyperVPlugin plugin)
         {
+            _plugins.Add(plugin);
             return WaitForAsync(() => MediaMenuOf(plugin).Items.Count == 0 || MediaMenuOf(plugin).Items[0].Text != "Loading...");
         }
 
