@@ -17,13 +17,13 @@ namespace LorreTro.Manager
         /// No explicit values, so members number 0 to 3 in declaration order; reordering or
         /// inserting members changes the numeric value of any stored or cast operation.
         /// </summary>
-        Pause_DrainRoles,
-        Pause_DoNotDrainRoles,
+        PauseDrainRoles,
+        PauseDoNotDrainRoles,
         /// <summary>
         /// Each member pairs an action with its role option; Pause members never fail back and
         /// Resume members never drain.
         /// </summary>
-        Resume_FailRolesBack,
-        Resume_DoNotFailRolesBack
+        ResumeFailbackRoles,
+        ResumeDoNotFailbackRoles
     }
 }

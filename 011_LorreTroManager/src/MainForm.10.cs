@@ -1,6 +1,5 @@
 using System;
 using System.Management;
-using LorreTro.Manager.Forms;
 using LorreTro.WMI;
 
 namespace LorreTro.Manager

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -92,6 +93,7 @@ namespace LorreTro.Manager
                 {
                     var page = new TabPage(plugin.GetName());
                     var userControl = (Control)plugin;
+                    userControl.Dock = DockStyle.Fill;
                     page.Controls.Add(userControl);
                     lock (_syncAllPages)
                     {
@@ -216,9 +218,9 @@ namespace LorreTro.Manager
 
         private async Task EnsureStorageSettingsAsync()
         {
-            // Runs on each request, so it picks up changed SMTP settings without a restart. The
-            // port falls back to 25 and notifications default to disabled.
-            roamingSettings.SettingsRequired += (s, e) =>
+            // Runs on each request of the mail notifier, so it picks up changed SMTP settings
+            // without a restart. The port falls back to 25 and notifications default to disabled.
+            HyperVManager.HyperVManager.NotifyManager.SettingsRequired += (s, e) =>
                 {
                     e.SmtpAddress = roamingSettings.GetValueOrDefault("SmtpServerAddress", string.Empty);
                     e.Port = roamingSettings.GetValueOrDefault("SmtpServerPort", 25);
@@ -424,7 +426,7 @@ namespace LorreTro.Manager
             var ch = ClosingHelper.GetInstance(true);
             // Setting e.Cancel also decides whether shutdown goes ahead. Shutdown proceeds only
             // when IsClosingActions returns false.
-            if (!(e.Cancel = ch.IsClosingActions(HvManager.ClusterInfo.HasTransfer)))
+            if (!(e.Cancel = ch.IsClosingActions(HvManager.TaskList.ToArray().Any(t => t.GeneralStatus == BackgroundTaskStatus.InProgress))))
             {
                 Log.Info("Application Stopped");
                 // The selection handler is detached first, so teardown does not start a new

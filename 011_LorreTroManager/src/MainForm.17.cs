@@ -12,7 +12,6 @@ using DevExpress.XtraGrid.Views.Base;
 using LorreTro.Helpers;
 using LorreTro.Manager.Interfaces;
 using LorreTro.Manager.Tools;
-using LorreTro.Manager.Updaters;
 using LorreTro.UI;
 using LorreTro.Virtualization;
 using LorreTro.WMI.Discovery;
@@ -164,6 +163,7 @@ namespace LorreTro.Manager
         private async void AfterLoadTimer_Tick(object sender, EventArgs e)
         {
             // check license violation used as quick as possible after starting window
+            AfterLoadTimer.Stop();
             var loadException = treeView.LoadException;
             // Only licence failures during tree loading trigger the notice; other load errors are
             // ignored here.
@@ -292,6 +292,7 @@ namespace LorreTro.Manager
                                     _vmUpdateManager.Info.AddHost(host);
                                 }
                                 _vmUpdateManager.StartWatcher(host).ConfigureAwait(false);
+                                OnHostJoined(host);
                             }
                         });
                     });

@@ -11,19 +11,12 @@ using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraGrid.Views.BandedGrid;
 
-using DCHelpers;
-using Extensions;
 using LorreTro.Helpers;
 using LorreTro.Manager.Properties;
-using LorreTro.NetHelpers;
 using LorreTro.UI;
-using LorreTro.VirtualDisk;
-using LorreTro.VirtualDisk.VMWare;
 using LorreTro.WMI;
 using LorreTro.WMI.Discovery;
-using IncludesLibrary;
 using Itenso.Configuration.WindowsForms;
-using Manager;
 
 namespace LorreTro.Manager
 {

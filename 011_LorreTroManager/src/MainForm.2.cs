@@ -98,8 +98,8 @@ namespace LorreTro.Manager
                     // Move is offered only when the selected host or cluster is within the
                     // license-limited datacenters.
                     moveToolStripMenuItem.Visible =
-                        hostAlive && limitedItems.Any(dc => dc.HasHost(selectedHost.ID)) ||
-                        clusterAlive && limitedItems.Any(dc => dc.HasCluster(selectedCluster.ID));
+                        hostAlive && limitedItems.Any(dc => dc.HasHost(selectedHost.Id)) ||
+                        clusterAlive && limitedItems.Any(dc => dc.HasCluster(selectedCluster.Id));
                 }
                 catch (Exception ex)
                 {
@@ -148,15 +148,15 @@ namespace LorreTro.Manager
             {
                 var drainRoles = new ToolStripMenuItem("Drain Roles")
                 {
-                    Tag = ClusterNodeOperation.Drain
+                    Tag = ClusterNodeOperation.PauseDrainRoles
                 };
-                drainRoles.Click += ClusterNodeOperation_Click;
+                drainRoles.Click += clusterNodeOperationToolStripMenuItem_Click;
 
                 var doNotDrainRoles = new ToolStripMenuItem("Do Not Drain Roles")
                 {
-                    Tag = ClusterNodeOperation.NoDrain
+                    Tag = ClusterNodeOperation.PauseDoNotDrainRoles
                 };
-                doNotDrainRoles.Click += ClusterNodeOperation_Click;
+                doNotDrainRoles.Click += clusterNodeOperationToolStripMenuItem_Click;
 
                 // Clearing before AddRange keeps repeated menu updates from piling up duplicate
                 // sub-items.
@@ -170,15 +170,15 @@ namespace LorreTro.Manager
 
                 var failRolesBack = new ToolStripMenuItem("Fail Roles Back")
                 {
-                    Tag = ClusterNodeOperation.FailBack
+                    Tag = ClusterNodeOperation.ResumeFailbackRoles
                 };
-                failRolesBack.Click += ClusterNodeOperation_Click;
+                failRolesBack.Click += clusterNodeOperationToolStripMenuItem_Click;
 
                 var doNotFailRolesBack = new ToolStripMenuItem("Do Not Fail Roles Back")
                 {
-                    Tag = ClusterNodeOperation.NoFailBack
+                    Tag = ClusterNodeOperation.ResumeDoNotFailbackRoles
                 };
-                doNotFailRolesBack.Click += ClusterNodeOperation_Click;
+                doNotFailRolesBack.Click += clusterNodeOperationToolStripMenuItem_Click;
 
                 resumeToolStripMenuItem.DropDownItems.Clear();
                 resumeToolStripMenuItem.DropDownItems.AddRange(

@@ -3,22 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using LorreTro.Manager.Interfaces;
-using LorreTro.Manager.Interfaces.DeviceManagement.Logical;
-using LorreTro.Manager.Interfaces.DeviceManagement.Logical.HyperV;
-using LorreTro.Manager.Interfaces.DeviceManagement.Logical.HyperV.VHD;
-using LorreTro.Manager.Interfaces.DeviceManagement.Physical;
-using LorreTro.Manager.Interfaces.Wmi;
 using LorreTro.Manager.Plugins;
-using LorreTro.Manager.Plugins.Controls;
 using LorreTro.Manager.Tools;
-using LorreTro.Manager.Tools.Bradefen;
 using LorreTro.UI;
 using LorreTro.Helpers.Notifications;
 using DevExpress.Utils;
-using LorreTro.UI.TreeView;
 using System.Threading.Tasks;
 using System.Threading;
-using LorreTro.Infrastructure.Redistribution;
 
 namespace LorreTro.Manager
 {
@@ -51,7 +42,7 @@ namespace LorreTro.Manager
                 // notifier.
                 HvManager.Notifier = (_licenseStatus.IsFreeVersion) ? (INotifier)new NullNotifier() : _queueNotifier;
 
-                await _uiFactory.StartNew(() => Task.Run(() => HvManager.Refresh())).ConfigureAwait(false);
+                await _uiFactory.StartNew(() => Task.Run(() => HvManager.Refresh())).Unwrap().ConfigureAwait(false);
             }
 
             // Cancelling the previous token makes an older reload stop at its next cancellation

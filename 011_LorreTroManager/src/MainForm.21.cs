@@ -10,7 +10,6 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using DevExpress.XtraGrid.Views.Grid.ViewInfo;
 using LorreTro.Manager.Interfaces;
-using LorreTro.Manager.Licensing;
 using LorreTro.Manager.Plugins;
 using LorreTro.Manager.Properties;
 using LorreTro.Manager.Tools;
@@ -18,7 +17,6 @@ using LorreTro.WMI;
 using Itenso.Configuration;
 using log4net;
 using EventLog = System.Diagnostics.EventLog;
-using StartupInfo = LorreTro.Manager.Tools.StartupInfo;
 using ThreadState = System.Threading.ThreadState;
 using Timer = System.Threading.Timer;
 
@@ -127,45 +125,6 @@ namespace LorreTro.Manager
             }
         }
 
-        void NewerVersionAvailable_Detected(object sender, EventArgs e)
-        {
-            Action<string> showNewerVersionAvailableBubble = updateUrl =>
-            {
-                var dialog = new NewerVersionAvailable(updateUrl) {Owner = this};
-                dialog.ShowDialog();
-            };
-
-            // The detection event can arrive on a worker thread, and the dialog needs its owner's
-            // thread.
-            if (InvokeRequired)
-                BeginInvoke((Action) (() => showNewerVersionAvailableBubble(_onlineUpdater.UpdateUrl)));
-            else
-                showNewerVersionAvailableBubble(_onlineUpdater.UpdateUrl);
-        }
-
-        void OnIdle()
-        {
-            foreach (var plugin in _plugins.Values)
-            {
-                // Each plugin's idle work is marshaled to the UI thread. On that path, exceptions
-                // are logged so they do not escape the posted delegate.
-                if (InvokeRequired)
-                    BeginInvoke((Action) (() =>
-                        {
-                            try
-                            {
-                                plugin.OnIdle();
-                            }
-                            catch (Exception exc)
-                            {
-                                Log.Error(exc);
-                            }
-                        }));
-                else
-                    plugin.OnIdle();
-            }
-        }
-
         async void AlignVmSettingsMenuItem_Click(object sender, EventArgs e)
         {
             var host = (Host) treeView.SelectedNode.Tag;
@@ -216,7 +175,7 @@ namespace LorreTro.Manager
             var currentDc = (Datacenter) node.Tag;
             // The current datacenter is excluded. With exactly one other, the switch happens
             // directly and no selection dialog is shown.
-            var datacenters = treeView.Nodes[0].Nodes.Cast<TreeNode>().Select(p => (Datacenter) p.Tag).Where(dc => dc.Id != currentDc.Id).ToArray();
+            var datacenters = treeView.Nodes.Cast<TreeNode>().Select(p => (Datacenter) p.Tag).Where(dc => dc.Id != currentDc.Id).ToArray();
             System.Diagnostics.Debug.Assert(datacenters.Length >= 1);
             if (datacenters.Length == 1)
             {
@@ -224,13 +183,13 @@ namespace LorreTro.Manager
                 return;
             }
 
-            var dialogSelectDatacenter = new SelectDatacenter(treeView.Nodes[0].Nodes.OfType<TreeNode>().Select(p => (Datacenter) p.Tag).Where(dc => dc.Id != currentDc.Id))
+            var dialogSelectDatacenter = new SelectDatacenter(treeView.Nodes.OfType<TreeNode>().Select(p => (Datacenter) p.Tag).Where(dc => dc.Id != currentDc.Id))
             {
                 Owner = this,
                 StartPosition = FormStartPosition.CenterParent
             };
             if (DialogResult.OK == dialogSelectDatacenter.ShowDialog())
-                SwitchDatacenterWithInstance((Datacenter) treeView.Nodes[0].Nodes.OfType<TreeNode>().Select(p => (Datacenter) p.Tag).Single(dc => dc.Id == dialogSelectDatacenter.SelectedDatacenter.Id));
+                SwitchDatacenterWithInstance((Datacenter) treeView.Nodes.OfType<TreeNode>().Select(p => (Datacenter) p.Tag).Single(dc => dc.Id == dialogSelectDatacenter.SelectedDatacenter.Id));
         }
 
         void SetCredentialMenuItem_Click(object sender, EventArgs e)
@@ -242,7 +201,7 @@ namespace LorreTro.Manager
             var currentDc = (Datacenter) node.Tag;
             // Same selection rule as switching: exclude the current datacenter, and skip the
             // dialog when only one other remains.
-            var datacenters = treeView.Nodes[0].Nodes.Cast<TreeNode>().Select(p => (Datacenter) p.Tag).Where(dc => dc.Id != currentDc.Id).ToArray();
+            var datacenters = treeView.Nodes.Cast<TreeNode>().Select(p => (Datacenter) p.Tag).Where(dc => dc.Id != currentDc.Id).ToArray();
             System.Diagnostics.Debug.Assert(datacenters.Length >= 1);
             if (datacenters.Length == 1)
             {
@@ -250,27 +209,14 @@ namespace LorreTro.Manager
                 return;
             }
 
-            var dialogSelectDatacenter = new SelectDatacenter(treeView.Nodes[0].Nodes.OfType<TreeNode>().Select(p => (Datacenter) p.Tag).Where(dc => dc.Id != currentDc.Id))
+            var dialogSelectDatacenter = new SelectDatacenter(treeView.Nodes.OfType<TreeNode>().Select(p => (Datacenter) p.Tag).Where(dc => dc.Id != currentDc.Id))
                 {
                     Owner = this,
                     StartPosition = FormStartPosition.CenterParent
                 };
             if (DialogResult.OK == dialogSelectDatacenter.ShowDialog())
-                SetCredentialForDatacenter((Datacenter) treeView.Nodes[0].Nodes.OfType<TreeNode>().Select(p => (Datacenter) p.Tag).Single(dc => dc.Id == dialogSelectDatacenter.SelectedDatacenter.Id));
+                SetCredentialForDatacenter((Datacenter) treeView.Nodes.OfType<TreeNode>().Select(p => (Datacenter) p.Tag).Single(dc => dc.Id == dialogSelectDatacenter.SelectedDatacenter.Id));
         }
 
-        void StartPowerShellMenuItem_Click(object sender, EventArgs e)
-        {
-            // Plugins are asked in order, and the first one that reports it handled the action
-            // stops the search.
-            foreach (var plugin in _plugins.Values)
-                if (plugin.ProcessAction("Hyper-V Manager", Actions.MenuDescription[(int) Actions.StartPowerShell]))
-                    break;
-        }
-
-        async void ReplicationDatacenterMenuItem_Click(object sender, DatacenterReplicationEventArgs e)
-        {
-            await ProcessActionAsync("Hyper-V Manager", "DatacenterContextMenu", e.ManualSync).ConfigureAwait(false);
-        }
     }
 }

@@ -12,6 +12,7 @@ namespace LorreTro.Manager
 {
     using LorreTro.Clustering.Enums;
     using LorreTro.Helpers;
+    using LorreTro.Manager.Tools;
 
     /// <summary>
     ///     The main form.
@@ -146,6 +147,7 @@ namespace LorreTro.Manager
             {
                 if (0 == pauseToolStripMenuItem.DropDownItems.Count)
                 {
+                    if (_licenseStatus.BlockInFreeVersion(Feature.ClusterManagement)) return;
                     Host selected = GetSelected<Host>();
                     if (null != selected)
                     {
@@ -169,6 +171,7 @@ namespace LorreTro.Manager
             {
                 if (0 == resumeToolStripMenuItem.DropDownItems.Count)
                 {
+                    if (_licenseStatus.BlockInFreeVersion(Feature.ClusterManagement)) return;
                     Host selected = GetSelected<Host>();
                     if (null != selected)
                     {
@@ -193,6 +196,7 @@ namespace LorreTro.Manager
         /// </param>
         private async void clusterNodeOperationToolStripMenuItem_Click(object sender, EventArgs e)
         {
+            if (_licenseStatus.BlockInFreeVersion(Feature.ClusterManagement)) return;
             try
             {
                 var item = sender as ToolStripMenuItem;
@@ -243,6 +247,7 @@ namespace LorreTro.Manager
         /// </param>
         private async void removeNodeToolStripMenuItem_Click(object sender, EventArgs e)
         {
+            if (_licenseStatus.BlockInFreeVersion(Feature.ClusterManagement)) return;
             try
             {
                 Host selected = GetSelected<Host>();

@@ -24,9 +24,7 @@ namespace LorreTro.Manager
 
             Invoke((Action)(() =>
             {
-                // Copying nodes, translating items and updating menus all run on the UI thread.
-                _nodeClipboard = treeView.Nodes[0].CopyTo(treeView.PasteNode);
-                ContextMenuStripTree.ItemsManager.Translate(Properties.Resources.ResourceManager);
+                // The menus are updated for the selection on the UI thread.
                 UpdateMenu();
             }));
         }

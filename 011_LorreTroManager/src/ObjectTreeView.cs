@@ -24,7 +24,7 @@ using log4net;
 
 namespace LorreTro.Manager
 {
-	public class ObjectTreeView : StateTreeView, IObjectView
+	public class ObjectTreeView : StateTreeView, IManagerObjectView
 	{
 		private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
@@ -793,7 +793,11 @@ namespace LorreTro.Manager
 		public void SetSelected(List<Guid> entities)
 		{
 			_entities = entities;
+			SelectionChanged?.Invoke(this, EventArgs.Empty);
 		}
+
+		/// <summary>The entities set through SetSelected changed.</summary>
+		public event EventHandler SelectionChanged;
 
 		public void CheckSelected()
 		{
@@ -829,6 +833,50 @@ namespace LorreTro.Manager
 		public bool InvokePossible
 		{
 			get { return IsHandleCreated && !IsDisposed; }
+		}
+
+		/// <summary>A selected VM is read as a VM selection, anything else as the host list.</summary>
+		public HostSelectionMode SelectionType
+		{
+			get { return SelectedObject is VMInfo ? HostSelectionMode.VMS : HostSelectionMode.STANDARD_HOST_LIST_VIEW; }
+		}
+
+		public VMInfo SelectedVm
+		{
+			get { return GetSelected<VMInfo>(); }
+		}
+
+		public DialogResult ShowMessageBox(string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon, MessageBoxDefaultButton defaultButton)
+		{
+			return InvokeRequired && InvokePossible
+				? (DialogResult)Invoke(new Func<DialogResult>(() => ShowMessageBox(text, caption, buttons, icon, defaultButton)))
+				: MessageBox.Show(this, text, caption, buttons, icon, defaultButton);
+		}
+
+		/// <summary>
+		/// Gives the state of a VM to its node: the VM the node holds takes the new state and its
+		/// icon is redrawn. Returns the VM as the tree holds it (the given one when no node shows it).
+		/// </summary>
+		public VMInfo UpdateVm(VMInfo vmInfo)
+		{
+			if (InvokeRequired)
+				return InvokePossible ? (VMInfo)Invoke(new Func<VMInfo>(() => UpdateVm(vmInfo))) : vmInfo;
+
+			var node = FindNode(n => n.Tag is VMInfo vm && vm.VmId == vmInfo.VmId && vm.Host != null && vmInfo.Host != null && vm.Host.Id == vmInfo.Host.Id);
+			if (node == null)
+				return vmInfo;
+
+			var held = (VMInfo)node.Tag;
+			if (!ReferenceEquals(held, vmInfo))
+				held.UpdateState(vmInfo);
+			SetVmImage(node, held);
+			return held;
+		}
+
+		/// <summary>The first node, in tree order, that matches.</summary>
+		internal TreeNode FindNode(Func<TreeNode, bool> match)
+		{
+			return Nodes.Cast<TreeNode>().Traverse(n => n.Nodes.Cast<TreeNode>()).FirstOrDefault(match);
 		}
 
 		object IObjectView.Invoke(Delegate d)

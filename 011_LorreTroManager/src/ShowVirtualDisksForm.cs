@@ -139,9 +139,9 @@ namespace LorreTro.Manager
         {
             switch (vhdInfo.DiskType)
             {
-                case VirtualHardDiskType.Dynamic:
+                case VirtualHardDiskType.DynamicallyExpanding:
                     return "Dynamically expanding";
-                case VirtualHardDiskType.Fixed:
+                case VirtualHardDiskType.FixedSize:
                     return "Fixed-sized";
                 default:
                     // Any other disk type shows its enum name.

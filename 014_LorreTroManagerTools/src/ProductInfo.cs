@@ -428,9 +428,6 @@ namespace LorreTro.Manager.Tools
 		public static IEnumerable<Tuple<string, string>> GetAdditionalNonFreePluginsInfo()
 		{
 			yield return Tuple.Create("LorreTro.Monitor.Plugin.dll", "LorreTro.Monitor.Plugin.MonitorPlugin");
-			yield return Tuple.Create("LorreTro.Reporting.Plugin.dll", "LorreTro.Reporting.Plugin.ReportingPlugin");
-			yield return Tuple.Create("LorreTro.VmmsLogs.Plugin.dll", "LorreTro.VmmsLogs.Plugin.VmmsLogsPlugin");
-			yield return Tuple.Create("LorreTro.CapacityPlanning.Plugin.dll", "LorreTro.CapacityPlanning.Plugin.CapacityPlanningPlugin");
 		}
 
 		/// <summary>
