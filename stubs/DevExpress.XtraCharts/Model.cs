@@ -408,6 +408,50 @@ namespace DevExpress.XtraCharts
             set { _visible = value; Changed(); }
         }
     }
+
+    /// <summary>A title drawn centred above the diagram.</summary>
+    public class ChartTitle : ChartElement
+    {
+        private string _text = string.Empty;
+
+        public string Text
+        {
+            get => _text;
+            set { _text = value ?? string.Empty; Changed(); }
+        }
+    }
+
+    public class ChartTitleCollection : ChartElementCollection<ChartTitle>
+    {
+    }
+
+    /// <summary>A named list of colours.</summary>
+    public class Palette
+    {
+        public Palette(string name, params PaletteEntry[] entries)
+        {
+            Name = name;
+            Entries = entries;
+        }
+
+        public string Name { get; }
+
+        public PaletteEntry[] Entries { get; }
+    }
+
+    public class PaletteEntry
+    {
+        public PaletteEntry(Color color)
+        {
+            Color = color;
+        }
+
+        public Color Color { get; }
+    }
+
+    public class PaletteRepository : Dictionary<string, Palette>
+    {
+    }
 }
 
 namespace DevExpress.Charts.Native
