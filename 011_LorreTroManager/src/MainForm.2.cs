@@ -91,9 +91,12 @@ namespace LorreTro.Manager
                 try
                 {
                     // Applies the license limit to the datacenter list and stores any listing
-                    // error on the tree instead of throwing it.
+                    // error on the tree instead of throwing it. The tree's load already trimmed the
+                    // inventory's hosts to the limit, so no error here keeps the load's error for
+                    // the licence violation notice.
                     var limitedItems = treeView.Info.ListDatacenter().LicenseLimiting(_licenseStatus, out var listException);
-                    treeView.LoadException = listException;
+                    if (listException != null)
+                        treeView.LoadException = listException;
 
                     // Move is offered only when the selected host or cluster is within the
                     // license-limited datacenters.

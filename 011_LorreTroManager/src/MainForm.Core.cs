@@ -253,9 +253,14 @@ namespace LorreTro.Manager
                 var toExpand = _expandedNodes;
                 _expandedNodes = new HashSet<Guid>(expanded);
 
+                var loadException = treeView.LoadException;
                 if (roolBack)
                     treeView.Info.Reload();
                 treeView.RefreshObjects(resetData);
+                // Not read again, the inventory holds the hosts the last load left within the
+                // licence, so that load's error stands (for the licence violation notice).
+                if (!roolBack && treeView.LoadException == null)
+                    treeView.LoadException = loadException;
 
                 // After the datacenters, which the tree expands itself.
                 if (restoreExpansion)

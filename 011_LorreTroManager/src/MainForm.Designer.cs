@@ -523,7 +523,7 @@ namespace LorreTro.Manager
             this.splitContainerTaskList.Panel1.Controls.Add(this.splitContainerMain);
             this.splitContainerTaskList.Panel2.Controls.Add(this.splitContainerTaskDetails);
             this.splitContainerTaskList.Size = new System.Drawing.Size(1200, 729);
-            this.splitContainerTaskList.SplitterDistance = 540;
+            this.splitContainerTaskList.SplitterDistance = 480;
             this.splitContainerTaskList.TabIndex = 2;
             // 
             // splitContainerMain
@@ -536,7 +536,7 @@ namespace LorreTro.Manager
             this.splitContainerMain.Panel1.Controls.Add(this.panelBanners);
             this.splitContainerMain.Panel2.Controls.Add(this.tabPlugins);
             this.splitContainerMain.Size = new System.Drawing.Size(1200, 540);
-            this.splitContainerMain.SplitterDistance = 320;
+            this.splitContainerMain.SplitterDistance = 300;
             this.splitContainerMain.TabIndex = 0;
             // 
             // treeView
@@ -598,7 +598,6 @@ namespace LorreTro.Manager
             this.tabPlugins.Dock = System.Windows.Forms.DockStyle.Fill;
             this.tabPlugins.Location = new System.Drawing.Point(0, 0);
             this.tabPlugins.Name = "tabPlugins";
-            this.tabPlugins.SelectedIndex = 0;
             this.tabPlugins.Size = new System.Drawing.Size(876, 540);
             this.tabPlugins.TabIndex = 0;
             this.tabPlugins.Selecting += new System.Windows.Forms.TabControlCancelEventHandler(this.TabPluginsSelecting);
@@ -613,7 +612,7 @@ namespace LorreTro.Manager
             this.splitContainerTaskDetails.Panel1.Controls.Add(this.gridControlTaskList);
             this.splitContainerTaskDetails.Panel2.Controls.Add(this.splitContainerTaskSteps);
             this.splitContainerTaskDetails.Size = new System.Drawing.Size(1200, 185);
-            this.splitContainerTaskDetails.SplitterDistance = 800;
+            this.splitContainerTaskDetails.SplitterDistance = 680;
             this.splitContainerTaskDetails.TabIndex = 0;
             // 
             // gridControlTaskList
@@ -1039,7 +1038,7 @@ namespace LorreTro.Manager
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.ClientSize = new System.Drawing.Size(1200, 800);
+            this.ClientSize = new System.Drawing.Size(1024, 700);
             this.Controls.Add(this.splitContainerTaskList);
             this.Controls.Add(this.toolStripMain);
             this.Controls.Add(this.statusStrip);

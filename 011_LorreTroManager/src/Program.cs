@@ -4,7 +4,6 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using DevExpress.Data;
 using LorreTro.Helpers;
 using LorreTro.Helpers.Storage;
 using LorreTro.License.Tools;
@@ -54,6 +53,9 @@ namespace LorreTro.Manager
 
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
+            // Mono's WindowsFormsSynchronizationContext posts to the thread that made the first
+            // one; made here, before the splash screen's thread, that is the main window's thread.
+            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
 
             try
             {
