@@ -240,20 +240,17 @@ namespace LorreTro.Tests
                 dialog.BeginInvoke(new Action(Field<Button>(dialog, "btnSaveAs").PerformClick));
                 return 0;
             });
-            // The save-as dialog is cancelled, so the name chosen is kept; the folder is then
-            // shown (explorer through shell32: a message on this machine) and, once the zip is
-            // written, the dialog is closed.
-            WaitFor(() =>
+            // The save-as dialog is cancelled, so the name chosen is kept; the message telling
+            // where the zip is is closed, and once the zip is written the dialog too (on Mono its
+            // own queued close is lost while the message is open).
+            WaitFor(() => Ui(() =>
             {
                 var written = File.Exists(zip);
-                Ui(() =>
-                {
-                    foreach (var form in Application.OpenForms.Cast<Form>().Where(f => f.Modal && (written || !(f is SupportInformationProgressDialog))).ToList())
-                        form.BeginInvoke(new Action(form.Close));
-                    return 0;
-                });
-                return File.Exists(zip) && Ui(() => !Application.OpenForms.OfType<SupportInformationProgressDialog>().Any());
-            }, "the zip");
+                var open = Application.OpenForms.Cast<Form>().Where(f => f.Modal && (written || !(f is SupportInformationProgressDialog))).ToList();
+                foreach (var form in open)
+                    form.BeginInvoke(new Action(form.Close));
+                return written && open.Count == 0;
+            }), "the zip");
         }
     }
 
