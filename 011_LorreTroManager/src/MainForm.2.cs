@@ -91,15 +91,18 @@ namespace LorreTro.Manager
                 try
                 {
                     // Applies the license limit to the datacenter list and stores any listing
-                    // error on the tree instead of throwing it.
+                    // error on the tree instead of throwing it. The tree's load already trimmed the
+                    // inventory's hosts to the limit, so no error here keeps the load's error for
+                    // the licence violation notice.
                     var limitedItems = treeView.Info.ListDatacenter().LicenseLimiting(_licenseStatus, out var listException);
-                    treeView.LoadException = listException;
+                    if (listException != null)
+                        treeView.LoadException = listException;
 
                     // Move is offered only when the selected host or cluster is within the
                     // license-limited datacenters.
                     moveToolStripMenuItem.Visible =
-                        hostAlive && limitedItems.Any(dc => dc.HasHost(selectedHost.ID)) ||
-                        clusterAlive && limitedItems.Any(dc => dc.HasCluster(selectedCluster.ID));
+                        hostAlive && limitedItems.Any(dc => dc.HasHost(selectedHost.Id)) ||
+                        clusterAlive && limitedItems.Any(dc => dc.HasCluster(selectedCluster.Id));
                 }
                 catch (Exception ex)
                 {
@@ -148,15 +151,15 @@ namespace LorreTro.Manager
             {
                 var drainRoles = new ToolStripMenuItem("Drain Roles")
                 {
-                    Tag = ClusterNodeOperation.Drain
+                    Tag = ClusterNodeOperation.PauseDrainRoles
                 };
-                drainRoles.Click += ClusterNodeOperation_Click;
+                drainRoles.Click += clusterNodeOperationToolStripMenuItem_Click;
 
                 var doNotDrainRoles = new ToolStripMenuItem("Do Not Drain Roles")
                 {
-                    Tag = ClusterNodeOperation.NoDrain
+                    Tag = ClusterNodeOperation.PauseDoNotDrainRoles
                 };
-                doNotDrainRoles.Click += ClusterNodeOperation_Click;
+                doNotDrainRoles.Click += clusterNodeOperationToolStripMenuItem_Click;
 
                 // Clearing before AddRange keeps repeated menu updates from piling up duplicate
                 // sub-items.
@@ -170,15 +173,15 @@ namespace LorreTro.Manager
 
                 var failRolesBack = new ToolStripMenuItem("Fail Roles Back")
                 {
-                    Tag = ClusterNodeOperation.FailBack
+                    Tag = ClusterNodeOperation.ResumeFailbackRoles
                 };
-                failRolesBack.Click += ClusterNodeOperation_Click;
+                failRolesBack.Click += clusterNodeOperationToolStripMenuItem_Click;
 
                 var doNotFailRolesBack = new ToolStripMenuItem("Do Not Fail Roles Back")
                 {
-                    Tag = ClusterNodeOperation.NoFailBack
+                    Tag = ClusterNodeOperation.ResumeDoNotFailbackRoles
                 };
-                doNotFailRolesBack.Click += ClusterNodeOperation_Click;
+                doNotFailRolesBack.Click += clusterNodeOperationToolStripMenuItem_Click;
 
                 resumeToolStripMenuItem.DropDownItems.Clear();
                 resumeToolStripMenuItem.DropDownItems.AddRange(
