@@ -61,7 +61,7 @@ namespace LorreTro.HyperVManager.Plugin
                             // it throws, the outer catch reports the action as failed and no
                             // dialog is shown.
                             await this.HyperVManager.CheckVmmsServiceStateAsync(host);
-                            using (var form = new CreateVm(this.HyperVManager, host))
+                            using (var form = new CreateVm(this, host))
                             {
                                 form.ShowDialog();
                             }

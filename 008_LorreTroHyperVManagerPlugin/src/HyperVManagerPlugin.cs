@@ -355,6 +355,11 @@ namespace LorreTro.HyperVManager.Plugin {
             return "Hyper-V Manager";
         }
 
+        /// <summary>
+        /// The engine, for the plug-in's own dialogs that are handed the plug-in (CreateVm).
+        /// </summary>
+        internal new IHyperVManager HyperVManager => base.HyperVManager;
+
 
 
         /// <summary>

@@ -53,7 +53,7 @@ namespace LorreTro
                     // because the scheduler is taken from the current synchronization context. The
                     // form must therefore be constructed on the UI thread.
                     _uiFactory = new TaskFactory(TaskScheduler.FromCurrentSynchronizationContext());
-                    _hyperVManager = plugin.HyperVManager;
+                    _hyperVManager = ((HyperVManagerPlugin)plugin).HyperVManager;
                     _host = host;
                     _isV2 = _host.IsAtLeastWin2012;
                     if (_isV2)
@@ -121,7 +121,7 @@ namespace LorreTro
                     var switches = new List<NetworkSwitchId>();
                     var getParams = Task.Run(() =>
                         {
-                            foreach (var s in _hyperVManager.GetAvailableSwitches(_cimScope))
+                            foreach (var s in _hyperVManager.GetVirtualNetworkSwitchesAsync(_host).GetResult())
                                 switches.Add(s);
                         });
 
@@ -199,7 +199,7 @@ namespace LorreTro
             {
                 SetProcessorSettings(null);
                 SetMemorySettings(null);
-                SetDiskType(VirtualHardDiskType.Dynamic);
+                SetDiskType(VirtualHardDiskType.DynamicallyExpanding);
                 _iopSettings = null;
                 SilentSetVmLocation(_defaultVmPath);
                 SilentSetVmName(DefaultVmName);
@@ -921,7 +921,7 @@ namespace LorreTro
                 public ComboDiskType(VirtualHardDiskType type)
                     :
                         this(
-                        type == VirtualHardDiskType.Dynamic
+                        type == VirtualHardDiskType.DynamicallyExpanding
                             ? Resources.DynamicallyExpanding
                             : Resources.FixedSizeDisk, type)
                 {
@@ -947,8 +947,8 @@ namespace LorreTro
                 {
                     return new[]
                                {
-                                   new ComboDiskType(VirtualHardDiskType.Dynamic),
-                                   new ComboDiskType(VirtualHardDiskType.Fixed)
+                                   new ComboDiskType(VirtualHardDiskType.DynamicallyExpanding),
+                                   new ComboDiskType(VirtualHardDiskType.FixedSize)
                                };
                 }
             }
