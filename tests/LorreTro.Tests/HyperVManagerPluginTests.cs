@@ -301,6 +301,64 @@ namespace LorreTro.Tests
             });
         }
 
+        /// <summary>
+        /// The "CreateVM" action's wizard, page by page: a generation 2 VM with two processors,
+        /// 2048 MB and a new 40 GB disk named after it; a disk file of that name already on the host
+        /// is left alone and the new disk takes a free name.
+        /// </summary>
+        [Theory]
+        [InlineData("app01", false)]
+        [InlineData("web01", true)]
+        public void CreateVmWizardMakesTheVmWithItsNewDisk(string name, bool diskNameInUse)
+        {
+            PluginOnUi.Run(async ui =>
+            {
+                var folder = Path.Combine(ui.Setup.HostsFolder, "localhost.files", "D", "Hyper-V", "Virtual Hard Disks");
+                var taken = Path.Combine(folder, name + ".vhdx");
+                if (diskNameInUse)
+                {
+                    Directory.CreateDirectory(folder);
+                    File.WriteAllText(taken, "in use");
+                }
+                ui.Answer = form =>
+                {
+                    PluginOnUi.Click(form, "btnNext");
+                    PluginOnUi.Find<TextBox>(form, "textBoxVmName").Text = name;
+                    PluginOnUi.Click(form, "btnNext");
+                    PluginOnUi.Find<RadioButton>(form, "radioGeneration2").Checked = true;
+                    PluginOnUi.Click(form, "btnNext");
+                    PluginOnUi.Find<NumericUpDownExt>(form, "numericUpDownProcessor").Value = 2;
+                    PluginOnUi.Click(form, "btnNext");
+                    PluginOnUi.Find<NumericUpDownExt>(form, "numericUpDownStartupRam").Value = 2048;
+                    PluginOnUi.Click(form, "btnNext");
+                    PluginOnUi.Click(form, "btnNext");
+                    PluginOnUi.Find<NumericUpDownExt>(form, "numericUpDownDiskSize").Value = 40;
+                    PluginOnUi.Click(form, "btnNext");
+                    PluginOnUi.Click(form, "btnNext");
+                    PluginOnUi.Click(form, "btnFinish");
+                };
+
+                await ui.Plugin.ProcessActionAsync(PluginActionName.CreateVM);
+
+                var vm = (await ui.Manager.GetAllVmListAsync(null, null, ui.Host, null)).Single(v => v.VmName == name && v.VmId != Web01);
+                using (var settings = vm.GetSettings())
+                {
+                    var vmSettings = new VMSettings(settings);
+                    Assert.Equal(VirtualSystemSubType.Generation2, vmSettings.Generation);
+                    Assert.Equal(2UL, vmSettings.ProcessorSettings.NumberOfProccesors);
+                    Assert.Equal(2048U, vmSettings.MemorySettings.MemoryAvailable);
+                }
+                var disk = await vm.GetVhdPathAsync(CancellationToken.None);
+                Assert.StartsWith(@"D:\Hyper-V\Virtual Hard Disks\" + name, disk);
+                Assert.True(File.Exists(Path.Combine(folder, disk.Substring(disk.LastIndexOf('\\') + 1))));
+                if (diskNameInUse)
+                {
+                    Assert.NotEqual(@"D:\Hyper-V\Virtual Hard Disks\web01.vhdx", disk);
+                    Assert.Equal("in use", File.ReadAllText(taken));
+                }
+            });
+        }
+
         [Fact]
         public void RenameObjectActionGivesTheNameAndNotesEntered()
         {

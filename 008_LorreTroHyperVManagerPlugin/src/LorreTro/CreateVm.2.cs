@@ -171,30 +171,27 @@ namespace LorreTro.HyperVManager.Plugin
             return valid;
         }
 
+        /// <summary>
+        /// Checks every path box in use; navigation is blocked while one is wrong or the network
+        /// adapter settings are.
+        /// </summary>
         private void UpdateBlocked()
         {
-            _blocked = !CheckPath(textBoxVmLocation, checkBoxDifferentLocation.Checked) || !_pathDiskAttachChecked ||
-                       !_pathDiskIsoChecked || netSettingsControl.Blocked;
+            _pathDiskAttachChecked = CheckPath(textBoxAttachVhd, radioAttachVhd.Checked);
+            _pathDiskIsoChecked = CheckPath(textBoxIsoPath, radioCreateVhd.Checked && radioInstallOsFromDriveOrImage.Checked && radioIso.Checked);
+            _blocked = !CheckPath(textBoxVmLocation, checkBoxDifferentLocation.Checked) || !_pathDiskAttachChecked || !_pathDiskIsoChecked ||
+                       netSettingsControl.Blocked;
         }
 
-        private void PathCheckVm(bool check)
-        {
-            CheckPath(textBoxVmLocation, check && checkBoxDifferentLocation.Checked);
-            UpdateBlocked();
-        }
+        private void PathCheckVm(bool check) => UpdateBlocked();
 
         private void PathCheckDisk()
         {
             if (_diskChangedByUser && textBoxNewVhd.Focused) _diskNameCustom = true;
-            _pathDiskAttachChecked = CheckPath(textBoxAttachVhd, radioAttachVhd.Checked);
             UpdateBlocked();
         }
 
-        private void PathCheckIso()
-        {
-            _pathDiskIsoChecked = CheckPath(textBoxIsoPath, radioInstallOsFromDriveOrImage.Checked && radioIso.Checked);
-            UpdateBlocked();
-        }
+        private void PathCheckIso() => UpdateBlocked();
 
         private void CheckInstallationOptions()
         {
