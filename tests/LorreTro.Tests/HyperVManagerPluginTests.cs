@@ -359,6 +359,31 @@ namespace LorreTro.Tests
             });
         }
 
+        /// <summary>
+        /// With no new disk the wizard skips Installation Options both ways: Previous on Summary
+        /// goes back to the disk page.
+        /// </summary>
+        [Fact]
+        public void CreateVmWizardStepsBackOverInstallOptionsWithoutANewDisk()
+        {
+            PluginOnUi.Run(async ui =>
+            {
+                string back = null;
+                ui.Answer = form =>
+                {
+                    PluginOnUi.Find<RadioButton>(form, "radioAttachLater").Checked = true;
+                    for (var i = 0; i < 7; i++) PluginOnUi.Click(form, "btnNext");
+                    PluginOnUi.Click(form, "btnPrevious");
+                    back = (string)PluginOnUi.Find<TabControl>(form, "wizardPages").SelectedTab.Tag;
+                    PluginOnUi.Click(form, "btnCancel");
+                };
+
+                await ui.Plugin.ProcessActionAsync(PluginActionName.CreateVM);
+
+                Assert.Equal("Disk", back);
+            });
+        }
+
         [Fact]
         public void RenameObjectActionGivesTheNameAndNotesEntered()
         {

@@ -300,6 +300,8 @@ namespace LorreTro.HyperVManager.Plugin.LibraryTemplates
                             var vmInfo = new VMInfo(_host, new ComputerSystem(vmRdServiceObj));
                             MessageBox.Show($"{vmInfo.GetVmInformation()} created", ProductInfo.GetProductName(), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                         }
+                        // OK tells the wizard that opened this dialog that the VM was made.
+                        DialogResult = DialogResult.OK;
                         Close();
                     },_ct).ConfigureAwait(false);
                 }, _ct);

@@ -299,7 +299,7 @@ namespace LorreTro
                 }
                 else
                 if (selectedTabIndex == WizardPageIndex.Summary &&
-                    selection == WizardPageIndex.Summary && !radioCreateVhd.Checked)
+                    selection == WizardPageIndex.InstallOptions && !radioCreateVhd.Checked)
                     selection = WizardPageIndex.Disk;
 
                 // Finish has no link or tab, so the method stops here without changing the
