@@ -227,6 +227,11 @@ namespace LorreTro.HyperVManager.Plugin
             if (_checkVmLocation) PathCheckVm(true);
         }
 
+        private void pathTextBox_TextChanged(object sender, EventArgs e)
+        {
+            UpdateBlocked();
+        }
+
         private void radioGeneration_CheckedChanged(object sender, EventArgs e)
         {
             _generation = radioGeneration2.Checked ? VirtualSystemSubType.Generation2 : VirtualSystemSubType.Generation1;

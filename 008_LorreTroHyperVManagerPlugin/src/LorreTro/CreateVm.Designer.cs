@@ -11,6 +11,7 @@ namespace LorreTro.HyperVManager.Plugin
             if (disposing && (components != null))
             {
                 components.Dispose();
+                _vsms?.Dispose();
             }
             base.Dispose(disposing);
         }
@@ -155,6 +156,8 @@ namespace LorreTro.HyperVManager.Plugin
             this.textBoxNewVhd.TextChanged += new System.EventHandler(this.textBoxNewVhd_TextChanged);
             this.textBoxVmName.TextChanged += new System.EventHandler(this.textBoxVmName_TextChanged);
             this.textBoxVmLocation.TextChanged += new System.EventHandler(this.textBoxVmLocation_TextChanged);
+            this.textBoxAttachVhd.TextChanged += new System.EventHandler(this.pathTextBox_TextChanged);
+            this.textBoxIsoPath.TextChanged += new System.EventHandler(this.pathTextBox_TextChanged);
             this.linkLabelSource.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.linkLabel_LinkClicked);
             this.linkLabelName.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.linkLabel_LinkClicked);
             this.linkLabelGeneration.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.linkLabel_LinkClicked);
