@@ -16,7 +16,8 @@ namespace LorreTro.Tests
     /// The console's host nodes over the manager service installed and started as
     /// FirewallServiceTests has it, on this machine (localhost).
     /// </summary>
-    public class FirewallConsoleTests : IClassFixture<FirewallServiceInstall>
+    [Collection("Firewall service")]
+    public class FirewallConsoleTests
     {
         public FirewallConsoleTests(FirewallServiceInstall install)
         {
@@ -70,6 +71,7 @@ namespace LorreTro.Tests
 
             Assert.True(shown);
             Assert.Equal("False", host.ManagementClient.GetConfigParameter("DefaultMonitoringState"));
+            host.ManagementClient.SetConfigParameter("DefaultMonitoringState", "True", false);
         }
 
         [Fact]

@@ -141,7 +141,15 @@ namespace LorreTro.Tests
         }
     }
 
-    public class FirewallServiceTests : IClassFixture<FirewallServiceInstall>
+    /// <summary>One install of the service for every class that talks to it: a second one in the
+    /// same process can't take the first one's WCF port.</summary>
+    [CollectionDefinition("Firewall service")]
+    public class FirewallServiceCollection : ICollectionFixture<FirewallServiceInstall>
+    {
+    }
+
+    [Collection("Firewall service")]
+    public class FirewallServiceTests
     {
         // Machines of the WMI stand-in's host, which is this machine.
         static readonly Guid Db01 = new Guid("8B9D4C3F-5A6E-4F7B-8C9D-2E3F4A5B6C7D"), Web01 = new Guid("6A7C2B1E-3F4D-4E5A-9B8C-1D2E3F4A5B6C");
@@ -169,6 +177,7 @@ namespace LorreTro.Tests
             Assert.Equal("True", before);
             Assert.Equal("False", client.GetConfigParameter("DefaultMonitoringState"));
             Assert.Null(client.GetConfigParameter("NoSuchSetting"));
+            client.SetConfigParameter("DefaultMonitoringState", "True", false);
         }
 
         [Fact]

@@ -177,7 +177,8 @@ namespace LorreTro.Tests
         public void Click(string item)
         {
             var menuItem = Field<ToolStripItem>(Form, item);
-            Form.BeginInvoke(new Action(menuItem.PerformClick));
+            // Showing the window in the task bar recreates its handle; the click waits for it.
+            WaitFor(() => Form.BeginInvoke(new Action(menuItem.PerformClick)) != null, item);
         }
 
         private T OpenForm<T>() where T : Form
