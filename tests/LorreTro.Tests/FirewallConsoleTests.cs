@@ -72,6 +72,8 @@ namespace LorreTro.Tests
             Assert.True(shown);
             Assert.Equal("False", host.ManagementClient.GetConfigParameter("DefaultMonitoringState"));
             host.ManagementClient.SetConfigParameter("DefaultMonitoringState", "True", false);
+            ((System.ServiceModel.ICommunicationObject)typeof(ManagementServiceClient).GetField("_Channel",
+                System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(host.ManagementClient)).Abort();
         }
 
         [Fact]

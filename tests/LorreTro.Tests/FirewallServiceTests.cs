@@ -149,7 +149,7 @@ namespace LorreTro.Tests
     }
 
     [Collection("Firewall service")]
-    public class FirewallServiceTests
+    public class FirewallServiceTests : IDisposable
     {
         // Machines of the WMI stand-in's host, which is this machine.
         static readonly Guid Db01 = new Guid("8B9D4C3F-5A6E-4F7B-8C9D-2E3F4A5B6C7D"), Web01 = new Guid("6A7C2B1E-3F4D-4E5A-9B8C-1D2E3F4A5B6C");
@@ -160,8 +160,17 @@ namespace LorreTro.Tests
             this.install = install;
         }
 
-        ISecurityManagerService Client() =>
-            ChannelFactory<ISecurityManagerService>.CreateChannel(new NetTcpBinding(SecurityMode.None), install.Address);
+        // The service takes a bounded number of sessions, so each test closes the ones it opened.
+        readonly List<ICommunicationObject> clients = new List<ICommunicationObject>();
+
+        ISecurityManagerService Client()
+        {
+            ISecurityManagerService client = ChannelFactory<ISecurityManagerService>.CreateChannel(new NetTcpBinding(SecurityMode.None), install.Address);
+            clients.Add((ICommunicationObject)client);
+            return client;
+        }
+
+        public void Dispose() => clients.ForEach(c => c.Abort());
 
         static Rule AddRule(ISecurityManagerService client, Guid vm, TrafficDirection direction) =>
             client.AddRule(RuleTypeName.IP, vm, Guid.Empty, "web", "", direction, RuleAction.Block, ProtocolName.TCP,
