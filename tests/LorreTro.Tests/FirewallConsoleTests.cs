@@ -57,6 +57,10 @@ namespace LorreTro.Tests
             using (var form = new MainForm())
             {
                 var node = new HostTreeNode(host, form);
+                // The node connects on a thread of its own, replacing any channel opened before.
+                var channel = typeof(ManagementServiceClient).GetField("_Channel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+                for (int i = 0; i < 300 && channel.GetValue(host.ManagementClient) == null; i++)
+                    System.Threading.Thread.Sleep(100);
                 List<string> boxes = WithDialogs(() => node.ContextMenuStrip.Items[0].PerformClick(), open =>
                 {
                     var dialog = open as ServerPropertiesForm;
