@@ -8,6 +8,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.ServiceModel;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Xml;
 using LorreTro.CommonHelpers;
 using LorreTro.CommonHelpers.CommonData;
@@ -163,11 +164,26 @@ namespace LorreTro.Tests
         // The service takes a bounded number of sessions, so each test closes the ones it opened.
         readonly List<ICommunicationObject> clients = new List<ICommunicationObject>();
 
+        // Mono's net.tcp listener now and then drops a new connection without answering it: the
+        // open then fails, or waits until the dropped socket is collected. Such a channel is
+        // given up after a while and the open made again on a new one.
         ISecurityManagerService Client()
         {
-            ISecurityManagerService client = ChannelFactory<ISecurityManagerService>.CreateChannel(new NetTcpBinding(SecurityMode.None), install.Address);
-            clients.Add((ICommunicationObject)client);
-            return client;
+            for (int attempt = 1; ; attempt++)
+            {
+                ISecurityManagerService client = ChannelFactory<ISecurityManagerService>.CreateChannel(new NetTcpBinding(SecurityMode.None), install.Address);
+                clients.Add((ICommunicationObject)client);
+                Task open = Task.Run(() => ((ICommunicationObject)client).Open());
+                try
+                {
+                    if (open.Wait(TimeSpan.FromSeconds(20)) || attempt == 3)
+                        return client;
+                }
+                catch (AggregateException) when (attempt < 3)
+                {
+                }
+                ((ICommunicationObject)client).Abort();
+            }
         }
 
         public void Dispose() => clients.ForEach(c => c.Abort());

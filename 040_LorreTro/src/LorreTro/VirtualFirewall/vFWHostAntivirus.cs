@@ -80,49 +80,12 @@ namespace LorreTro.VirtualFirewall
             }
         }
 
-        /// <summary>
-        /// Between files: a stop ends the scan (false); a pause holds it until resumed or stopped.
-        /// </summary>
-        bool Proceed()
-        {
-            if (StopEvent.WaitOne(0)) return false;
-            if (PauseEvent.WaitOne(0))
-            {
-                CurrentState = AVState.Paused;
-                PausedEvent.Set();
-                if (WaitHandle.WaitAny(new WaitHandle[] { StopEvent, ResumeEvent }) == 0) return false;
-                CurrentState = AVState.Running;
-                ResumedEvent.Set();
-            }
-            return true;
-        }
+        bool Proceed() => ScanSteps.Proceed(ref CurrentState, StopEvent, PauseEvent, PausedEvent, ResumeEvent, ResumedEvent);
 
-        void WriteLog(string text)
-        {
-            lock (LogBuffer)
-            {
-                LogBuffer.AppendLine(text);
-            }
-        }
+        void WriteLog(string text) => ScanSteps.WriteLog(LogBuffer, text);
 
-        /// <summary>
-        /// Sends the message and every line logged since to the manager service, as one antivirus
-        /// log record of the host.
-        /// </summary>
-        void OutputAllLogs(string message, string details)
-        {
-            string record;
-            lock (LogBuffer)
-            {
-                record = ((message + " " + details).Trim() + Environment.NewLine + LogBuffer).TrimEnd();
-                LogBuffer.Clear();
-            }
-            Logger.Write(string.Format("Host: {0}. {1}", HVInfo.Name, record), "Diagnostic", TraceEventType.Information);
-            PipeMessageData data = new PipeMessageData(PipeMessageData.TypeOfData.AVResponse);
-            data.VMId = HVInfo.ComputerId;
-            data.LogRecordData = record;
-            PipeHelper<PipeMessageData>.SendMessage(PipeNames.AVResponsePipeNameTemplate, data);
-        }
+        void OutputAllLogs(string message, string details) =>
+            ScanSteps.OutputAllLogs(LogBuffer, string.Format("Host: {0}.", HVInfo.Name), HVInfo.ComputerId, message, details);
 
         protected virtual void Dispose(bool disposing)
         {
