@@ -212,7 +212,8 @@ namespace LorreTro.SysPrepHelper
                         catch (OperationCanceledException)
                         {
                         }
-                    }, ctsCompleted.Token);
+                    // No token here: work that ends before this task starts must not make it a cancel.
+                    });
 
                     if (string.Compare(vmIdParamName, "/CopyFile", StringComparison.OrdinalIgnoreCase) == 0)
                     {
