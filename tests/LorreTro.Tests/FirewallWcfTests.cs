@@ -17,6 +17,9 @@ namespace LorreTro.Tests
     // machine at the port and path the client names, and the client gets this machine as its host.
     // The management and internal contracts have 85 and 24 operations; their test services carry
     // only the operations called, under the same contract name and namespace.
+    // They run with the installed manager service (its collection): Mono 6.8 can crash natively
+    // when a service host opens after an AppDomain that hosted one was unloaded.
+    [Collection("Firewall service")]
     public class FirewallWcfTests : IDisposable
     {
         private const string ThisMachine = "127.0.0.1";
