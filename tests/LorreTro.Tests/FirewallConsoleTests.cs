@@ -54,11 +54,11 @@ namespace LorreTro.Tests
         {
             var host = new MonitoredHostData(new HostConnectionSettings("localhost", "", ""));
             bool? shown = null;
+            var channel = typeof(ManagementServiceClient).GetField("_Channel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
             using (var form = new MainForm())
             {
                 var node = new HostTreeNode(host, form);
                 // The node connects on a thread of its own, replacing any channel opened before.
-                var channel = typeof(ManagementServiceClient).GetField("_Channel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
                 for (int i = 0; i < 300 && channel.GetValue(host.ManagementClient) == null; i++)
                     System.Threading.Thread.Sleep(100);
                 List<string> boxes = WithDialogs(() => node.ContextMenuStrip.Items[0].PerformClick(), open =>
@@ -76,8 +76,7 @@ namespace LorreTro.Tests
             Assert.True(shown);
             Assert.Equal("False", host.ManagementClient.GetConfigParameter("DefaultMonitoringState"));
             host.ManagementClient.SetConfigParameter("DefaultMonitoringState", "True", false);
-            ((System.ServiceModel.ICommunicationObject)typeof(ManagementServiceClient).GetField("_Channel",
-                System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(host.ManagementClient)).Abort();
+            ((System.ServiceModel.ICommunicationObject)channel.GetValue(host.ManagementClient)).Abort();
         }
 
         [Fact]
