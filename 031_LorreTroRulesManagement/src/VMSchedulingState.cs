@@ -24,6 +24,12 @@ namespace LorreTro.RulesManagement
         /// </summary>
         Deactivated,
 
+        // The states 039's per-VM antivirus check (Helpers/Antivirus.cs) sets.
+        Disabled,
+        Starting,
+        Pausing,
+        Disabling,
+
         // Names the schedule passes and the antivirus scheduler use for the states above. A new
         // activity is Idle until the scheduler takes it (OffByAgent); Initial (Pending) keeps its
         // schedule running until the scan ends.

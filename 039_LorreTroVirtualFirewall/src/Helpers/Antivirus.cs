@@ -1,7 +1,6 @@
 using System.Threading;
 using System.Management;
 using LorreTro.VirtualFirewall.Diagnostic.Logging;
-using LorreTro.LicenseVerifier;
 using LorreTro.VirtualFirewall.Diagnostic.ExceptionHandling;
 
 namespace LorreTro.VirtualFirewall.Helpers
