@@ -4,6 +4,7 @@ using System.ServiceModel;
 using LorreTro.VirtualFirewall.Helpers;
 using LorreTro.VirtualFirewall.vFWWCFLibrary;
 using LorreTro.VirtualFirewall.Diagnostic.ExceptionHandling;
+using LorreTro.VirtualFirewall.Diagnostic.Logging;
 using System.Net;
 
 namespace LorreTro.VirtualFirewall
@@ -85,6 +86,7 @@ namespace LorreTro.VirtualFirewall
             {
                 ExceptionPolicy.HandleException(ex);
             }
+            Logger.Shutdown();
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -139,6 +140,54 @@ namespace LorreTro.Tests
                 if (condition())
                     return true;
             return false;
+        }
+    }
+
+    /// <summary>
+    /// A service of bin run by mono-service as the README starts it, in the foreground so that it
+    /// is this process's child, and stopped as the README stops it (SIGTERM to its pid).
+    /// </summary>
+    public sealed class ServiceProcess : IDisposable
+    {
+        public static readonly string Bin = Path.GetDirectoryName(new Uri(typeof(ServiceProcess).Assembly.CodeBase).LocalPath);
+        readonly string lockFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".lock");
+        readonly Process process;
+
+        public ServiceProcess(string exe, string dir, string args = "")
+        {
+            process = Process.Start(new ProcessStartInfo("mono-service", $"--no-daemon -l:{lockFile} -d:{dir} {Path.Combine(Bin, exe)} {args}") { UseShellExecute = false });
+            // mono-service catches SIGTERM (bit 14 of the mask) once OnStart has returned.
+            Assert.True(InstalledService.Until(() => process.HasExited || (Convert.ToUInt64(File.ReadAllLines($"/proc/{process.Id}/status")
+                .First(l => l.StartsWith("SigCgt:")).Substring(7).Trim(), 16) & (1UL << 14)) != 0) && !process.HasExited);
+        }
+
+        /// <summary>True once the service has stopped (its lock file is gone) and its process ended.</summary>
+        public bool Stop()
+        {
+            Process.Start("kill", process.Id.ToString()).WaitForExit();
+            return process.WaitForExit(30000) && !File.Exists(lockFile);
+        }
+
+        public void Dispose()
+        {
+            if (!process.HasExited)
+                process.Kill();
+            process.Dispose();
+        }
+    }
+
+    public class FirewallServiceProcessTests
+    {
+        [Theory]
+        [InlineData("galtavex.VirtualFirewall.AVService.exe")]
+        [InlineData("galtavex.VirtualFirewall.Manager.exe")]
+        public void StoppedServiceEndsItsProcess(string exe)
+        {
+            // The management service keeps its database in its working folder.
+            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "p19-" + Guid.NewGuid().ToString("N"))).FullName;
+            using (var service = new ServiceProcess(exe, dir))
+                Assert.True(service.Stop());
+            Directory.Delete(dir, true);
         }
     }
 

@@ -224,6 +224,7 @@ namespace vFWAVService
             {
                 pair.Value.Stop(null);
             }
+            Logger.Shutdown();
         }
 
         /// <summary>

@@ -49,6 +49,15 @@ namespace LorreTro.VirtualFirewall.Diagnostic.Logging
 
             writer.TraceEvent(category, severity, message);
         }
+
+        /// <summary>
+        /// Closes the product log, as a program does last (a service when it stops): the log
+        /// file's writer thread keeps the process alive until then. Later entries go nowhere.
+        /// </summary>
+        public static void Shutdown()
+        {
+            log4net.LogManager.Shutdown();
+        }
     }
 
     /// <summary>
