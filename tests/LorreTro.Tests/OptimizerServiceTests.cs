@@ -11,6 +11,7 @@ using LorreTro.Manager.Interfaces.Optimizer;
 using LorreTro.Manager.Tools;
 using LorreTro.Optimizer.Service;
 using LorreTro.Virtualization.Performance;
+using Mono.Data.Sqlite;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -114,6 +115,56 @@ namespace LorreTro.Tests
                 optimizer.Service.StopServer();
                 var history = manager.GetMonitorHistoryData(DateTime.Now.AddHours(-1), DateTime.Now, CounterType.Memory, host, web01.VmId);
                 Assert.Equal(4096, history.Last().Ratios.GetApproximatedValue(DateTime.Now.ToOADate()), 3);
+            }
+        }
+
+        [Fact]
+        public void ServiceWritesItsSamplesToTheMonitorDatabaseAndLogsItsWork()
+        {
+            // An instance of its own keeps the service's data folder apart from the product's.
+            string instance = Guid.NewGuid().ToString("N"), previous = ProductInfo.ProgramDataPath;
+            string folder = ProductInfo.GetProductFolderName() + "_" + instance;
+            ProductInfo.ProgramDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "galtavex", folder);
+            try
+            {
+                // As the Manager leaves them: the host in the inventory, the monitor database made.
+                var info = DCInfoHelper.Create();
+                var dc = new Datacenter { Id = Guid.NewGuid(), Name = "Lab" };
+                info.AddDatacenter(dc);
+                var host = new Host("localhost", "localhost") { DatacenterId = dc.Id };
+                host.GetScopeAsync().GetAwaiter().GetResult();
+                info.AddHost(host);
+                DatabaseOperator.CreateDatabaseTables(HyperVManager.HyperVManager.MonitorDatabase, false);
+                string log = Path.Combine(ProductInfo.ProgramDataPath, "Logs", "galtavex.Optimizer.Service.txt");
+
+                using (var service = new ServiceProcess("galtavex.Optimizer.Service.exe", ServiceProcess.Bin, "/instance:" + instance))
+                {
+                    Ask(Query(ActionType.SetOptions, new { Interval = 1, History = 1 }),
+                        Query(ActionType.SetHost, new { HostUuid = host.Uuid, CustomSettings = new object[0] }), Query(ActionType.StartDumping, null));
+                    WaitFor(() =>
+                    {
+                        using (var reader = File.Exists(log) ? new StreamReader(new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)) : null)
+                            return reader?.ReadToEnd().Contains("Monitor started on host") == true;
+                    });
+                    Thread.Sleep(3000);
+                    // On stop the history gathered so far is written.
+                    Assert.True(service.Stop());
+                }
+                using (var db = new SqliteConnection("Data Source=" + Path.Combine(ProductInfo.ProgramDataPath, "Monitor.sqlite")))
+                using (var command = new SqliteCommand("SELECT COUNT(*) FROM MonitorHistory WHERE HostUuid = @host", db))
+                {
+                    db.Open();
+                    command.Parameters.AddWithValue("@host", host.Uuid.ToString());
+                    Assert.NotEqual(0L, (long)command.ExecuteScalar());
+                }
+            }
+            finally
+            {
+                Directory.Delete(ProductInfo.ProgramDataPath, true);
+                ProductInfo.ProgramDataPath = previous;
+                string roaming = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), folder);
+                if (Directory.Exists(roaming))
+                    Directory.Delete(roaming, true);
             }
         }
 

@@ -1,4 +1,6 @@
 using System.ServiceProcess;
+using LorreTro.Helpers.Storage;
+using LorreTro.Manager.Tools;
 
 namespace LorreTro.Optimizer.Service
 {
@@ -6,10 +8,13 @@ namespace LorreTro.Optimizer.Service
     {
         /// <summary>
         /// The service's entry point; the service control manager (mono-service here) starts
-        /// OptimizerService.
+        /// OptimizerService. The product's data folder and log are set up first, as the Manager
+        /// does.
         /// </summary>
         private static void Main()
         {
+            ApplicationData.Init(ProductInfo.GetProductFolderName());
+            ProductInfo.ConfigureLogFileName();
             ServiceBase.Run(new OptimizerService());
         }
     }
