@@ -461,6 +461,11 @@ namespace LorreTro.RulesManagement
         /// <param name="schedule">Schedule object</param>
         public void UpdateSchedule(Schedule schedule)
         {
+            // Without a next run time to come the schedule gets one, as at start
+            // (ResetSchedulesStates), so the running service picks it up.
+            if (schedule.NextRunTime == null || schedule.NextRunTime < DateTime.Now)
+                schedule.CalculateNextTime();
+
 #pragma warning disable CA1303 // Do not pass literals as localized parameters
             var table = ctx.GetTable<DbScheduleSettings>();
             var data = table.Where(item => item.ScheduleId == schedule.Id);

@@ -326,10 +326,11 @@ namespace LorreTro.Tests
                 antivirus.StartWatcher();
                 ISecurityManagerService client = Client();
                 client.SetAVCheckState(Db01, true);
+                // As the console's schedule form sets it: a start time, no next run time.
                 client.SetSchedule(new Schedule("hourly", "")
                 {
                     Definition = new ScheduleDefinition { Item = new MinuteRecurrence { MinutesInterval = 60 } },
-                    NextRunTime = DateTime.Now.AddSeconds(1)
+                    StartDateTime = DateTime.Now.AddSeconds(2)
                 });
                 bool completed = (bool)install.Run(id => InstalledService.Until(() =>
                     RulesManagementAPI.GetVMSchedules((Guid)id).Any(a => a.State == VMSchedulingState.Completed)), Db01);

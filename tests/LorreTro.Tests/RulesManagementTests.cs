@@ -254,7 +254,7 @@ namespace LorreTro.Tests
                 var schedule = new Schedule("nightly", "scan")
                 {
                     Definition = new ScheduleDefinition { Item = new MinuteRecurrence { MinutesInterval = 60, ScanHost = true } },
-                    StartDateTime = now.AddDays(-1), NextRunTime = now.AddMinutes(-1)
+                    StartDateTime = now.AddDays(-1), NextRunTime = now.AddMinutes(30)
                 };
                 RulesManagementAPI.SetSchedule(schedule);
                 Func<object> state = () => RulesManagementAPI.GetSchedules(schedule.Id).Single().State;
@@ -263,7 +263,7 @@ namespace LorreTro.Tests
                 {
                     // One pass of the manager's schedule watcher, then the antivirus scheduler
                     // takes the new activities into its queue.
-                    model.ProcessActiveSchedules(now.AddMinutes(-5), now);
+                    model.ProcessActiveSchedules(now, now.AddHours(1));
                     var taken = model.GetVMSchedulesWithState(VMSchedulingState.OffByAgent).ToList()
                         .Where(p => p.Key == vm || p.Key == Constant.AllMachinesId).ToList();
                     log.Add(string.Join(" ", taken.Select(p => p.Key == vm ? "vm" : "host").OrderBy(s => s)));
