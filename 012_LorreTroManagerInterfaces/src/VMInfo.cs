@@ -297,7 +297,8 @@ namespace LorreTro.Manager.Interfaces
 
         /// <summary>
         /// The items the guest itself reports through the data exchange service (FullyQualifiedDomainName,
-        /// OSName, OSVersion, IntegrationServicesVersion, ...).
+        /// OSName, OSVersion, IntegrationServicesVersion, ...); none while its data exchange
+        /// service does not answer (a VM that is off).
         /// </summary>
         public Task<IDictionary<string, string>> GetGuestIntrinsicExchangeItemsAsync(CancellationToken ct)
         {
@@ -307,7 +308,7 @@ namespace LorreTro.Manager.Interfaces
                 using (var vm = GetVm())
                 using (var kvp = new KvpItemsClass(scope, vm))
                 {
-                    return (IDictionary<string, string>)(kvp.GuestIntrinsicExchangeItems ?? new Dictionary<string, string>());
+                    return (IDictionary<string, string>)(kvp.LastGuestIntrinsicExchangeItems ?? new Dictionary<string, string>());
                 }
             }, ct);
         }

@@ -153,6 +153,49 @@ namespace LorreTro.Tests
             });
         }
 
+        /// <summary>
+        /// A running VM is turned off while its checkpoint is applied, then started again.
+        /// </summary>
+        [Fact]
+        public void AppliedCheckpointRestartsTheRunningVm()
+        {
+            PluginOnUi.Run(async ui =>
+            {
+                var checkpoint = await ui.Manager.SnapshotVmAsync(ui.Host, Web01);
+                var web01 = ui.Vm(Web01);
+                await ui.Manager.RenameVmAsync(web01, "web01", "after the checkpoint", ui.Manager.GetVmNotes(web01));
+                await ui.SelectHostAsync();
+                await ui.SelectVmAsync(Web01);
+                await ui.SelectCheckpointAsync(checkpoint);
+
+                ui.Item("toolStripButtonApply").PerformClick();
+
+                await PluginOnUi.WaitForAsync(() => ui.Manager.GetVmNotes(ui.Vm(Web01)) != "after the checkpoint");
+                await PluginOnUi.WaitForAsync(() => ui.Vm(Web01).State == VmComputerSystemState.Running);
+                Assert.DoesNotContain(ui.Messages, m => m.Contains("failed"));
+            });
+        }
+
+        /// <summary>
+        /// A VM that is off reports no guest items: the panel shows none of the running VM shown
+        /// before it.
+        /// </summary>
+        [Fact]
+        public void InfoPanelShowsNoGuestItemsOfAnOffVm()
+        {
+            PluginOnUi.Run(async ui =>
+            {
+                var os = PluginOnUi.Find<Label>(ui.Plugin, "labelOSVersion");
+                await ui.SelectHostAsync();
+                await ui.SelectVmAsync(Web01);
+                await PluginOnUi.WaitForAsync(() => os.Visible);
+
+                await ui.SelectVmAsync(Db01);
+
+                await PluginOnUi.WaitForAsync(() => !os.Visible);
+            });
+        }
+
         [Fact]
         public void AppliedCheckpointBringsTheVmBackToIt()
         {
