@@ -345,7 +345,7 @@ namespace LorreTro.HyperVManager
 
         /// <summary>
         /// Reads what the guests report of themselves (name, addresses, ...) and tells it for each
-        /// VM (VmKvpGuestItemsChanged). A guest that reports nothing is left as it was.
+        /// VM (VmKvpGuestItemsChanged). A VM whose items cannot be read is left as it was.
         /// </summary>
         public async Task UpdateGuestIntrinsicItems(Host host, VMInfo[] vmInfos)
         {

@@ -134,6 +134,10 @@ namespace LorreTro.HyperVManager.Plugin
                 var statusInfo = vms.ToDictionary(s => new Tuple<Guid, Guid>(s.VmId, s.Host.Id));
                 await UpdateVmListStateUiAsync(statusInfo, ct).ConfigureAwait(false);
                 await UpdateInfoPanelAsync(GetSelectedVmInfos(), ct).ConfigureAwait(false);
+                // The guests of the running VMs tell their names and addresses (the grid's columns).
+                if (updateStatuses)
+                    foreach (var running in vms.Where(v => v.IsRunning).GroupBy(v => v.Host))
+                        await HyperVManager.UpdateGuestIntrinsicItems(running.Key, running.ToArray()).ConfigureAwait(false);
             }
             catch (OperationCanceledException)
             {

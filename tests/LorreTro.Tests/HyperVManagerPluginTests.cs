@@ -197,6 +197,17 @@ namespace LorreTro.Tests
         }
 
         [Fact]
+        public void GridShowsTheGuestsAddress()
+        {
+            PluginOnUi.Run(async ui =>
+            {
+                await ui.SelectHostAsync();
+
+                await PluginOnUi.WaitForAsync(() => ui.Rows.Single(v => v.VmId == Web01).KvpGuestIntrinsicItems?.NetworkAddressIPv4 == "10.0.10.21");
+            });
+        }
+
+        [Fact]
         public void AppliedCheckpointBringsTheVmBackToIt()
         {
             PluginOnUi.Run(async ui =>
