@@ -37,6 +37,7 @@ namespace LorreTro.HyperVManager.Plugin
             {
                 if (IsHostSelected(e.VmInfo.Host))
                 {
+                    View.UpdateVm(e.VmInfo);
                     await UpdateVmListStateAsync(new[] { e.VmInfo }, true, _cancellationTokenSourceObjectChanged.Token).ConfigureAwait(false);
                 }
             }
@@ -244,9 +245,10 @@ namespace LorreTro.HyperVManager.Plugin
                     foreach (var task in tasks.Keys)
                     {
                         var vmInfo = tasks[task];
-                        // The VM's new state is read from its host; the commands are then offered
-                        // for the states the selected VMs are in now.
+                        // The VM's new state is read from its host and shown in the tree; the
+                        // commands are then offered for the states the selected VMs are in now.
                         UpdateVmInfo(vmInfo);
+                        View.UpdateVm(vmInfo);
                     }
                     gridViewVmList.RefreshData();
                     UpdateToolbarAndMenuVm();

@@ -61,6 +61,7 @@ namespace LorreTro.Tests
 
                 await PluginOnUi.WaitForAsync(() => ui.Vm(Db01).State == VmComputerSystemState.Running);
                 await PluginOnUi.WaitForAsync(() => ui.Rows.Single(v => v.VmId == Db01).IsRunning);
+                await PluginOnUi.WaitForAsync(() => ui.TreeStates.Contains("db01:Running"));
             });
         }
 
@@ -513,6 +514,7 @@ namespace LorreTro.Tests
                 ui.Manager.UpdateState(ui.Manager.GetVmInfo(ui.Host, Db01), WmiOperation.Modified);
 
                 await PluginOnUi.WaitForAsync(() => turnOff.Available && !start.Available);
+                await PluginOnUi.WaitForAsync(() => ui.TreeStates.Contains("db01:Running"));
             });
         }
 
@@ -861,7 +863,14 @@ namespace LorreTro.Tests
         {
         }
 
-        public VMInfo UpdateVm(VMInfo vmInfo) => vmInfo;
+        /// <summary>The states the plug-in gave the tree, as "name:state".</summary>
+        public System.Collections.Concurrent.ConcurrentQueue<string> TreeStates { get; } = new System.Collections.Concurrent.ConcurrentQueue<string>();
+
+        public VMInfo UpdateVm(VMInfo vmInfo)
+        {
+            TreeStates.Enqueue(vmInfo.VmName + ":" + vmInfo.State);
+            return vmInfo;
+        }
 
         #endregion
     }
