@@ -589,8 +589,9 @@ namespace LorreTro.HyperVManager.Plugin
 
         private void toolStripButtonResume_Click(object sender, EventArgs e)
         {
-            // Resume is the same as Start, using the grid selection.
-            toolStripButtonStart_Click(this, EventArgs.Empty);
+            // Resume is the same as Start, on the VMs the sender gives (the grid selection for the
+            // toolbar button).
+            toolStripButtonStart_Click(sender, e);
         }
 
         private async void toolStripButtonDeleteSavedState_Click(object sender, EventArgs e)

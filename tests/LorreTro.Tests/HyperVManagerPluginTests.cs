@@ -155,6 +155,26 @@ namespace LorreTro.Tests
         }
 
         /// <summary>
+        /// Resume sent for a paused VM (as the Summary page sends it) resumes that VM, whatever row
+        /// the grid has selected.
+        /// </summary>
+        [Fact]
+        public void ResumeActsOnTheVmAskedFor()
+        {
+            PluginOnUi.Run(async ui =>
+            {
+                await ui.Manager.PauseVmAsync(ui.Host, Web01);
+                await ui.SelectHostAsync();
+                await ui.SelectVmAsync(Db01);
+
+                await ui.Plugin.ProcessActionAsync(PluginActionName.ExecVmAction, Tuple.Create(VmAction.Resume, ui.Rows.Single(v => v.VmId == Web01)));
+
+                await PluginOnUi.WaitForAsync(() => ui.Vm(Web01).State == VmComputerSystemState.Running);
+                Assert.Equal(VmComputerSystemState.Off, ui.Vm(Db01).State);
+            });
+        }
+
+        /// <summary>
         /// A running VM is turned off while its checkpoint is applied, then started again.
         /// </summary>
         [Fact]
