@@ -173,13 +173,20 @@ namespace LorreTro.HyperVManager.Plugin
                                 return null;
                             }
                             ct.ThrowIfCancellationRequested();
-                            var bmp = new Bitmap(160, 120, PixelFormat.Format16bppRgb565);
+                            var bmp = new Bitmap(160, 120, PixelFormat.Format32bppRgb);
                             var rect = new Rectangle(0, 0, 160, 120);
                             var bmpData = bmp.LockBits(rect, ImageLockMode.WriteOnly, bmp.PixelFormat);
-                            // 160 * 120 pixels * 2 bytes per RGB565 pixel = 38400 bytes copied. A
-                            // shorter array makes Marshal.Copy throw, which the outer handler
-                            // turns into a cleared image.
-                            Marshal.Copy(data, 0, bmpData.Scan0, 160*120*2);
+                            // 160 * 120 RGB565 pixels of 2 bytes each (38400 bytes), each widened
+                            // to one 32bpp pixel as the guest console does (Mono's GDI+ cannot
+                            // lock or draw RGB565 bitmaps). A shorter array throws, which the outer
+                            // handler turns into a cleared image.
+                            var pixels = new int[160 * 120];
+                            for (var i = 0; i < pixels.Length; i++)
+                            {
+                                var pixel = data[2 * i] | data[2 * i + 1] << 8;
+                                pixels[i] = (pixel >> 11 & 0x1F) * 255 / 31 << 16 | (pixel >> 5 & 0x3F) * 255 / 63 << 8 | (pixel & 0x1F) * 255 / 31;
+                            }
+                            Marshal.Copy(pixels, 0, bmpData.Scan0, pixels.Length);
                             bmp.UnlockBits(bmpData);
                             return bmp;
                         }

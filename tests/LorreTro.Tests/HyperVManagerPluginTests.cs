@@ -229,6 +229,20 @@ namespace LorreTro.Tests
         }
 
         [Fact]
+        public void ThumbnailShowsTheRunningVm()
+        {
+            PluginOnUi.Run(async ui =>
+            {
+                await ui.SelectHostAsync();
+                await ui.SelectVmAsync(Web01);
+
+                var image = PluginOnUi.Find<PictureBox>(ui.Plugin, "vmImage");
+                await PluginOnUi.WaitForAsync(() => image.Image != null);
+                Assert.NotEqual(System.Drawing.Color.Black.ToArgb(), ((System.Drawing.Bitmap)image.Image).GetPixel(80, 60).ToArgb());
+            });
+        }
+
+        [Fact]
         public void AppliedCheckpointBringsTheVmBackToIt()
         {
             PluginOnUi.Run(async ui =>
