@@ -242,6 +242,38 @@ namespace LorreTro.Tests
             });
         }
 
+        /// <summary>
+        /// The Move dialog (as the move wizard opens it once the licence lets it) moves the VM
+        /// with its storage: its disk and folders go into the folder given on the other host.
+        /// </summary>
+        [Fact]
+        public void MoveWithStoragePutsTheDisksInTheFolder()
+        {
+            PluginOnUi.Run(async ui =>
+            {
+                var destination = new Host("hvhost02", "hvhost02") { DatacenterId = ui.Host.DatacenterId };
+                ui.Setup.Info.AddHost(destination);
+                await destination.GetScopeAsync();
+                ui.Answer = form =>
+                {
+                    PluginOnUi.Find<RadioButton>(form, "radioButtonWithStorage").Checked = true;
+                    PluginOnUi.Find<TextBox>(form, "textBoxPath").Text = @"D:\Moved";
+                    PluginOnUi.Click(form, "buttonOk");
+                };
+
+                using (var move = new Move(ui.Manager, ui.Vm(Web01)))
+                    move.ShowDialog();
+
+                using (var settings = ui.Manager.GetVmInfo(destination, Web01).GetSettings())
+                using (var disks = VirtCommonHelper.GetVhdSettingsCollectionFromVirtualMachineSettings(settings))
+                {
+                    Assert.Equal(@"D:\Moved\web01.vhdx", disks.Single().GetConnection());
+                    Assert.Equal(@"D:\Moved", settings["SnapshotDataRoot"]);
+                    Assert.Equal(@"D:\Moved", settings["SwapFileDataRoot"]);
+                }
+            });
+        }
+
         [Fact]
         public void AppliedCheckpointBringsTheVmBackToIt()
         {

@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using LorreTro.Manager.Interfaces;
 using LorreTro.Virtualization;
 using LorreTro.Virtualization.Enums;
+using LorreTro.WMI;
 
 namespace LorreTro.HyperVManager.Plugin
 {
@@ -52,12 +53,21 @@ namespace LorreTro.HyperVManager.Plugin
             return radioButtonWithStorage.Checked && textBoxPath.Text.Trim().Length == 0 ? "Enter the destination folder." : null;
         }
 
-        protected override Task RunAsync()
+        protected override async Task RunAsync()
         {
+            var folder = textBoxPath.Text.Trim();
+            // With its storage, the VM's disks, checkpoints and smart paging file go into the folder too.
             var parameters = radioButtonWithStorage.Checked
-                ? new VmMigrationParameters(VmMigrationType.VirtualSystemAndStorage) { VirtualMachinePath = textBoxPath.Text.Trim() }
+                ? new VmMigrationParameters(VmMigrationType.VirtualSystemAndStorage)
+                {
+                    VirtualMachinePath = folder,
+                    SnapshotPath = folder,
+                    SmartPagingFilePath = folder,
+                    MovingDisks = (await Task.Run(() => _hyperVManager.GetVirtualDiskPaths(_vmInfo.Host, _vmInfo.VmId)))
+                        .Select(disk => new MovingVirtualDisk(disk, disk.Substring(disk.LastIndexOf('\\') + 1).PathRootCombine(folder, false))).ToArray()
+                }
                 : new VmMigrationParameters(VmMigrationType.VirtualSystem);
-            return _hyperVManager.MigrateVmAsync(_vmInfo, parameters, (Host)comboBoxHosts.SelectedItem, CancellationToken.None, null, null);
+            await _hyperVManager.MigrateVmAsync(_vmInfo, parameters, (Host)comboBoxHosts.SelectedItem, CancellationToken.None, null, null);
         }
 
         #region Windows Form Designer generated code
