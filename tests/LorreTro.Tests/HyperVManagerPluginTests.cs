@@ -61,6 +61,7 @@ namespace LorreTro.Tests
 
                 await PluginOnUi.WaitForAsync(() => ui.Vm(Db01).State == VmComputerSystemState.Running);
                 await PluginOnUi.WaitForAsync(() => ui.Rows.Single(v => v.VmId == Db01).IsRunning);
+                await PluginOnUi.WaitForAsync(() => ui.TreeStates.Contains("db01:Running"));
             });
         }
 
@@ -150,6 +151,126 @@ namespace LorreTro.Tests
                 resume.PerformClick();
 
                 await PluginOnUi.WaitForAsync(() => ui.Vm(Web01).State == VmComputerSystemState.Running);
+            });
+        }
+
+        /// <summary>
+        /// Resume sent for a paused VM (as the Summary page sends it) resumes that VM, whatever row
+        /// the grid has selected.
+        /// </summary>
+        [Fact]
+        public void ResumeActsOnTheVmAskedFor()
+        {
+            PluginOnUi.Run(async ui =>
+            {
+                await ui.Manager.PauseVmAsync(ui.Host, Web01);
+                await ui.SelectHostAsync();
+                await ui.SelectVmAsync(Db01);
+
+                await ui.Plugin.ProcessActionAsync(PluginActionName.ExecVmAction, Tuple.Create(VmAction.Resume, ui.Rows.Single(v => v.VmId == Web01)));
+
+                await PluginOnUi.WaitForAsync(() => ui.Vm(Web01).State == VmComputerSystemState.Running);
+                Assert.Equal(VmComputerSystemState.Off, ui.Vm(Db01).State);
+            });
+        }
+
+        /// <summary>
+        /// A running VM is turned off while its checkpoint is applied, then started again.
+        /// </summary>
+        [Fact]
+        public void AppliedCheckpointRestartsTheRunningVm()
+        {
+            PluginOnUi.Run(async ui =>
+            {
+                var checkpoint = await ui.Manager.SnapshotVmAsync(ui.Host, Web01);
+                var web01 = ui.Vm(Web01);
+                await ui.Manager.RenameVmAsync(web01, "web01", "after the checkpoint", ui.Manager.GetVmNotes(web01));
+                await ui.SelectHostAsync();
+                await ui.SelectVmAsync(Web01);
+                await ui.SelectCheckpointAsync(checkpoint);
+
+                ui.Item("toolStripButtonApply").PerformClick();
+
+                await PluginOnUi.WaitForAsync(() => ui.Manager.GetVmNotes(ui.Vm(Web01)) != "after the checkpoint");
+                await PluginOnUi.WaitForAsync(() => ui.Vm(Web01).State == VmComputerSystemState.Running);
+                Assert.DoesNotContain(ui.Messages, m => m.Contains("failed"));
+            });
+        }
+
+        /// <summary>
+        /// A VM that is off reports no guest items: the panel shows none of the running VM shown
+        /// before it.
+        /// </summary>
+        [Fact]
+        public void InfoPanelShowsNoGuestItemsOfAnOffVm()
+        {
+            PluginOnUi.Run(async ui =>
+            {
+                var os = PluginOnUi.Find<Label>(ui.Plugin, "labelOSVersion");
+                await ui.SelectHostAsync();
+                await ui.SelectVmAsync(Web01);
+                await PluginOnUi.WaitForAsync(() => os.Visible);
+
+                await ui.SelectVmAsync(Db01);
+
+                await PluginOnUi.WaitForAsync(() => !os.Visible);
+            });
+        }
+
+        [Fact]
+        public void GridShowsTheGuestsAddress()
+        {
+            PluginOnUi.Run(async ui =>
+            {
+                await ui.SelectHostAsync();
+
+                await PluginOnUi.WaitForAsync(() => ui.Rows.Single(v => v.VmId == Web01).KvpGuestIntrinsicItems?.NetworkAddressIPv4 == "10.0.10.21");
+            });
+        }
+
+        [Fact]
+        public void ThumbnailShowsTheRunningVm()
+        {
+            PluginOnUi.Run(async ui =>
+            {
+                await ui.SelectHostAsync();
+                await ui.SelectVmAsync(Web01);
+
+                var image = PluginOnUi.Find<PictureBox>(ui.Plugin, "vmImage");
+                await PluginOnUi.WaitForAsync(() => image.Image != null);
+                Assert.NotEqual(System.Drawing.Color.Black.ToArgb(), ((System.Drawing.Bitmap)image.Image).GetPixel(80, 60).ToArgb());
+            });
+        }
+
+        /// <summary>
+        /// The Move dialog (as the move wizard opens it once the licence lets it) moves the VM
+        /// with its storage: its disk and folders go into the folder given on the other host.
+        /// </summary>
+        [Fact]
+        public void MoveWithStoragePutsTheDisksInTheFolder()
+        {
+            PluginOnUi.Run(async ui =>
+            {
+                var destination = new Host("hvhost02", "hvhost02") { DatacenterId = ui.Host.DatacenterId };
+                ui.Setup.Info.AddHost(destination);
+                await destination.GetScopeAsync();
+                ui.Answer = form =>
+                {
+                    PluginOnUi.Find<RadioButton>(form, "radioButtonWithStorage").Checked = true;
+                    PluginOnUi.Find<TextBox>(form, "textBoxPath").Text = @"D:\Moved";
+                    PluginOnUi.Click(form, "buttonOk");
+                };
+
+                using (var move = new Move(ui.Manager, ui.Vm(Web01)))
+                    move.ShowDialog();
+
+                using (var settings = ui.Manager.GetVmInfo(destination, Web01).GetSettings())
+                using (var disks = VirtCommonHelper.GetVhdSettingsCollectionFromVirtualMachineSettings(settings))
+                {
+                    Assert.Equal(@"D:\Moved\web01.vhdx", disks.Single().GetConnection());
+                    Assert.Equal(@"D:\Moved", settings["SnapshotDataRoot"]);
+                    Assert.Equal(@"D:\Moved", settings["SwapFileDataRoot"]);
+                }
             });
         }
 
@@ -459,6 +580,7 @@ namespace LorreTro.Tests
                 ui.Manager.UpdateState(ui.Manager.GetVmInfo(ui.Host, Db01), WmiOperation.Modified);
 
                 await PluginOnUi.WaitForAsync(() => turnOff.Available && !start.Available);
+                await PluginOnUi.WaitForAsync(() => ui.TreeStates.Contains("db01:Running"));
             });
         }
 
@@ -807,7 +929,14 @@ namespace LorreTro.Tests
         {
         }
 
-        public VMInfo UpdateVm(VMInfo vmInfo) => vmInfo;
+        /// <summary>The states the plug-in gave the tree, as "name:state".</summary>
+        public System.Collections.Concurrent.ConcurrentQueue<string> TreeStates { get; } = new System.Collections.Concurrent.ConcurrentQueue<string>();
+
+        public VMInfo UpdateVm(VMInfo vmInfo)
+        {
+            TreeStates.Enqueue(vmInfo.VmName + ":" + vmInfo.State);
+            return vmInfo;
+        }
 
         #endregion
     }
