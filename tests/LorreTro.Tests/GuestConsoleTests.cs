@@ -116,18 +116,17 @@ namespace LorreTro.Tests
             });
         }
 
+        /// <summary>The host's integration services setup disc takes the place of the disc in web01's DVD drive.</summary>
         [Fact]
         public void IntegrationDiscGoesIntoTheVmsDvdDrive()
         {
-            ConsoleOnUi.Run("dvd01", async c =>
+            ConsoleOnUi.Run("web01", async c =>
             {
-                c.HostFile(@"C:\Windows\system32\vmguest.iso");
-
                 c.Plugin.InsertIntegrationDisc();
 
-                await c.WaitForAsync(() => c.DvdMedia().EndsWith(@"\vmguest.iso", StringComparison.OrdinalIgnoreCase));
+                await c.WaitForAsync(() => c.DvdMedia() == @"C:\Windows\system32\vmguest.iso");
                 await c.DvdMenuItemAsync("Eject vmguest.iso");
-            }, ConsoleOnUi.CreateVmWithDvdDrive);
+            });
         }
 
         [Fact]

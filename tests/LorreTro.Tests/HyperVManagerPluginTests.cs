@@ -419,6 +419,30 @@ namespace LorreTro.Tests
         }
 
         /// <summary>
+        /// With the host added as this machine, selecting a VM has the host make the Manager's
+        /// transfer disk in the Manager's data folder once; later selections find it there.
+        /// </summary>
+        [Fact]
+        public void TransferDiskIsMadeOnceOnThisMachine()
+        {
+            PluginOnUi.Run(async ui =>
+            {
+                var disk = ProductInfo.GetTransferDiskPath(true);
+                await ui.SelectHostAsync();
+                await ui.SelectVmAsync(Db01);
+                await PluginOnUi.WaitForAsync(() => File.Exists(disk));
+                var made = File.GetLastWriteTimeUtc(disk);
+
+                await ui.SelectVmAsync(Web01);
+                await ui.SelectVmAsync(Db01);
+
+                Assert.Equal(VirtualHardDiskFormat.Vhdx, (await ui.Manager.GetVhdInfoAsync(ui.Host, disk)).Format);
+                Assert.Equal(made, File.GetLastWriteTimeUtc(disk));
+                Assert.DoesNotContain(PluginOnUi.Logged.GetEvents(), e => e.RenderedMessage.Contains("TransferDisk"));
+            }, "localhost");
+        }
+
+        /// <summary>
         /// The tests run as the code finds the licence (the free edition here): enabling
         /// replication is blocked with the licence message and opens no wizard.
         /// </summary>
@@ -530,14 +554,14 @@ namespace LorreTro.Tests
         /// <summary>Fills and closes a dialog the job opened; by default OK is clicked.</summary>
         public Action<Form> Answer { get; set; } = form => Click(form, "buttonOk");
 
-        public static void Run(Func<PluginOnUi, Task> body)
+        public static void Run(Func<PluginOnUi, Task> body, string hostName = "hvhost01")
         {
             Exception failure = null;
             var log = Logged = new log4net.Appender.MemoryAppender { Threshold = log4net.Core.Level.Warn };
             var repository = (log4net.Repository.Hierarchy.Hierarchy)log4net.LogManager.GetRepository();
             repository.Root.AddAppender(log);
             repository.Configured = true;
-            using (var setup = new ManagerOnStandIn())
+            using (var setup = new ManagerOnStandIn(hostName))
             {
                 var thread = new Thread(() =>
                 {

@@ -23,14 +23,26 @@ namespace LorreTro.Tests
     {
         private static readonly Guid Db01 = new Guid("8B9D4C3F-5A6E-4F7B-8C9D-2E3F4A5B6C7D");
 
-        /// <summary>db01 as the engine knows it, with its disks made (the host files ship none).</summary>
+        /// <summary>db01 as the engine knows it (its disks are on the host).</summary>
         private static async Task<VMInfo> Db01WithDisks(ManagerOnStandIn engine)
         {
-            foreach (var disk in engine.Manager.GetVirtualDiskPaths(engine.Host, Db01))
-                await engine.Manager.CreateVirtualDiskAsync(engine.Host, new ResourceDiskInfo(disk, 20, VirtualHardDiskFormat.Vhdx, VirtualHardDiskType.DynamicallyExpanding), true);
             var scope = await engine.Host.GetScopeAsync(WmiConnectionType.RootVirtualDefault);
             using (var vm = VirtCommonHelper.GetVmById(scope, Db01))
                 return new VMInfo(engine.Host, new ComputerSystem(vm));
+        }
+
+        /// <summary>A disk a shipped VM names is on the host, of the format, type and size its model gives.</summary>
+        [Fact]
+        public async Task ShippedVmDiskCanBeInspected()
+        {
+            using (var engine = new ManagerOnStandIn())
+            {
+                var info = await engine.Manager.GetVhdInfoAsync(engine.Host, @"D:\Hyper-V\Virtual Hard Disks\web01.vhdx");
+
+                Assert.Equal(VirtualHardDiskFormat.Vhdx, info.Format);
+                Assert.Equal(VirtualHardDiskType.DynamicallyExpanding, info.DiskType);
+                Assert.Equal(127ul << 30, info.MaxInternalSize);
+            }
         }
 
         [Fact]

@@ -8,8 +8,9 @@ namespace LorreTro.Tests
 {
     /// <summary>
     /// The engine as the guest console (005) and the Manager create it: a HyperVManager over the
-    /// inventory file (one datacenter holding the stand-in host HVHOST01) with the free edition's
-    /// licence helper, on a private copy of the stand-in's hosts and its own data folders.
+    /// inventory file (one datacenter holding the stand-in host HVHOST01, added as hvhost01 or as
+    /// the name given, such as localhost) with the free edition's licence helper, on a private
+    /// copy of the stand-in's hosts and its own data folders.
     /// </summary>
     internal sealed class ManagerOnStandIn : IDisposable
     {
@@ -17,7 +18,7 @@ namespace LorreTro.Tests
         private readonly string _root = Path.Combine(Path.GetTempPath(), "p007-" + Guid.NewGuid().ToString("N"));
         private readonly string _previousDataPath = ProductInfo.ProgramDataPath;
 
-        public ManagerOnStandIn()
+        public ManagerOnStandIn(string hostName = "hvhost01")
         {
             Directory.CreateDirectory(_root);
             ProductInfo.ProgramDataPath = _root;
@@ -27,7 +28,7 @@ namespace LorreTro.Tests
             Info = DCInfoHelper.Create();
             var dc = new Datacenter { Id = Guid.NewGuid(), Name = "Lab" };
             Info.AddDatacenter(dc);
-            Host = new Host("hvhost01", "hvhost01") { DatacenterId = dc.Id };
+            Host = new Host(hostName, hostName) { DatacenterId = dc.Id };
             Info.AddHost(Host);
 
             Manager = new HyperVManager.HyperVManager(Info,

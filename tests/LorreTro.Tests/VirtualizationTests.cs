@@ -197,9 +197,6 @@ namespace LorreTro.Tests
             using (var hosts = new PrivateWmiHosts())
             {
                 var scope = VirtScope();
-                using (var images = new ImageManagementService(scope))
-                    foreach (var disk in VirtCommonHelper.GetVmHardDiskPaths(scope, Db01))
-                        await images.CreateVirtualHardDiskAsync(new ResourceDiskInfo(disk, 40, VirtualHardDiskFormat.Vhdx, VirtualHardDiskType.DynamicallyExpanding));
                 using (var vsms = new VirtualSystemManagementService(scope))
                 using (var vm = VirtCommonHelper.GetVmById(scope, Db01))
                 {
@@ -261,13 +258,14 @@ namespace LorreTro.Tests
         [Fact]
         public async Task FailedJobCarriesItsErrorText()
         {
-            using (new PrivateWmiHosts())
+            using (var hosts = new PrivateWmiHosts())
             {
                 var scope = VirtScope();
                 using (var vsms = new VirtualSystemManagementService(scope))
                 using (var vm = VirtCommonHelper.GetVmById(scope, Db01))
                 {
-                    // db01's disk is not among the host's files.
+                    // db01's disk is taken off the host.
+                    File.Delete(Path.Combine(hosts.Folder, "localhost.files", "D", "Hyper-V", "Virtual Hard Disks", "db01.vhdx"));
                     var failed = await Assert.ThrowsAsync<COMException>(() => vsms.ExportVmAsync(vm, @"E:\Export"));
 
                     Assert.StartsWith("Invoke method ExportSystemDefinition failed on 'HVHOST01'", failed.Message);

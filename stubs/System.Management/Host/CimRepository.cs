@@ -69,6 +69,7 @@ namespace System.Management
 				}
 			}
 			foreach (var ns in repo.namespaces.Values) repo.ResolveReferences(ns);
+			HostFiles.Make(repo, host.Element("FILES"));
 			return repo;
 		}
 

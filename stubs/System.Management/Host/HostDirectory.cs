@@ -113,7 +113,9 @@ namespace System.Management
 		/// <summary>
 		/// The local file of a Windows path on the host: X:\dir\file on host H is
 		/// &lt;hosts folder&gt;/&lt;H's host file name without .xml&gt;.files/X/dir/file (\\server\share\x is
-		/// .files/UNC/server/share/x). The folder the path lies in is made when missing.
+		/// .files/UNC/server/share/x). On the host that is this machine (localhost.xml), a full path
+		/// of this machine's own file system (/dir/file) is that file itself, as a local path is on
+		/// Windows. The folder the path lies in is made when missing.
 		/// </summary>
 		public static string MapHostPath(CimRepository repo, string windowsPath)
 		{
@@ -121,7 +123,9 @@ namespace System.Management
 			string root = Path.Combine(Path.GetDirectoryName(repo.FilePath) ?? ".", Path.GetFileNameWithoutExtension(repo.FilePath) + ".files");
 			string p = windowsPath.Replace('/', '\\');
 			string[] parts;
-			if (p.StartsWith(@"\\", StringComparison.Ordinal))
+			if (IsOwnPath(repo, windowsPath))
+				parts = new[] { Path.GetFullPath(windowsPath) }; // a rooted part: Path.Combine below gives it alone
+			else if (p.StartsWith(@"\\", StringComparison.Ordinal))
 				parts = new[] { "UNC" }.Concat(p.Substring(2).Split(new[] { '\\' }, StringSplitOptions.RemoveEmptyEntries)).ToArray();
 			else if (p.Length >= 2 && char.IsLetter(p[0]) && p[1] == ':')
 				parts = new[] { char.ToUpperInvariant(p[0]).ToString() }.Concat(p.Substring(2).Split(new[] { '\\' }, StringSplitOptions.RemoveEmptyEntries)).ToArray();
@@ -132,6 +136,11 @@ namespace System.Management
 			if (!string.IsNullOrEmpty(folder)) Directory.CreateDirectory(folder);
 			return local;
 		}
+
+		/// <summary>Whether the path is a full path of this machine's file system (not a Windows one) and the host this machine.</summary>
+		public static bool IsOwnPath(CimRepository repo, string path) =>
+			Path.DirectorySeparatorChar == '/' && path != null && path.StartsWith("/", StringComparison.Ordinal)
+			&& Path.GetFileNameWithoutExtension(repo.FilePath).Equals(LocalHost, StringComparison.OrdinalIgnoreCase);
 
 		/// <summary>The NAME and ALIASES of a host file's HOST element.</summary>
 		private static IEnumerable<string> HostNames(string file)

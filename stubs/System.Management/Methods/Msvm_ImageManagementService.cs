@@ -1,11 +1,10 @@
 // Stands in for the Windows WMI service with a Hyper-V host behind it: the methods of
 // Msvm_ImageManagementService and Msvm_MountedStorageImage (root\virtualization\v2). The disks
 // are real files (VirtualDiskFiles, HostDirectory.MapHostPath); each method returns 4096 and a
-// job that does the work, as Windows does. A path that is no full Windows path, or a setting
-// the disk formats do not allow, gives 32773 at once; a missing file fails the job with 32779,
+// job that does the work, as Windows does. A path that is no full Windows path (nor, on the host
+// that is this machine, a full path of its own), or a setting the disk formats do not allow,
+// gives 32773 at once; a missing file fails the job with 32779,
 // a file that is already there 32768 (Failed).
-// The VM disks the shipped host files name are not shipped: until a disk is made at such a
-// path, asking for it fails as it does on Windows for a missing file.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -48,7 +47,7 @@ namespace System.Management
 		private static void GetVirtualHardDiskSettingData(MethodCall call)
 		{
 			string path = call["Path"] as string;
-			if (!IsFullPath(path))
+			if (!IsFullPath(call.Repository, path))
 			{
 				call.ReturnValue = InvalidParameter;
 				return;
@@ -88,7 +87,7 @@ namespace System.Management
 		private static void GetVirtualHardDiskState(MethodCall call)
 		{
 			string path = call["Path"] as string;
-			if (!IsFullPath(path))
+			if (!IsFullPath(call.Repository, path))
 			{
 				call.ReturnValue = InvalidParameter;
 				return;
@@ -130,7 +129,7 @@ namespace System.Management
 		{
 			string path = call["Path"] as string;
 			ulong size = call.Arg<ulong>("MaxInternalSize");
-			if (!IsFullPath(path) || size == 0)
+			if (!IsFullPath(call.Repository, path) || size == 0)
 			{
 				call.ReturnValue = InvalidParameter;
 				return;
@@ -159,7 +158,7 @@ namespace System.Management
 		private static void CompactVirtualHardDisk(MethodCall call)
 		{
 			string path = call["Path"] as string;
-			if (!IsFullPath(path) || call.Arg<ushort>("Mode") > 4)
+			if (!IsFullPath(call.Repository, path) || call.Arg<ushort>("Mode") > 4)
 			{
 				call.ReturnValue = InvalidParameter;
 				return;
@@ -186,7 +185,7 @@ namespace System.Management
 			string source = call["SourcePath"] as string;
 			var sd = call.EmbeddedArg("VirtualDiskSettingData");
 			string path = sd?.Get("Path") as string;
-			if (!IsFullPath(source) || !TryDiskSpec(call, sd, path, out ushort format, out ushort type, out string parent)) return;
+			if (!IsFullPath(call.Repository, source) || !TryDiskSpec(call, sd, path, out ushort format, out ushort type, out string parent)) return;
 			ulong size = Convert.ToUInt64(sd.Get("MaxInternalSize") ?? 0UL);
 			uint block = Convert.ToUInt32(sd.Get("BlockSize") ?? 0u), logical = Convert.ToUInt32(sd.Get("LogicalSectorSize") ?? 0u),
 				physical = Convert.ToUInt32(sd.Get("PhysicalSectorSize") ?? 0u);
@@ -214,7 +213,7 @@ namespace System.Management
 		{
 			string child = call["ChildPath"] as string, parent = call["ParentPath"] as string;
 			bool ignore = call.Arg<bool>("IgnoreIDMismatch");
-			if (!IsFullPath(child) || !IsFullPath(parent))
+			if (!IsFullPath(call.Repository, child) || !IsFullPath(call.Repository, parent))
 			{
 				call.ReturnValue = InvalidParameter;
 				return;
@@ -233,7 +232,7 @@ namespace System.Management
 		private static void AttachVirtualHardDisk(MethodCall call)
 		{
 			string path = call["Path"] as string;
-			if (!IsFullPath(path))
+			if (!IsFullPath(call.Repository, path))
 			{
 				call.ReturnValue = InvalidParameter;
 				return;
@@ -270,8 +269,9 @@ namespace System.Management
 
 		#region Helpers
 
-		private static bool IsFullPath(string path) =>
-			!string.IsNullOrWhiteSpace(path) && (path.Length > 2 && char.IsLetter(path[0]) && path[1] == ':' && path[2] == '\\' || path.StartsWith(@"\\", StringComparison.Ordinal));
+		private static bool IsFullPath(CimRepository repo, string path) =>
+			!string.IsNullOrWhiteSpace(path) && (path.Length > 2 && char.IsLetter(path[0]) && path[1] == ':' && path[2] == '\\' || path.StartsWith(@"\\", StringComparison.Ordinal)
+				|| HostDirectory.IsOwnPath(repo, path));
 
 		private static string Map(CimRepository repo, string windowsPath) => HostDirectory.MapHostPath(repo, windowsPath);
 
@@ -293,9 +293,9 @@ namespace System.Management
 			type = Convert.ToUInt16(sd?.Get("Type") ?? (ushort)0);
 			parent = sd?.Get("ParentPath") as string;
 			if (string.IsNullOrEmpty(parent)) parent = null;
-			bool ok = IsFullPath(path)
+			bool ok = IsFullPath(call.Repository, path)
 				&& (format == VirtualDiskFacts.Vhd && VirtualDiskFiles.IsVhdPath(path) || format == VirtualDiskFacts.Vhdx && VirtualDiskFiles.IsVhdxPath(path))
-				&& (type == VirtualDiskFacts.Fixed || type == VirtualDiskFacts.Dynamic || type == VirtualDiskFacts.Differencing && IsFullPath(parent));
+				&& (type == VirtualDiskFacts.Fixed || type == VirtualDiskFacts.Dynamic || type == VirtualDiskFacts.Differencing && IsFullPath(call.Repository, parent));
 			if (!ok) call.ReturnValue = InvalidParameter;
 			if (type != VirtualDiskFacts.Differencing) parent = null;
 			return ok;
