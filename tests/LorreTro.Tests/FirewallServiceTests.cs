@@ -128,9 +128,11 @@ namespace LorreTro.Tests
         /// <summary>The filtering engine of the local host, once its monitoring runs.</summary>
         public static Engine Engine => (Engine)HostMonitorField("FilteringEngine");
 
-        public static IEnumerable<string> MonitoredVMs =>
+        public static IEnumerable<VMInformation> VMs =>
             ((IEnumerable)Field(HostsMonitor, "HostsVMs").GetType().GetMethod("GetAllVMList").Invoke(Field(HostsMonitor, "HostsVMs"), null))
-                .Cast<VMInformation>().Select(vm => vm.Name).OrderBy(n => n);
+                .Cast<VMInformation>();
+
+        public static IEnumerable<string> MonitoredVMs => VMs.Select(vm => vm.Name).OrderBy(n => n);
 
         /// <summary>Waits up to a minute for the condition.</summary>
         public static bool Until(Func<bool> condition)
@@ -153,7 +155,8 @@ namespace LorreTro.Tests
     public class FirewallServiceTests : IDisposable
     {
         // Machines of the WMI stand-in's host, which is this machine.
-        static readonly Guid Db01 = new Guid("8B9D4C3F-5A6E-4F7B-8C9D-2E3F4A5B6C7D"), Web01 = new Guid("6A7C2B1E-3F4D-4E5A-9B8C-1D2E3F4A5B6C");
+        static readonly Guid Db01 = new Guid("8B9D4C3F-5A6E-4F7B-8C9D-2E3F4A5B6C7D"), Web01 = new Guid("6A7C2B1E-3F4D-4E5A-9B8C-1D2E3F4A5B6C"),
+            Test01 = new Guid("9C0E5D4A-6B7F-4A8C-9DAE-3F4A5B6C7D8E");
         readonly FirewallServiceInstall install;
 
         public FirewallServiceTests(FirewallServiceInstall install)
@@ -255,6 +258,31 @@ namespace LorreTro.Tests
             bool db01Cleared = reaches(Db01, 0);
 
             Assert.Equal(new[] { true, true, true, true }, new[] { db01Filtered, web01Unfiltered, web01Filtered, db01Cleared });
+        }
+
+        /// <summary>
+        /// A rule change has the service back up the machine's rules on the machine itself (the
+        /// firewall extension's feature on its switch port); a rule the service no longer has
+        /// comes back from there, as for a machine that arrives on the host.
+        /// </summary>
+        [Fact]
+        public void RulesAreBackedUpOnTheMachineAndRestoredFromIt()
+        {
+            install.Run(_ => InstalledService.Until(() => InstalledService.HostMonitorField("EventLogUpdaterThread") != null));
+            Guid rule = AddRule(Client(), Test01, TrafficDirection.Outbound).Id;
+
+            var result = (object[])install.Run(arg =>
+            {
+                var ids = (Guid[])arg;
+                VMInformation vm = InstalledService.VMs.Single(m => m.Id == ids[0]);
+                Func<string> saved = vm.GetSavedVMSettings;
+                bool backedUp = InstalledService.Until(() => saved().Length > 0 && EncodedObjectBase<VMSettingsBackup>.Deserialize(saved()).RulesList.Any(r => r.Id == ids[1]));
+                RulesManagementAPI.RemoveRule(ids[1], false);
+                bool loaded = RulesManagementAPI.LoadSavedVMSettings(vm);
+                return new object[] { backedUp, loaded, RulesManagementAPI.GetRules(ids[0], Guid.Empty).Any(r => r.Id == ids[1]) };
+            }, new[] { Test01, rule });
+
+            Assert.Equal(new object[] { true, true, true }, result);
         }
 
         [Fact]

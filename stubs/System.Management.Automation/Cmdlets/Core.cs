@@ -43,13 +43,29 @@ namespace System.Management.Automation.Cmdlets
 
 		private static PSObject ModuleInfo(string name) => Cmdlet.Object("Name", name, "ModuleType", "Manifest", "Version", new Version(2, 0, 0, 0));
 
+		/// <summary>A snap-in is installed where its installer registered it: a key of its name under PowerShellSnapIns in the computer's registry.</summary>
 		[Cmdlet("Add-PSSnapin", "Microsoft.PowerShell.Core", "Name:0", "PassThru!")]
 		private static void AddSnapIn(Cmdlet c)
 		{
-			// No snap-in is registered on the hosts of the model.
+			string[] installed;
+			using (var registry = new ManagementClass(Machine.Scope(c.Computer, Machine.CimV2), new ManagementPath("StdRegProv"), null))
+			{
+				var inParams = registry.GetMethodParameters("EnumKey");
+				inParams["hDefKey"] = 0x80000002u;
+				inParams["sSubKeyName"] = @"SOFTWARE\Microsoft\PowerShell\1\PowerShellSnapIns";
+				var result = registry.InvokeMethod("EnumKey", inParams, null);
+				installed = Convert.ToUInt32(result["ReturnValue"]) == 0 ? (string[])result["sNames"] : new string[0];
+			}
 			foreach (var name in c.Strs("Name") ?? new string[0])
+			{
+				if (installed.Contains(name, StringComparer.OrdinalIgnoreCase))
+				{
+					if (c.Switch("PassThru")) c.Write(Cmdlet.Object("Name", name));
+					continue;
+				}
 				c.WriteError($"The Windows PowerShell snap-in '{name}' is not installed on this computer.", "AddPSSnapInRead",
 					ErrorCategory.InvalidArgument, name, new PSArgumentException($"The Windows PowerShell snap-in '{name}' is not installed on this computer."));
+			}
 		}
 
 		[Cmdlet("Invoke-Command", "Microsoft.PowerShell.Core", "ScriptBlock|Command:0", "ComputerName|Cn", "Credential", "Authentication",
