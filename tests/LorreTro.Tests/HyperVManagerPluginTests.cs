@@ -294,6 +294,24 @@ namespace LorreTro.Tests
         }
 
         [Fact]
+        public void ClickedVmRowShowsItsCheckpoints()
+        {
+            PluginOnUi.Run(async ui =>
+            {
+                var web01Checkpoint = await ui.Manager.SnapshotVmAsync(ui.Host, Web01);
+                var db01Checkpoint = await ui.Manager.SnapshotVmAsync(ui.Host, Db01);
+                await ui.SelectHostAsync();
+                await ui.SelectVmAsync(Web01);
+                await ui.SelectCheckpointAsync(web01Checkpoint);
+
+                ui.ClickRow(Db01);
+
+                await PluginOnUi.WaitForAsync(() => PluginOnUi.FindNode(ui.Checkpoints.Nodes, db01Checkpoint) != null);
+                Assert.Null(PluginOnUi.FindNode(ui.Checkpoints.Nodes, web01Checkpoint));
+            });
+        }
+
+        [Fact]
         public void RenamedCheckpointTakesTheNameGiven()
         {
             PluginOnUi.Run(async ui =>
@@ -823,6 +841,16 @@ namespace LorreTro.Tests
         }
 
         public VMInfo Vm(Guid vmId) => Manager.GetVmInfo(Host, vmId);
+
+        /// <summary>Presses and releases the left button on the VM's row, as a user clicks it.</summary>
+        public void ClickRow(Guid vmId)
+        {
+            var table = Find<GridControl>(Plugin, "gridControlVmList").Controls.OfType<DataGridView>().Single();
+            var cell = table.GetCellDisplayRectangle(0, Rows.ToList().FindIndex(v => v.VmId == vmId), false);
+            var press = new MouseEventArgs(MouseButtons.Left, 1, cell.X + cell.Width / 2, cell.Y + cell.Height / 2, 0);
+            foreach (var name in new[] { "OnMouseDown", "OnMouseUp" })
+                typeof(DataGridView).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(table, new object[] { press });
+        }
 
         /// <summary>The VM as the stand-in host holds it; null when it has none.</summary>
         public static ManagementObject WmiVm(Guid vmId)

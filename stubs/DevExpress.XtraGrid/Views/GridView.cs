@@ -943,7 +943,17 @@ namespace DevExpress.XtraGrid.Views.Grid
                 return;
             int previous = _focusedHandle;
             _focusedHandle = handle;
-            FocusedRowChanged?.Invoke(this, new FocusedRowChangedEventArgs(previous, handle));
+            // A click or key moves the table's current cell before the table selects its row; the
+            // view tells of the move once that input is handled, so the row is selected by then.
+            MethodInvoker raise = () =>
+            {
+                if (_focusedHandle == handle)
+                    FocusedRowChanged?.Invoke(this, new FocusedRowChangedEventArgs(previous, handle));
+            };
+            if (_table.IsHandleCreated)
+                _table.BeginInvoke(raise);
+            else
+                raise();
         }
 
         private void Table_ColumnHeaderMouseClick(object sender, DataGridViewCellMouseEventArgs e)
