@@ -65,6 +65,80 @@ namespace LorreTro.Tests
             }
         }
 
+        /// <summary>HVHOST02 added to the datacenter, and web01 of HVHOST01 replicating to it (keeping a recovery point): the replica.</summary>
+        private static async Task<VMInfo> ReplicateWeb01(ManagerOnStandIn fixture)
+        {
+            var replicaServer = new Host("hvhost02", "hvhost02") { DatacenterId = fixture.Host.DatacenterId };
+            fixture.Info.AddHost(replicaServer);
+            await fixture.Manager.EnableReplicationAsync(fixture.Manager.GetVmInfo(fixture.Host, Web01), new ReplicationSettingData("hvhost02",
+                ReplicationAuthenticationType.Kerberos, null, 80, null, false, 1, 0, ReplicationInterval.FiveMinutes));
+            return fixture.Manager.GetVmInfo(replicaServer, Web01);
+        }
+
+        [Fact]
+        public async Task ReplicaIsTestedFailedOverAndCommitted()
+        {
+            using (var fixture = new ManagerOnStandIn())
+            {
+                var replica = await ReplicateWeb01(fixture);
+                async Task<ReplicationState> State() => (await fixture.Manager.GetVmReplicationInfoAsync(replica)).ReplicationState;
+
+                // The test failover and the unplanned failover as their dialogs run them: the VM made is started.
+                var test = await fixture.Manager.TestReplicaSystemAsync(replica);
+                Assert.Equal("web01 - Test", test.VmName);
+                Assert.True(await fixture.Manager.StartVmAsync(test.Host, test.VmId));
+                Assert.True(fixture.Manager.IsTestReplicaPresent(replica));
+
+                var point = fixture.Manager.GetReplicationRecoveryPoints(replica).Single();
+                Assert.Equal(WmiReturnCode.Success, (await fixture.Manager.InitiateFailoverAsync(replica, point)).WmiReturnCode);
+                Assert.Equal(ReplicationState.FailedOverWaitingCompletion, await State());
+                Assert.True(await fixture.Manager.StartVmAsync(replica.Host, Web01));
+
+                await fixture.Manager.CancelFailoverAsync(replica);
+                Assert.Equal(ReplicationState.Replicating, await State());
+
+                await fixture.Manager.InitiateFailoverAsync(replica);
+                await fixture.Manager.CommitFailoverAsync(replica);
+                Assert.Equal(ReplicationState.FailedOver, await State());
+                Assert.Empty(fixture.Manager.GetReplicationRecoveryPoints(replica));
+            }
+        }
+
+        [Fact]
+        public async Task FailedOverReplicaReplicatesBackToItsFormerPrimary()
+        {
+            using (var fixture = new ManagerOnStandIn())
+            {
+                var replica = await ReplicateWeb01(fixture);
+                Assert.True(await fixture.Manager.StopVmAsync(fixture.Host, Web01));
+                await fixture.Manager.InitiateFailoverAsync(replica);
+                // HVHOST01 becomes a Replica server that takes replication from any server.
+                var scope = fixture.Host.GetScope(WmiConnectionType.HostReplica);
+                using (var service = new ReplicationService(scope))
+                {
+                    var settings = service.GetReplicationSettings();
+                    settings.RecoveryServerEnabled = true;
+                    settings.AllowedAuthenticationType = ReplicationAuthenticationType.Kerberos;
+                    await service.ModifyServiceSettingsAsync(settings);
+                }
+                using (var entry = new ManagementClass(scope, new ManagementPath("Msvm_ReplicationAuthorizationSettingData"), null).CreateInstance())
+                {
+                    entry["InstanceID"] = @"Microsoft:HVHOST01\ReplicationAuthorization\*";
+                    entry["AllowedPrimaryHostSystem"] = "*";
+                    entry.Put();
+                }
+
+                await fixture.Manager.ReverseReplicationAsync(replica, new ReplicationSettingData("hvhost01", ReplicationAuthenticationType.Kerberos,
+                    null, 80, null, false, 0, 0, ReplicationInterval.FiveMinutes));
+
+                var info = await fixture.Manager.GetVmReplicationInfoAsync(replica);
+                Assert.Equal(ReplicationSettingsMode.Primary, info.Mode);
+                Assert.Equal(ReplicationState.ReadyForInitialReplication, info.ReplicationState);
+                using (var former = HyperVVm("hvhost01", Web01))
+                    Assert.Equal(2, Convert.ToInt32(former["ReplicationMode"]));
+            }
+        }
+
         [Fact]
         public async Task ClusterNodesAreListedPausedAndResumed()
         {

@@ -7,7 +7,8 @@
 // checkpoints, its disks under the replica storage location; a Replica server with no host
 // file, or one not configured to accept the primary, fails the job as on Windows. The initial
 // replication copies the real disk files there are; the replica keeps a recovery point when
-// additional recovery points are asked for.
+// additional recovery points are asked for. A replica fails over (Recovered), and the failover is
+// committed or reverted, tested on a test VM beside it, or reversed back to the former primary.
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -23,11 +24,11 @@ namespace System.Management
 		private const ushort Failed = 32768;
 
 		// Msvm_ComputerSystem.ReplicationMode
-		internal const ushort ModeNone = 0, ModePrimary = 1, ModeReplica = 2, ModeExtendedReplica = 4;
+		internal const ushort ModeNone = 0, ModePrimary = 1, ModeReplica = 2, ModeTestReplica = 3, ModeExtendedReplica = 4;
 
 		// ReplicationState (Msvm_ComputerSystem, Msvm_ReplicationRelationship)
 		internal const ushort Disabled = 0, ReadyForInitialReplication = 1, WaitingForInitialReplication = 2, Replicating = 3,
-			SyncedReplicationComplete = 4, Suspended = 7, WaitingForResynchronization = 9, Resynchronizing = 10, ResynchronizationSuspended = 11;
+			SyncedReplicationComplete = 4, Recovered = 5, Committed = 6, Suspended = 7, WaitingForResynchronization = 9, Resynchronizing = 10, ResynchronizationSuspended = 11;
 
 		// ReplicationHealth
 		internal const ushort HealthNotApplicable = 0, HealthOk = 1, HealthWarning = 2, HealthCritical = 3;
@@ -163,25 +164,10 @@ namespace System.Management
 			Jobs.Start(call, $"Enabling replication for virtual machine {name}", () =>
 			{
 				string at = $"Hyper-V failed to enable replication for virtual machine '{name}'.";
-				var replica = VirtualSystemCopy.Connect(recovery, $"{at} Hyper-V cannot connect to the specified Replica server '{recovery}'.");
-				if (ReferenceEquals(replica, repo))
-					throw new JobFailedException(Failed, $"{at} The Replica server '{recovery}' is the primary server itself.");
-				var replicaNs = replica.FindNamespace(ns.Name);
-				var service = replicaNs == null ? null : replica.InstancesOf(replicaNs, "Msvm_ReplicationService").FirstOrDefault();
-				var server = service == null ? null : VirtualSystemCopy.ServiceSettings(replica, replicaNs, service, ServerSettingClass);
-				if (server == null || !Equals(server.Get("RecoveryServerEnabled"), true))
-					throw new JobFailedException(Failed, $"{at} The server '{recovery}' is not enabled as a Replica server.");
-				if ((U16(server, "AllowedAuthenticationType") & auth) == 0)
-					throw new JobFailedException(Failed, $"{at} The Replica server '{recovery}' does not accept {(auth == 1 ? "Kerberos (HTTP)" : "certificate-based (HTTPS)")} authentication.");
-				ushort port = U16(given, "RecoveryServerPortNumber"), listening = U16(server, auth == 1 ? "HttpPort" : "HttpsPort");
-				if (port != 0 && port != listening)
-					throw new JobFailedException(Failed, $"{at} Hyper-V cannot connect to the Replica server '{recovery}' on port {port}: it listens on port {listening}.");
-				string primary = VirtualSystemCopy.Fqdn(repo);
-				var entry = Authorization(replica, replicaNs, primary)
-					?? throw new JobFailedException(Failed, $"{at} The Replica server '{recovery}' is not authorized to accept replication from '{primary}'.");
+				var replica = AcceptingServer(repo, ns, given, at, out var replicaNs, out string storage);
 				if (VirtualSystemCopy.FindVirtualMachine(replica, replicaNs, id) != null)
 					throw new JobFailedException(Failed, $"{at} The Replica server '{recovery}' already has a virtual machine with ID {id}.");
-				string storage = (entry.Get("ReplicaStorageLocation") as string ?? server.Get("DefaultStorageLocation") as string ?? @"C:\Hyper-V Replica").TrimEnd('\\');
+				string primary = VirtualSystemCopy.Fqdn(repo);
 
 				values["VirtualSystemIdentifier"] = id;
 				values["PrimaryConnectionPoint"] = primary;
@@ -217,6 +203,35 @@ namespace System.Management
 				Counters.Remove(replicaRelationship);
 				Counters.Add(replicaRelationship, new Statistics());
 			});
+		}
+
+		/// <summary>
+		/// The Replica server the settings name, as it accepts this host's replication (a job fails
+		/// as on Windows when it cannot be reached, is this host, is no Replica server, refuses the
+		/// authentication, port or primary): its model, namespace and where it keeps replicas.
+		/// </summary>
+		private static CimRepository AcceptingServer(CimRepository repo, CimNamespace ns, CimData given, string at, out CimNamespace replicaNs, out string storage)
+		{
+			string recovery = given.Get("RecoveryConnectionPoint") as string;
+			ushort auth = U16(given, "AuthenticationType");
+			var replica = VirtualSystemCopy.Connect(recovery, $"{at} Hyper-V cannot connect to the specified Replica server '{recovery}'.");
+			if (ReferenceEquals(replica, repo))
+				throw new JobFailedException(Failed, $"{at} The Replica server '{recovery}' is the primary server itself.");
+			replicaNs = replica.FindNamespace(ns.Name);
+			var service = replicaNs == null ? null : replica.InstancesOf(replicaNs, "Msvm_ReplicationService").FirstOrDefault();
+			var server = service == null ? null : VirtualSystemCopy.ServiceSettings(replica, replicaNs, service, ServerSettingClass);
+			if (server == null || !Equals(server.Get("RecoveryServerEnabled"), true))
+				throw new JobFailedException(Failed, $"{at} The server '{recovery}' is not enabled as a Replica server.");
+			if ((U16(server, "AllowedAuthenticationType") & auth) == 0)
+				throw new JobFailedException(Failed, $"{at} The Replica server '{recovery}' does not accept {(auth == 1 ? "Kerberos (HTTP)" : "certificate-based (HTTPS)")} authentication.");
+			ushort port = U16(given, "RecoveryServerPortNumber"), listening = U16(server, auth == 1 ? "HttpPort" : "HttpsPort");
+			if (port != 0 && port != listening)
+				throw new JobFailedException(Failed, $"{at} Hyper-V cannot connect to the Replica server '{recovery}' on port {port}: it listens on port {listening}.");
+			string primary = VirtualSystemCopy.Fqdn(repo);
+			var entry = Authorization(replica, replicaNs, primary)
+				?? throw new JobFailedException(Failed, $"{at} The Replica server '{recovery}' is not authorized to accept replication from '{primary}'.");
+			storage = (entry.Get("ReplicaStorageLocation") as string ?? server.Get("DefaultStorageLocation") as string ?? @"C:\Hyper-V Replica").TrimEnd('\\');
+			return replica;
 		}
 
 		/// <summary>A copy of a VM part as its replica has it: off, checkpoints and replica relationship \1 cleared, disks under the storage location.</summary>
@@ -390,6 +405,210 @@ namespace System.Management
 			{
 				["Antecedent"] = vm.FullPath,
 				["Dependent"] = settings.FullPath
+			});
+		}
+
+		private const string RecoveryPointType = "Microsoft:Hyper-V:Snapshot:Replica:";
+
+		/// <summary>
+		/// The relationship \0 of the VM the call names (null and the return code set otherwise:
+		/// 32773 for no VM or for a SnapshotSettingData that is none of its recovery points, 32775
+		/// unless the VM is in one of the <paramref name="modes"/> and the relationship in one of the <paramref name="states"/>).
+		/// </summary>
+		private static CimData Relationship0(MethodCall call, out CimData vm, ushort[] modes, params ushort[] states)
+		{
+			vm = VirtualSystemCopy.FindVirtualMachine(call, call["ComputerSystem"] as string);
+			string pointPath = call["SnapshotSettingData"] as string;
+			var point = HyperVModel.Find(call.Repository, call.Namespace, pointPath);
+			if (vm == null || (!string.IsNullOrEmpty(pointPath) && (point == null || !IsRecoveryPoint(point)
+				|| !ReferenceEquals(HyperVModel.SystemOf(call.Repository, call.Namespace, point), vm))))
+			{
+				call.ReturnValue = InvalidParameter;
+				return null;
+			}
+			var relationship = Find(call.Repository, call.Namespace, RelationshipClass, vm.Get("Name") as string, 0);
+			if (!modes.Contains(U16(vm, "ReplicationMode")) || !states.Contains(U16(relationship, "ReplicationState")))
+			{
+				call.ReturnValue = InvalidState;
+				return null;
+			}
+			return relationship;
+		}
+
+		private static readonly ushort[] Replicas = { ModeReplica, ModeExtendedReplica };
+
+		private static bool IsRecoveryPoint(CimData settings) =>
+			(settings.Get("VirtualSystemType") as string ?? "").StartsWith(RecoveryPointType, StringComparison.OrdinalIgnoreCase);
+
+		private static void RemoveRecoveryPoints(CimRepository repo, CimNamespace ns, CimData vm)
+		{
+			foreach (var point in HyperVModel.SnapshotsOf(repo, ns, vm).Where(IsRecoveryPoint))
+				HyperVModel.RemoveSettings(repo, ns, point);
+		}
+
+		/// <summary>
+		/// InitiateFailover(ComputerSystem, SnapshotSettingData): a replica VM that is replicating
+		/// fails over (to the recovery point named, else the latest): its relationship is Recovered,
+		/// waiting for the failover to be committed or reverted.
+		/// </summary>
+		[CimMethod("Msvm_ReplicationService", "InitiateFailover")]
+		private static void InitiateFailover(MethodCall call)
+		{
+			var repo = call.Repository;
+			var relationship = Relationship0(call, out var vm, Replicas, Replicating);
+			if (relationship == null) return;
+			Jobs.Start(call, $"Failing over virtual machine {vm.Get("ElementName")}", () =>
+			{
+				repo.Set(relationship, new Dictionary<string, object> { ["FailedOverTime"] = VirtualSystemCopy.Now() });
+				SetState(repo, relationship, Recovered, HealthOk, vm);
+			});
+		}
+
+		/// <summary>CommitFailover(ComputerSystem): a failed-over replica keeps the failover (Committed); its recovery points go.</summary>
+		[CimMethod("Msvm_ReplicationService", "CommitFailover")]
+		private static void CommitFailover(MethodCall call)
+		{
+			var repo = call.Repository;
+			var relationship = Relationship0(call, out var vm, Replicas, Recovered);
+			if (relationship == null) return;
+			Jobs.Start(call, $"Committing the failover of virtual machine {vm.Get("ElementName")}", () =>
+			{
+				RemoveRecoveryPoints(repo, call.Namespace, vm);
+				SetState(repo, relationship, Committed, HealthOk, vm);
+			});
+		}
+
+		/// <summary>
+		/// RevertFailover(ComputerSystem): a failed-over replica, turned off, goes back to
+		/// replicating; so does a primary prepared for a planned failover.
+		/// </summary>
+		[CimMethod("Msvm_ReplicationService", "RevertFailover")]
+		private static void RevertFailover(MethodCall call)
+		{
+			var repo = call.Repository;
+			var relationship = Relationship0(call, out var vm, new[] { ModePrimary, ModeReplica, ModeExtendedReplica }, Recovered, SyncedReplicationComplete);
+			if (relationship == null) return;
+			bool primary = U16(vm, "ReplicationMode") == ModePrimary;
+			if (primary != (U16(relationship, "ReplicationState") == SyncedReplicationComplete) || (!primary && HyperVModel.State(vm) != HyperVModel.Off))
+			{
+				call.ReturnValue = InvalidState;
+				return;
+			}
+			Jobs.Start(call, $"Reverting the failover of virtual machine {vm.Get("ElementName")}", () => SetState(repo, relationship, Replicating, HealthOk, vm));
+		}
+
+		/// <summary>
+		/// TestReplicaSystem(ComputerSystem, SnapshotSettingData): beside a replicating replica VM,
+		/// its test VM "&lt;name&gt; - Test" (ResultingSystem; Msvm_ReplicaSystemDependency links the two):
+		/// a copy under a new id, off, not replicating, with copies of its disks, its network
+		/// adapters on the switch each names for test failover (else on none). One at a time.
+		/// </summary>
+		[CimMethod("Msvm_ReplicationService", "TestReplicaSystem")]
+		private static void TestReplicaSystem(MethodCall call)
+		{
+			var repo = call.Repository;
+			var ns = call.Namespace;
+			var relationship = Relationship0(call, out var vm, Replicas, Replicating);
+			if (relationship == null) return;
+			if (repo.Associators(ns, vm, "Msvm_ReplicaSystemDependency", "Msvm_ComputerSystem", "Antecedent", "Dependent").Any())
+			{
+				call.ReturnValue = InvalidState;
+				return;
+			}
+			string id = vm.Get("Name") as string, testId = HyperVModel.NewId(), name = vm.Get("ElementName") + " - Test";
+			var disks = new List<Tuple<string, string>>();
+			string Renamed(string text) => text?.Replace(id, testId);
+			var test = VirtualSystemCopy.CopyTo(VirtualSystemCopy.Collect(repo, ns, vm, false), repo, c =>
+			{
+				foreach (var key in c.Values.Keys.ToList())
+				{
+					if (c.Values[key] is string text) c.Values[key] = Renamed(text);
+					else if (c.Values[key] is string[] texts) c.Values[key] = texts.Select(Renamed).ToArray();
+				}
+				if (c.Class.IsA("Msvm_ComputerSystem"))
+				{
+					foreach (var kv in new Dictionary<string, object>
+					{
+						["ElementName"] = name, ["EnabledState"] = HyperVModel.Off, ["RequestedState"] = HyperVModel.Off, ["OnTimeInMilliseconds"] = 0UL,
+						["ProcessID"] = null, ["TimeOfLastStateChange"] = VirtualSystemCopy.Now(), ["ReplicationMode"] = ModeTestReplica,
+						["ReplicationState"] = Disabled, ["ReplicationHealth"] = HealthNotApplicable, ["LastReplicationTime"] = null, ["LastReplicationType"] = TypeNone
+					})
+						c.Values[kv.Key] = CimValue.Coerce(kv.Value, c.FindProperty(kv.Key).Type, false);
+				}
+				else if (c.Class.IsA("Msvm_VirtualSystemSettingData"))
+					c.Values["ElementName"] = name;
+				else if (c.Class.IsA(SettingClass) || c.Class.IsA(RelationshipClass))
+					Clear(c);
+				else if (c.Class.IsA("Msvm_EthernetPortAllocationSettingData"))
+				{
+					var sw = repo.InstancesOf(ns, "Msvm_VirtualEthernetSwitch").FirstOrDefault(x => !string.IsNullOrEmpty(c.Get("TestReplicaSwitchName") as string)
+						&& CimValue.SameValue(x.Get("ElementName"), c.Get("TestReplicaSwitchName")));
+					c.Values["HostResource"] = sw == null ? new string[0] : new[] { sw.FullPath };
+				}
+				else if (c.Class.IsA("CIM_ResourceAllocationSettingData") && IsDisk(c))
+					disks.AddRange(((string[])c.Get("HostResource")).Select(p => Tuple.Create(p.Replace(testId, id), p)));
+			}, switchName => null);
+			HyperVModel.Associate(repo, ns, "Msvm_ReplicaSystemDependency", "Antecedent", vm, "Dependent", test);
+			call.SetOut("ResultingSystem", test.FullPath);
+			Jobs.Start(call, $"Creating the test virtual machine {name}", () =>
+			{
+				foreach (var disk in disks) VirtualSystemCopy.CopyHostFile(repo, disk.Item1, repo, disk.Item2, true);
+			});
+		}
+
+		/// <summary>
+		/// ReverseReplicationRelationship(ComputerSystem, ReplicationSettingData): a failed-over
+		/// replica becomes the primary and replicates, with the settings given, to the server it
+		/// failed over from, whose VM (turned off) becomes its replica. After a planned failover
+		/// both replicate on; else the initial replication is to be started. The recovery points go.
+		/// </summary>
+		[CimMethod("Msvm_ReplicationService", "ReverseReplicationRelationship")]
+		private static void ReverseReplicationRelationship(MethodCall call)
+		{
+			var repo = call.Repository;
+			var ns = call.Namespace;
+			var given = Embedded(call, "ReplicationSettingData", SettingClass);
+			ushort auth = U16(given, "AuthenticationType");
+			if (given == null || string.IsNullOrWhiteSpace(given.Get("RecoveryConnectionPoint") as string) || (auth != 1 && auth != 2))
+			{
+				call.ReturnValue = InvalidParameter;
+				return;
+			}
+			var relationship = Relationship0(call, out var vm, Replicas, Recovered, Committed);
+			if (relationship == null) return;
+			string id = vm.Get("Name") as string, name = vm.Get("ElementName") as string, recovery = given.Get("RecoveryConnectionPoint") as string;
+			if (Relationship(given, id) != 0)
+			{
+				call.ReturnValue = InvalidParameter;
+				return;
+			}
+			var values = Values(given, ns.FindClass(SettingClass), HostValues);
+			Jobs.Start(call, $"Reversing replication for virtual machine {name}", () =>
+			{
+				string at = $"Hyper-V failed to reverse replication for virtual machine '{name}'.";
+				var replica = AcceptingServer(repo, ns, given, at, out var replicaNs, out _);
+				var former = VirtualSystemCopy.FindVirtualMachine(replica, replicaNs, id)
+					?? throw new JobFailedException(Failed, $"{at} The virtual machine was not found on the Replica server '{recovery}'.");
+				if (HyperVModel.State(former) != HyperVModel.Off)
+					throw new JobFailedException(Failed, $"{at} The virtual machine on the Replica server '{recovery}' must be turned off.");
+				var formerRelationship = Ensure(replica, replicaNs, RelationshipClass, id, 0, name);
+				ushort state = U16(formerRelationship, "ReplicationState") == SyncedReplicationComplete ? Replicating : ReadyForInitialReplication;
+				values["VirtualSystemIdentifier"] = id;
+				values["PrimaryConnectionPoint"] = values["PrimaryHostSystem"] = VirtualSystemCopy.Fqdn(repo);
+				values["RecoveryHostSystem"] = VirtualSystemCopy.Fqdn(replica);
+				RemoveRecoveryPoints(repo, ns, vm);
+				foreach (var side in new[] { Tuple.Create(repo, ns, vm, relationship, ModePrimary), Tuple.Create(replica, replicaNs, former, formerRelationship, ModeReplica) })
+				{
+					side.Item1.Modify(Ensure(side.Item1, side.Item2, SettingClass, id, 0, name), s =>
+					{
+						Clear(s);
+						foreach (var kv in values) s.Values[kv.Key] = CimValue.Copy(kv.Value);
+					});
+					side.Item1.Set(side.Item3, new Dictionary<string, object> { ["ReplicationMode"] = side.Item5 });
+					Counters.Remove(side.Item4);
+					Counters.Add(side.Item4, new Statistics());
+					SetState(side.Item1, side.Item4, state, HealthOk, side.Item3);
+				}
 			});
 		}
 
