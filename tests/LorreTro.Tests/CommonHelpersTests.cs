@@ -37,6 +37,9 @@ namespace LorreTro.Tests
                     var db01 = vms.Single(vm => vm.Name == "db01");
                     Assert.Equal(new Guid("8B9D4C3F-5A6E-4F7B-8C9D-2E3F4A5B6C7D"), db01.Id);
                     Assert.Same(host, db01.HVInfo);
+                    // The MAC addresses of a running machine's adapters; one that is off has none.
+                    Assert.Equal("00155D010A01", vms.Single(vm => vm.Name == "web01").LanEndpointInformation.Single().MACAddress);
+                    Assert.Null(db01.LanEndpointInformation);
                 }
                 finally
                 {

@@ -140,6 +140,27 @@ namespace LorreTro.Tests
         }
 
         [Fact]
+        public async Task OtherShippedHostsListTheirVmsAndHardware()
+        {
+            using (var fixture = new ManagerOnStandIn())
+            {
+                foreach (var name in new[] { "hvhost02", "hvnode01", "hvnode02" })
+                {
+                    var host = new Host(name, name) { DatacenterId = fixture.Host.DatacenterId };
+                    fixture.Info.AddHost(host);
+
+                    var vms = (await fixture.Manager.ListAllVmInfoAsync(host)).VmInfoList;
+                    await fixture.Manager.GetVmStatusesAsync(vms);
+                    var server = await fixture.Manager.GetServerInfoAsync(host);
+
+                    Assert.All(vms, vm => Assert.NotNull(vm.Summary));
+                    Assert.NotEmpty(server.ServerFreeSpace);
+                    Assert.NotNull(host.GetHostInfo().BiosVersion);
+                }
+            }
+        }
+
+        [Fact]
         public async Task ClusterNodesAreListedPausedAndResumed()
         {
             using (var fixture = new ManagerOnStandIn())

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using LorreTro.License.Tools;
 using Xunit;
 using Lic = LorreTro.License.Tools.License;
@@ -193,6 +194,32 @@ namespace LorreTro.Tests
     {
       public IDictionary<Guid, DateTime> GetTamperedLicensesInfo() => this;
       public void AddTamperedLicense(Guid licenseId) => this[licenseId] = DateTime.Now;
+    }
+  }
+
+  [Collection("WMI host")]
+  public class LicenseMacAddressTests
+  {
+    // The licence is bound to the MAC address of one of the machine's physical adapters.
+    [Fact]
+    public void MacAddressesAreThePhysicalAdaptersOfTheMachine()
+    {
+      var log = new log4net.Appender.MemoryAppender { Threshold = log4net.Core.Level.Warn };
+      var repository = (log4net.Repository.Hierarchy.Hierarchy)log4net.LogManager.GetRepository();
+      repository.Root.AddAppender(log);
+      repository.Configured = true;
+      try
+      {
+        typeof(LicenseManager).GetField("_macAddresses", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+
+        // A0:36:9F:12:34:50 and :51, read byte by byte from the lowest.
+        Assert.Equal(new[] { 0x5034129F36A0L, 0x5134129F36A0L }, LicenseManager.GetMACAddress());
+        Assert.DoesNotContain(log.GetEvents(), e => e.LoggerName == typeof(LicenseManager).FullName);
+      }
+      finally
+      {
+        repository.Root.RemoveAppender(log);
+      }
     }
   }
 }

@@ -146,6 +146,7 @@ namespace System.Management
 			if (cls == null) return null;
 			CIM_LogicalFile.Refresh(this, ns, cls);
 			PerfFormattedData.Refresh(this, ns, cls);
+			LanEndpoints.Refresh(this, ns, cls);
 			lock (Sync)
 			{
 				if (path.IsSingleton || (cls.IsSingleton && path.Keys.Count == 0))

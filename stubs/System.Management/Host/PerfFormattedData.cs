@@ -4,7 +4,8 @@
 // but no load or traffic: the host's processor time (and its guests' run time) is the share of its
 // logical processors that the running virtual machines are given; committed memory is what the
 // host's own system uses (Win32_OperatingSystem) plus the running machines' memory; disk and
-// network rates are 0, with one instance a running machine's disk and network adapter.
+// network rates (and the disks' busy time) are 0, with one instance a running machine's disk and
+// network adapter; a physical adapter's bandwidth is its speed.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -80,9 +81,12 @@ namespace System.Management
 			Add("Win32_PerfFormattedData_PerfOS_Memory", null,
 				"PercentCommittedBytesInUse", (uint)(totalKb == 0 ? 0 : usedKb * 100 / totalKb), "AvailableMBytes", (totalKb - usedKb) / 1024);
 
-			Add("Win32_PerfFormattedData_PerfDisk_PhysicalDisk", Total, "DiskBytesPersec", 0UL);
+			Add("Win32_PerfFormattedData_PerfDisk_PhysicalDisk", Total, "DiskBytesPersec", 0UL, "PercentDiskTime", 0UL);
+			// An interface is named after its adapter, with the characters counter instance names cannot hold replaced.
 			foreach (var adapter in adapters)
-				Add("Win32_PerfFormattedData_Tcpip_NetworkInterface", adapter.Get("Name") as string ?? adapter.Get("DeviceID") as string, "BytesTotalPersec", 0UL);
+				Add("Win32_PerfFormattedData_Tcpip_NetworkInterface", (adapter.Get("Name") as string ?? adapter.Get("DeviceID") as string)
+						.Replace('(', '[').Replace(')', ']').Replace('#', '_').Replace('/', '_'),
+					"BytesTotalPersec", 0UL, "CurrentBandwidth", adapter.Get("Speed") ?? 0UL);
 			foreach (var disk in disks.Distinct())
 				Add("Win32_PerfFormattedData_Counters_HyperVVirtualStorageDevice", disk, "ReadBytesPersec", 0UL, "WriteBytesPersec", 0UL);
 			foreach (var nic in nics.Distinct())
