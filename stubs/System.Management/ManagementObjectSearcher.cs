@@ -84,6 +84,7 @@ namespace System.Management
 				CIM_LogicalFile.Refresh(repo, ns, cls);
 				PerfFormattedData.Refresh(repo, ns, cls);
 				LanEndpoints.Refresh(repo, ns, cls);
+				HyperVModel.RefreshUpTimes(repo, ns, cls);
 				if (select.Properties != null)
 					foreach (var p in select.Properties)
 						if (cls.FindProperty(p) == null && !CimData.IsSystemProperty(p)) throw ManagementException.For(ManagementStatus.InvalidQuery);

@@ -54,6 +54,29 @@ namespace LorreTro.Tests
         }
 
         [Fact]
+        public async Task VmLoadAndUptimeFollowTheHost()
+        {
+            using (var setup = new ManagerOnStandIn())
+            {
+                var vms = (await setup.Manager.ListAllVmInfoAsync(setup.Host)).VmInfoList;
+                var web01 = vms.Single(v => v.VmId == Web01);
+                var db01 = vms.Single(v => v.VmId == Db01);
+                Assert.True(await setup.Manager.StartVmAsync(setup.Host, Db01));
+
+                await setup.Manager.GetVmStatusesAsync(vms);
+                var started = db01.Summary.UpTime;
+                await Task.Delay(1500);
+                await setup.Manager.GetVmStatusesAsync(vms);
+
+                Assert.Equal(23, web01.Summary.ProcessorLoad);
+                Assert.True(web01.Summary.UpTime > TimeSpan.FromDays(1));
+                Assert.Equal(41, db01.Summary.ProcessorLoad);
+                Assert.InRange(started, TimeSpan.Zero, TimeSpan.FromSeconds(30));
+                Assert.True(db01.Summary.UpTime >= started + TimeSpan.FromSeconds(1));
+            }
+        }
+
+        [Fact]
         public async Task PowerTaskEntersTheTaskListAndIsCancelled()
         {
             using (var setup = new ManagerOnStandIn())

@@ -106,7 +106,8 @@ namespace LorreTro.Tests
                 MonitorData sample;
                 lock (manager.SyncMonitorData)
                     sample = manager.MonitorData[host].Last();
-                Assert.Equal(2 * 100 / 32, sample.PerformanceData[(int)CounterType.CPU]);
+                // web01's two processors at the load its guest puts on them, of HVHOST01's 32.
+                Assert.Equal(2 * 23 / 32, sample.PerformanceData[(int)CounterType.CPU]);
                 var web01 = Assert.Single(sample.VmData);
                 Assert.Equal(Guid.Parse(Web01), web01.VmId);
                 Assert.Equal(4096, web01.Performance[(int)CounterType.Memory]);
@@ -128,14 +129,14 @@ namespace LorreTro.Tests
                 destination.GetScopeAsync().GetAwaiter().GetResult();
                 destination.State = NodeState.Up;
 
-                // HVHOST01's processors are 6% given to web01: over its maximum, within HVHOST02's.
+                // HVHOST01's processors are 1% busy with web01: over its maximum, within HVHOST02's.
                 object MaxCpu(Host host, int load) => new
                 {
                     HostUuid = host.Uuid,
                     CustomSettings = new object[] { new { Type = "DynamicOptimization", MaxLoad = new { CPU = load } } }
                 };
                 Ask(Query(ActionType.SetOptions, new { Interval = 1, History = 1 }),
-                    Query(ActionType.SetHost, MaxCpu(engine.Host, 1)), Query(ActionType.SetHost, MaxCpu(destination, 90)));
+                    Query(ActionType.SetHost, MaxCpu(engine.Host, 0)), Query(ActionType.SetHost, MaxCpu(destination, 90)));
 
                 WaitFor(() => engine.Manager.ListAllVmInfo(destination).VmInfoList.Any(p => p.VmId == Guid.Parse(Web01)));
             }

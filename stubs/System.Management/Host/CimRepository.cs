@@ -147,6 +147,7 @@ namespace System.Management
 			CIM_LogicalFile.Refresh(this, ns, cls);
 			PerfFormattedData.Refresh(this, ns, cls);
 			LanEndpoints.Refresh(this, ns, cls);
+			HyperVModel.RefreshUpTimes(this, ns, cls);
 			lock (Sync)
 			{
 				if (path.IsSingleton || (cls.IsSingleton && path.Keys.Count == 0))

@@ -8,6 +8,7 @@
 // and "Microsoft:<system id>\<rest>" for what belongs to them.
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 
 namespace System.Management
 {
@@ -67,6 +68,52 @@ namespace System.Management
 		{
 			ushort s = State(system);
 			return s == Running || s == Paused || s == ShuttingDown;
+		}
+
+		/// <summary>When each virtual machine was last started (Msvm_ComputerSystem.RequestStateChange records it).</summary>
+		private static readonly ConditionalWeakTable<CimData, StrongBox<DateTime>> Starts = new ConditionalWeakTable<CimData, StrongBox<DateTime>>();
+
+		/// <summary>Records that the virtual machine starts now.</summary>
+		public static void Started(CimData system)
+		{
+			Starts.Remove(system);
+			Starts.Add(system, new StrongBox<DateTime>(DateTime.Now));
+		}
+
+		/// <summary>
+		/// OnTimeInMilliseconds of a virtual machine: the time since it was started while it runs
+		/// (or is paused), else 0. A machine that ran when its host was read had run for the
+		/// OnTimeInMilliseconds its data gives when it is first asked about.
+		/// </summary>
+		public static ulong UpTime(CimData system) => IsActive(system) ? SinceStart(system) : 0UL;
+
+		/// <summary>The milliseconds since the virtual machine was last started.</summary>
+		public static ulong SinceStart(CimData system)
+		{
+			var start = Starts.GetValue(system, s => new StrongBox<DateTime>(DateTime.Now.AddMilliseconds(-Convert.ToDouble(s.Get("OnTimeInMilliseconds") ?? 0UL))));
+			return (ulong)Math.Max(0, (DateTime.Now - start.Value).TotalMilliseconds);
+		}
+
+		/// <summary>The uptime of each virtual machine in the place of the one it had, when <paramref name="cls"/> is a class of computer systems.</summary>
+		public static void RefreshUpTimes(CimRepository repo, CimNamespace ns, CimClass cls)
+		{
+			if (cls == null || !(ns.FindClass("Msvm_ComputerSystem")?.IsA(cls.Name) ?? false)) return;
+			lock (repo.Sync)
+				foreach (var vm in ns.Instances.Where(i => i.Class.IsA("Msvm_ComputerSystem") && i.Get("OnTimeInMilliseconds") != null))
+					vm.Values["OnTimeInMilliseconds"] = UpTime(vm);
+		}
+
+		/// <summary>
+		/// The processor load of a virtual machine (percent): while it runs, the mean LoadPercentage
+		/// its guest puts on its virtual processors (Msvm_Processor), else 0.
+		/// </summary>
+		public static ushort ProcessorLoad(CimRepository repo, CimNamespace ns, CimData system)
+		{
+			ushort state = State(system);
+			if (state != Running && state != ShuttingDown) return 0;
+			var loads = repo.InstancesOf(ns, "Msvm_Processor").Where(p => CimValue.SameValue(p.Get("SystemName"), system.Get("Name")))
+				.Select(p => Convert.ToDouble(p.Get("LoadPercentage") ?? (ushort)0)).ToList();
+			return loads.Count == 0 ? (ushort)0 : (ushort)Math.Round(loads.Average());
 		}
 
 		public static bool IsTransitioning(CimData system)

@@ -1,11 +1,12 @@
 // Stands in for the Windows WMI service with a Hyper-V host behind it: the formatted performance
 // counters of root\cimv2 (Win32_PerfFormattedData_*) that the Optimizer's sampler reads, made
 // afresh from the host's model each time a query or path names them. The model holds what runs
-// but no load or traffic: the host's processor time (and its guests' run time) is the share of its
-// logical processors that the running virtual machines are given; committed memory is what the
-// host's own system uses (Win32_OperatingSystem) plus the running machines' memory; disk and
-// network rates (and the disks' busy time) are 0, with one instance a running machine's disk and
-// network adapter; a physical adapter's bandwidth is its speed.
+// and the load of each machine's processors but no traffic: the host's processor time (and its
+// guests' run time) is the share of its logical processors that the running virtual machines keep
+// busy (their virtual processors times their load, HyperVModel.ProcessorLoad); committed memory is
+// what the host's own system uses (Win32_OperatingSystem) plus the running machines' memory; disk
+// and network rates (and the disks' busy time) are 0, with one instance a running machine's disk
+// and network adapter; a physical adapter's bandwidth is its speed.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -44,7 +45,7 @@ namespace System.Management
 			}
 
 			// What the running virtual machines are given.
-			ulong processors = 0, memoryMb = 0;
+			ulong busyPercent = 0, memoryMb = 0;
 			var disks = new List<string>();
 			var nics = new List<string>();
 			var virt = repo.FindNamespace(@"root\virtualization\v2");
@@ -59,7 +60,8 @@ namespace System.Management
 					var settings = HyperVModel.SettingsOf(repo, virt, vm);
 					if (settings == null) continue;
 					var resources = HyperVModel.ResourcesOf(repo, virt, settings);
-					processors += Convert.ToUInt64(HyperVModel.ResourceOfType(resources, "Msvm_ProcessorSettingData")?.Get("VirtualQuantity") ?? 0UL);
+					busyPercent += Convert.ToUInt64(HyperVModel.ResourceOfType(resources, "Msvm_ProcessorSettingData")?.Get("VirtualQuantity") ?? 0UL)
+						* HyperVModel.ProcessorLoad(repo, virt, vm);
 					memoryMb += Convert.ToUInt64(HyperVModel.ResourceOfType(resources, "Msvm_MemorySettingData")?.Get("VirtualQuantity") ?? 0UL);
 					string vmName = vm.Get("ElementName") as string;
 					// A virtual disk's counters are named by its file's path, '\' as '-'.
@@ -72,7 +74,7 @@ namespace System.Management
 			}
 
 			ulong logical = Convert.ToUInt64(computer?.Get("NumberOfLogicalProcessors") ?? 1U);
-			ulong processorTime = Math.Min(100UL, logical == 0 ? 0 : processors * 100 / logical);
+			ulong processorTime = Math.Min(100UL, logical == 0 ? 0 : busyPercent / logical);
 			Add("Win32_PerfFormattedData_PerfOS_Processor", Total, "PercentProcessorTime", processorTime);
 			Add("Win32_PerfFormattedData_HvStats_HyperVHypervisorLogicalProcessor", Total, "PercentGuestRunTime", processorTime, "PercentTotalRunTime", processorTime);
 

@@ -79,13 +79,15 @@ namespace System.Management
 			repo.Set(vm, new Dictionary<string, object> { ["TransitioningToState"] = target });
 			Jobs.Start(call, "Changing the state of virtual machine " + vm.Get("ElementName"), () =>
 			{
+				// A machine that was off or saved starts now; a reboot or reset starts it again.
+				if (current == Off || current == Saved || requested == Reboot || requested == Reset) HyperVModel.Started(vm);
 				repo.Set(vm, new Dictionary<string, object>
 				{
 					["EnabledState"] = target,
 					["TransitioningToState"] = NotApplicable,
 					["RequestedState"] = requested,
 					["TimeOfLastStateChange"] = ManagementDateTimeConverter.ToDmtfDateTime(DateTime.Now),
-					["OnTimeInMilliseconds"] = target == Running || target == Paused ? vm.Get("OnTimeInMilliseconds") ?? 0UL : 0UL
+					["OnTimeInMilliseconds"] = target == Running || target == Paused ? HyperVModel.SinceStart(vm) : 0UL
 				});
 				// The guest's shutdown and data exchange services answer only while the guest runs.
 				foreach (var component in repo.Associators(ns, vm, "Msvm_SystemDevice", "Msvm_ShutdownComponent", null, null)

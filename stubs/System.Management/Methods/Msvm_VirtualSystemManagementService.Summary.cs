@@ -1,8 +1,9 @@
 // Stands in for the Windows WMI service with a Hyper-V host behind it: the read-only methods
 // of Msvm_VirtualSystemManagementService (root\virtualization\v2) that report on a virtual
 // machine, computed from the host's model: GetSummaryInformation, GetVirtualSystemThumbnailImage
-// and GetSizeOfSystemFiles. The model holds no guest load: a running machine shows processor
-// load 0 and its whole memory in use; an image is grey while the machine runs, else black.
+// and GetSizeOfSystemFiles. A running machine shows the processor load its host data gives it
+// (HyperVModel.ProcessorLoad), the time since it was started, and its whole memory in use; an
+// image is grey while the machine runs, else black.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -56,10 +57,18 @@ namespace System.Management
 
 			CimData system, memory, processor;
 			List<CimData> resources;
+			ushort load = 0;
+			ulong upTime = 0;
 			lock (repo.Sync)
 			{
 				settings = settings.Clone();
-				system = HyperVModel.SystemOf(repo, ns, settings)?.Clone();
+				system = HyperVModel.SystemOf(repo, ns, settings);
+				if (system != null)
+				{
+					load = HyperVModel.ProcessorLoad(repo, ns, system);
+					upTime = HyperVModel.UpTime(system);
+				}
+				system = system?.Clone();
 			}
 			resources = HyperVModel.ResourcesOf(repo, ns, settings);
 			memory = HyperVModel.ResourceOfType(resources, "Msvm_MemorySettingData");
@@ -96,11 +105,11 @@ namespace System.Management
 					case 10: Put("Version", settings.Get("Version")); break;
 					case 11: Put("Shielded", false); break;
 					case 100: if (vm != null) Put("EnabledState", state); break;
-					case 101: if (vm != null) Put("ProcessorLoad", (ushort)0); break;
-					case 102: if (vm != null) Put("ProcessorLoadHistory", new ushort[running ? 100 : 0]); break;
+					case 101: if (vm != null) Put("ProcessorLoad", load); break;
+					case 102: if (vm != null) Put("ProcessorLoadHistory", Enumerable.Repeat(load, running ? 100 : 0).ToArray()); break;
 					case 103: if (vm != null) Put("MemoryUsage", running ? memory?.Get("VirtualQuantity") ?? 0UL : 0UL); break;
 					case 104: if (running) Put("Heartbeat", IsEnabled(resources, "Msvm_HeartbeatComponentSettingData") ? (ushort)2 : (ushort)12); break;
-					case 105: if (vm != null) Put("UpTime", running ? vm.Get("OnTimeInMilliseconds") ?? 0UL : 0UL); break;
+					case 105: if (vm != null) Put("UpTime", running ? upTime : 0UL); break;
 					case 107:
 						Put("Snapshots", vm == null ? new CimData[0] : HyperVModel.SnapshotsOf(repo, ns, vm).Select(Embedded).ToArray());
 						break;
