@@ -90,7 +90,7 @@ namespace LorreTro.Scanner
 				{
 					while (!pipeline.Error.EndOfPipeline)
 					{
-						var item = pipeline.Error.Read() as IEnumerable<object>;
+						var item = pipeline.Error.ReadToEnd();
 						foreach (var i in item)
 						{
 							throw new Exception(i.ToString());
@@ -139,7 +139,7 @@ namespace LorreTro.Scanner
 			{
 				var cmd = new Command("Get-VmSwitchExtension");
 
-				cmd.Parameters.Add("vmswitchname", name);
+				cmd.Parameters.Add("vmswitchname", WildcardPattern.Escape(name));
 
 				pipeline.Commands.Add(cmd);
 				Collection<PSObject> results = pipeline.Invoke();
@@ -148,7 +148,7 @@ namespace LorreTro.Scanner
 				{
 					while (!pipeline.Error.EndOfPipeline)
 					{
-						var item = pipeline.Error.Read() as IEnumerable<object>;
+						var item = pipeline.Error.ReadToEnd();
 						foreach (var i in item)
 						{
 							throw new Exception(i.ToString());

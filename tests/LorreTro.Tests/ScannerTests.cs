@@ -21,7 +21,7 @@ namespace LorreTro.Tests
 {
     /// <summary>
     /// One scan of the stand-in host as the Scanner runs it (MainForm, Start Scan), on a copy of the
-    /// host with a second switch and whose four VM disks are VHD files made here: test01 holds the EICAR test string under
+    /// host with a second switch named Lab[1] (a wildcard pattern to PowerShell) and whose four VM disks are VHD files made here: test01 holds the EICAR test string under
     /// Users, web01 and db01 are clean NTFS disks, db01-data has no file system. The anti-virus
     /// engine installs its definitions under the common application data folder (MONO_IOMAP=all,
     /// as .ci/run sets, makes its Windows paths work); folders made there are removed afterwards.
@@ -37,9 +37,9 @@ namespace LorreTro.Tests
 
         // A second switch, whose filtering extension (enabled on the shipped host's switch External)
         // is disabled.
-        private const string PrivateSwitch =
+        private const string LabSwitch =
             "<INSTANCE CLASSNAME=\"Msvm_VirtualEthernetSwitch\"><PROPERTY NAME=\"Name\"><VALUE>5B6C7D8E-9F0A-4B1C-8D2E-3F4A5B6C7D8E</VALUE></PROPERTY>" +
-            "<PROPERTY NAME=\"ElementName\"><VALUE>Private</VALUE></PROPERTY></INSTANCE>\n" +
+            "<PROPERTY NAME=\"ElementName\"><VALUE>Lab[1]</VALUE></PROPERTY></INSTANCE>\n" +
             "<INSTANCE CLASSNAME=\"Msvm_EthernetSwitchExtension\"><PROPERTY NAME=\"SystemName\"><VALUE>5B6C7D8E-9F0A-4B1C-8D2E-3F4A5B6C7D8E</VALUE></PROPERTY>" +
             "<PROPERTY NAME=\"Name\"><VALUE>6D5C4B3A-2F1E-4D0C-9B8A-7F6E5D4C3B2A</VALUE></PROPERTY>" +
             "<PROPERTY NAME=\"ElementName\"><VALUE>galtavex Virtual Switch Filtering Extension</VALUE></PROPERTY>" +
@@ -56,7 +56,7 @@ namespace LorreTro.Tests
             Directory.CreateDirectory(hosts);
             foreach (var f in Directory.GetFiles(Path.Combine(bin, "wmi-hosts"), "*.xml"))
                 File.WriteAllText(Path.Combine(hosts, Path.GetFileName(f)), File.ReadAllText(f).Replace(".vhdx<", ".vhd<")
-                    .Replace("    <!-- ===== VM web01", PrivateSwitch + "    <!-- ===== VM web01"));
+                    .Replace("    <!-- ===== VM web01", LabSwitch + "    <!-- ===== VM web01"));
             string disks = Path.Combine(hosts, "localhost.files", "D", "Hyper-V", "Virtual Hard Disks");
             byte[] eicar = Encoding.ASCII.GetBytes(@"X5O!P%@AP[4\PZX54(P^)7CC)7}$" + "EICAR-STANDARD-ANTIVIRUS-TEST-FILE!$H+H*");
             MakeDisk(Path.Combine(disks, "test01.vhd"), fs => Write(fs, @"Users\guest\Downloads\setup.exe", eicar));
@@ -174,7 +174,14 @@ namespace LorreTro.Tests
             Assert.Equal(1, Get<MetroTile>("mtVMFirewalling").TileCount);
             Assert.Equal(MetroColorStyle.Magenta, Get<MetroTile>("mtVMFirewalling").Style);
             Assert.Equal("Secured", rows["External"]);
-            Assert.Equal("Disabled", rows["Private"]);
+            Assert.Equal("Disabled", rows["Lab[1]"]);
+        }
+
+        [Fact]
+        public void CommandErrorIsThrownWithItsMessage()
+        {
+            using (var shell = new ShellAdapter(null, null, null))
+                Assert.Equal("Hyper-V was unable to find a virtual switch with name \"Lab1\".", Assert.Throws<Exception>(() => shell.GetExtensions("Lab1")).Message);
         }
 
         [Fact]

@@ -385,10 +385,12 @@ namespace System.Management.Automation.Engine
 			return string.Compare(ToText(left), ToText(right), StringComparison.OrdinalIgnoreCase);
 		}
 
+		/// <summary>Wildcard match: * any run, ? any one character, [..] one of a set; a backtick makes the next character plain.</summary>
 		public static bool Like(object value, object pattern)
 		{
-			string regex = "^" + Regex.Escape(ToText(pattern)).Replace(@"\*", ".*").Replace(@"\?", ".").Replace(@"\[", "[").Replace(@"\]", "]") + "$";
-			return Regex.IsMatch(ToText(value), regex, RegexOptions.IgnoreCase | RegexOptions.Singleline);
+			string regex = Regex.Replace(ToText(pattern), @"`(.)|([*?\[\]])|(.)", m => m.Groups[2].Success
+				? (m.Value == "*" ? ".*" : m.Value == "?" ? "." : m.Value) : Regex.Escape(m.Groups[1].Success ? m.Groups[1].Value : m.Value), RegexOptions.Singleline);
+			return Regex.IsMatch(ToText(value), "^" + regex + "$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
 		}
 
 		public static object Binary(string op, object left, object right)
