@@ -1,13 +1,15 @@
 // Stands in for the Windows WMI service with a Hyper-V host behind it: the virtual hard disk
 // files the Image Management Service works on. They are real files (HostDirectory.MapHostPath):
-// VHD through DiscUtils, VHDX through VhdxFile. What the service reports (format, type, sizes,
-// parent, id) is read from the file; a new size, type or format is made by writing a new file
-// and copying the disk's data into it.
+// VHD through DiscUtils, VHDX through the DiscUtils.Vhdx stand-in (VhdxFile, Disk). What the
+// service reports (format, type, sizes, parent, id) is read from the file; a new size, type or
+// format is made by writing a new file and copying the disk's data into it.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using DiscUtils;
 using DiscUtils.Streams;
+using DiscUtils.Vhdx;
 using VhdDisk = DiscUtils.Vhd.Disk;
 using VhdImage = DiscUtils.Vhd.DiskImageFile;
 
@@ -281,23 +283,12 @@ namespace System.Management
 		/// <summary>Opens a disk's content through its parents; map turns a parent's Windows path into its local file.</summary>
 		public static VirtualDiskContent Open(string local, bool writable, Func<string, string> map)
 		{
-			var facts = Read(local);
-			if (facts.Format == VirtualDiskFacts.Vhdx)
-			{
-				var v = VhdxFile.Open(local, writable);
-				if (v.HasParent) v.Parent = Open(ParentLocal(local, facts, map), false, map);
-				return new VhdxContent(v);
-			}
-			var chain = new List<VhdImage>();
-			string current = local;
-			while (true)
-			{
-				var image = new VhdImage(new FileStream(current, FileMode.Open, chain.Count == 0 && writable ? FileAccess.ReadWrite : FileAccess.Read, FileShare.ReadWrite), Ownership.Dispose);
-				chain.Add(image);
-				if (!image.NeedsParent) break;
-				current = ParentLocal(current, Read(current), map);
-			}
-			return new VhdContent(new VhdDisk(chain, Ownership.Dispose));
+			var chain = new List<string> { local };
+			for (var facts = Read(local); facts.Type == VirtualDiskFacts.Differencing; facts = Read(chain.Last()))
+				chain.Add(ParentLocal(chain.Last(), facts, map));
+			if (VhdxFile.IsVhdx(local)) return new DiskContent(new Disk(chain, writable ? FileAccess.ReadWrite : FileAccess.Read));
+			return new DiskContent(new VhdDisk(chain.Select((f, i) => new VhdImage(new FileStream(f, FileMode.Open, i == 0 && writable ? FileAccess.ReadWrite : FileAccess.Read,
+				FileShare.ReadWrite), Ownership.Dispose)).ToList(), Ownership.Dispose));
 		}
 
 		/// <summary>The local file of a disk's parent: its absolute path, else its relative one beside the disk.</summary>
@@ -389,11 +380,11 @@ namespace System.Management
 			return (ulong)((Math.Min(end, content.Length) + MB - 1) / MB * MB);
 		}
 
-		private sealed class VhdContent : VirtualDiskContent
+		private sealed class DiskContent : VirtualDiskContent
 		{
-			private readonly VhdDisk disk;
+			private readonly VirtualDisk disk;
 
-			public VhdContent(VhdDisk disk)
+			public DiskContent(VirtualDisk disk)
 			{
 				this.disk = disk;
 			}
@@ -425,26 +416,6 @@ namespace System.Management
 			}
 
 			public override void Dispose() => disk.Dispose();
-		}
-
-		private sealed class VhdxContent : VirtualDiskContent
-		{
-			private readonly VhdxFile file;
-
-			public VhdxContent(VhdxFile file)
-			{
-				this.file = file;
-			}
-
-			public override long Length => (long)file.Size;
-
-			public override IEnumerable<KeyValuePair<long, long>> Extents =>
-				file.OwnExtents().Concat(file.Parent?.Extents ?? Enumerable.Empty<KeyValuePair<long, long>>())
-					.Where(e => e.Key < Length).OrderBy(e => e.Key).ToList();
-
-			public override void Read(long position, byte[] buffer, int offset, int count) => file.Read(position, buffer, offset, count);
-			public override void Write(long position, byte[] buffer, int offset, int count) => file.Write(position, buffer, offset, count);
-			public override void Dispose() => file.Dispose();
 		}
 
 		#endregion

@@ -1,16 +1,18 @@
-// Stands in for the Windows WMI service with a Hyper-V host behind it: the VHDX files of the
-// host's Image Management Service, written and read after the VHDX format specification
-// (MS-VHDX 1.0), since no VHDX package is served: file type identifier, two headers and two
-// region tables (CRC-32C), an empty log, the metadata region (file parameters, virtual disk
-// size, page 83 id, sector sizes, parent locator) and the block allocation table. Blocks are
-// whole: a block written to is FULLY_PRESENT (in a differencing disk it first takes the
+// Stands in for DiscUtils' VHDX format (the DiscUtils.Vhdx package, not served) and, through
+// it, for the VHDX files of the WMI stand-in's Hyper-V host (its Image Management Service): VHDX
+// written and read after the VHDX format specification (MS-VHDX 1.0): file type identifier, two
+// headers and two region tables (CRC-32C), an empty log, the metadata region (file parameters,
+// virtual disk size, page 83 id, sector sizes, parent locator) and the block allocation table.
+// Blocks are whole: a block written to is FULLY_PRESENT (in a differencing disk it first takes the
 // parent's data), an absent block reads as zeros or, in a differencing disk, from the parent.
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using DiscUtils.Streams;
 
-namespace System.Management
+namespace DiscUtils.Vhdx
 {
 	internal sealed class VhdxFile : IDisposable
 	{
@@ -44,7 +46,8 @@ namespace System.Management
 		/// <summary>The parent locator entries (parent_linkage, relative_path, absolute_win32_path).</summary>
 		public Dictionary<string, string> ParentLocator { get; private set; } = new Dictionary<string, string>();
 		/// <summary>The parent's content, for a differencing disk whose parent was opened.</summary>
-		public VirtualDiskContent Parent;
+		public SparseStream Parent;
+		public bool CanWrite => file.CanWrite;
 
 		private VhdxFile(FileStream file)
 		{
@@ -309,13 +312,13 @@ namespace System.Management
 		#region Content
 
 		/// <summary>The ranges of the virtual disk this file itself holds data for.</summary>
-		public IEnumerable<KeyValuePair<long, long>> OwnExtents()
+		public IEnumerable<StreamExtent> OwnExtents()
 		{
 			for (long blk = 0; blk < DataBlocks; blk++)
 				if ((bat[BatIndex(blk)] & 7) == FullyPresent)
 				{
 					long start = blk * BlockSize;
-					yield return new KeyValuePair<long, long>(start, Math.Min(BlockSize, (long)Size - start));
+					yield return new StreamExtent(start, Math.Min(BlockSize, (long)Size - start));
 				}
 		}
 
@@ -334,7 +337,7 @@ namespace System.Management
 					ReadFully(file, buffer, offset + done, n);
 				}
 				else if (HasParent && Parent != null)
-					Parent.Read(position, buffer, offset + done, n);
+					ReadParent(position, buffer, offset + done, n);
 				else
 					Array.Clear(buffer, offset + done, n);
 				done += n;
@@ -371,7 +374,7 @@ namespace System.Management
 				var data = new byte[BlockSize];
 				long start = blk * BlockSize;
 				int n = (int)Math.Min(BlockSize, (long)Size - start);
-				Parent.Read(start, data, 0, n);
+				ReadParent(start, data, 0, n);
 				file.Position = at;
 				file.Write(data, 0, n);
 			}
@@ -382,6 +385,12 @@ namespace System.Management
 		}
 
 		#endregion
+
+		private void ReadParent(long position, byte[] buffer, int offset, int count)
+		{
+			Parent.Position = position;
+			ReadFully(Parent, buffer, offset, count);
+		}
 
 		private byte[] ReadAt(long offset, int length)
 		{
@@ -429,10 +438,8 @@ namespace System.Management
 			return crc ^ 0xFFFFFFFFu;
 		}
 
-		public void Dispose()
-		{
-			Parent?.Dispose();
-			file.Dispose();
-		}
+		public void Flush() => file.Flush();
+
+		public void Dispose() => file.Dispose();
 	}
 }
