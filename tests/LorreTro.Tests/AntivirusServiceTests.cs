@@ -4,8 +4,6 @@ using System.IO;
 using System.Text;
 using DiscUtils;
 using DiscUtils.Ntfs;
-using DiscUtils.Partitions;
-using DiscUtils.Streams;
 using LorreTro.CommonHelpers;
 using LorreTro.CommonHelpers.Watchers;
 using LorreTro.RulesManagement;
@@ -15,10 +13,11 @@ using Xunit;
 namespace LorreTro.Tests
 {
     /// <summary>
-    /// The antivirus service started (OnStart) on a copy of the stand-in host whose VM disks are VHD
-    /// files made here: test01 (saved) and web01 (running) hold the EICAR test string, db01 (off) is
-    /// clean, and the host's drive C holds one infected and one clean program. The manager's end of the log pipe
-    /// collects the scans' AV log records.
+    /// The antivirus service started (OnStart) on a copy of the stand-in host whose VM disks, as the
+    /// host makes them, are written here: test01.vhd (saved) and web01.vhdx (running) hold the EICAR
+    /// test string, db01 (off) has a clean system disk and the EICAR test string on its data disk
+    /// db01-data.vhdx, and the host's drive C holds one infected and one clean program. The
+    /// manager's end of the log pipe collects the scans' AV log records.
     /// </summary>
     public sealed class AntivirusServiceHost : IDisposable
     {
@@ -44,17 +43,17 @@ namespace LorreTro.Tests
             string bin = Path.GetDirectoryName(new Uri(typeof(AVService).Assembly.CodeBase).LocalPath);
             Directory.CreateDirectory(Hosts);
             foreach (var f in Directory.GetFiles(Path.Combine(bin, "wmi-hosts"), "*.xml"))
-                File.WriteAllText(Path.Combine(Hosts, Path.GetFileName(f)), File.ReadAllText(f).Replace(".vhdx<", ".vhd<"));
-            MakeDisk("test01.vhd", fs => { Write(fs, @"Users\guest\setup.exe", Eicar); Write(fs, @"Users\guest\notes.txt", new byte[] { 1 }); });
-            MakeDisk("web01.vhd", fs => Write(fs, @"Windows\evil.exe", Eicar));
-            MakeDisk("db01.vhd", fs => Write(fs, @"app.exe", new byte[] { 0x4D, 0x5A }));
-            MakeDisk("db01-data.vhd", fs => { });
+                File.Copy(f, Path.Combine(Hosts, Path.GetFileName(f)));
+            Environment.SetEnvironmentVariable("LORRETRO_WMI_HOSTS", Hosts);
+            HostDisks.Format("test01.vhd", fs => { HostDisks.Write(fs, @"Users\guest\setup.exe", Eicar); HostDisks.Write(fs, @"Users\guest\notes.txt", new byte[] { 1 }); });
+            HostDisks.Format("web01.vhdx", fs => HostDisks.Write(fs, @"Windows\evil.exe", Eicar));
+            HostDisks.Format("db01.vhdx", fs => HostDisks.Write(fs, @"app.exe", new byte[] { 0x4D, 0x5A }));
+            HostDisks.Format("db01-data.vhdx", fs => HostDisks.Write(fs, @"Backup\restore.exe", Eicar));
             string drive = Path.Combine(Hosts, "localhost.files", "C");
             Directory.CreateDirectory(Path.Combine(drive, "Users", "admin"));
             File.WriteAllBytes(Path.Combine(drive, "Users", "admin", "tool.exe"), Eicar);
             File.WriteAllBytes(Path.Combine(drive, "Users", "admin", "clean.exe"), new byte[] { 0x4D, 0x5A });
 
-            Environment.SetEnvironmentVariable("LORRETRO_WMI_HOSTS", Hosts);
             manager = new PipeWatcher<PipeMessageData>(PipeNames.AVResponsePipeNameTemplate, data => Records.Add((PipeMessageData)data));
             manager.StartWatcher();
             service.Begin();
@@ -71,30 +70,9 @@ namespace LorreTro.Tests
 
         public void OpenVolume(string vhd, Action<NtfsFileSystem> read)
         {
-            using (var disk = VirtualDisk.OpenDisk(Path.Combine(Hosts, "localhost.files", "D", "Hyper-V", "Virtual Hard Disks", vhd), FileAccess.Read))
+            using (var disk = VirtualDisk.OpenDisk(HostDisks.Path(vhd), FileAccess.Read))
             using (var fs = new NtfsFileSystem(new VolumeManager(disk).GetLogicalVolumes()[0].Open()))
                 read(fs);
-        }
-
-        private void MakeDisk(string name, Action<NtfsFileSystem> fill)
-        {
-            string path = Path.Combine(Hosts, "localhost.files", "D", "Hyper-V", "Virtual Hard Disks", name);
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            using (var file = File.Create(path))
-            using (var disk = DiscUtils.Vhd.Disk.InitializeDynamic(file, Ownership.None, 8 * 1024 * 1024))
-            {
-                BiosPartitionTable.Initialize(disk, WellKnownPartitionType.WindowsNtfs);
-                using (var fs = NtfsFileSystem.Format(new VolumeManager(disk).GetLogicalVolumes()[0], "VM", new NtfsFormatOptions()))
-                    fill(fs);
-            }
-        }
-
-        private static void Write(NtfsFileSystem fs, string path, byte[] data)
-        {
-            int slash = path.LastIndexOf('\\');
-            if (slash > 0) fs.CreateDirectory(path.Substring(0, slash));
-            using (var s = fs.OpenFile(path, FileMode.Create))
-                s.Write(data, 0, data.Length);
         }
 
         public void Dispose()
@@ -116,31 +94,40 @@ namespace LorreTro.Tests
     {
         private readonly AntivirusServiceHost av;
 
+        // The scheduler's settings with ScanAll: no extensions, keep the checkpoint.
+        private static readonly string[] ScanAll = { "", "False", "False", "True" };
+
         public AntivirusServiceTests(AntivirusServiceHost av)
         {
             this.av = av;
         }
 
         [Fact]
-        public void VmScanOfAllFilesQuarantinesTheInfectedFileAndFindsNothingOnTheCleanVm()
+        public void VmScanOfAllFilesQuarantinesTheInfectedFile()
         {
-            // The scheduler's settings with ScanAll: no extensions, keep the checkpoint.
-            string[] settings = { "", "False", "False", "True" };
-            Assert.Contains(RulesManagementAPI.PerformAVAction(AntivirusServiceHost.Test01, "Start", settings), new[] { "Running", "Completed" });
+            Assert.Contains(RulesManagementAPI.PerformAVAction(AntivirusServiceHost.Test01, "Start", ScanAll), new[] { "Running", "Completed" });
             string infected = av.Completed(AntivirusServiceHost.Test01);
-            Assert.Contains(RulesManagementAPI.PerformAVAction(AntivirusServiceHost.Db01, "Start", settings), new[] { "Running", "Completed" });
-            string clean = av.Completed(AntivirusServiceHost.Db01);
 
             Assert.Matches("^Anti-Malware Scan completed. [0-9]+ files scanned, 1 threats found.", infected);
             Assert.Contains(@"Threat EICAR-Test-File (not a virus) found in \Users\guest\setup.exe.", infected.Replace('/', '\\'));
             Assert.Contains(@"moved to quarantine: galtavex.QAR\Users\guest\setup.exe", infected.Replace('/', '\\'));
-            Assert.Matches("^Anti-Malware Scan completed. [0-9]+ files scanned, 0 threats found.", clean);
             av.OpenVolume("test01.vhd", fs =>
             {
                 Assert.False(fs.FileExists(@"Users\guest\setup.exe"));
                 Assert.True(fs.FileExists(@"Users\guest\notes.txt"));
                 Assert.Equal(AntivirusServiceHost.Eicar.Length, fs.GetFileLength(@"galtavex.QAR\Users\guest\setup.exe"));
             });
+        }
+
+        [Fact]
+        public void VmScanFindsTheThreatOnItsVhdxDataDiskAndNoneOnItsCleanSystemDisk()
+        {
+            Assert.Contains(RulesManagementAPI.PerformAVAction(AntivirusServiceHost.Db01, "Start", ScanAll), new[] { "Running", "Completed" });
+            string record = av.Completed(AntivirusServiceHost.Db01);
+
+            Assert.Matches("^Anti-Malware Scan completed. [0-9]+ files scanned, 1 threats found.", record);
+            Assert.Contains(@"found in \Backup\restore.exe.", record.Replace('/', '\\'));
+            av.OpenVolume("db01-data.vhdx", fs => Assert.Equal(AntivirusServiceHost.Eicar.Length, fs.GetFileLength(@"galtavex.QAR\Backup\restore.exe")));
         }
 
         [Fact]
@@ -151,7 +138,7 @@ namespace LorreTro.Tests
 
             Assert.Matches("^Anti-Malware Scan completed. 1 files scanned, 1 threats found.", record);
             Assert.Contains("left in place: the disk is in use", record);
-            av.OpenVolume("web01.vhd", fs => Assert.True(fs.FileExists(@"Windows\evil.exe")));
+            av.OpenVolume("web01.vhdx", fs => Assert.True(fs.FileExists(@"Windows\evil.exe")));
         }
 
         [Fact]

@@ -7,10 +7,6 @@ using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
-using DiscUtils;
-using DiscUtils.Ntfs;
-using DiscUtils.Partitions;
-using DiscUtils.Streams;
 using LorreTro.Metro;
 using LorreTro.Metro.Controls;
 using LorreTro.Scanner;
@@ -21,10 +17,12 @@ namespace LorreTro.Tests
 {
     /// <summary>
     /// One scan of the stand-in host as the Scanner runs it (MainForm, Start Scan), on a copy of the
-    /// host with a second switch named Lab[1] (a wildcard pattern to PowerShell) and whose four VM disks are VHD files made here: test01 holds the EICAR test string under
-    /// Users, web01 and db01 are clean NTFS disks, db01-data has no file system. The anti-virus
-    /// engine installs its definitions under the common application data folder (MONO_IOMAP=all,
-    /// as .ci/run sets, makes its Windows paths work); folders made there are removed afterwards.
+    /// host with a second switch named Lab[1] (a wildcard pattern to PowerShell) and its four VM
+    /// disks as the host makes them, written here: test01.vhd holds the EICAR test string under
+    /// Users, web01.vhdx is a clean NTFS disk, db01.vhdx has no file system, and db01's data disk
+    /// db01-data.vhdx holds the EICAR test string. The anti-virus engine installs its definitions
+    /// under the common application data folder (MONO_IOMAP=all, as .ci/run sets, makes its Windows
+    /// paths work); folders made there are removed afterwards.
     /// </summary>
     public sealed class ScannerScan : IDisposable
     {
@@ -51,18 +49,17 @@ namespace LorreTro.Tests
 
         public ScannerScan()
         {
-            // The model: the shipped host with its VM disks as VHD files.
+            // The model: the shipped host with the second switch.
             string bin = Path.GetDirectoryName(new Uri(typeof(MainForm).Assembly.CodeBase).LocalPath);
             Directory.CreateDirectory(hosts);
             foreach (var f in Directory.GetFiles(Path.Combine(bin, "wmi-hosts"), "*.xml"))
-                File.WriteAllText(Path.Combine(hosts, Path.GetFileName(f)), File.ReadAllText(f).Replace(".vhdx<", ".vhd<")
+                File.WriteAllText(Path.Combine(hosts, Path.GetFileName(f)), File.ReadAllText(f)
                     .Replace("    <!-- ===== VM web01", LabSwitch + "    <!-- ===== VM web01"));
-            string disks = Path.Combine(hosts, "localhost.files", "D", "Hyper-V", "Virtual Hard Disks");
+            Environment.SetEnvironmentVariable("LORRETRO_WMI_HOSTS", hosts);
             byte[] eicar = Encoding.ASCII.GetBytes(@"X5O!P%@AP[4\PZX54(P^)7CC)7}$" + "EICAR-STANDARD-ANTIVIRUS-TEST-FILE!$H+H*");
-            MakeDisk(Path.Combine(disks, "test01.vhd"), fs => Write(fs, @"Users\guest\Downloads\setup.exe", eicar));
-            MakeDisk(Path.Combine(disks, "web01.vhd"), fs => { Write(fs, @"Users\admin\tool.exe", new byte[] { 0x4D, 0x5A, 1, 2 }); Write(fs, @"Windows\notepad.exe", new byte[] { 0x4D, 0x5A }); });
-            MakeDisk(Path.Combine(disks, "db01.vhd"), fs => Write(fs, @"app.exe", new byte[] { 0x4D, 0x5A }));
-            MakeDisk(Path.Combine(disks, "db01-data.vhd"), null);
+            HostDisks.Format("test01.vhd", fs => HostDisks.Write(fs, @"Users\guest\Downloads\setup.exe", eicar));
+            HostDisks.Format("web01.vhdx", fs => { HostDisks.Write(fs, @"Users\admin\tool.exe", new byte[] { 0x4D, 0x5A, 1, 2 }); HostDisks.Write(fs, @"Windows\notepad.exe", new byte[] { 0x4D, 0x5A }); });
+            HostDisks.Format("db01-data.vhdx", fs => HostDisks.Write(fs, @"Backup\restore.exe", eicar));
 
             string appData = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
             foreach (var f in new[] { @"Gfi\GfiDefinitions", @"Gfi\GfiQuarantine", @"Gfi\GfiLogs", "Gfi" })
@@ -71,7 +68,6 @@ namespace LorreTro.Tests
             string log = Path.Combine(Path.GetDirectoryName(typeof(MainForm).Assembly.Location), "galtavex.Scanner.Exceptions.log");
             long logLength = File.Exists(log) ? new FileInfo(log).Length : 0;
 
-            Environment.SetEnvironmentVariable("LORRETRO_WMI_HOSTS", hosts);
             Form = new MainForm();
             Form.Show();
             var label = Get<MetroLabel>(Form, "lblScanProgress");
@@ -96,27 +92,6 @@ namespace LorreTro.Tests
 
         public static T Get<T>(object o, string field) =>
             (T)o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
-
-        private static void MakeDisk(string path, Action<NtfsFileSystem> fill)
-        {
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            using (var file = File.Create(path))
-            using (var disk = DiscUtils.Vhd.Disk.InitializeDynamic(file, Ownership.None, 8 * 1024 * 1024))
-            {
-                if (fill == null) return;
-                BiosPartitionTable.Initialize(disk, WellKnownPartitionType.WindowsNtfs);
-                using (var fs = NtfsFileSystem.Format(new VolumeManager(disk).GetLogicalVolumes()[0], "VM", new NtfsFormatOptions()))
-                    fill(fs);
-            }
-        }
-
-        private static void Write(NtfsFileSystem fs, string path, byte[] data)
-        {
-            int slash = path.LastIndexOf('\\');
-            if (slash > 0) fs.CreateDirectory(path.Substring(0, slash));
-            using (var s = fs.OpenFile(path, FileMode.Create))
-                s.Write(data, 0, data.Length);
-        }
 
         public void Dispose()
         {
@@ -190,13 +165,22 @@ namespace LorreTro.Tests
             string av = Get<string>("avState");
             string statistics = av.Substring(av.IndexOf("Scan statistics:", StringComparison.Ordinal));
 
-            Assert.Contains("Overall found 1 viruses", statistics);
+            Assert.Contains("Overall found 2 viruses", statistics);
             Assert.Contains("test01.vhd", statistics);
             Assert.Contains(@"Users\guest\Downloads\setup.exe", statistics.Replace('/', '\\'));
-            Assert.DoesNotContain("web01.vhd", statistics);
-            Assert.DoesNotContain("db01", statistics);
+            Assert.DoesNotContain("web01.vhdx", statistics);
+            Assert.DoesNotContain("db01.vhdx", statistics);
             // One issue as no edition is installed, one per infection.
-            Assert.Equal(2, Get<MetroTile>("mtVirusProtection").TileCount);
+            Assert.Equal(3, Get<MetroTile>("mtVirusProtection").TileCount);
+        }
+
+        [Fact]
+        public void EicarOnDb01sVhdxDataDiskIsFoundAndTheDiskNamed()
+        {
+            string av = Get<string>("avState");
+            string statistics = av.Substring(av.IndexOf("Scan statistics:", StringComparison.Ordinal)).Replace('/', '\\');
+
+            Assert.Matches(@"Virtual disk: .*\\db01-data\.vhdx\s+=+\s+Volume: .*\s+File: .*Backup\\restore\.exe", statistics);
         }
 
         [Fact]
@@ -215,8 +199,8 @@ namespace LorreTro.Tests
             Assert.Equal("#d11141", globals.FWColor);
             Assert.Equal("#d11141", globals.AVColor);
             Assert.Equal(Get<MetroTile>("mtPerformance").Style == MetroColorStyle.Green ? "#8ebc00" : "#ffc425", globals.PerfColor);
-            Assert.Equal("2", globals.AVIssues);
-            Assert.Contains("Overall found 1 viruses", globals.AVSummary);
+            Assert.Equal("3", globals.AVIssues);
+            Assert.Contains("Overall found 2 viruses", globals.AVSummary);
             Assert.Equal(2, report.Firewalling.Rows.Count);
             Assert.Single(report.Performance.Rows);
             Assert.All(report.NetworkPerformance.Rows.Cast<ScannerReport.UnitPerformanceRow>(), r => Assert.EndsWith("%", r.Usage));

@@ -147,14 +147,16 @@ namespace LorreTro.Tests
         }
 
         [Fact]
-        public void VmImagePrepStopsTheVmFindsWindowsAndStopsWhereTheHiveCannotBeLoaded()
+        public void VmImagePrepStopsTheVmFindsWindowsOnItsVhdxAndStopsWhereTheHiveCannotBeLoaded()
         {
             using (var hosts = new PrivateWmiHosts())
             {
-                var vhd = Path.Combine(_dir, "web01.vhd");
-                MakeDisk(vhd, true);
+                // web01's system disk (VHDX) at a path of this machine, where the helper opens it
+                // (no drive D: here), made by the host when it loads and written with Windows.
+                var vhdx = Path.Combine(_dir, "web01.vhdx");
                 var host = Path.Combine(hosts.Folder, "localhost.xml");
-                File.WriteAllText(host, File.ReadAllText(host).Replace(@"D:\Hyper-V\Virtual Hard Disks\web01.vhdx", vhd));
+                File.WriteAllText(host, File.ReadAllText(host).Replace(@"D:\Hyper-V\Virtual Hard Disks\web01.vhdx", vhdx));
+                MakeDisk(vhdx, true);
 
                 // Sysprep only, no template folder. Offline hives load through advapi32
                 // RegLoadKey, which this machine lacks: the run ends with the code's own error.
@@ -169,12 +171,13 @@ namespace LorreTro.Tests
 
         /// <summary>
         /// A GPT disk with an EFI system partition holding the boot configuration and a Windows data
-        /// volume (withWindows), or one empty data volume; returns the disk's id.
+        /// volume (withWindows), or one empty data volume; returns the disk's id. A VHD is made here,
+        /// a VHDX is one the host made.
         /// </summary>
         private static Guid MakeDisk(string path, bool withWindows)
         {
-            using (var file = File.Create(path))
-            using (var disk = DiscUtils.Vhd.Disk.InitializeDynamic(file, Ownership.None, 32 * 1024 * 1024))
+            using (var disk = path.EndsWith(".vhdx") ? HostDisks.Open(path)
+                : DiscUtils.Vhd.Disk.InitializeDynamic(File.Create(path), Ownership.Dispose, 32 * 1024 * 1024))
             {
                 var gpt = GuidPartitionTable.Initialize(disk);
                 if (withWindows)

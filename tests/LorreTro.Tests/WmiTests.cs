@@ -6,6 +6,9 @@ using System.Management;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
+using DiscUtils;
+using DiscUtils.Ntfs;
+using DiscUtils.Partitions;
 using LorreTro.WMI;
 using LorreTro.WMI.Exceptions;
 using Xunit;
@@ -44,6 +47,50 @@ namespace LorreTro.Tests
         {
             Environment.SetEnvironmentVariable(Variable, _previous);
             Directory.Delete(Folder, true);
+        }
+    }
+
+    /// <summary>
+    /// The VM disks of localhost in the hosts folder LORRETRO_WMI_HOSTS names, empty VHD and VHDX
+    /// files that the WMI stand-in makes when it loads the host, written through DiscUtils. Each
+    /// format's disk is opened by its class: registering the formats is the programs' own job.
+    /// </summary>
+    internal static class HostDisks
+    {
+        /// <summary>The file of the disk in the host's D:\Hyper-V\Virtual Hard Disks, the host loaded.</summary>
+        public static string Path(string name)
+        {
+            Load();
+            return System.IO.Path.Combine(Environment.GetEnvironmentVariable("LORRETRO_WMI_HOSTS"), "localhost.files", "D", "Hyper-V", "Virtual Hard Disks", name);
+        }
+
+        /// <summary>Opens a disk file of the host, the host loaded.</summary>
+        public static VirtualDisk Open(string file)
+        {
+            Load();
+            return file.EndsWith(".vhdx") ? new DiscUtils.Vhdx.Disk(file, FileAccess.ReadWrite) : (VirtualDisk)new DiscUtils.Vhd.Disk(file, FileAccess.ReadWrite);
+        }
+
+        // A query loads the host, which makes its disks.
+        private static void Load() => WmiHelper.GetLocalScope().GetWmiObjects("Win32_OperatingSystem").Dispose();
+
+        /// <summary>Gives the disk one NTFS volume over all of it (an MBR partition) and fills it.</summary>
+        public static void Format(string name, Action<NtfsFileSystem> fill)
+        {
+            using (var disk = Open(Path(name)))
+            {
+                BiosPartitionTable.Initialize(disk, WellKnownPartitionType.WindowsNtfs);
+                using (var fs = NtfsFileSystem.Format(new VolumeManager(disk).GetLogicalVolumes()[0], "VM", new NtfsFormatOptions()))
+                    fill(fs);
+            }
+        }
+
+        public static void Write(NtfsFileSystem fs, string path, byte[] data)
+        {
+            int slash = path.LastIndexOf('\\');
+            if (slash > 0) fs.CreateDirectory(path.Substring(0, slash));
+            using (var s = fs.OpenFile(path, FileMode.Create))
+                s.Write(data, 0, data.Length);
         }
     }
 

@@ -696,9 +696,10 @@ namespace LorreTro.SysPrepUtils.ConfigHelpers
 
         static SystemInformation()
         {
-            // The VHD format is an assembly of its own, which VirtualDisk.OpenDisk finds only once
-            // registered.
+            // The VHD and VHDX formats are assemblies of their own, which VirtualDisk.OpenDisk finds
+            // only once registered.
             DiscUtils.Setup.SetupHelper.RegisterAssembly(typeof(DiscUtils.Vhd.Disk).Assembly);
+            DiscUtils.Setup.SetupHelper.RegisterAssembly(typeof(DiscUtils.Vhdx.Disk).Assembly);
         }
 
         private const string GuidPartitionTableTag = "GPT: Basic Data";
