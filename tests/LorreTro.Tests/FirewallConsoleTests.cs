@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Transactions;
 using System.Windows.Forms;
 using LorreTro.CommonHelpers;
 using LorreTro.CommonHelpers.CommonData;
@@ -53,6 +54,7 @@ namespace LorreTro.Tests
         public void HostSettingsShowAndStoreTheServicesDefaultMonitoringState()
         {
             var host = new MonitoredHostData(new HostConnectionSettings("localhost", "", ""));
+            Transaction found = Transaction.Current;
             bool? shown = null;
             var channel = typeof(ManagementServiceClient).GetField("_Channel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
             using (var form = new MainForm())
@@ -76,6 +78,9 @@ namespace LorreTro.Tests
             Assert.True(shown);
             Assert.Equal("False", host.ManagementClient.GetConfigParameter("DefaultMonitoringState"));
             host.ManagementClient.SetConfigParameter("DefaultMonitoringState", "True", false);
+            // A reconnect on this thread (when the node's own failed) left the channel factory's
+            // transaction scope as its ambient transaction; aborting the channel would complete it.
+            Transaction.Current = found;
             ((System.ServiceModel.ICommunicationObject)channel.GetValue(host.ManagementClient)).Abort();
         }
 

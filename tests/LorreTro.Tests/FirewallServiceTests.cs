@@ -10,6 +10,7 @@ using System.Reflection;
 using System.ServiceModel;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Transactions;
 using System.Xml;
 using LorreTro.CommonHelpers;
 using LorreTro.CommonHelpers.CommonData;
@@ -216,11 +217,17 @@ namespace LorreTro.Tests
         // Mono's net.tcp listener now and then drops a new connection without answering it: the
         // open then fails, or waits until the dropped socket is collected. Such a channel is
         // given up after a while and the open made again on a new one.
+        // Mono's channel factory opens in CreateChannel and leaves a transaction scope of its own as
+        // the thread's ambient transaction, which later SQLite work on the thread would enlist in
+        // (or, once the channel's close completes the scope, fail on): the thread gets back the one
+        // it had.
         ISecurityManagerService Client()
         {
             for (int attempt = 1; ; attempt++)
             {
+                Transaction found = Transaction.Current;
                 ISecurityManagerService client = ChannelFactory<ISecurityManagerService>.CreateChannel(new NetTcpBinding(SecurityMode.None), install.Address);
+                Transaction.Current = found;
                 clients.Add((ICommunicationObject)client);
                 Task open = Task.Run(() => ((ICommunicationObject)client).Open());
                 try

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.ServiceModel;
+using System.Transactions;
 using LorreTro.VirtualFirewall.CommonDataTypes;
 using LorreTro.VirtualFirewall.CommonDataTypes.Updater;
 using LorreTro.VirtualFirewall.CommonDataTypes.XmlTypes;
@@ -24,6 +25,10 @@ namespace LorreTro.Tests
     {
         private const string ThisMachine = "127.0.0.1";
         private ServiceHost _host;
+        // Mono's service host and channel factories leave transaction scopes of their own as the
+        // ambient transaction of the thread that opens them; the test's thread gets back the one
+        // it had, so later SQLite work on it does not enlist in them.
+        private readonly Transaction _found = Transaction.Current;
 
         private void Host<TContract>(object service, int port, string path, SecurityMode security = SecurityMode.None)
         {
@@ -34,6 +39,7 @@ namespace LorreTro.Tests
 
         public void Dispose()
         {
+            Transaction.Current = _found;
             _host?.Abort();
         }
 
