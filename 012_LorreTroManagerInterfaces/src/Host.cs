@@ -816,7 +816,7 @@ namespace LorreTro.Manager.Interfaces
                     {
                         // The host's version is known only once it is connected: GetScopeAsync
                         // picks v2 from 2012 for RootVirtualDefault after connecting.
-                        var virtScope = await GetScopeAsync(WmiConnectionType.RootVirtualDefault);
+                        var virtScope = await GetScopeAsync(WmiConnectionType.RootVirtualDefault).ConfigureAwait(false);
                         return (ManagementServiceBase)Activator.CreateInstance(typeof(T), virtScope);
                     });
                     _dictLazyCheck[serviceType] = taskCheck;
@@ -825,7 +825,7 @@ namespace LorreTro.Manager.Interfaces
 
             try
             {
-                return (T)await taskCheck.GetValueAsync();
+                return (T)await taskCheck.GetValueAsync().ConfigureAwait(false);
             }
             catch (Exception e)
             {
