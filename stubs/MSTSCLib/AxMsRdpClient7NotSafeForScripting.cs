@@ -1,12 +1,17 @@
 // Stands in for the Remote Desktop ActiveX control (AxMSTSCLib.AxMsRdpClient7NotSafeForScripting)
 // as a plain control. It speaks no RDP and shows no remote screen: Connect opens a TCP connection
-// to Server on AdvancedSettings8.RDPPort in the background, then reports Connected (and keeps the
-// socket until Disconnect) or a disconnect with the reason the real control gives for the socket
-// error. Full screen maximises the owning form without borders; Ctrl+Alt+Break leaves it.
+// to Server on AdvancedSettings8.RDPPort in the background, sends the pre-connection blob (PCB) as
+// its first line, then reports Connected or a disconnect with the reason the real control gives
+// for the socket error. When the server ends the connection it reports a disconnect by the server
+// with the reason the server sends (a line; the host's console service of the WMI stand-in serves
+// this), or a lost connection when the socket just closes. Full screen maximises the owning form
+// without borders; Ctrl+Alt+Break leaves it.
 using System;
 using System.ComponentModel;
 using System.Drawing;
+using System.IO;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using MSTSCLib;
@@ -15,12 +20,14 @@ namespace AxMSTSCLib
 {
     public class AxMsRdpClient7NotSafeForScripting : Control, ISupportInitialize, IMsRdpClientNonScriptable3
     {
-        // Disconnect reasons of the real control: local disconnect, DNS lookup failed, socket
-        // connect failed, connection timed out.
+        // Disconnect reasons of the real control: local disconnect, remote disconnect by the
+        // server, DNS lookup failed, socket connect failed, connection timed out, connection lost.
         private const int LocalDisconnect = 1;
+        private const int RemoteByServer = 3;
         private const int DnsLookupFailed = 260;
         private const int SocketConnectFailed = 516;
         private const int ConnectionTimedOut = 264;
+        private const int ConnectionLost = 2308;
 
         private TcpClient _tcp;
         private bool _fullScreen;
@@ -96,6 +103,7 @@ namespace AxMSTSCLib
             OnConnecting?.Invoke(this, EventArgs.Empty);
             var server = Server;
             var port = AdvancedSettings8.RDPPort;
+            var pcb = Encoding.ASCII.GetBytes(AdvancedSettings8.PCB + "\n");
             Task.Run(() =>
             {
                 var tcp = new TcpClient();
@@ -103,6 +111,7 @@ namespace AxMSTSCLib
                 {
                     if (!tcp.ConnectAsync(server, port).Wait(TimeSpan.FromSeconds(10)))
                         throw new SocketException((int)SocketError.TimedOut);
+                    tcp.GetStream().Write(pcb, 0, pcb.Length);
                     return Tuple.Create(tcp, 0);
                 }
                 catch (Exception ex)
@@ -127,6 +136,7 @@ namespace AxMSTSCLib
                     OnConnected?.Invoke(this, EventArgs.Empty);
                     OnLoginComplete?.Invoke(this, EventArgs.Empty);
                     Invalidate();
+                    WatchServer(_tcp);
                 }
                 else
                 {
@@ -145,8 +155,34 @@ namespace AxMSTSCLib
             _tcp = null;
             Connected = 0;
             ExtendedDisconnectReason = ExtendedDisconnectReasonCode.exDiscReasonAPIInitiatedDisconnect;
-            OnDisconnected?.Invoke(this, new IMsTscAxEvents_OnDisconnectedEvent(LocalDisconnect));
             Invalidate();
+            OnDisconnected?.Invoke(this, new IMsTscAxEvents_OnDisconnectedEvent(LocalDisconnect));
+        }
+
+        /// <summary>
+        /// Until the connection ends (on the UI thread): when the server ends it rather than
+        /// Disconnect, a disconnect by the server with the reason it sent, or a lost connection.
+        /// </summary>
+        private async void WatchServer(TcpClient tcp)
+        {
+            string reason = null;
+            try
+            {
+                reason = await new StreamReader(tcp.GetStream(), Encoding.ASCII).ReadLineAsync();
+            }
+            catch (Exception e) when (e is IOException || e is ObjectDisposedException || e is SocketException)
+            {
+            }
+            if (tcp != _tcp || IsDisposed)
+                return;
+            _tcp.Close();
+            _tcp = null;
+            Connected = 0;
+            var byServer = int.TryParse(reason, out var extendedReason);
+            ExtendedDisconnectReason = (ExtendedDisconnectReasonCode)(byServer ? extendedReason : 0);
+            // Raised last: a handler may close the window and dispose the control.
+            Invalidate();
+            OnDisconnected?.Invoke(this, new IMsTscAxEvents_OnDisconnectedEvent(byServer ? RemoteByServer : ConnectionLost));
         }
 
         public string GetErrorDescription(uint disconnectReason, uint extendedDisconnectReason)
@@ -161,6 +197,18 @@ namespace AxMSTSCLib
                     return $"The connection to '{Server}' timed out.";
                 case SocketConnectFailed:
                     return $"The remote computer '{Server}' could not be reached on port {AdvancedSettings8.RDPPort}.\nCheck that remote access is enabled and the computer is turned on.";
+                case ConnectionLost:
+                    return $"The connection to '{Server}' was lost.";
+                case RemoteByServer:
+                    switch ((ExtendedDisconnectReasonCode)extendedDisconnectReason)
+                    {
+                        case ExtendedDisconnectReasonCode.exDiscReasonServerDeniedConnection:
+                            return $"The remote computer '{Server}' denied the connection.";
+                        case ExtendedDisconnectReasonCode.exDiscReasonRpcInitiatedDisconnectByUser:
+                            return $"The session on '{Server}' was ended through the server.";
+                        default:
+                            return $"The remote computer '{Server}' ended the session.";
+                    }
                 default:
                     return $"The connection was ended (reason {disconnectReason}, {extendedDisconnectReason}).";
             }

@@ -11,6 +11,8 @@ namespace MSTSCLib
         exDiscReasonNoInfo = 0,
         exDiscReasonAPIInitiatedDisconnect = 1,
         exDiscReasonAPIInitiatedLogoff = 2,
+        exDiscReasonServerDeniedConnection = 7,
+        exDiscReasonRpcInitiatedDisconnectByUser = 11,
     }
 
     public class IMsTscAxEvents_OnDisconnectedEvent

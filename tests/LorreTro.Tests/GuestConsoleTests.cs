@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
@@ -311,6 +313,152 @@ namespace LorreTro.Tests
                 await c.Manager.DeleteVmAsync(c.Host, Db01, "db02", false);
                 await c.WaitForAsync(() => c.Events.Contains("Exit"));
             });
+        }
+
+        /// <summary>Both launch forms (the Manager's, and the README's /console form) open web01's console and connect.</summary>
+        [Theory]
+        [InlineData("localhost 6A7C2B1E-3F4D-4E5A-9B8C-1D2E3F4A5B6C {hostId}")]
+        [InlineData("/console localhost web01")]
+        public void ConsoleOpensTheVmAndConnects(string arguments)
+        {
+            using (var console = new ConsoleRun(arguments))
+                Assert.StartsWith("web01 on localhost", console.Ui.Title());
+        }
+
+        /// <summary>The VM stopped from outside (as the Manager does) ends the session: the console asks to reconnect.</summary>
+        [Fact]
+        public void StoppingTheVmBringsTheReconnectPrompt()
+        {
+            using (var console = new ConsoleRun("/console localhost web01"))
+            {
+                console.Ui.StopVm();
+
+                Assert.Contains("Do you want to reconnect?", console.Ui.AnswerNo());
+            }
+        }
+    }
+
+    /// <summary>
+    /// The console program as a user starts it (Program.Main with the given arguments, {hostId}
+    /// standing for the host's id) in an application domain of its own, as the Manager's tests
+    /// run the Manager, until it is connected. The inventory holds the host "localhost" as the
+    /// Manager adds it; the host's console service listens on a free port of its own.
+    /// </summary>
+    internal sealed class ConsoleRun : IDisposable
+    {
+        private readonly PrivateWmiHosts _hosts = new PrivateWmiHosts();
+        private readonly string _root = Path.Combine(Path.GetTempPath(), "p028-" + Guid.NewGuid().ToString("N"));
+        private readonly string _previousConfigHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+        private readonly AppDomain _domain;
+
+        public ConsoleRun(string arguments)
+        {
+            var localhost = Path.Combine(_hosts.Folder, "localhost.xml");
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            File.WriteAllText(localhost, File.ReadAllText(localhost).Replace("<PROPERTY NAME=\"ListenerPort\"><VALUE>2179<", $"<PROPERTY NAME=\"ListenerPort\"><VALUE>{port}<"));
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(_root, "config"));
+            var setup = AppDomain.CurrentDomain.SetupInformation;
+            setup.ConfigurationFile = Path.Combine(setup.ApplicationBase, "galtavex.GuestConsole.exe.config");
+            _domain = AppDomain.CreateDomain("Console " + Guid.NewGuid().ToString("N"), null, setup);
+            Ui = (ConsoleUi)_domain.CreateInstanceAndUnwrap(typeof(ConsoleUi).Assembly.FullName, typeof(ConsoleUi).FullName);
+            Ui.Start(_root, arguments);
+        }
+
+        public ConsoleUi Ui { get; }
+
+        public void Dispose()
+        {
+            try
+            {
+                Ui.Close();
+            }
+            finally
+            {
+                AppDomain.Unload(_domain);
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _previousConfigHome);
+                _hosts.Dispose();
+                Directory.Delete(_root, true);
+            }
+        }
+    }
+
+    /// <summary>Drives the console window from the test's thread; each step runs on the window's thread.</summary>
+    internal sealed class ConsoleUi : MarshalByRefObject
+    {
+        private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+        private static readonly Guid Web01 = new Guid("6A7C2B1E-3F4D-4E5A-9B8C-1D2E3F4A5B6C");
+        private readonly Type _program = typeof(VmConsole.RdpClient).Assembly.GetType("LorreTro.VmConsole.Program", true);
+        private Host _host;
+        private Thread _thread;
+
+        public override object InitializeLifetimeService() => null;
+
+        private Form Window => (Form)_program.GetField("_vmRdpclient", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+
+        private T Ui<T>(Func<T> func) => (T)Window.Invoke(func);
+
+        private T Field<T>(string name) => (T)Window.GetType().GetField(name, Private).GetValue(Window);
+
+        public void Start(string root, string arguments)
+        {
+            ProductInfo.ProgramDataPath = Path.Combine(root, "data");
+            var info = DCInfoHelper.Create();
+            var dc = new Datacenter { Id = Guid.NewGuid(), Name = "Lab" };
+            info.AddDatacenter(dc);
+            _host = new Host("localhost", "localhost") { Id = Guid.NewGuid(), DatacenterId = dc.Id };
+            info.AddHost(_host);
+            var args = arguments.Replace("{hostId}", _host.Id.ToString()).Split(' ');
+            _thread = new Thread(() => _program.GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { args })) { Name = "Console" };
+            _thread.SetApartmentState(ApartmentState.STA);
+            _thread.Start();
+            WaitFor(() => Window != null && Window.IsHandleCreated && Ui(() => Field<bool>("_rdpConnected")), "the console to connect");
+        }
+
+        public void Close()
+        {
+            if (_thread.IsAlive && Window != null && Window.IsHandleCreated)
+                Window.BeginInvoke(new Action(Window.Close));
+            if (!_thread.Join(TimeSpan.FromSeconds(60)))
+                throw new TimeoutException("The console did not close.");
+        }
+
+        private void WaitFor(Func<bool> condition, string what)
+        {
+            var deadline = DateTime.Now.AddSeconds(60);
+            while (!condition())
+            {
+                if (DateTime.Now > deadline)
+                    throw new TimeoutException("Waiting for " + what);
+                Thread.Sleep(100);
+            }
+        }
+
+        public string Title() => Ui(() => Window.Text);
+
+        /// <summary>Stops web01 as the Manager does, through its engine over the same host.</summary>
+        public void StopVm()
+        {
+            using (var manager = new HyperVManager.HyperVManager(DCInfoHelper.Create(),
+                new ProductInfo.LicenseStatusHelper(ProductInfo.GetProductName(), ProductInfo.GetManagerPlusProductName(), ProductInfo.GetProductConstants())))
+            {
+                manager.Initialize();
+                Assert.True(manager.StopVmAsync(DCInfoHelper.Create().GetHost(_host.Id), Web01).Result);
+            }
+        }
+
+        /// <summary>Answers the console's message with No, which ends the program, and gives the message's text.</summary>
+        public string AnswerNo()
+        {
+            Form box = null;
+            WaitFor(() => (box = Ui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.GetType().Name == "MessageBoxForm"))) != null, "a message");
+            var text = Ui(() => (string)box.GetType().GetField("msgbox_text", Private).GetValue(box));
+            var no = Ui(() => box.Controls.OfType<Button>().Single(b => b.Text.Replace("&", "") == "No"));
+            Window.BeginInvoke(new Action(no.PerformClick));
+            WaitFor(() => !_thread.IsAlive, "the console to end");
+            return text;
         }
     }
 

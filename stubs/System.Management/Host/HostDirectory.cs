@@ -77,7 +77,14 @@ namespace System.Management
 					string schema = Path.Combine(folder, SchemaFile);
 					// A folder of test hosts may leave the schema out; the shipped one is used then.
 					if (!File.Exists(schema)) schema = Path.Combine(DefaultFolder, SchemaFile);
-					repo = new Lazy<CimRepository>(() => CimRepository.Load(file, schema));
+					repo = new Lazy<CimRepository>(() =>
+					{
+						var loaded = CimRepository.Load(file, schema);
+						// The host on this machine takes console connections (ConsolePort).
+						if (Path.GetFileNameWithoutExtension(file).Equals(LocalHost, StringComparison.OrdinalIgnoreCase))
+							ConsolePort.Serve(loaded);
+						return loaded;
+					});
 					Repositories[file] = repo;
 				}
 			}
