@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Security.Principal;
+using System.Windows.Forms;
 using LorreTro.Helpers.SafeHandles;
 
 namespace LorreTro.Helpers
@@ -159,10 +161,36 @@ namespace LorreTro.Helpers
             return NativeMethods.GetWindowRect(hWnd, ref rect);
         }
 
+        /// <summary>The key's scan code (set 1, as a US keyboard has it); 0 for a key without one.</summary>
         public static int GetScanCode(uint virtualKey)
         {
-            return (int)NativeMethods.MapVirtualKey(virtualKey, NativeMethods.MAPVK_VK_TO_VSC);
+            if (HasUser32)
+                return (int)NativeMethods.MapVirtualKey(virtualKey, NativeMethods.MAPVK_VK_TO_VSC);
+            return ScanCodes.Value.TryGetValue((Keys)virtualKey, out var code) ? code : 0;
         }
+
+        /// <summary>Windows has user32; Mono elsewhere has none of these calls.</summary>
+        private static bool HasUser32 => Environment.OSVersion.Platform == PlatformID.Win32NT;
+
+        private static readonly Lazy<Dictionary<Keys, int>> ScanCodes = new Lazy<Dictionary<Keys, int>>(() =>
+        {
+            var codes = new Dictionary<Keys, int>
+            {
+                [Keys.Escape] = 0x01, [Keys.Back] = 0x0E, [Keys.Tab] = 0x0F, [Keys.Enter] = 0x1C, [Keys.Space] = 0x39,
+                [Keys.ControlKey] = 0x1D, [Keys.LControlKey] = 0x1D, [Keys.RControlKey] = 0x1D,
+                [Keys.ShiftKey] = 0x2A, [Keys.LShiftKey] = 0x2A, [Keys.RShiftKey] = 0x36,
+                [Keys.Menu] = 0x38, [Keys.LMenu] = 0x38, [Keys.RMenu] = 0x38, [Keys.CapsLock] = 0x3A, [Keys.F11] = 0x57, [Keys.F12] = 0x58,
+                [Keys.Home] = 0x47, [Keys.Up] = 0x48, [Keys.PageUp] = 0x49, [Keys.Left] = 0x4B, [Keys.Right] = 0x4D,
+                [Keys.End] = 0x4F, [Keys.Down] = 0x50, [Keys.PageDown] = 0x51, [Keys.Insert] = 0x52, [Keys.Delete] = 0x53,
+            };
+            // The rows of letters and digits, and F1 to F10, have consecutive codes.
+            foreach (var row in new[] { Tuple.Create("1234567890", 0x02), Tuple.Create("QWERTYUIOP", 0x10), Tuple.Create("ASDFGHJKL", 0x1E), Tuple.Create("ZXCVBNM", 0x2C) })
+                for (var i = 0; i < row.Item1.Length; i++)
+                    codes[(Keys)row.Item1[i]] = row.Item2 + i;
+            for (var i = 0; i < 10; i++)
+                codes[Keys.F1 + i] = 0x3B + i;
+            return codes;
+        });
 
         #endregion
     }

@@ -2,15 +2,18 @@
 // as a plain control. It speaks no RDP and shows no remote screen: Connect opens a TCP connection
 // to Server on AdvancedSettings8.RDPPort in the background, sends the pre-connection blob (PCB) as
 // its first line, then reports Connected or a disconnect with the reason the real control gives
-// for the socket error. When the server ends the connection it reports a disconnect by the server
-// with the reason the server sends (a line; the host's console service of the WMI stand-in serves
-// this), or a lost connection when the socket just closes. Full screen maximises the owning form
-// without borders; Ctrl+Alt+Break leaves it.
+// for the socket error. Connected, it sends the keys given to SendKeys as a line of scan codes, and
+// when the server ends the connection it reports a disconnect by the server with the reason the
+// server sends (a line; the host's console service of the WMI stand-in serves this), or a lost
+// connection when the socket just closes. GetOcx gives its COM object. Full screen maximises the
+// owning form without borders; Ctrl+Alt+Break leaves it.
 using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Net.Sockets;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -18,7 +21,7 @@ using MSTSCLib;
 
 namespace AxMSTSCLib
 {
-    public class AxMsRdpClient7NotSafeForScripting : Control, ISupportInitialize, IMsRdpClientNonScriptable3
+    public class AxMsRdpClient7NotSafeForScripting : Control, ISupportInitialize
     {
         // Disconnect reasons of the real control: local disconnect, remote disconnect by the
         // server, DNS lookup failed, socket connect failed, connection timed out, connection lost.
@@ -30,6 +33,7 @@ namespace AxMSTSCLib
         private const int ConnectionLost = 2308;
 
         private TcpClient _tcp;
+        private object _ocx;
         private bool _fullScreen;
         private FormBorderStyle _savedBorder;
         private FormWindowState _savedState;
@@ -55,10 +59,6 @@ namespace AxMSTSCLib
         public ExtendedDisconnectReasonCode ExtendedDisconnectReason { get; private set; }
         public IMsRdpClientAdvancedSettings7 AdvancedSettings8 { get; } = new IMsRdpClientAdvancedSettings7();
         public IMsRdpClientSecuredSettings SecuredSettings2 { get; } = new IMsRdpClientSecuredSettings();
-
-        public IMsRdpDriveCollection DriveCollection { get; } = new DriveCollection();
-        public bool RedirectDynamicDevices { get; set; }
-        public bool RedirectDynamicDrives { get; set; }
 
         public bool FullScreen
         {
@@ -93,7 +93,22 @@ namespace AxMSTSCLib
 
         public void EndInit() { }
 
-        public object GetOcx() => this;
+        /// <summary>
+        /// The control's COM object, as the ActiveX host gives it: a cast to one of its interfaces
+        /// asks the object (QueryInterface). Its IUnknown is a native block [vtable, the COM wrapper
+        /// of its Ocx], kept for the process; every other interface comes from that wrapper.
+        /// </summary>
+        public object GetOcx()
+        {
+            if (_ocx == null)
+            {
+                var unknown = Marshal.AllocHGlobal(2 * IntPtr.Size);
+                Marshal.WriteIntPtr(unknown, Com.VTable);
+                Marshal.WriteIntPtr(unknown, IntPtr.Size, Marshal.GetIUnknownForObject(new Ocx(this)));
+                _ocx = Marshal.GetObjectForIUnknown(unknown);
+            }
+            return _ocx;
+        }
 
         public void Connect()
         {
@@ -185,6 +200,15 @@ namespace AxMSTSCLib
             OnDisconnected?.Invoke(this, new IMsTscAxEvents_OnDisconnectedEvent(byServer ? RemoteByServer : ConnectionLost));
         }
 
+        /// <summary>The keys go to the session as a line of scan codes, a release with 0x80 added.</summary>
+        private void SendKeys(int[] keyUp, int[] keyData)
+        {
+            if (_tcp == null)
+                return;
+            var line = Encoding.ASCII.GetBytes(string.Join(" ", keyData.Select((code, i) => ((code & 0x7F) | (keyUp[i] != 0 ? 0x80 : 0)).ToString("X2"))) + "\n");
+            _tcp.GetStream().Write(line, 0, line.Length);
+        }
+
         public string GetErrorDescription(uint disconnectReason, uint extendedDisconnectReason)
         {
             switch (disconnectReason)
@@ -232,8 +256,83 @@ namespace AxMSTSCLib
         protected override void Dispose(bool disposing)
         {
             if (disposing)
+            {
                 _tcp?.Close();
+                // As the ActiveX host releases the control's object: Mono would otherwise post the
+                // release to this UI thread from the finalizer, after the thread has ended.
+                if (_ocx != null)
+                {
+                    Marshal.FinalReleaseComObject(_ocx);
+                    GC.SuppressFinalize(_ocx);
+                }
+            }
             base.Dispose(disposing);
+        }
+
+        /// <summary>The control's COM object behind GetOcx: its non-scriptable interfaces.</summary>
+        private sealed class Ocx : IMsRdpClientNonScriptable, IMsRdpClientNonScriptable3
+        {
+            private readonly AxMsRdpClient7NotSafeForScripting _control;
+
+            public Ocx(AxMsRdpClient7NotSafeForScripting control)
+            {
+                _control = control;
+            }
+
+            public string ClearTextPassword
+            {
+                set { _control.AdvancedSettings8.ClearTextPassword = value; }
+            }
+
+            public string PortablePassword { get; set; }
+            public string PortableSalt { get; set; }
+            public string BinaryPassword { get; set; }
+            public string BinarySalt { get; set; }
+
+            public void ResetPassword() => _control.AdvancedSettings8.ClearTextPassword = null;
+
+            // No device is redirected, so a change of this machine's devices concerns no session.
+            public void NotifyRedirectDeviceChange(uint wParam, int lParam)
+            {
+            }
+
+            public void SendKeys(int numKeys, int[] pbArrayKeyUp, int[] plKeyData) => _control.SendKeys(pbArrayKeyUp, plKeyData);
+
+            public IMsRdpDriveCollection DriveCollection { get; } = new DriveCollection();
+            public bool RedirectDynamicDevices { get; set; }
+            public bool RedirectDynamicDrives { get; set; }
+        }
+
+        /// <summary>The IUnknown of the COM object: itself for IUnknown, else the wrapper's answer.</summary>
+        private static class Com
+        {
+            private delegate int QueryInterfaceFunc(IntPtr self, ref Guid iid, out IntPtr result);
+
+            private delegate uint AddRefFunc(IntPtr self);
+
+            private static readonly Guid Unknown = new Guid("00000000-0000-0000-C000-000000000046");
+
+            private static readonly QueryInterfaceFunc QueryInterface = (IntPtr self, ref Guid iid, out IntPtr result) =>
+            {
+                if (iid != Unknown)
+                    return Marshal.QueryInterface(Marshal.ReadIntPtr(self, IntPtr.Size), ref iid, out result);
+                result = self;
+                return 0;
+            };
+
+            // The block is never freed, so counting its references is not needed.
+            private static readonly AddRefFunc AddRefOrRelease = self => 1;
+
+            public static readonly IntPtr VTable = MakeVTable();
+
+            private static IntPtr MakeVTable()
+            {
+                var table = Marshal.AllocHGlobal(3 * IntPtr.Size);
+                Marshal.WriteIntPtr(table, Marshal.GetFunctionPointerForDelegate(QueryInterface));
+                Marshal.WriteIntPtr(table, IntPtr.Size, Marshal.GetFunctionPointerForDelegate(AddRefOrRelease));
+                Marshal.WriteIntPtr(table, 2 * IntPtr.Size, Marshal.GetFunctionPointerForDelegate(AddRefOrRelease));
+                return table;
+            }
         }
     }
 }

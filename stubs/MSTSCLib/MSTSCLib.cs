@@ -1,8 +1,10 @@
 // Stands in for the Remote Desktop ActiveX control's type library (MSTSCLib): the settings
-// interfaces, event argument types and disconnect reason codes the guest console uses. Codes keep
+// interfaces, event argument types and disconnect reason codes the guest console uses, and the
+// control's non-scriptable COM interfaces (reached through GetOcx). Codes and interface ids keep
 // the values of the real library.
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 
 namespace MSTSCLib
 {
@@ -90,6 +92,29 @@ namespace MSTSCLib
         IMsRdpDrive get_DriveByIndex(uint index);
     }
 
+    /// <summary>
+    /// The control's non-scriptable interface. Its members keep their order (the COM slots the
+    /// guest console's own declaration of it calls by position); SendKeys takes a release flag and
+    /// a scan code per key.
+    /// </summary>
+    [ComImport, InterfaceType(ComInterfaceType.InterfaceIsIUnknown), Guid("2F079C4C-87B2-4AFD-97AB-20CDB43038AE")]
+    public interface IMsRdpClientNonScriptable
+    {
+        string ClearTextPassword { set; }
+        string PortablePassword { set; get; }
+        string PortableSalt { set; get; }
+        string BinaryPassword { get; set; }
+        string BinarySalt { get; set; }
+
+        void ResetPassword();
+
+        void NotifyRedirectDeviceChange(uint wParam, int lParam);
+
+        void SendKeys(int numKeys, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 0)] int[] pbArrayKeyUp,
+            [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 0)] int[] plKeyData);
+    }
+
+    [ComImport, InterfaceType(ComInterfaceType.InterfaceIsIUnknown), Guid("B3378D90-0728-45C7-8ED7-B6159FB92219")]
     public interface IMsRdpClientNonScriptable3
     {
         IMsRdpDriveCollection DriveCollection { get; }

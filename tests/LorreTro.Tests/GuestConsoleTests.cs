@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Management;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -325,6 +326,18 @@ namespace LorreTro.Tests
                 Assert.StartsWith("web01 on localhost", console.Ui.Title());
         }
 
+        /// <summary>Ctrl+Alt+Del goes to the VM's keyboard as its scan codes: three presses, three releases.</summary>
+        [Fact]
+        public void CtrlAltDelReachesTheVm()
+        {
+            using (var console = new ConsoleRun("/console localhost web01"))
+            {
+                console.Ui.Click("ctrlAltDelToolStripMenuItem");
+
+                console.Ui.WaitForScancodes("1D 38 53 D3 B8 9D");
+            }
+        }
+
         /// <summary>The VM stopped from outside (as the Manager does) ends the session: the console asks to reconnect.</summary>
         [Fact]
         public void StoppingTheVmBringsTheReconnectPrompt()
@@ -437,6 +450,25 @@ namespace LorreTro.Tests
         }
 
         public string Title() => Ui(() => Window.Text);
+
+        /// <summary>Clicks a menu item once it is enabled; the click runs after this returns.</summary>
+        public void Click(string item)
+        {
+            var menuItem = Field<ToolStripItem>(item);
+            WaitFor(() => Ui(() => menuItem.Enabled), item + " enabled");
+            Window.BeginInvoke(new Action(menuItem.PerformClick));
+        }
+
+        /// <summary>Until web01's keyboard has received these scan codes (the stand-in keeps them; in hex).</summary>
+        public void WaitForScancodes(string scancodes) => WaitFor(() => TypedScancodes() == scancodes, scancodes + " in the VM");
+
+        private string TypedScancodes()
+        {
+            using (var searcher = new ManagementObjectSearcher(new ManagementScope(@"root\virtualization\v2"),
+                new ObjectQuery($"SELECT * FROM Msvm_Keyboard WHERE SystemName = '{Web01.ToString().ToUpperInvariant()}'")))
+            using (var keyboard = searcher.Get().Cast<ManagementObject>().Single())
+                return string.Join(" ", ((byte[])keyboard["TypedScancodes"] ?? new byte[0]).Select(b => b.ToString("X2")));
+        }
 
         /// <summary>Stops web01 as the Manager does, through its engine over the same host.</summary>
         public void StopVm()
