@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Security.Principal;
@@ -149,16 +150,39 @@ namespace LorreTro.Helpers
         }
 
         /// <summary>
-        /// The handle returned is not owned: disposing it leaves the window alone.
+        /// The handle returned is not owned: disposing it leaves the window alone. Without user32
+        /// the windows are the Windows Forms controls: the child of the parent (after
+        /// hwndChildAfter) whose window class (CreateParams.ClassName) and text match.
         /// </summary>
         public static SafeNativeHandle FindWindow(HandleRef hwndParent, HandleRef hwndChildAfter, string className, string windowName)
         {
-            return new SafeNativeHandle(NativeMethods.FindWindowEx(hwndParent, hwndChildAfter, className, windowName), false);
+            if (HasUser32)
+                return new SafeNativeHandle(NativeMethods.FindWindowEx(hwndParent, hwndChildAfter, className, windowName), false);
+            var children = Control.FromHandle(hwndParent.Handle)?.Controls.Cast<Control>() ?? Enumerable.Empty<Control>();
+            var after = Control.FromHandle(hwndChildAfter.Handle);
+            if (after != null)
+                children = children.SkipWhile(c => c != after).Skip(1);
+            var window = children.FirstOrDefault(c => (className == null || WindowClassName(c) == className) && (windowName == null || c.Text == windowName));
+            return new SafeNativeHandle(window?.Handle ?? IntPtr.Zero, false);
         }
 
+        private static string WindowClassName(Control control)
+        {
+            var createParams = typeof(Control).GetProperty("CreateParams", BindingFlags.Instance | BindingFlags.NonPublic);
+            return ((CreateParams)createParams.GetValue(control)).ClassName;
+        }
+
+        /// <summary>The window's bounds on the screen; without user32, those of its control.</summary>
         public static bool GetWindowRect(SafeHandle hWnd, ref NativeMethods.RECT rect)
         {
-            return NativeMethods.GetWindowRect(hWnd, ref rect);
+            if (HasUser32)
+                return NativeMethods.GetWindowRect(hWnd, ref rect);
+            var control = Control.FromHandle(hWnd.DangerousGetHandle());
+            if (control == null)
+                return false;
+            var bounds = control.Parent?.RectangleToScreen(control.Bounds) ?? control.Bounds;
+            rect = new NativeMethods.RECT { left = bounds.Left, top = bounds.Top, right = bounds.Right, bottom = bounds.Bottom };
+            return true;
         }
 
         /// <summary>The key's scan code (set 1, as a US keyboard has it); 0 for a key without one.</summary>

@@ -5,8 +5,10 @@
 // for the socket error. Connected, it sends the keys given to SendKeys as a line of scan codes, and
 // when the server ends the connection it reports a disconnect by the server with the reason the
 // server sends (a line; the host's console service of the WMI stand-in serves this), or a lost
-// connection when the socket just closes. GetOcx gives its COM object. Full screen maximises the
-// owning form without borders; Ctrl+Alt+Break leaves it.
+// connection when the socket just closes. Its inner windows are child controls of the window
+// classes the ActiveX control has (UIMainClass holding UIContainerClass, which shows the session),
+// and GetOcx gives its COM object. Full screen maximises the owning form without borders;
+// Ctrl+Alt+Break leaves it.
 using System;
 using System.ComponentModel;
 using System.Drawing;
@@ -34,6 +36,7 @@ namespace AxMSTSCLib
 
         private TcpClient _tcp;
         private object _ocx;
+        private readonly Control _container = new InnerWindow("UIContainerClass");
         private bool _fullScreen;
         private FormBorderStyle _savedBorder;
         private FormWindowState _savedState;
@@ -59,6 +62,19 @@ namespace AxMSTSCLib
         public ExtendedDisconnectReasonCode ExtendedDisconnectReason { get; private set; }
         public IMsRdpClientAdvancedSettings7 AdvancedSettings8 { get; } = new IMsRdpClientAdvancedSettings7();
         public IMsRdpClientSecuredSettings SecuredSettings2 { get; } = new IMsRdpClientSecuredSettings();
+
+        public AxMsRdpClient7NotSafeForScripting()
+        {
+            var main = new InnerWindow("UIMainClass");
+            main.Controls.Add(_container);
+            Controls.Add(main);
+            _container.Paint += (s, e) =>
+            {
+                if (Connected == 1)
+                    TextRenderer.DrawText(e.Graphics, $"{Server}:{AdvancedSettings8.RDPPort} {AdvancedSettings8.PCB}\n(no remote display in this Remote Desktop stand-in)",
+                        Font, _container.ClientRectangle, Color.Gray, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.WordBreak);
+            };
+        }
 
         public bool FullScreen
         {
@@ -150,7 +166,7 @@ namespace AxMSTSCLib
                     Connected = 1;
                     OnConnected?.Invoke(this, EventArgs.Empty);
                     OnLoginComplete?.Invoke(this, EventArgs.Empty);
-                    Invalidate();
+                    _container.Invalidate();
                     WatchServer(_tcp);
                 }
                 else
@@ -170,7 +186,7 @@ namespace AxMSTSCLib
             _tcp = null;
             Connected = 0;
             ExtendedDisconnectReason = ExtendedDisconnectReasonCode.exDiscReasonAPIInitiatedDisconnect;
-            Invalidate();
+            _container.Invalidate();
             OnDisconnected?.Invoke(this, new IMsTscAxEvents_OnDisconnectedEvent(LocalDisconnect));
         }
 
@@ -196,7 +212,7 @@ namespace AxMSTSCLib
             var byServer = int.TryParse(reason, out var extendedReason);
             ExtendedDisconnectReason = (ExtendedDisconnectReasonCode)(byServer ? extendedReason : 0);
             // Raised last: a handler may close the window and dispose the control.
-            Invalidate();
+            _container.Invalidate();
             OnDisconnected?.Invoke(this, new IMsTscAxEvents_OnDisconnectedEvent(byServer ? RemoteByServer : ConnectionLost));
         }
 
@@ -245,14 +261,6 @@ namespace AxMSTSCLib
             base.OnKeyDown(e);
         }
 
-        protected override void OnPaint(PaintEventArgs e)
-        {
-            base.OnPaint(e);
-            if (Connected == 1)
-                TextRenderer.DrawText(e.Graphics, $"{Server}:{AdvancedSettings8.RDPPort} {AdvancedSettings8.PCB}\n(no remote display in this Remote Desktop stand-in)",
-                    Font, ClientRectangle, Color.Gray, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.WordBreak);
-        }
-
         protected override void Dispose(bool disposing)
         {
             if (disposing)
@@ -267,6 +275,29 @@ namespace AxMSTSCLib
                 }
             }
             base.Dispose(disposing);
+        }
+
+        /// <summary>An inner window of the control, created with the window class it is given.</summary>
+        private sealed class InnerWindow : Control
+        {
+            private readonly string _className;
+
+            public InnerWindow(string className)
+            {
+                _className = className;
+                Dock = DockStyle.Fill;
+                SetStyle(ControlStyles.Selectable, false);
+            }
+
+            protected override CreateParams CreateParams
+            {
+                get
+                {
+                    var cp = base.CreateParams;
+                    cp.ClassName = _className;
+                    return cp;
+                }
+            }
         }
 
         /// <summary>The control's COM object behind GetOcx: its non-scriptable interfaces.</summary>

@@ -338,6 +338,22 @@ namespace LorreTro.Tests
             }
         }
 
+        [Fact]
+        public void ScreenshotOfTheConsolesSizeGoesToTheClipboard()
+        {
+            using (var console = new ConsoleRun("/console localhost web01"))
+            {
+                var size = console.Ui.ConsoleSize();
+                Assert.False(size.IsEmpty);
+                Assert.Equal(size, console.Ui.CaptureSize());
+                console.Ui.ClearClipboard();
+
+                console.Ui.Click("captureScreenToolStripMenuItem");
+
+                console.Ui.WaitForClipboardImage();
+            }
+        }
+
         /// <summary>The VM stopped from outside (as the Manager does) ends the session: the console asks to reconnect.</summary>
         [Fact]
         public void StoppingTheVmBringsTheReconnectPrompt()
@@ -469,6 +485,17 @@ namespace LorreTro.Tests
             using (var keyboard = searcher.Get().Cast<ManagementObject>().Single())
                 return string.Join(" ", ((byte[])keyboard["TypedScancodes"] ?? new byte[0]).Select(b => b.ToString("X2")));
         }
+
+        /// <summary>The size of the console's display (its remote desktop control).</summary>
+        public System.Drawing.Size ConsoleSize() => Ui(() => Field<Control>("_rdpClient").ClientSize);
+
+        /// <summary>The size the window asks the screenshot at.</summary>
+        public System.Drawing.Size CaptureSize() => Ui(() => (System.Drawing.Size)Window.GetType().GetMethod("GetContainerSize", Private).Invoke(Window, null));
+
+        /// <summary>Empties the clipboard; the window's process then holds it, so an earlier holder is not asked.</summary>
+        public void ClearClipboard() => Ui(() => { Clipboard.Clear(); return 0; });
+
+        public void WaitForClipboardImage() => WaitFor(() => Ui(() => Clipboard.ContainsImage()), "an image on the clipboard");
 
         /// <summary>Stops web01 as the Manager does, through its engine over the same host.</summary>
         public void StopVm()
