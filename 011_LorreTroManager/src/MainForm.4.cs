@@ -77,6 +77,9 @@ namespace LorreTro.Manager
 
         private void MainFormLoad(object sender, EventArgs e)
         {
+            // Once, as on Windows: Mono raises Load again when the first reload's ShowInTaskbar
+            // makes the window anew.
+            Load -= MainFormLoad;
             ToggleBanner();
             // Update check runs on a pool thread, immediately and then every 24 hours until
             // _stopEvent is set.

@@ -4,10 +4,13 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
+using System.ServiceModel;
 using System.Threading;
 using System.Windows.Forms;
+using System.Xml;
 using LorreTro.Helpers;
 using LorreTro.Manager;
+using LorreTro.Manager.CheckUpdateService;
 using LorreTro.Manager.Interfaces;
 using LorreTro.Manager.Tools;
 using LorreTro.UI;
@@ -374,6 +377,40 @@ namespace LorreTro.Tests
                 ui.Select("Lab");
                 ui.Click("switchDatacenterToolStripMenuItem");
                 ui.WaitForSelected("Branch");
+            }
+        }
+
+        [Fact]
+        public void TheUpdateCheckAtTheStartAsksOnceAndTellsOfTheNewVersionOnce()
+        {
+            // The version service the Manager's configuration names, on this machine.
+            var service = new VersionService();
+            using (var host = new ServiceHost(service, new Uri("http://localhost:8731/galtavex/VersionService")))
+            {
+                host.AddServiceEndpoint(typeof(IVersionService), new BasicHttpBinding(), string.Empty);
+                host.Open();
+                using (var manager = new ManagerRun(_root, "Lab/localhost"))
+                {
+                    Assert.StartsWith("New version", manager.Ui.Answer());
+                    Thread.Sleep(2000);
+                    Assert.Equal(1, service.Calls);
+                }
+            }
+        }
+
+        [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
+        private sealed class VersionService : IVersionService
+        {
+            public int Calls;
+
+            /// <summary>A newer version on the first call only (a second call shows no second
+            /// notice).</summary>
+            public XmlElement UpdateCheck(string productId, string version)
+            {
+                var isNewVersion = Interlocked.Increment(ref Calls) == 1 ? 1 : 0;
+                var answer = new XmlDocument();
+                answer.LoadXml($"<check><status>1</status><isNewVersion>{isNewVersion}</isNewVersion><updateUrl>http://localhost/download</updateUrl></check>");
+                return answer.DocumentElement;
             }
         }
 
