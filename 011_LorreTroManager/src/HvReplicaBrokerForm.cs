@@ -5,7 +5,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Management.Automation.Runspaces;
-using System.Management.Instrumentation;
 using System.Reflection;
 using System.Resources;
 using System.Threading;
@@ -16,6 +15,7 @@ using LorreTro.Manager.Interfaces;
 using LorreTro.Manager.Tools;
 using LorreTro.PSAdapter;
 using LorreTro.UI;
+using LorreTro.Virtualization;
 using LorreTro.Virtualization.Replication;
 using log4net;
 
@@ -84,7 +84,7 @@ namespace LorreTro.Manager
                     return replicaBroker.Name;
                 }
             }
-            catch (InstanceNotFoundException){}
+            catch (Exception e) when (InstanceNotFound.Is(e)){}
 
             return null;
         }

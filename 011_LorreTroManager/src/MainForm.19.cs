@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Linq;
 using System.Management;
-using System.Management.Instrumentation;
 using System.Runtime.InteropServices;
 using System.Runtime.Remoting;
 using System.Runtime.Versioning;
@@ -16,6 +15,7 @@ using LorreTro.Manager.Interfaces;
 using LorreTro.Manager.Plugins;
 using LorreTro.Manager.Properties;
 using LorreTro.UI;
+using LorreTro.Virtualization;
 using LorreTro.WMI;
 using log4net;
 
@@ -89,7 +89,7 @@ namespace LorreTro.Manager
 					// else is logged as an error.
 					if (x is COMException || x is UnauthorizedAccessException
 					                      || x is InvalidOperationException
-					                      || x is InstanceNotFoundException || x is ManagementException)
+					                      || InstanceNotFound.Is(x) || x is ManagementException)
 					{
 						Log.WarnFormat("CheckHostDiskFreeSpace for host '{0}': {1}", host, x.Message);
 					}

@@ -88,8 +88,10 @@ namespace LorreTro.Manager
                             // refreshed.
                             treeView.RefreshObjects(!firstRun && hvManagerRefresh);
 
+                            // Checked once the watchers have given a host its state (before
+                            // that no host is available to the check).
                             if (firstRun)
-                                DiskSpaceCheckerTimerTick(this, null);
+                                _diskSpaceCheckPending = true;
                         }
                     }
                     catch (OperationCanceledException)

@@ -113,8 +113,16 @@ namespace LorreTro.Manager
 
                 // Menu state depends on host state, so it is rebuilt on the UI factory.
                 // Cancellation at exit is ignored.
-                await _uiFactory.StartNew(() => UpdateMenu(), _ctsExit.Token)
-                    .ConfigureAwait(false);
+                await _uiFactory.StartNew(() =>
+                {
+                    UpdateMenu();
+                    // The disk space check of the start waits for the first host that is up.
+                    if (_diskSpaceCheckPending && e.Host.IsUp())
+                    {
+                        _diskSpaceCheckPending = false;
+                        DiskSpaceCheckerTimerTick(this, null);
+                    }
+                }, _ctsExit.Token).ConfigureAwait(false);
             }
             catch (OperationCanceledException)
             {

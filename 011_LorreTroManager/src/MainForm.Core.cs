@@ -56,6 +56,8 @@ namespace LorreTro.Manager
         private readonly INotifier _queueNotifier = HyperVManager.HyperVManager.NotifyManager;
         /// <summary>The low disk space text the status link shows.</summary>
         private string _status;
+        /// <summary>The disk space check of the start is still to be made.</summary>
+        private bool _diskSpaceCheckPending;
         private int _bannerLinkIndex;
         /// <summary>Ids of the tree nodes expanded before a refresh; null until the first refresh.</summary>
         private HashSet<Guid> _expandedNodes;

@@ -7,18 +7,18 @@ namespace LorreTro.Virtualization
     /// System.Management.Instrumentation.InstanceNotFoundException (a WMI instance that is not
     /// there) is in System.Core of the .NET Framework but not of Mono, where any method that names
     /// it fails to compile. These keep its name out of the callers: a catch tests the type by its
-    /// name, and only a throw compiles the method that makes one.
+    /// name, and only a throw compiles the method that makes one. The one copy for every part.
     /// </summary>
-    internal static class InstanceNotFound
+    public static class InstanceNotFound
     {
         private const string TypeName = "System.Management.Instrumentation.InstanceNotFoundException";
 
-        internal static Exception Create(string message)
+        public static Exception Create(string message)
         {
             return new InstanceNotFoundException(message);
         }
 
-        internal static bool Is(Exception exception)
+        public static bool Is(Exception exception)
         {
             return exception?.GetType().FullName == TypeName;
         }

@@ -8,6 +8,7 @@ using System.ServiceModel;
 using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
+using System.Xml.Linq;
 using LorreTro.Helpers;
 using LorreTro.Manager;
 using LorreTro.Manager.CheckUpdateService;
@@ -221,6 +222,14 @@ namespace LorreTro.Tests
             return text;
         }
 
+        /// <summary>Waits for a warning in the status bar and gives the message its link shows (in
+        /// the free edition the link itself is refused).</summary>
+        public string WaitForStatus()
+        {
+            WaitFor(() => Ui(() => Field<ToolStripItem>(Form, "toolStripStatusLabel").Text) != string.Empty, "a warning in the status bar");
+            return Ui(() => Field<string>(Form, "_status"));
+        }
+
         public void WaitForSelected(string text)
         {
             WaitFor(() => Ui(() => Tree.SelectedNode?.Text) == text, text + " selected");
@@ -377,6 +386,27 @@ namespace LorreTro.Tests
                 ui.Select("Lab");
                 ui.Click("switchDatacenterToolStripMenuItem");
                 ui.WaitForSelected("Branch");
+            }
+        }
+
+        [Fact]
+        public void TheCheckAtTheStartWarnsOfAHostDiskWithLittleSpaceLeft()
+        {
+            // The host's D: keeps 1% of its capacity free; the warning is for under 10%.
+            var file = Path.Combine(_hosts.Folder, "localhost.xml");
+            var host = XDocument.Load(file);
+            Func<XElement, string, XElement> value = (instance, name) =>
+                instance.Elements("PROPERTY").Single(p => (string)p.Attribute("NAME") == name).Element("VALUE");
+            var volume = host.Descendants("INSTANCE").Single(i => (string)i.Attribute("CLASSNAME") == "Win32_Volume" && value(i, "DriveLetter").Value == "D:");
+            value(volume, "FreeSpace").Value = (ulong.Parse(value(volume, "Capacity").Value) / 100).ToString();
+            host.Save(file);
+
+            using (var manager = new ManagerRun(_root, "Lab/localhost"))
+            {
+                var status = manager.Ui.WaitForStatus();
+                Assert.Contains("localhost", status);
+                Assert.Contains("on disk D:", status);
+                Assert.DoesNotContain("disk C:", status);
             }
         }
 
