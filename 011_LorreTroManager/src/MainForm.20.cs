@@ -132,6 +132,7 @@ namespace LorreTro.Manager
             try
             {
                 await ReloadPluginsAsync();
+                await RestartWatchers();
             }
             catch (Exception ex)
             {

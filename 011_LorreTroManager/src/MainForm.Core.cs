@@ -245,7 +245,7 @@ namespace LorreTro.Manager
         /// <param name="restoreExpansion">Expands again the nodes that were expanded (on the first
         /// refresh, every host, so its VMs are listed).</param>
         /// <param name="roolBack">Reads the inventory back from its file first.</param>
-        /// <param name="resetData">Connects to the hosts again.</param>
+        /// <param name="resetData">Connects to the hosts again (and starts their watchers anew).</param>
         private async Task RefreshObjects(bool restoreExpansion = true, bool roolBack = true, bool resetData = true)
         {
             await _uiFactory.StartNew(() =>
@@ -279,7 +279,20 @@ namespace LorreTro.Manager
                 UpdateMenu();
             }).ConfigureAwait(false);
 
+            // Not awaited: stopping a watcher waits for its connection attempt to end.
+            if (resetData)
+                RestartWatchers().IgnoreUnobservedExceptions();
             await NotifyObjectChanged().ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// Hosts that a refresh connected again (their state unknown) or read anew from the
+        /// inventory get their state as at the start: from watchers started for them.
+        /// </summary>
+        private async Task RestartWatchers()
+        {
+            await _vmUpdateManager.StopWatchers().ConfigureAwait(false);
+            await _vmUpdateManager.StartWatchers().ConfigureAwait(false);
         }
 
         private static Guid? GetId(object tag)

@@ -108,9 +108,9 @@ namespace LorreTro.Tests
 
         private T Ui<T>(Func<T> func) => (T)Form.Invoke(func);
 
-        private void WaitFor(Func<bool> condition, string what)
+        private void WaitFor(Func<bool> condition, string what, TimeSpan? within = null)
         {
-            var deadline = DateTime.Now + Timeout;
+            var deadline = DateTime.Now + (within ?? Timeout);
             Exception error = null;
             while (true)
             {
@@ -220,6 +220,24 @@ namespace LorreTro.Tests
                 return false;
             }), "the message to close");
             return text;
+        }
+
+        /// <summary>Waits, a few seconds at most, for the first datacenter connected, its first host
+        /// up and the host's VMs listed, all at once.</summary>
+        public void WaitForHostUp()
+        {
+            WaitFor(() =>
+            {
+                var lines = TreeLines();
+                return lines[0].EndsWith("[DatacenterConnected]") && lines[1].EndsWith("[Host]") && lines.Any(l => l.EndsWith("Running]"));
+            }, "the host up with its VMs", TimeSpan.FromSeconds(15));
+        }
+
+        /// <summary>Clicks Refresh on the toolbar and waits until the tree is built again.</summary>
+        public void RefreshAll()
+        {
+            Ui(() => { Field<ToolStripItem>(Form, "toolStripButtonRefresh").PerformClick(); return 0; });
+            WaitFor(() => !Ui(() => Field<bool>(Form, "_refreshingList")), "the refresh");
         }
 
         /// <summary>Waits for a warning in the status bar and gives the message its link shows (in
@@ -386,6 +404,26 @@ namespace LorreTro.Tests
                 ui.Select("Lab");
                 ui.Click("switchDatacenterToolStripMenuItem");
                 ui.WaitForSelected("Branch");
+            }
+        }
+
+        [Fact]
+        public void AfterAddingAHostAndAfterARefreshTheHostStateIsRightWithinSeconds()
+        {
+            using (var manager = new ManagerRun(_root))
+            {
+                var ui = manager.Ui;
+                ui.Click("addDataCenterToolStripMenuItem");
+                ui.EnterName("Lab");
+                ui.WaitForLine(0, "Lab [DatacenterOffline]");
+                ui.Select("Lab");
+                ui.Click("addHostToolStripMenuItem");
+                ui.EnterName("localhost");
+                ui.WaitForHostUp();
+
+                // The refresh reads the inventory again: new host objects.
+                ui.RefreshAll();
+                ui.WaitForHostUp();
             }
         }
 
