@@ -195,14 +195,14 @@ namespace LorreTro.Manager
 
         /// <summary>
         /// Host-dependent items: VM and disk actions need a running VMMS, and SAN also needs 2012
-        /// or later. Power commands need an available host, and RDP is hidden for datacenters and
-        /// Nano Server.
+        /// or later. Power commands and the VMMS toggle need an available host, and RDP is hidden
+        /// for datacenters and Nano Server.
         /// </summary>
         private void UpdateMenuItems(bool isDc, bool isHostAccessible, bool isHostVmmsRunning, bool isAtLeastWin2012, bool isNanoServer)
         {
             showVirtualDisksToolStripMenuItem.Visible = isHostVmmsRunning;
             importVmToolStripMenuItem.Visible = importToolStripMenuItem.Enabled = toolStripImport.Enabled =
-                                                    diskToolStripSeparator.Visible = toolStripVmms.Enabled = vmmsToolStripMenuItem.Enabled = toolStripEditVhd.Enabled = isHostVmmsRunning;
+                                                    diskToolStripSeparator.Visible = toolStripEditVhd.Enabled = isHostVmmsRunning;
 
             editVirtualDiskToolStripMenuItem.Enabled = editVhdToolStripMenuItem.Visible = createVhdToolStripMenuItem.Visible =
                                                            createVirtualDiskToolStripMenuItem.Enabled = toolStripCreateDisk.Enabled =
@@ -210,7 +210,9 @@ namespace LorreTro.Manager
                                                                    toolStripButtonCreateVM.Enabled =
                                                                        toolStripSeparator5.Visible = isHostVmmsRunning;
 
-            enableRemoteManagementToolStripMenuItem.Visible = rebootToolStripMenuItem.Visible = shutdownToolStripMenuItem.Visible = toolStripSeparatorHostCommands.Visible = isHostAccessible;
+            // The VMMS toggle starts the service again once it is stopped, so it needs the host only.
+            toolStripVmms.Enabled = vmmsToolStripMenuItem.Enabled =
+                enableRemoteManagementToolStripMenuItem.Visible = rebootToolStripMenuItem.Visible = shutdownToolStripMenuItem.Visible = toolStripSeparatorHostCommands.Visible = isHostAccessible;
             connectViaRDPToolStripMenuItem.Visible = (!isDc) && !isNanoServer;
 
             sanManagerToolStripMenuItem.Visible = sanToolStripMenuItem.Enabled = toolStripFc.Enabled = isHostVmmsRunning && isAtLeastWin2012;

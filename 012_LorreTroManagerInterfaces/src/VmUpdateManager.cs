@@ -516,8 +516,13 @@ namespace LorreTro.Manager.Interfaces
                         }
                     }
 
+                    // The refresh leaves the host's state unknown: connecting again to the service
+                    // that runs now gives it back.
                     if (isRunning)
+                    {
                         _host.Refresh();
+                        _hyperVManager.CheckVmmsServiceStateAsync(_host).IgnoreUnobservedExceptions();
+                    }
 
                     _hyperVManager.UpdateVmmsServiceStateAsync(_host, isRunning).IgnoreUnobservedExceptions();
                 }

@@ -240,6 +240,11 @@ namespace LorreTro.Tests
             WaitFor(() => !Ui(() => Field<bool>(Form, "_refreshingList")), "the refresh");
         }
 
+        public void WaitForEnabled(string item, bool enabled)
+        {
+            WaitFor(() => Ui(() => Field<ToolStripItem>(Form, item).Enabled) == enabled, item + (enabled ? " enabled" : " disabled"));
+        }
+
         /// <summary>Waits for a warning in the status bar and gives the message its link shows (in
         /// the free edition the link itself is refused).</summary>
         public string WaitForStatus()
@@ -424,6 +429,25 @@ namespace LorreTro.Tests
                 // The refresh reads the inventory again: new host objects.
                 ui.RefreshAll();
                 ui.WaitForHostUp();
+            }
+        }
+
+        [Fact]
+        public void TheVmmsToggleStopsTheServiceAndStartsItAgain()
+        {
+            using (var manager = new ManagerRun(_root, "Lab/localhost"))
+            {
+                var ui = manager.Ui;
+                ui.WaitForHostUp();
+                ui.SelectAt(1);
+                // Importing a VM needs the service running.
+                ui.WaitForEnabled("toolStripImport", true);
+
+                ui.Click("vmmsToolStripMenuItem");
+                ui.WaitForEnabled("toolStripImport", false);
+
+                ui.Click("toolStripVmms");
+                ui.WaitForEnabled("toolStripImport", true);
             }
         }
 
