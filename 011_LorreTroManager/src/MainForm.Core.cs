@@ -245,8 +245,9 @@ namespace LorreTro.Manager
         /// <param name="restoreExpansion">Expands again the nodes that were expanded (on the first
         /// refresh, every host, so its VMs are listed).</param>
         /// <param name="roolBack">Reads the inventory back from its file first.</param>
-        /// <param name="resetData">Connects to the hosts again (and starts their watchers anew).</param>
-        private async Task RefreshObjects(bool restoreExpansion = true, bool roolBack = true, bool resetData = true)
+        /// <param name="resetData">Connects to the hosts again (their state is unknown until their
+        /// watchers tell it, so only when asked).</param>
+        private async Task RefreshObjects(bool restoreExpansion = true, bool roolBack = true, bool resetData = false)
         {
             await _uiFactory.StartNew(() =>
             {
@@ -280,14 +281,14 @@ namespace LorreTro.Manager
             }).ConfigureAwait(false);
 
             // Not awaited: stopping a watcher waits for its connection attempt to end.
-            if (resetData)
+            if (roolBack)
                 RestartWatchers().IgnoreUnobservedExceptions();
             await NotifyObjectChanged().ConfigureAwait(false);
         }
 
         /// <summary>
-        /// Hosts that a refresh connected again (their state unknown) or read anew from the
-        /// inventory get their state as at the start: from watchers started for them.
+        /// Hosts read anew from the inventory get their state as at the start: from watchers
+        /// started for them.
         /// </summary>
         private async Task RestartWatchers()
         {
