@@ -3,15 +3,14 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Net;
 using System.Reflection;
-using System.ServiceModel;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
-using System.Xml;
 using System.Xml.Linq;
 using LorreTro.Helpers;
 using LorreTro.Manager;
-using LorreTro.Manager.CheckUpdateService;
 using LorreTro.Manager.Interfaces;
 using LorreTro.Manager.Tools;
 using LorreTro.UI;
@@ -475,35 +474,57 @@ namespace LorreTro.Tests
         [Fact]
         public void TheUpdateCheckAtTheStartAsksOnceAndTellsOfTheNewVersionOnce()
         {
-            // The version service the Manager's configuration names, on this machine.
-            var service = new VersionService();
-            using (var host = new ServiceHost(service, new Uri("http://localhost:8731/galtavex/VersionService")))
+            using (var service = new VersionService())
+            using (var manager = new ManagerRun(_root, "Lab/localhost"))
             {
-                host.AddServiceEndpoint(typeof(IVersionService), new BasicHttpBinding(), string.Empty);
-                host.Open();
-                using (var manager = new ManagerRun(_root, "Lab/localhost"))
-                {
-                    Assert.StartsWith("New version", manager.Ui.Answer());
-                    Thread.Sleep(2000);
-                    Assert.Equal(1, service.Calls);
-                }
+                Assert.StartsWith("New version", manager.Ui.Answer());
+                Thread.Sleep(2000);
+                Assert.Equal(1, service.Calls);
             }
         }
 
-        [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
-        private sealed class VersionService : IVersionService
+        /// <summary>
+        /// The version service the Manager's configuration names, on this machine: it answers the
+        /// SOAP call UpdateCheck, with a newer version on the first call only (a second call shows
+        /// no second notice). A plain HTTP listener: Mono's WCF service host left a finished
+        /// transaction scope on a pool thread, which broke later database tests.
+        /// </summary>
+        private sealed class VersionService : IDisposable
         {
+            private const string Answer = "<s:Envelope xmlns:s=\"http://schemas.xmlsoap.org/soap/envelope/\"><s:Body>"
+                + "<UpdateCheckResponse xmlns=\"http://tempuri.org/\"><UpdateCheckResult><check xmlns=\"\"><status>1</status>"
+                + "<isNewVersion>{0}</isNewVersion><updateUrl>http://localhost/download</updateUrl></check></UpdateCheckResult>"
+                + "</UpdateCheckResponse></s:Body></s:Envelope>";
+            private readonly HttpListener _listener = new HttpListener();
             public int Calls;
 
-            /// <summary>A newer version on the first call only (a second call shows no second
-            /// notice).</summary>
-            public XmlElement UpdateCheck(string productId, string version)
+            public VersionService()
             {
-                var isNewVersion = Interlocked.Increment(ref Calls) == 1 ? 1 : 0;
-                var answer = new XmlDocument();
-                answer.LoadXml($"<check><status>1</status><isNewVersion>{isNewVersion}</isNewVersion><updateUrl>http://localhost/download</updateUrl></check>");
-                return answer.DocumentElement;
+                _listener.Prefixes.Add("http://localhost:8731/galtavex/VersionService/");
+                _listener.Start();
+                new Thread(Serve) { IsBackground = true }.Start();
             }
+
+            private void Serve()
+            {
+                try
+                {
+                    while (true)
+                    {
+                        var context = _listener.GetContext();
+                        var answer = Encoding.UTF8.GetBytes(string.Format(Answer, Interlocked.Increment(ref Calls) == 1 ? 1 : 0));
+                        context.Response.ContentType = "text/xml; charset=utf-8";
+                        context.Response.OutputStream.Write(answer, 0, answer.Length);
+                        context.Response.Close();
+                    }
+                }
+                catch (Exception ex) when (ex is HttpListenerException || ex is ObjectDisposedException)
+                {
+                    // Closed.
+                }
+            }
+
+            public void Dispose() => _listener.Close();
         }
 
         [Fact]
