@@ -56,6 +56,8 @@ namespace LorreTro.Manager
         private readonly INotifier _queueNotifier = HyperVManager.HyperVManager.NotifyManager;
         /// <summary>The low disk space text the status link shows.</summary>
         private string _status;
+        /// <summary>The disk space check of the start is still to be made.</summary>
+        private bool _diskSpaceCheckPending;
         private int _bannerLinkIndex;
         /// <summary>Ids of the tree nodes expanded before a refresh; null until the first refresh.</summary>
         private HashSet<Guid> _expandedNodes;
@@ -243,8 +245,9 @@ namespace LorreTro.Manager
         /// <param name="restoreExpansion">Expands again the nodes that were expanded (on the first
         /// refresh, every host, so its VMs are listed).</param>
         /// <param name="roolBack">Reads the inventory back from its file first.</param>
-        /// <param name="resetData">Connects to the hosts again.</param>
-        private async Task RefreshObjects(bool restoreExpansion = true, bool roolBack = true, bool resetData = true)
+        /// <param name="resetData">Connects to the hosts again (their state is unknown until their
+        /// watchers tell it, so only when asked).</param>
+        private async Task RefreshObjects(bool restoreExpansion = true, bool roolBack = true, bool resetData = false)
         {
             await _uiFactory.StartNew(() =>
             {
@@ -277,7 +280,20 @@ namespace LorreTro.Manager
                 UpdateMenu();
             }).ConfigureAwait(false);
 
+            // Not awaited: stopping a watcher waits for its connection attempt to end.
+            if (roolBack)
+                RestartWatchers().IgnoreUnobservedExceptions();
             await NotifyObjectChanged().ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// Hosts read anew from the inventory get their state as at the start: from watchers
+        /// started for them.
+        /// </summary>
+        private async Task RestartWatchers()
+        {
+            await _vmUpdateManager.StopWatchers().ConfigureAwait(false);
+            await _vmUpdateManager.StartWatchers().ConfigureAwait(false);
         }
 
         private static Guid? GetId(object tag)

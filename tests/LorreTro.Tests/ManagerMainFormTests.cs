@@ -3,9 +3,12 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Net;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
+using System.Xml.Linq;
 using LorreTro.Helpers;
 using LorreTro.Manager;
 using LorreTro.Manager.Interfaces;
@@ -104,9 +107,9 @@ namespace LorreTro.Tests
 
         private T Ui<T>(Func<T> func) => (T)Form.Invoke(func);
 
-        private void WaitFor(Func<bool> condition, string what)
+        private void WaitFor(Func<bool> condition, string what, TimeSpan? within = null)
         {
-            var deadline = DateTime.Now + Timeout;
+            var deadline = DateTime.Now + (within ?? Timeout);
             Exception error = null;
             while (true)
             {
@@ -216,6 +219,37 @@ namespace LorreTro.Tests
                 return false;
             }), "the message to close");
             return text;
+        }
+
+        /// <summary>Waits, a few seconds at most, for the first datacenter connected, its first host
+        /// up and the host's VMs listed, all at once.</summary>
+        public void WaitForHostUp()
+        {
+            WaitFor(() =>
+            {
+                var lines = TreeLines();
+                return lines[0].EndsWith("[DatacenterConnected]") && lines[1].EndsWith("[Host]") && lines.Any(l => l.EndsWith("Running]"));
+            }, "the host up with its VMs", TimeSpan.FromSeconds(15));
+        }
+
+        /// <summary>Clicks Refresh on the toolbar and waits until the tree is built again.</summary>
+        public void RefreshAll()
+        {
+            Ui(() => { Field<ToolStripItem>(Form, "toolStripButtonRefresh").PerformClick(); return 0; });
+            WaitFor(() => !Ui(() => Field<bool>(Form, "_refreshingList")), "the refresh");
+        }
+
+        public void WaitForEnabled(string item, bool enabled)
+        {
+            WaitFor(() => Ui(() => Field<ToolStripItem>(Form, item).Enabled) == enabled, item + (enabled ? " enabled" : " disabled"));
+        }
+
+        /// <summary>Waits for a warning in the status bar and gives the message its link shows (in
+        /// the free edition the link itself is refused).</summary>
+        public string WaitForStatus()
+        {
+            WaitFor(() => Ui(() => Field<ToolStripItem>(Form, "toolStripStatusLabel").Text) != string.Empty, "a warning in the status bar");
+            return Ui(() => Field<string>(Form, "_status"));
         }
 
         public void WaitForSelected(string text)
@@ -375,6 +409,122 @@ namespace LorreTro.Tests
                 ui.Click("switchDatacenterToolStripMenuItem");
                 ui.WaitForSelected("Branch");
             }
+        }
+
+        [Fact]
+        public void AfterAddingAHostAndAfterARefreshTheHostStateIsRightWithinSeconds()
+        {
+            using (var manager = new ManagerRun(_root))
+            {
+                var ui = manager.Ui;
+                ui.Click("addDataCenterToolStripMenuItem");
+                ui.EnterName("Lab");
+                ui.WaitForLine(0, "Lab [DatacenterOffline]");
+                ui.Select("Lab");
+                ui.Click("addHostToolStripMenuItem");
+                ui.EnterName("localhost");
+                ui.WaitForHostUp();
+
+                // The refresh reads the inventory again: new host objects.
+                ui.RefreshAll();
+                ui.WaitForHostUp();
+            }
+        }
+
+        [Fact]
+        public void TheVmmsToggleStopsTheServiceAndStartsItAgain()
+        {
+            using (var manager = new ManagerRun(_root, "Lab/localhost"))
+            {
+                var ui = manager.Ui;
+                ui.WaitForHostUp();
+                ui.SelectAt(1);
+                // Importing a VM needs the service running.
+                ui.WaitForEnabled("toolStripImport", true);
+
+                ui.Click("vmmsToolStripMenuItem");
+                ui.WaitForEnabled("toolStripImport", false);
+
+                ui.Click("toolStripVmms");
+                ui.WaitForEnabled("toolStripImport", true);
+            }
+        }
+
+        [Fact]
+        public void TheCheckAtTheStartWarnsOfAHostDiskWithLittleSpaceLeft()
+        {
+            // The host's D: keeps 1% of its capacity free; the warning is for under 10%.
+            var file = Path.Combine(_hosts.Folder, "localhost.xml");
+            var host = XDocument.Load(file);
+            Func<XElement, string, XElement> value = (instance, name) =>
+                instance.Elements("PROPERTY").Single(p => (string)p.Attribute("NAME") == name).Element("VALUE");
+            var volume = host.Descendants("INSTANCE").Single(i => (string)i.Attribute("CLASSNAME") == "Win32_Volume" && value(i, "DriveLetter").Value == "D:");
+            value(volume, "FreeSpace").Value = (ulong.Parse(value(volume, "Capacity").Value) / 100).ToString();
+            host.Save(file);
+
+            using (var manager = new ManagerRun(_root, "Lab/localhost"))
+            {
+                var status = manager.Ui.WaitForStatus();
+                Assert.Contains("localhost", status);
+                Assert.Contains("on disk D:", status);
+                Assert.DoesNotContain("disk C:", status);
+            }
+        }
+
+        [Fact]
+        public void TheUpdateCheckAtTheStartAsksOnceAndTellsOfTheNewVersionOnce()
+        {
+            using (var service = new VersionService())
+            using (var manager = new ManagerRun(_root, "Lab/localhost"))
+            {
+                Assert.StartsWith("New version", manager.Ui.Answer());
+                Thread.Sleep(2000);
+                Assert.Equal(1, service.Calls);
+            }
+        }
+
+        /// <summary>
+        /// The version service the Manager's configuration names, on this machine: it answers the
+        /// SOAP call UpdateCheck, with a newer version on the first call only (a second call shows
+        /// no second notice). A plain HTTP listener: Mono's WCF service host left a finished
+        /// transaction scope on a pool thread, which broke later database tests.
+        /// </summary>
+        private sealed class VersionService : IDisposable
+        {
+            private const string Answer = "<s:Envelope xmlns:s=\"http://schemas.xmlsoap.org/soap/envelope/\"><s:Body>"
+                + "<UpdateCheckResponse xmlns=\"http://tempuri.org/\"><UpdateCheckResult><check xmlns=\"\"><status>1</status>"
+                + "<isNewVersion>{0}</isNewVersion><updateUrl>http://localhost/download</updateUrl></check></UpdateCheckResult>"
+                + "</UpdateCheckResponse></s:Body></s:Envelope>";
+            private readonly HttpListener _listener = new HttpListener();
+            public int Calls;
+
+            public VersionService()
+            {
+                _listener.Prefixes.Add("http://localhost:8731/galtavex/VersionService/");
+                _listener.Start();
+                new Thread(Serve) { IsBackground = true }.Start();
+            }
+
+            private void Serve()
+            {
+                try
+                {
+                    while (true)
+                    {
+                        var context = _listener.GetContext();
+                        var answer = Encoding.UTF8.GetBytes(string.Format(Answer, Interlocked.Increment(ref Calls) == 1 ? 1 : 0));
+                        context.Response.ContentType = "text/xml; charset=utf-8";
+                        context.Response.OutputStream.Write(answer, 0, answer.Length);
+                        context.Response.Close();
+                    }
+                }
+                catch (Exception ex) when (ex is HttpListenerException || ex is ObjectDisposedException)
+                {
+                    // Closed.
+                }
+            }
+
+            public void Dispose() => _listener.Close();
         }
 
         [Fact]
