@@ -25,12 +25,15 @@ namespace LorreTro.FailoverClustering.ClusterObjects
         public int MigrationProgress { get; }
 
         /// <summary>
-        /// The status of the resource's virtual machine; null for a resource of no virtual machine.
+        /// The status of the resource's virtual machine; null for any resource but a "Virtual
+        /// Machine" one (the machine's "Virtual Machine Configuration" resource has its VmID too,
+        /// but no migration state).
         /// </summary>
         internal static MigrationStatus GetMigrationStatus(Resource resource)
         {
             Guid vmId;
-            if (!Guid.TryParse(resource.GetPrivateProperty<string>(ClusterClasses.MSCluster_Resource.VmId), out vmId))
+            if (!string.Equals(resource.Type, "Virtual Machine", StringComparison.OrdinalIgnoreCase)
+                || !Guid.TryParse(resource.GetPrivateProperty<string>(ClusterClasses.MSCluster_Resource.VmId), out vmId))
                 return null;
             return new MigrationStatus(vmId,
                 (ClusterMigrationState)resource.GetPrivateProperty<uint>(ClusterClasses.MSCluster_Resource.MigrationState),

@@ -19,6 +19,8 @@ namespace LorreTro.FailoverClustering.ClusterObjects
 
         public string Name => _resource.TryGetPropertyValue<string>("Name");
 
+        public string Type => _resource.TryGetPropertyValue<string>("Type");
+
         public ResourceState State => (ResourceState)unchecked((int)_resource.TryGetPropertyValue<uint>("State"));
 
         /// <summary>
