@@ -39,10 +39,6 @@ namespace LorreTro.Tests
 
             public ClusterSetup(string address = "HVCLU01")
             {
-                // The nodes' hosts are loaded (their files made) here, not by the manager's unawaited
-                // per-node work (Host.UpdateVmmsService) while Dispose deletes the hosts folder.
-                foreach (var node in new[] { "HVNODE01", "HVNODE02" })
-                    WmiHelper.GetScope(node, WmiConnectionType.CimV2);
                 Manager.Init((host, ct) =>
                 {
                     VmListUpdates.Enqueue(host.ObjectName);

@@ -46,7 +46,10 @@ namespace LorreTro.Tests
         public void Dispose()
         {
             Environment.SetEnvironmentVariable(Variable, _previous);
-            Directory.Delete(Folder, true);
+            // The suite's unawaited work (a cluster's per-node VMMS update) can still be loading a
+            // host, making its files here: a temporary folder it fills meanwhile is left behind.
+            try { Directory.Delete(Folder, true); }
+            catch (IOException) { }
         }
     }
 
