@@ -58,16 +58,15 @@ namespace LorreTro.HyperVManager
         }
 
         /// <summary>
-        /// Takes the state of the host's Virtual Machine Management service; once it runs, the
-        /// host's VM list is read again.
+        /// Takes the state of the host's Virtual Machine Management service and tells of it each
+        /// time (the watcher has already set the flag when it connects); once it runs, the host's
+        /// VM list is read again.
         /// </summary>
         public async Task UpdateVmmsServiceStateAsync(Host host, bool isRunning)
         {
-            var changed = host.IsVmmsRunning != isRunning;
             host.IsVmmsRunning = isRunning;
 
-            if (changed)
-                HostStateChanged?.Invoke(this, new HostStateChangedEventArgs(host));
+            HostStateChanged?.Invoke(this, new HostStateChangedEventArgs(host));
             if (isRunning)
                 await UpdateHostVmListAsync(host).ConfigureAwait(false);
         }

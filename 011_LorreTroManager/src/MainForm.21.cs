@@ -105,7 +105,9 @@ namespace LorreTro.Manager
             TreeNode node = null;
             try
             {
-                node = FindHostNode(e.Host.Id);
+                // Found on the UI thread without waiting for it: a watcher raises this, and the UI
+                // thread waits for the watchers at exit.
+                node = await _uiFactory.StartNew(() => FindHostNode(e.Host.Id), _ctsExit.Token).ConfigureAwait(false);
                 if (null == node)
                     return;
 

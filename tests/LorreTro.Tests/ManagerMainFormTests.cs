@@ -425,9 +425,12 @@ namespace LorreTro.Tests
                 ui.EnterName("localhost");
                 ui.WaitForHostUp();
 
-                // The refresh reads the inventory again: new host objects.
+                // The refresh reads the inventory again: new host objects. The host stays
+                // selected, and its VM commands come back with its state.
+                ui.SelectAt(1);
                 ui.RefreshAll();
                 ui.WaitForHostUp();
+                ui.WaitForEnabled("toolStripButtonCreateVM", true);
             }
         }
 
