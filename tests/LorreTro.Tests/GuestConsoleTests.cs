@@ -372,41 +372,35 @@ namespace LorreTro.Tests
     /// run the Manager, until it is connected. The inventory holds the host "localhost" as the
     /// Manager adds it; the host's console service listens on a free port of its own.
     /// </summary>
-    internal sealed class ConsoleRun : IDisposable
+    internal sealed class ConsoleRun : ProgramRun<ConsoleUi>
     {
         private readonly PrivateWmiHosts _hosts = new PrivateWmiHosts();
-        private readonly string _root = Path.Combine(Path.GetTempPath(), "p028-" + Guid.NewGuid().ToString("N"));
-        private readonly string _previousConfigHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
-        private readonly AppDomain _domain;
+        private readonly string _root;
 
-        public ConsoleRun(string arguments)
+        public ConsoleRun(string arguments) : this(Path.Combine(Path.GetTempPath(), "p028-" + Guid.NewGuid().ToString("N")), arguments)
         {
+        }
+
+        private ConsoleRun(string root, string arguments) : base(root, "galtavex.GuestConsole.exe")
+        {
+            _root = root;
             var localhost = Path.Combine(_hosts.Folder, "localhost.xml");
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             var port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             File.WriteAllText(localhost, File.ReadAllText(localhost).Replace("<PROPERTY NAME=\"ListenerPort\"><VALUE>2179<", $"<PROPERTY NAME=\"ListenerPort\"><VALUE>{port}<"));
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(_root, "config"));
-            var setup = AppDomain.CurrentDomain.SetupInformation;
-            setup.ConfigurationFile = Path.Combine(setup.ApplicationBase, "galtavex.GuestConsole.exe.config");
-            _domain = AppDomain.CreateDomain("Console " + Guid.NewGuid().ToString("N"), null, setup);
-            Ui = (ConsoleUi)_domain.CreateInstanceAndUnwrap(typeof(ConsoleUi).Assembly.FullName, typeof(ConsoleUi).FullName);
-            Ui.Start(_root, arguments);
+            Ui.Start(root, arguments);
         }
 
-        public ConsoleUi Ui { get; }
-
-        public void Dispose()
+        public override void Dispose()
         {
             try
             {
-                Ui.Close();
+                base.Dispose();
             }
             finally
             {
-                AppDomain.Unload(_domain);
-                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _previousConfigHome);
                 _hosts.Dispose();
                 Directory.Delete(_root, true);
             }
@@ -414,7 +408,7 @@ namespace LorreTro.Tests
     }
 
     /// <summary>Drives the console window from the test's thread; each step runs on the window's thread.</summary>
-    internal sealed class ConsoleUi : MarshalByRefObject
+    internal sealed class ConsoleUi : MarshalByRefObject, IProgramUi
     {
         private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
         private static readonly Guid Web01 = new Guid("6A7C2B1E-3F4D-4E5A-9B8C-1D2E3F4A5B6C");

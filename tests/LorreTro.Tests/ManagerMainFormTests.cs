@@ -24,25 +24,42 @@ namespace LorreTro.Tests
     /// thread that made the first one, so each run needs fresh WinForms statics. Its data folders
     /// are under the given folder; the caller points LORRETRO_WMI_HOSTS at a copy of the host files.
     /// </summary>
-    internal sealed class ManagerRun : IDisposable
+    internal sealed class ManagerRun : ProgramRun<ManagerUi>
+    {
+        public ManagerRun(string root, params string[] inventory) : base(root, "galtavex.Manager.exe")
+        {
+            Ui.Start(root, inventory);
+        }
+    }
+
+    /// <summary>A program's window, driven from the test's thread; closed at the end of a run.</summary>
+    internal interface IProgramUi
+    {
+        void Close();
+    }
+
+    /// <summary>
+    /// A program run in an application domain of its own with the program's config file, its
+    /// roaming folder (settings, splash screen progress) under the given folder; the driver of its
+    /// window made in that domain.
+    /// </summary>
+    internal abstract class ProgramRun<TUi> : IDisposable where TUi : MarshalByRefObject, IProgramUi
     {
         private readonly AppDomain _domain;
         private readonly string _previousConfigHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
 
-        public ManagerRun(string root, params string[] inventory)
+        protected ProgramRun(string root, string program)
         {
-            // The roaming folder (settings, splash screen progress) goes under the folder too.
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(root, "config"));
             var setup = AppDomain.CurrentDomain.SetupInformation;
-            setup.ConfigurationFile = Path.Combine(setup.ApplicationBase, "galtavex.Manager.exe.config");
-            _domain = AppDomain.CreateDomain("Manager " + Guid.NewGuid().ToString("N"), null, setup);
-            Ui = (ManagerUi)_domain.CreateInstanceAndUnwrap(typeof(ManagerUi).Assembly.FullName, typeof(ManagerUi).FullName);
-            Ui.Start(root, inventory);
+            setup.ConfigurationFile = Path.Combine(setup.ApplicationBase, program + ".config");
+            _domain = AppDomain.CreateDomain(program + " " + Guid.NewGuid().ToString("N"), null, setup);
+            Ui = (TUi)_domain.CreateInstanceAndUnwrap(typeof(TUi).Assembly.FullName, typeof(TUi).FullName);
         }
 
-        public ManagerUi Ui { get; }
+        public TUi Ui { get; }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             try
             {
@@ -60,7 +77,7 @@ namespace LorreTro.Tests
     /// Drives the main window from the test's thread: each step runs on the window's thread, modal
     /// dialogs are found among the open forms and answered.
     /// </summary>
-    internal sealed class ManagerUi : MarshalByRefObject
+    internal sealed class ManagerUi : MarshalByRefObject, IProgramUi
     {
         private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
         private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(90);
