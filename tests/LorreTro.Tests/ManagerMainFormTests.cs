@@ -345,19 +345,24 @@ namespace LorreTro.Tests
             }
         }
 
+        /// <summary>File → Add: the datacenter Lab, then the host localhost into it.</summary>
+        private static void AddLabWithLocalhost(ManagerUi ui)
+        {
+            ui.Click("addDataCenterToolStripMenuItem");
+            ui.EnterName("Lab");
+            ui.WaitForLine(0, "Lab [DatacenterOffline]");
+            ui.Select("Lab");
+            ui.Click("addHostToolStripMenuItem");
+            ui.EnterName("localhost");
+        }
+
         [Fact]
         public void AddedDatacenterAndHostAreShownAndKeptAfterARestart()
         {
             using (var manager = new ManagerRun(_root))
             {
                 var ui = manager.Ui;
-                ui.Click("addDataCenterToolStripMenuItem");
-                ui.EnterName("Lab");
-                ui.WaitForLine(0, "Lab [DatacenterOffline]");
-
-                ui.Select("Lab");
-                ui.Click("addHostToolStripMenuItem");
-                ui.EnterName("localhost");
+                AddLabWithLocalhost(ui);
                 ui.WaitForLine(1, "hvhost01");
             }
 
@@ -434,12 +439,7 @@ namespace LorreTro.Tests
             using (var manager = new ManagerRun(_root))
             {
                 var ui = manager.Ui;
-                ui.Click("addDataCenterToolStripMenuItem");
-                ui.EnterName("Lab");
-                ui.WaitForLine(0, "Lab [DatacenterOffline]");
-                ui.Select("Lab");
-                ui.Click("addHostToolStripMenuItem");
-                ui.EnterName("localhost");
+                AddLabWithLocalhost(ui);
                 ui.WaitForHostUp();
 
                 // The refresh reads the inventory again: new host objects. The host stays
