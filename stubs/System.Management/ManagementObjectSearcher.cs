@@ -81,10 +81,7 @@ namespace System.Management
 			{
 				var cls = ns.FindClass(select.ClassName) ?? throw ManagementException.For(ManagementStatus.InvalidClass);
 				if (cls.IsA("__Event")) throw ManagementException.For(ManagementStatus.InvalidQuery);
-				CIM_LogicalFile.Refresh(repo, ns, cls);
-				PerfFormattedData.Refresh(repo, ns, cls);
-				LanEndpoints.Refresh(repo, ns, cls);
-				HyperVModel.RefreshUpTimes(repo, ns, cls);
+				repo.RefreshComputed(ns, cls);
 				if (select.Properties != null)
 					foreach (var p in select.Properties)
 						if (cls.FindProperty(p) == null && !CimData.IsSystemProperty(p)) throw ManagementException.For(ManagementStatus.InvalidQuery);

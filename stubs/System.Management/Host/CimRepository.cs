@@ -139,16 +139,25 @@ namespace System.Management
 				return ns.Instances.Where(i => i.Class.IsA(className)).ToList();
 		}
 
+		/// <summary>
+		/// Makes afresh from the model the instances computed rather than kept (files, formatted
+		/// counters, LAN endpoints, uptimes), when a query or path names <paramref name="cls"/>.
+		/// </summary>
+		internal void RefreshComputed(CimNamespace ns, CimClass cls)
+		{
+			CIM_LogicalFile.Refresh(this, ns, cls);
+			PerfFormattedData.Refresh(this, ns, cls);
+			LanEndpoints.Refresh(this, ns, cls);
+			HyperVModel.RefreshUpTimes(this, ns, cls);
+		}
+
 		/// <summary>The instance a path names (in the namespace given, or the path's own).</summary>
 		public CimData Find(CimNamespace ns, ManagementPath path)
 		{
 			if (path.NamespacePath.Length > 0) ns = Namespace(path.NamespacePath);
 			var cls = ns.FindClass(path.ClassName);
 			if (cls == null) return null;
-			CIM_LogicalFile.Refresh(this, ns, cls);
-			PerfFormattedData.Refresh(this, ns, cls);
-			LanEndpoints.Refresh(this, ns, cls);
-			HyperVModel.RefreshUpTimes(this, ns, cls);
+			RefreshComputed(ns, cls);
 			lock (Sync)
 			{
 				if (path.IsSingleton || (cls.IsSingleton && path.Keys.Count == 0))
