@@ -41,13 +41,13 @@ namespace LorreTro.Clustering
             [In][MarshalAs(UnmanagedType.LPWStr)] string volumePathName);
 
         /// <summary>
-        /// cchBufferLength is in characters, updated on return, and capped by lpszVolumeName's
+        /// cchBufferLength is in characters and capped by lpszVolumeName's
         /// capacity.
         /// </summary>
         [DllImport(ResUtils, SetLastError = true, CharSet = CharSet.Unicode)]
         public static extern bool ClusterGetVolumeNameForVolumeMountPoint(
             [In][MarshalAs(UnmanagedType.LPWStr)] string lpszVolumeMountPoint,
             [Out][MarshalAs(UnmanagedType.LPWStr)] StringBuilder lpszVolumeName,
-            [In][Out] ref int cchBufferLength);
+            [In] int cchBufferLength);
     }
 }
