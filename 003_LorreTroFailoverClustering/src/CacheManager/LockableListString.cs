@@ -82,7 +82,7 @@ namespace LorreTro.FailoverClustering.CacheManager
 
         public bool Remove(KeyValuePair<string, T> item)
         {
-            return _internalDictionary.Remove(item.Key);
+            return ((ICollection<KeyValuePair<string, T>>)_internalDictionary).Remove(item);
         }
 
         /// <summary>
