@@ -283,7 +283,13 @@ namespace LorreTro.FailoverClustering.ClusterAdapters
                             // rethrown as it is, without contacting the cluster. Once the record
                             // is older, it is removed and a new adapter is tried.
                             if ((DateTime.Now - _failedClusters[cluster.Id].Item1) < FailedClusterClearTimeout)
+                            {
+                                lock (_syncDictLazyLoads)
+                                {
+                                    _dictLazyListLoads.Remove(cluster.Id);
+                                }
                                 throw _failedClusters[cluster.Id].Item2;
+                            }
 
                             _failedClusters.Remove(cluster.Id);
                         }
@@ -361,10 +367,22 @@ namespace LorreTro.FailoverClustering.ClusterAdapters
             }
             catch (Exception ex)
             {
+                bool removed;
                 lock (SyncInit)
                 {
                     _failedClusters[clusterId] = new Tuple<DateTime, Exception>(DateTime.Now, ex);
+                    removed = ((ICollection<KeyValuePair<Guid, ClusterManagerAdapter>>)_clusterAdapters)
+                        .Remove(new KeyValuePair<Guid, ClusterManagerAdapter>(clusterId, result));
+                    if (removed)
+                    {
+                        lock (_syncDictLazyLoads)
+                        {
+                            _dictLazyListLoads.Remove(clusterId);
+                        }
+                    }
                 }
+                if (removed)
+                    result.Dispose();
                 throw;
             }
         }
