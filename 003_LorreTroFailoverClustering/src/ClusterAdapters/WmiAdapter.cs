@@ -258,6 +258,7 @@ namespace LorreTro.FailoverClustering.ClusterAdapters
 			lock (_notificationLock)
 			{
 				_notificationQueue.Clear();
+				_notificationReady.Reset();
 			}
 		}
 
@@ -280,6 +281,8 @@ namespace LorreTro.FailoverClustering.ClusterAdapters
 			lock (_notificationLock)
 			{
 				_notificationReady.Reset();
+				if (_notificationQueue.Count == 0)
+					return null;
 				return _notificationQueue.Dequeue();
 			}
 		}
