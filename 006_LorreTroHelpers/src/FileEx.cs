@@ -113,14 +113,16 @@ namespace LorreTro.Helpers
             {
                 try
                 {
-                    // The return value is not checked here; a copy aborted by pbCancel surfaces
-                    // only through the token check on the next line.
-                    NativeMethods.CopyFileEx(
+                    // A copy aborted by pbCancel surfaces through the token check on the next line;
+                    // any other failure is raised from the native error afterwards.
+                    bool copied = NativeMethods.CopyFileEx(
                         sourceFileName, destFileName,
                         copyProgressHandler, IntPtr.Zero, ref pbCancel,
-                        CopyFileFlags.Restartable);
+                        CopyFileFlags.Restartable | CopyFileFlags.FailIfExists);
                     // Turns an aborted copy into a cancelled task instead of a silent return.
                     token.ThrowIfCancellationRequested();
+                    if (!copied)
+                        throw new System.ComponentModel.Win32Exception();
                 }
                 finally
                 {
