@@ -155,11 +155,11 @@ namespace LorreTro.Helpers
                 }
                 else
                 {
-                    // The whole UPN stays as the user name: "alice@corp" gives (defaultDomain,
+                    // The whole UPN stays as the user name: "alice@corp" gives (null,
                     // "alice@corp").
                     idx = username.IndexOf('@'); // 'UserName@Domain', not used in .Net API but supported
                     if (-1 != idx)
-                        domain = defaultDomain;
+                        domain = null;
                 }
             }
             return new Tuple<string, string>(domain, username);

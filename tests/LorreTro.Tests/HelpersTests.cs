@@ -205,7 +205,7 @@ namespace LorreTro.Tests
         [Theory]
         [InlineData(@"CORP\alice", "CORP", "alice")]
         [InlineData(@"\alice", ".", "alice")]
-        [InlineData("alice@corp", ".", "alice@corp")]
+        [InlineData("alice@corp", null, "alice@corp")]
         [InlineData("alice", ".", "alice")]
         public void LoginSplitsIntoDomainAndUser(string login, string domain, string user)
         {

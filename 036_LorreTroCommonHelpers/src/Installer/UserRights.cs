@@ -28,7 +28,7 @@ namespace LorreTro.CommonHelpers.Installer
         }
 
         /// <summary>
-        /// Logs "domain\user" or a local "user" on and returns the token for
+        /// Logs "domain\user", "user@domain" or a local "user" on and returns the token for
         /// WindowsIdentity.Impersonate, or IntPtr.Zero when the logon fails. Close it with
         /// CloseToken.
         /// </summary>
@@ -38,7 +38,7 @@ namespace LorreTro.CommonHelpers.Installer
             if (IsWindows)
             {
                 int ix = userName.IndexOf('\\');
-                string domain = ix == -1 ? "." : userName.Substring(0, ix);
+                string domain = ix == -1 ? (userName.IndexOf('@') == -1 ? "." : null) : userName.Substring(0, ix);
                 string user = userName.Substring(ix + 1);
                 if (!NativeMethods.LogonUser(user, domain, password, LOGON32_LOGON_INTERACTIVE, LOGON32_PROVIDER_DEFAULT, out token))
                 {
@@ -99,8 +99,8 @@ namespace LorreTro.CommonHelpers.Installer
         }
 
         /// <summary>
-        /// Checks the password of a domain account, or of a local one when domainName is empty.
-        /// On failure errorMessage says why.
+        /// Checks the password of a domain account, or of a local one when domainName is empty and
+        /// userName has no "@domain". On failure errorMessage says why.
         /// </summary>
         public static bool ValidateAccount(string userName, string domainName, string password, out bool isDomainAdmin, out string errorMessage)
         {
@@ -113,7 +113,7 @@ namespace LorreTro.CommonHelpers.Installer
             }
 
             IntPtr token;
-            if (!NativeMethods.LogonUser(userName, string.IsNullOrEmpty(domainName) ? "." : domainName, password,
+            if (!NativeMethods.LogonUser(userName, string.IsNullOrEmpty(domainName) ? (userName.IndexOf('@') == -1 ? "." : null) : domainName, password,
                 LOGON32_LOGON_NETWORK, LOGON32_PROVIDER_DEFAULT, out token))
             {
                 errorMessage = new Win32Exception(Marshal.GetLastWin32Error()).Message;
