@@ -239,8 +239,14 @@ namespace LorreTro.Helpers
                         }
                         foreach (var kvp in types)
                         {
-                            isSerializable = !(!type.IsSerializable && type.GetCustomAttributes(typeof(SerializableAttribute), false).Length == 0)
-                                || type.GetCustomAttributes(typeof(DataContractAttribute), false).Length != 0;
+                            var memberType = kvp.Value;
+                            var memberSerializable = !(!memberType.IsSerializable && memberType.GetCustomAttributes(typeof(SerializableAttribute), false).Length == 0)
+                                || memberType.GetCustomAttributes(typeof(DataContractAttribute), false).Length != 0;
+                            if (!memberSerializable)
+                            {
+                                isSerializable = false;
+                                othertypesFailingSerialization.Add(memberType);
+                            }
                         }
                     }
                 }
