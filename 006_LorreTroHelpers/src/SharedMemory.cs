@@ -60,6 +60,7 @@ namespace LorreTro.Helpers
                     // The terminator is written so that PtrToStringUni in readers stops at the end
                     // of the message.
                     byte[] strBytes = Encoding.Unicode.GetBytes(message + '\0');
+                    if (strBytes.Length > _mapSize) throw new ArgumentException("The message and its terminator do not fit in the mapping.", "message");
                     Marshal.Copy(strBytes, 0, view.DangerousGetHandle(), strBytes.Length);
 
                     // Blocks until cancelled. The handles stay open meanwhile, which keeps the
