@@ -184,20 +184,20 @@ namespace LorreTro.HyperVManager
 
         public Task<InvokeResult> CommitFailoverAsync(VMInfo vmInfo)
         {
-            return ProcessTask(() =>
+            return ProcessTask(async () =>
             {
                 using (var replicationService = new ReplicationService(vmInfo.Host.GetScope(WmiConnectionType.HostReplica)))
-                    return replicationService.CommitFailoverAsync(vmInfo.ManagementObjectPath);
+                    return await replicationService.CommitFailoverAsync(vmInfo.ManagementObjectPath).ConfigureAwait(false);
             }, vmInfo.VmId, vmInfo.VmName, vmInfo.Host.FqdnName,
                 $"Commit failover replication of VM '{vmInfo.VmName}'");
         }
 
         public Task<InvokeResult> ReverseReplicationAsync(VMInfo vmInfo, ReplicationSettingData data)
         {
-            return ProcessTask(() =>
+            return ProcessTask(async () =>
             {
                 using (var replicationService = new ReplicationService(vmInfo.Scope))
-                    return replicationService.ReverseReplicationRelationshipAsync(vmInfo.ManagementObjectPath, data);
+                    return await replicationService.ReverseReplicationRelationshipAsync(vmInfo.ManagementObjectPath, data).ConfigureAwait(false);
             }, vmInfo.VmId, vmInfo.VmName, vmInfo.Host.FqdnName,
                 $"Reverse replication of VM '{vmInfo.VmName}'");
         }
