@@ -276,9 +276,9 @@ namespace LorreTro.HyperVManager
                         if (drive.Resource == ResourceType.VirtualFloppy)
                         {
                             // Skip a floppy whose media was just detached; this compares the
-                            // floppy's FullPath against the list, which holds AdditionalWmiPath
-                            // values for floppies.
-                            if (removeResourceList.Contains(drive.FullPath))
+                            // floppy's AdditionalWmiPath against the list, which holds
+                            // AdditionalWmiPath values for floppies.
+                            if (removeResourceList.Contains(drive.AdditionalWmiPath))
                             {
                                 continue;
                             }
