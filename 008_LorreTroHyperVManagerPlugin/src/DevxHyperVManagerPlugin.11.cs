@@ -66,10 +66,10 @@ namespace LorreTro.HyperVManager.Plugin
                     return;
 
                 // The panel refresh runs before the selected host is read, while the dialog is
-                // still undisposed; with ConfigureAwait(false) the lines after it may run off the
+                // still undisposed; the lines after it resume on the
                 // UI thread.
                 await UpdateReplicationInfoPanelAsync(vmInfo, _cancellationTokenSourceObjectChanged.Token)
-                    .ConfigureAwait(false);
+                    .ConfigureAwait(true);
 
                 host = selectHost.SelectedHost;
                 // A null SelectedHost means the user typed a host name instead of picking one, so
