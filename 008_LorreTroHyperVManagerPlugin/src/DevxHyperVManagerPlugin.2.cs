@@ -167,9 +167,10 @@ namespace LorreTro.HyperVManager.Plugin
                                  var vmguid = vm.Id;
 
                                  if (vmCache.TryGet(vmguid, out vmInfo))
+                                 {
                                     vmInfo.EnsureState(vmguid);
-                                 else
                                     vmInfos.Add(vmInfo);
+                                 }
                               }
                            }
                         }
@@ -740,7 +741,7 @@ namespace LorreTro.HyperVManager.Plugin
             }
             else
             {
-               ClearReplicationInfoPanel();
+               Invoke(new Action(ClearReplicationInfoPanel));
 
                {
                   _vmObjectDetailsHost.Update(null, typeof(VMInfo).Name);
