@@ -95,8 +95,8 @@ namespace LorreTro.HyperVManager.Plugin
 
 
     /// <summary>
-    /// Any exception escapes this async void handler; there is no catch, only cursor restore and
-    /// disposal.
+    /// Exceptions are logged and shown; the cursor is restored and the dialog disposed on every
+    /// path.
     /// </summary>
     private async void toolStripButtonIntegrationsServices_Click(object sender, EventArgs e)
     {
@@ -131,6 +131,11 @@ namespace LorreTro.HyperVManager.Plugin
 
         #endregion
       }
+      catch (Exception exception)
+      {
+        Log.Error("Integration services save failed", exception);
+        System.Windows.Forms.MessageBox.Show(exception.Message, ProductInfo.GetProductName(), MessageBoxButtons.OK, MessageBoxIcon.Error);
+      }
       finally
       {
         System.Windows.Forms.Cursor.Current = prevCursor ?? Cursors.Default;
@@ -140,8 +145,8 @@ namespace LorreTro.HyperVManager.Plugin
 
 
     /// <summary>
-    /// Moves each selected VM, asking for a destination once per VM. A running VM is stopped before
-    /// the dialog, so cancelling the dialog leaves it stopped.
+    /// Moves each selected VM, asking for a destination once per VM. A running VM is stopped only
+    /// after a destination is chosen, so cancelling the dialog leaves it running.
     /// </summary>
     private async Task MoveVmsAsync(object sender)
     {
@@ -180,9 +185,6 @@ namespace LorreTro.HyperVManager.Plugin
             // Move VM
             try
             {
-              if (vmInfo.State != VMState.Offline && vmInfo.State != VMState.Paused)
-                await StopVM(this.HyperVManager, vmInfo);
-
               using (var dlgReadOnly = new ReadOnlyListBrowseDialog
               {
                 Host = this.HyperVManager.Host,
@@ -193,6 +195,9 @@ namespace LorreTro.HyperVManager.Plugin
                 if (dlgReadOnly.ShowDialog() == DialogResult.OK && dlgReadOnly.Selected != null)
                 {
                   Tuple<string, HyperVType, string> hostTuple = dlgReadOnly.Selected as Tuple<string, HyperVType, string>;
+
+                  if (vmInfo.State != VMState.Offline && vmInfo.State != VMState.Paused)
+                    await StopVM(this.HyperVManager, vmInfo);
 
                   HyperVManager.VmMove(hostTuple, vmInfo);
                   // The moved VM leaves the cache because it no longer belongs to this host.
@@ -563,11 +568,10 @@ namespace LorreTro.HyperVManager.Plugin
             System.Windows.Forms.Cursor.Current = Cursors.WaitCursor;
             var breakOnError = setIPAddress.BreakOnErrorCheckBox.Checked;
 
-            // The network value is cast unconditionally, so a null selection throws here and is
-            // shown by the catch below, even though null is tested in the argument before it.
+            // The network key is read only when a network is selected; otherwise null is passed.
             var errors = await vmInfos.SetIPAddress(setIPAddress.Ip1TextBox.Text, setIPAddress.Ip2TextBox.Text, setIPAddress.Ip3TextBox.Text, setIPAddress.Ip4TextBox.Text, 
               (uint) setIPAddress.CidrSpinEdit.Value, setIPAddress.GatewayTextBox.Text, setIPAddress.PrimaryDnsTextBox.Text, setIPAddress.SecondaryDnsTextBox.Text, 
-              setIPAddress.NetworkComboBoxEdit.EditValue != null, ((KeyValuePair<string, string>)setIPAddress.NetworkComboBoxEdit.EditValue).Key, 
+              setIPAddress.NetworkComboBoxEdit.EditValue != null, setIPAddress.NetworkComboBoxEdit.EditValue != null ? ((KeyValuePair<string, string>)setIPAddress.NetworkComboBoxEdit.EditValue).Key : null, 
               breakOnError, setIPAddress.ProcessInactiveNics.Checked);
 
             if (errors.Errors.Any())
@@ -926,12 +930,18 @@ namespace LorreTro.HyperVManager.Plugin
                       failoverForm.cbRevOffline.Checked = false;
                       failoverForm.cbRevStart.Checked = false;
 
-                      VmReplicationInfo.PrepareFailback(vm, replicationInfo, failoverForm.TypeFailover, failoverForm.StartVmCheckBox.Checked);
+                      var retryRes = VmReplicationInfo.PrepareFailback(vm, replicationInfo, failoverForm.TypeFailover, failoverForm.StartVmCheckBox.Checked);
 
-                      System.Windows.Forms.MessageBox.Show("The Failback of the VM was successfully prepared. The VM can be found in the V Manager Tree.",
-                        ProductInfo.GetProductName(), MessageBoxButtons.OK, MessageBoxIcon.Information);
-                      Thread.Sleep(1000);
-                      OnObjectChanged(true);
+                      if (retryRes == (uint)RepPrepareFailbackResult.Ok || retryRes == (uint)RepPrepareFailbackResult.ErrorFailoverExists)
+                      {
+                        System.Windows.Forms.MessageBox.Show("The Failback of the VM was successfully prepared. The VM can be found in the V Manager Tree.",
+                          ProductInfo.GetProductName(), MessageBoxButtons.OK, MessageBoxIcon.Information);
+                        Thread.Sleep(1000);
+                        OnObjectChanged(true);
+                      }
+                      else
+                        System.Windows.Forms.MessageBox.Show("Error while preparing failback. Please check Hyper-V for further details.",
+                          ProductInfo.GetProductName(), MessageBoxButtons.OK, MessageBoxIcon.Error);
                     }
                   }));
               else
@@ -1044,7 +1054,7 @@ namespace LorreTro.HyperVManager.Plugin
        var sourceHostName = vmInfo.Host.FqdnName;
        var sourceHostObjectPath = vmInfo.Host.GetHostObjectPath();
 
-       VmReplicationInfo.ResumeReplication(sourceHostObjectPath, sourceHostName, vmInfo.VmId);
+       VmReplicationInfo.ResumeReplication(sourceHostObjectPath, sourceHostName, vmInfo.VmId, true);
        this.Invoke(new MethodInvoker(
          delegate
 
