@@ -75,9 +75,9 @@ namespace LorreTro.HyperVManager.Plugin
             StringBuilder sb = new StringBuilder();
             foreach (var vm in VMList.SelectedVms)
             {
-                // Only machines that are neither running nor stopped are listed as blockers. A
-                // running machine passes this check.
-                if (!vm.IsRunning && !vm.IsStopped)
+                // Every machine that is not stopped, running ones included, is listed as a
+                // blocker.
+                if (!vm.IsStopped)
                     sb.Append(vm.HostName).Append(". ").Append(vm.VmName).Append("  State: ").AppendFormat("{0}", vm.State).AppendLine();
             }
             if (sb.Length > 0)
