@@ -110,14 +110,21 @@ namespace LorreTro.HyperVManager.Plugin
                     }
                 }
 
-                // Memory and heartbeat are only shown for a running VM. Otherwise the labels keep
-                // whatever visibility they already had, because nothing here hides them again.
+                // Memory and heartbeat are only shown for a running VM. Otherwise the labels are
+                // cleared and hidden.
                 if (state.IsRunning() && null != vmSummary)
                 {
                     labelMem.Text = string.Concat(vmSummary.MemoryUsage.ToString(CultureInfo.InvariantCulture), " Mb");
                     labelMem.Visible = labelMemR.Visible = true;
                     labelHeartbeat.Text = vmSummary.HeartbeatStatus.AsString();
                     labelHeartBeatR.Visible = labelHeartbeat.Visible = true;
+                }
+                else
+                {
+                    labelMem.Text = string.Empty;
+                    labelMem.Visible = labelMemR.Visible = false;
+                    labelHeartbeat.Text = string.Empty;
+                    labelHeartBeatR.Visible = labelHeartbeat.Visible = false;
                 }
                 // Cancellation is checked before each slow fetch, so a newer selection can abandon
                 // this one before the labels are overwritten with stale data.
