@@ -45,8 +45,9 @@ namespace LorreTro.HyperVManager.Plugin
             if (HyperVManager.LicenseHelper.BlockInFreeVersion(Feature.UnlimitedReplication)) return;
 
             IReadOnlyList<VMInfo> infos = GetVmInfosFromSender(sender);
-            // Single() throws unless exactly one VM is selected, and this handler has no catch
-            // around it.
+            // Replication is enabled for exactly one VM; with no selection or several selected VMs
+            // the command does nothing.
+            if (infos == null || infos.Count != 1) return;
             VMInfo info = infos.Single();
 
             string customHost = null;
