@@ -478,11 +478,10 @@ namespace LorreTro.HyperVManager.Plugin
             {
                 if (dlg.ShowDialog() != DialogResult.OK)
                     return;
-                // The panel refresh runs before the host choice is read; ConfigureAwait(false)
-                // means the rest of this handler, including the next dialog, may run off the UI
-                // thread.
+                // The panel refresh runs before the host choice is read; the rest of this handler,
+                // including the next dialog, continues on the UI thread.
                 await UpdateReplicationInfoPanelAsync(vmInfo, _cancellationTokenSourceObjectChanged.Token)
-                    .ConfigureAwait(false);
+                    .ConfigureAwait(true);
                 destination = dlg.SelectedHost;
                 if (destination == null)
                     customDestination = dlg.CustomHost;
