@@ -125,10 +125,12 @@ namespace LorreTro.HyperVManager.Plugin.LibraryTemplates
                     // again.
                     var vmTemplate = VmTemplateImageSettings.CreateFromTemplate(_templateFile);
                     var oldVmSettings = vmTemplate.NewVmSettings;
+                    var vmName = (string)Invoke(new Func<string>(() => textBoxVmName.Text));
+                    var storageLocation = (string)Invoke(new Func<string>(() => textBoxStorageLocation.Text));
 
                     // Update new VM settings with user name and selected vm location
-                    var newVmSettings = new NewVmSettings(textBoxVmName.Text, 
-                        PathHelpers.PathRootCombine(textBoxVmName.Text, _vmLocation, true),
+                    var newVmSettings = new NewVmSettings(vmName, 
+                        PathHelpers.PathRootCombine(vmName, _vmLocation, true),
                         oldVmSettings.Settings,
                         oldVmSettings.BootOrder,
                         oldVmSettings.Notes,
@@ -137,7 +139,7 @@ namespace LorreTro.HyperVManager.Plugin.LibraryTemplates
 
                     // Each update rebuilds the copy list, so files from an earlier name or storage
                     // location are not copied.
-                    _copyFiles.Clear();
+                    var copyFiles = new Dictionary<string, Tuple<Guid, string>>();
                     foreach (var disk in oldVmSettings.Disks)
                     {
                         if (!(disk.DiskInfo is DiskResourceDescriptor diskRdInfo)) throw new InvalidOperationException("Disk resource descriptor is invalid");
@@ -146,11 +148,11 @@ namespace LorreTro.HyperVManager.Plugin.LibraryTemplates
                         var templSourceFileName =
                             VmTemplateImageSettings.LocateTemplateDiskPath(disk.DiskInfo.DiskFullPath, diskId, Path.Combine(_templateDir, vmTemplate.TemplateName));
                         // Update disk full path with user selected vhd storage location
-                        disk.DiskInfo.DiskFullPath = PathHelpers.PathRootCombine(diskName, textBoxStorageLocation.Text, true);
+                        disk.DiskInfo.DiskFullPath = PathHelpers.PathRootCombine(diskName, storageLocation, true);
                         vmTemplate.NewVmSettings.Disks.Add(disk);
                         // Keyed by the template source path, so two disks with the same source
                         // collapse into one copy, and the last one wins.
-                        _copyFiles[templSourceFileName] = new Tuple<Guid, string>(diskId, disk.DiskInfo.DiskFullPath);
+                        copyFiles[templSourceFileName] = new Tuple<Guid, string>(diskId, disk.DiskInfo.DiskFullPath);
                     }
                     var remoteVirtScope = _host.GetScope(WmiConnectionType.ForVirtualization);
                     using (var networkSwitchManagementService = new VirtualSwitchManagementService(remoteVirtScope))
@@ -194,6 +196,8 @@ namespace LorreTro.HyperVManager.Plugin.LibraryTemplates
                     _uiFactory.StartNew(() =>
                     {
                         _vmTemplate = vmTemplate;
+                        _copyFiles.Clear();
+                        foreach (var copyFile in copyFiles) _copyFiles[copyFile.Key] = copyFile.Value;
                         textBoxTemplateDescription.Text = _vmTemplate.GetSummaryInformation();
                         // OK is enabled only once a template file has been chosen.
                         buttonOk.Enabled = !String.IsNullOrEmpty(_templateFile);
@@ -381,9 +385,13 @@ namespace LorreTro.HyperVManager.Plugin.LibraryTemplates
             _cts?.Cancel();
             try
             {
-                // If the awaited task fails, the exception still propagates, but finally closes
+                // If the awaited task fails, the exception is logged here, and finally closes
                 // the dialog anyway.
                 if (_taskCreateVm != null) await _taskCreateVm;
+            }
+            catch (Exception exception)
+            {
+                Log.Debug(exception.Message);
             }
             finally
             {
