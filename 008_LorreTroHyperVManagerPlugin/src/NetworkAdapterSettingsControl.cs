@@ -112,7 +112,7 @@ namespace LorreTro.HyperVManager.Plugin
         {
             // Paste is disabled on these boxes, so this filter is the only way in. Hex digits and
             // backspace (8) pass.
-            e.Handled = !(Uri.IsHexDigit(e.KeyChar) || e.KeyChar == 8 || e.KeyChar == '.');
+            e.Handled = !(Uri.IsHexDigit(e.KeyChar) || e.KeyChar == 8);
         }
 
         private void radioMac_CheckedChanged(object sender, EventArgs e)
