@@ -83,9 +83,11 @@ namespace LorreTro.HyperVManager.Plugin
 					var test = await _hvManager.TestReplicaSystemAsync(_vmInfo,comboBoxPoints.SelectedItem as ReplicationRecoveryPoint);
 					if (test != null)
 					{
-						// A null result skips the start, but the dialog still closes with OK.
+						// A null result skips the start and is reported as an error, leaving the dialog open.
 						await _hvManager.StartVmAsync(test.Host, test.VmId);
 					}
+					else
+						throw new Exception("The test failover failed.");
 					DialogResult = DialogResult.OK;
 					Close();
 				}

@@ -99,12 +99,14 @@ namespace LorreTro.HyperVManager.Plugin
                     // For the first entry the as-cast yields null, so null is passed when the
                     // latest point is chosen.
                     var result = await _hvManager.InitiateFailoverAsync(_vmInfo,comboBoxPoints.SelectedItem as ReplicationRecoveryPoint);
-                    // Any return code other than Success skips the start, and the dialog still
-                    // closes with OK without a message.
+                    // Any return code other than Success skips the start and is reported as an
+                    // error, leaving the dialog open.
                     if (result.WmiReturnCode == WmiReturnCode.Success)
                     {
                         await _hvManager.StartVmAsync(_vmInfo.Host, _vmInfo.VmId);
                     }
+                    else
+                        throw new Exception(String.Format("The failover failed with return code '{0}'.", result.WmiReturnCode));
                     DialogResult = DialogResult.OK;
 					Close();
 				}
