@@ -56,8 +56,8 @@ namespace LorreTro.FileLogger
         private object syncObject = new object();
 
         /// <summary>
-        /// The worker starts here, before ActivateOptions. A new Thread is a foreground thread, so
-        /// the process stays alive until OnClose stops it.
+        /// The worker starts here, before ActivateOptions. It runs as a background thread, so it
+        /// does not keep the process alive; OnClose stops it.
         /// </summary>
         public ExtendedLog4NetRollingFileAppender()
         {
@@ -93,6 +93,7 @@ namespace LorreTro.FileLogger
             if (!onClosing)
             {
                 Thread thread = new Thread(LogMessages);
+                thread.IsBackground = true;
                 thread.Start();
             }
         }
@@ -108,15 +109,25 @@ namespace LorreTro.FileLogger
                 List<LoggingEvent> logEvents;
                 if (DeQueue(out logEvents))
                 {
+                    bool locked = false;
                     try
                     {
                         // Summary events go straight to the base appender so they are not counted
                         // again. Errors are swallowed to keep the thread running.
+                        // The appender lock guards the writer. During OnClose the closing thread
+                        // already holds it and waits here, so the last flush goes ahead without it.
+                        while (!onClosing && !(locked = Monitor.TryEnter(this)))
+                            Thread.Yield();
                         base.Append(logEvents.ToArray());
                         logEvents.Clear();
                     }
                     catch
                     { }
+                    finally
+                    {
+                        if (locked)
+                            Monitor.Exit(this);
+                    }
                 }
             }
             while (!onClosing);
@@ -222,6 +233,7 @@ namespace LorreTro.FileLogger
         /// <summary>
         /// Builds the names for dates from maxBackUpsInDays to 89 days ago. For example, 14 gives
         /// 76 names. Only files whose names match exactly are deleted, and 0 is treated as 1.
+        /// A negative value deletes nothing.
         /// </summary>
         private static void CleanupLogs(string fileName, string datePattern, string fileNamePattern, int maxBackUpsInDays)
         {
@@ -230,11 +242,14 @@ namespace LorreTro.FileLogger
             {
                 List<string> filesToDelete = new List<string>();
 
+                if (maxBackUpsInDays < 0)
+                    return;
+
                 if (maxBackUpsInDays == 0)
                     maxBackUpsInDays = 1;
 
                 for (int x = maxBackUpsInDays; x < 90; x++)
-                    filesToDelete.Add(GetFileName(datePattern, DateTime.Today.AddDays(-x)));
+                    filesToDelete.Add(System.IO.Path.GetFileName(fileNamePattern) + GetFileName(datePattern, DateTime.Today.AddDays(-x)));
 
                 string[] files = System.IO.Directory.GetFiles(directoryName);
                 foreach (string file in files)
