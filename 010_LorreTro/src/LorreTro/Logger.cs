@@ -54,7 +54,7 @@ namespace LorreTro
         /// Keyed by the calling assembly's simple name, or by its LoggerFileNameAttribute value
         /// when Setup reads one.
         /// </summary>
-        static ConcurrentDictionary<string, ILog> _applicationLogs;
+        static ConcurrentDictionary<string, ILog> _applicationLogs = new ConcurrentDictionary<string, ILog>();
 
         public static void InfoFormat(string message, object arg)
         {
@@ -123,7 +123,9 @@ namespace LorreTro
         {
             string assmblyName = callingAssembly.GetName().Name;
             if (_applicationLogs == null || !_applicationLogs.ContainsKey(assmblyName))
-                Setup(callingAssembly, out assmblyName);
+                lock (sync)
+                    if (_applicationLogs == null || !_applicationLogs.ContainsKey(assmblyName))
+                        Setup(callingAssembly, out assmblyName);
 
             return _applicationLogs[assmblyName];
         }
