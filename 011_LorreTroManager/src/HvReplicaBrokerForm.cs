@@ -181,6 +181,12 @@ namespace LorreTro.Manager
                     return;
 
                 Log.Error("Execute test cluster failed", ex);
+
+                MessageBox.Show(
+                    string.Format("Failed to add {0}: {1}", HyperVReplicaBroker, ex.Message),
+                    ProductInfo.GetProductName(),
+                    MessageBoxButtons.OK,
+                    MessageBoxIcon.Error);
             }
         }
 
