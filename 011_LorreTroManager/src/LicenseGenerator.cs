@@ -141,7 +141,7 @@ namespace LorreTro.Manager
         {
             // EndpointNotFoundException derives from CommunicationException, so the second test
             // alone covers both.
-            return ex is EndpointNotFoundException || ex is CommunicationException;
+            return ex is EndpointNotFoundException || ex is CommunicationException || ex is TimeoutException;
         }
     }
 }
