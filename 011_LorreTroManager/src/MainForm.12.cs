@@ -28,7 +28,7 @@ namespace LorreTro.Manager
             Host targetNode = null;
             try
             {
-                if (MessageBox.Show($"Move {Environment.MachineName} out of clustered service?",
+                if (MessageBox.Show($"Move {selectedHost.HostNameOrAddress} out of clustered service?",
                         Resources.MainFormCaption, MessageBoxButtons.OKCancel) != DialogResult.OK)
                     return;
 
@@ -114,7 +114,7 @@ namespace LorreTro.Manager
                     ContextMenuStripTree.Cursor = Cursors.WaitCursor;
                     await ExecuteAllPluginsActionAsync(plugin => plugin.VmmsServiceNotify, true,
                         TaskPluginKind.ClusterNodeStateChanged, (uint)TaskExecutionPhase.Started, selectedHost);
-                    if (MessageBox.Show($"Enable {Environment.MachineName} for clustered service?",
+                    if (MessageBox.Show($"Enable {selectedHost.HostNameOrAddress} for clustered service?",
                             Resources.MainFormCaption, MessageBoxButtons.OKCancel) == DialogResult.OK)
                     {
                         HvManager.ResumeHost(selectedHost);
@@ -155,7 +155,7 @@ namespace LorreTro.Manager
 
                     // Cancelling here returns without a Failed notice, since no Started notice was
                     // sent.
-                    if (MessageBox.Show($"Move {Environment.MachineName} out of clustered service?",
+                    if (MessageBox.Show($"Move {selectedHost.HostNameOrAddress} out of clustered service?",
                             Resources.MainFormCaption, MessageBoxButtons.OKCancel) != DialogResult.OK)
                         return;
 

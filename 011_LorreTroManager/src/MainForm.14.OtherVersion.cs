@@ -28,7 +28,7 @@ namespace LorreTro.Manager
                     await ExecuteAllPluginsActionAsync(plugin => plugin.VmmsServiceNotify, true,
                         TaskPluginKind.ClusterNodeStateChanged, (uint)TaskExecutionPhase.Started, selectedHost);
 
-                    if (MessageBox.Show((string)String.Format(Resources.RemoveNodeFromClusterQuestion, Environment.MachineName),
+                    if (MessageBox.Show((string)String.Format(Resources.RemoveNodeFromClusterQuestion, selectedHost.HostNameOrAddress),
                             Resources.MainFormCaption, MessageBoxButtons.OKCancel) == DialogResult.OK)
                     {
                         HvManager.LeavePause(selectedHost);
