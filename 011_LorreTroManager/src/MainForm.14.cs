@@ -17,8 +17,9 @@ namespace LorreTro.Manager
             var host = GetSelected<Host>();
             if (host != null)
             {
-                // Requires a plugin named "Hyper-V Manager"; First throws if none exists.
-                var hypervmanager = _plugins.First(p => p.GetName() == "Hyper-V Manager");
+                // Requires a plugin named "Hyper-V Manager"; nothing is shown if none exists.
+                var hypervmanager = _plugins.FirstOrDefault(p => p.GetName() == "Hyper-V Manager");
+                if (hypervmanager == null) return;
 
                 using (var frm = new ShowVirtualDisksForm(host, HvManager, hypervmanager))
                 {
