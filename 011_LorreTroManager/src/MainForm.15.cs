@@ -169,9 +169,11 @@ namespace LorreTro.Manager
 
         private void gridViewTaskList_FocusedRowChanged(object sender, FocusedRowChangedEventArgs e)
         {
-            // The focused row is cast without a null check; the details and steps grids are
+            // The focused row is cast and, when there is one, the details and steps grids are
             // rebound to that task's collections.
             BackgroundTask bt = (BackgroundTask)gridViewTaskList.GetRow(e.FocusedRowHandle);
+            if (null == bt)
+                return;
             gridControlTaskDetails.DataSource = bt.TaskDetails;
             gridViewTaskDetails.RefreshData();
 
