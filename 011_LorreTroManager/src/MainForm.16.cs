@@ -348,11 +348,17 @@ namespace LorreTro.Manager
             // The form is disabled while refreshing so the user cannot act on a half-refreshed
             // view.
             Enabled = false;
-            toolStripStatusLabel.Text = String.Empty;
-            await RefreshObjects(false, true).ConfigureAwait(false);
-            SetStatus(null, null);
-            _diskSpaceChecker.Enabled = true;
-            Enabled = true;
+            try
+            {
+                toolStripStatusLabel.Text = String.Empty;
+                await RefreshObjects(false, true).ConfigureAwait(true);
+                SetStatus(null, null);
+                _diskSpaceChecker.Enabled = true;
+            }
+            finally
+            {
+                Enabled = true;
+            }
         }
 
         private void TaskUpdatelistChanged(object sender, TaskAddedToListEventArgs args)
@@ -428,6 +434,7 @@ namespace LorreTro.Manager
             // when IsClosingActions returns false.
             if (!(e.Cancel = ch.IsClosingActions(HvManager.TaskList.ToArray().Any(t => t.GeneralStatus == BackgroundTaskStatus.InProgress))))
             {
+                e.Cancel = true;
                 Log.Info("Application Stopped");
                 // The selection handler is detached first, so teardown does not start a new
                 // refresh.
@@ -441,6 +448,8 @@ namespace LorreTro.Manager
                 var closeHyperV = Task.Factory.StartNew(HvManager.Close);
                 var stopWatchers = _vmUpdateManager.StopWatchers();
                 await Task.WhenAll(closeHyperV, stopWatchers);
+                FormClosing -= OnClosing;
+                Close();
             }
         }
 
