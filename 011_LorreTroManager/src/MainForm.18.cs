@@ -74,7 +74,7 @@ namespace LorreTro.Manager
 					{
 						// Monitoring of the host is stopped before its record changes. It is
 						// restarted only after the stored record is updated.
-						await _vmUpdateManager.StopWatcher(host).ConfigureAwait(false);
+						await _vmUpdateManager.StopWatcher(host);
 						host.Update(string.Empty, addDialog.ObjectName, addDialog.User, Secrets.Encrypt(addDialog.Password, true));
 					}
 					else
@@ -101,7 +101,7 @@ namespace LorreTro.Manager
 					else if (host != null)
 					{
 						_vmUpdateManager.Info.UpdateHost(host);
-						await _vmUpdateManager.StartWatcher(host).ConfigureAwait(false);
+						await _vmUpdateManager.StartWatcher(host);
 					}
 					else
 					{
@@ -110,7 +110,7 @@ namespace LorreTro.Manager
 						throw new NotSupportedException("Unknown object type");
 					}
 
-					await RefreshObjects(resetData: false).ConfigureAwait(false);
+					await RefreshObjects(resetData: false);
 				}
 			}
 			catch (Exception ex)
