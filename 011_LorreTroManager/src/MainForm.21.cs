@@ -155,7 +155,7 @@ namespace LorreTro.Manager
                 vmService.ShowDialog();
                 // The objects are reloaded only when the dialog reports that changes were applied.
                 if (vmService.ChangesApplied)
-                    await RefreshObjects(false, false).ConfigureAwait(false);
+                    await RefreshObjects(false, false);
             }
         }
 
