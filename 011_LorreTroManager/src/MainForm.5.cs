@@ -23,13 +23,13 @@ namespace LorreTro.Manager
             catch (ManagementException mex)
             {
                 // A service already shutting down, or access denied, is only reported to the user.
-                // Other WMI errors rethrow from this async void handler.
+                // Other WMI errors are logged.
                 if (mex.ErrorCode == ManagementStatus.ShuttingDown)
                     MessageBox.Show(Resources.VMServiceAlreadyStopped, Resources.Informations, MessageBoxButtons.OK, MessageBoxIcon.Information);
                 else if (mex.ErrorCode == ManagementStatus.AccessDenied)
                     MessageBox.Show(mex.Message, Resources.Warning, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 else
-                    throw;
+                    Log.Error(mex);
             }
             catch (Exception ex)
             {
