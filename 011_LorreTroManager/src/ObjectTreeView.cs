@@ -135,7 +135,11 @@ namespace LorreTro.Manager
 						{
 							//this happens when CancellationToken _ctsBuildVmList was cancellated by previous task
 							// but new CancellationToken was not yet assigned
-							nodeChangedToken.ThrowIfCancellationRequested();
+							if (nodeChangedToken.IsCancellationRequested)
+							{
+								lock (_syncTaskVmInfoList) _taskVmInfoList = null;
+								nodeChangedToken.ThrowIfCancellationRequested();
+							}
 
 							// restart just for current action
 							_ctsBuildVmList = new CancellationTokenSource();
@@ -171,9 +175,9 @@ namespace LorreTro.Manager
 
 		public void UpdateSelectedHosts()
 		{
-			// Runs on the UI scheduler so the tree selection can be read directly; the cached
+			// Runs on the UI thread so the tree selection can be read directly; the cached
 			// fields it sets are what the background VM list query reads.
-			_uiFactory.StartNew(() =>
+			Action update = () =>
 			{
 				_selectedHosts.Clear();
 
@@ -193,13 +197,15 @@ namespace LorreTro.Manager
 					set.AddRange(_selectedDatacenter.Clusters.SelectMany(c => c.Hosts).ToArray());
 					_selectedHosts.AddRange(set);
 				}
-			});
+			};
+			if (InvokeRequired) _uiFactory.StartNew(update);
+			else update();
 		}
 
 		internal void ResetSelectedVmInfoList()
 		{
-			// The host cache is refreshed asynchronously on the UI scheduler, so it may still hold
-			// the previous selection when a new VM list task starts right after.
+			// Off the UI thread the host cache is refreshed asynchronously on the UI scheduler, so it
+			// may still hold the previous selection when a new VM list task starts right after.
 			UpdateSelectedHosts();
 			lock (_syncTaskVmInfoList)
 			{
