@@ -88,7 +88,19 @@ namespace LorreTro.Manager
 
         private async Task GetStoragePathsForVm(VMInfo vmInfo)
         {
-            var vhdsPaths = await Task.Run(() => _hyperVManager.GetVirtualDiskPaths(_host, vmInfo.VmId));
+            var vhdsPathsTask = Task.Run(() => _hyperVManager.GetVirtualDiskPaths(_host, vmInfo.VmId));
+            try
+            {
+                await vhdsPathsTask;
+            }
+            catch (Exception ex)
+            {
+                // A VM whose disk paths cannot be read is logged and skipped.
+                Log.WarnFormat("GetVirtualDiskPaths failed: {0}", ex.Message);
+                Log.WarnFormat("Virtual machine: '{0}' ignored.", vmInfo.VmName);
+                return;
+            }
+            var vhdsPaths = vhdsPathsTask.Result;
             foreach (var vhdPath in vhdsPaths)
             {
                 try
