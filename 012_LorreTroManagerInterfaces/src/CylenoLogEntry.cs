@@ -38,7 +38,7 @@ namespace LorreTro.Manager.Interfaces
                 for (int i = 0; i < DataCount; i++)
                 {
                     if (record.Properties.Count > i)
-                        Data[i] = record.Properties[i].Value.ToString();
+                        Data[i] = record.Properties[i].Value?.ToString();
                     else
                     {
                         break;
