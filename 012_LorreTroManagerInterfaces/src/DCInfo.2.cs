@@ -26,6 +26,8 @@ namespace LorreTro.Manager.Interfaces
 		private static List<Datacenter> _dcs;
 
 		private static DateTime _lastDateModified;
+		private static bool? _lastRemoveClusterNodes;
+		private static bool _loadFailed;
 		private static readonly object SyncSave = new object();
 		/// <summary>
 		/// Only logs the free-edition limit; the two-host limit itself is applied in Load.
@@ -273,15 +275,16 @@ namespace LorreTro.Manager.Interfaces
 		}
 
 		/// <summary>
-		/// The file is read again only when its last write time changes; otherwise the cached list
+		/// The file is read again only when its last write time or removeClusterNodes changes; otherwise the cached list
 		/// is reused.
 		/// </summary>
 		public static DCinfo Load(bool removeClusterNodes = true)
 		{
 			var file = new FileInfo(FileName);
-			if (_lastDateModified != file.LastWriteTime)
+			if (_lastDateModified != file.LastWriteTime || _lastRemoveClusterNodes != removeClusterNodes)
 			{
 				_dcs = LoadRaw(removeClusterNodes);
+				_lastRemoveClusterNodes = removeClusterNodes;
 				// The free edition drops all clusters and keeps only the first two hosts in file
 				// order, counted across every datacenter.
 				if (LicHelper.IsFreeVersion)
@@ -547,6 +550,7 @@ namespace LorreTro.Manager.Interfaces
 		private static List<Datacenter> LoadRaw(bool removeClusterNodes)
 		{
 			var result = new List<Datacenter>();
+			_loadFailed = false;
 			try
 			{
 				using (var fs = new FileStream(FileName, FileMode.Open, FileAccess.Read, FileShare.Read))
@@ -579,6 +583,7 @@ namespace LorreTro.Manager.Interfaces
 					catch (Exception ex)
 					{
 						Log.Warn("Failed to deserialize. Reason: " + ex.Message);
+						_loadFailed = true;
 					}
 
 				}
@@ -608,6 +613,11 @@ namespace LorreTro.Manager.Interfaces
 		{
 			lock (SyncSave)
 			{
+				if (_loadFailed)
+				{
+					Log.Warn("Data file could not be read; it is not overwritten.");
+					return;
+				}
 				using (var fs = new FileStream(FileName, FileMode.Create, FileAccess.Write,
 			        FileShare.None))
 				{
