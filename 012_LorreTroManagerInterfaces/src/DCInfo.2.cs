@@ -606,8 +606,8 @@ namespace LorreTro.Manager.Interfaces
 			return result;
 		}
 		/// <summary>
-		/// The file is truncated before serializing, so a failed write leaves it partly written or
-		/// empty.
+		/// The list is serialized in memory first, so a failed serialization leaves the file as it
+		/// was and reaches the caller.
 		/// </summary>
 		private static void SaveRaw()
 		{
@@ -618,18 +618,21 @@ namespace LorreTro.Manager.Interfaces
 					Log.Warn("Data file could not be read; it is not overwritten.");
 					return;
 				}
-				using (var fs = new FileStream(FileName, FileMode.Create, FileAccess.Write,
-			        FileShare.None))
+				using (var ms = new MemoryStream())
 				{
 					var bf = new BinaryFormatter();
 					try
 					{
-						bf.Serialize(fs, _dcs);
+						bf.Serialize(ms, _dcs);
 					}
 					catch (Exception ex)
 					{
 						Log.Warn("Failed to serialize. Reason: " + ex.Message);
+						throw;
 					}
+					using (var fs = new FileStream(FileName, FileMode.Create, FileAccess.Write,
+				        FileShare.None))
+						ms.WriteTo(fs);
                 } 
 			}
 		}
