@@ -88,6 +88,7 @@ namespace LorreTro.Manager.Interfaces
                             if (hostFromCache != null && hostFromCache.DatacenterId == host.DatacenterId)
                             {
                                 hostsToRemove.Add(host);
+                                hostFromCache.Datacenter = dc;
                                 hostsToAdd.Add(hostFromCache);
                             }
                             else
