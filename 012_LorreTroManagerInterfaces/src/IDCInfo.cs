@@ -69,7 +69,6 @@ namespace LorreTro.Manager.Interfaces
         [OperationContract]
         void SetClusterNodes(System.Guid clusterId, ICollection<Host> nodes);
 
-        [OperationContract]
         void SetWcfErrorHandler(System.Action<System.Exception> errorHandler);
 
         [OperationContract]
