@@ -217,7 +217,7 @@ namespace LorreTro.Manager.Interfaces
         }
 
         /// <summary>
-        /// Copies the <paramref name="diskPath"/> to <paramref name="templateDiskPath"/>.
+        /// Moves the <paramref name="diskPath"/> to <paramref name="templateDiskPath"/>.
         /// </summary>
         /// <param name="diskPath">The path of disk object to copy.</param>
         /// <param name="templateDiskPath">The destination path.</param>
@@ -226,6 +226,7 @@ namespace LorreTro.Manager.Interfaces
         {
             FileUtilities.CopyFile(new FileInfo(diskPath),new FileInfo(templateDiskPath),
                                    CopyFileFlags.Default, ct);
+            File.Delete(diskPath);
         }
 
         #endregion
