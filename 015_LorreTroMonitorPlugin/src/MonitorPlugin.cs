@@ -412,11 +412,12 @@ namespace LorreTro.Monitor.Plugin
         /// <param name="counter">Counter type</param>
         /// <param name="isCritical">Alarm level (Warning is 0)</param>
         /// <param name="threshold">Threshold</param>
-        private void GenerateTrendAlarm(CounterType counter, bool isCritical, float threshold)
+        /// <param name="isVm">The trend is of the selected VM's data, not of the host's</param>
+        private void GenerateTrendAlarm(CounterType counter, bool isCritical, float threshold, bool isVm)
         {
             // The selection is read once into a local so the host/VM branch, the per-VM dictionary
             // and the notification all refer to the same VM.
-            var vm = _selectedVm;
+            var vm = isVm ? _selectedVm : null;
             if (vm != null)
             {
                 Dictionary<CounterType, DateTime> vmAlarmTime;
@@ -525,9 +526,9 @@ namespace LorreTro.Monitor.Plugin
         {
             ct.ThrowIfCancellationRequested();
 
-            // Only the charts for the current mode are cleared here, but the refill below always
-            // writes to the host charts in _chartDict.
-            foreach (ChartControl chartControl in _selectedVm != null ? _chartDictVm.Values : _chartDict.Values)
+            // The host charts are always cleared because the refill below always writes to them;
+            // the VM charts are cleared too when a VM is selected.
+            foreach (ChartControl chartControl in _selectedVm != null ? _chartDictVm.Values.Concat(_chartDict.Values) : _chartDict.Values)
                 ClearChart(chartControl);
 
             try
@@ -600,7 +601,7 @@ namespace LorreTro.Monitor.Plugin
             // series is left empty.
             if (previousPoints.Count > 1)
             {
-                bool isVm = _selectedVm != null;
+                bool isVm = _selectedVm != null && !_chartDict.ContainsValue(chartControl);
                 // Least-squares fit of degree ApproxDegree (1, a straight line) over every plotted
                 // point. A zero determinant means the system has no unique solution, for example
                 // when all timestamps are equal, and in that case no trend is drawn.
@@ -639,12 +640,12 @@ namespace LorreTro.Monitor.Plugin
                         // disabled and never fires.
                         float threshold = _trendWarnings[isVm ? 2 : 0][(int)counterType];
                         if (val > threshold && threshold != 0)
-                            GenerateTrendAlarm(counterType, true, threshold);
+                            GenerateTrendAlarm(counterType, true, threshold, isVm);
                         else
                         {
                             threshold = _trendWarnings[1 + (isVm ? 2 : 0)][(int)counterType];
                             if (val > threshold && threshold != 0)
-                                GenerateTrendAlarm(counterType, false, threshold);
+                                GenerateTrendAlarm(counterType, false, threshold, isVm);
                         }
                     }
                 }
