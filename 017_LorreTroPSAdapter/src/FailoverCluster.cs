@@ -89,7 +89,7 @@ namespace LorreTro.PSAdapter
                 PowerShellConnector.ThrowExceptionIfError(failoverClusterPipeline,
                     string.Format(errorMessage, domain, _psConnector.GetComputerName()));
                 // Only the first output item is returned.
-                var obj = failoverClusterPipeline.Output.Read().BaseObject;
+                var obj = failoverClusterPipeline.Output.Read();
                 var clusterResult = obj as PSObject;
 
                 return clusterResult;
