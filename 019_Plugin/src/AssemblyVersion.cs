@@ -14,10 +14,10 @@ internal class AssemblyVersion
     public const string ManagerPlusProductFolderName = "galtavex Manager for Hyper-V PLUS";
     public const string ManagerProductName = "galtavex Manager";
     /// <summary>
-    /// Concatenation gives "galtavex galtavex Manager for Hyper-V", since ManagerProductName
-    /// already starts with Company.
+    /// Concatenation gives "galtavex Manager for Hyper-V"; Company is not prepended, since
+    /// ManagerProductName already starts with it.
     /// </summary>
-    public const string ManagerProductFolderName = Company + " " + ManagerProductName + ProductSuffix;
+    public const string ManagerProductFolderName = ManagerProductName + ProductSuffix;
 
     public const string AntivirusName = "galtavex Antivirus Agent";
     public const string UpdatingName = "galtavex Update Service";
