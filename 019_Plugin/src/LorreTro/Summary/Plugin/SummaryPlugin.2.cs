@@ -123,10 +123,10 @@ namespace LorreTro.Summary.Plugin
                         // added, so the last host that reports them wins.
                         clusterInfo.NodeCount = clusterInformation.ClusterStatus.CurrentNodes;
 
-                        // Active and down nodes are added for every host, so hosts reporting the
-                        // same cluster add the same nodes again.
-                        clusterInfo.NodesActiveCount += clusterInformation.ClusterStatus.ActiveNodes;
-                        clusterInfo.NodesDownCount += clusterInformation.ClusterStatus.DownNodes;
+                        // Active and down nodes are assigned like the node count, so hosts
+                        // reporting the same cluster do not add the same nodes again.
+                        clusterInfo.NodesActiveCount = clusterInformation.ClusterStatus.ActiveNodes;
+                        clusterInfo.NodesDownCount = clusterInformation.ClusterStatus.DownNodes;
 
                         clusterInfo.CSVCount = clusterInformation.ClusterStatus.CSVCount;
                     }
@@ -209,10 +209,9 @@ namespace LorreTro.Summary.Plugin
                             clusterInfo.StorageTotal += clusterInformation.CurrentClusterStorage.TotalStorage;
                         }
 
-                        // VM state counts are added only when the host reports ClusterStatus, but
-                        // VMsCount above is added whenever the VM list exists, so the per-state
-                        // sums can fall short of VMsCount.
-                        if (clusterInformation.ClusterStatus != null)
+                        // VM state counts are added whenever the VM list exists, matching how
+                        // VMsCount above is added.
+                        if (vmList != null)
                         {
 
                             clusterInfo.VMsActiveCount += activeVMs;
