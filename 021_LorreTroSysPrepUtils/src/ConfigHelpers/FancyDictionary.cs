@@ -129,8 +129,14 @@ namespace LorreTro.SysPrepUtils.ConfigHelpers
 
 		public UInt16 GetUInt16(string key, UInt16 defaultValue)
 		{
-			// Text above 32767 fails Int16 parsing, so only the default can supply larger values.
-			return (UInt16)GetInt16(key, (Int16)defaultValue);
+			// Text outside the UInt16 range fails parsing and yields the default.
+			string val;
+			UInt16 valUInt16;
+			if (!_props.TryGetValue(key, out val) || !UInt16.TryParse(val, out valUInt16))
+			{
+				return defaultValue;
+			}
+			return valUInt16;
 		}
 
         public bool GetBoolean(string key, bool defaultValue)

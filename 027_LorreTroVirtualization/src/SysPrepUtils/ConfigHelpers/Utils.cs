@@ -132,9 +132,12 @@ namespace LorreTro.Virtualization.SysPrepUtils.ConfigHelpers
 
         public UInt16 GetUInt16(string key, UInt16 defaultValue)
         {
-            // Same scheme for 16 bits: "40000" fails Int16.TryParse and yields the default, while
-            // "-1" comes back as 65535.
-            return (UInt16)GetInt16(key, (Int16)defaultValue);
+            // Text outside the UInt16 range fails parsing and yields the default.
+            string value;
+            UInt16 ret;
+            if (!_props.TryGetValue(key, out value) || !UInt16.TryParse(value, out ret))
+                return defaultValue;
+            return ret;
         }
 
         public Boolean GetBoolean(string key, Boolean defaultValue)
