@@ -28,7 +28,7 @@ namespace LorreTro.SysPrepUtils
 
             if (security == null)
             {
-                security = GetSecurity(fs, Path.GetDirectoryName(dirPath));
+                security = GetSecurity(fs, dirPath);
             }
 
             var nfo = new NewFileOptions {Compressed = false, CreateShortNames = true, SecurityDescriptor = security};
@@ -47,7 +47,7 @@ namespace LorreTro.SysPrepUtils
         {
             var attribs = fs.GetAttributes(sourceFilePath);
             using (var sourceFile = fs.OpenFile(sourceFilePath, FileMode.Open, FileAccess.Read))
-            using (var localFile = File.OpenWrite(destFilePath))
+            using (var localFile = File.Create(destFilePath))
             {
                 sourceFile.CopyTo(localFile);
             }
