@@ -192,7 +192,7 @@ namespace LorreTro.UI
 				if (!ShowBorder)
 				{
 					ComponentPanel.Controls.Add(_childComponent);
-					_childComponent.Location=new Point(XControlOffset,YControlOffset);
+					_childComponent.Location=new Point(0,0);
 					this.Height = ComponentPanel.Height + HeaderPanel.Height;
 				}
 				else
