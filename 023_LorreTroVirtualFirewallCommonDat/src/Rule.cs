@@ -332,7 +332,6 @@ namespace LorreTro.VirtualFirewall.CommonDataTypes
             return sizeof(Int32) +
                     sizeof(byte) +
                     new Guid().ToByteArray().Length +
-                    sizeof(Int32) +
                     sizeof(byte) +
                     sizeof(byte) +
                     sizeof(byte) +
