@@ -18,7 +18,7 @@ namespace LorreTro.VirtualFirewall.CommonDataTypes
 			{
 				nCompare = 0;
 			}
-			else if (x.Action == RuleAction.Allow)
+			else if (x.Action == RuleAction.Allow || y.Action == RuleAction.Block)
 			{
 				nCompare = 1;
 			}
