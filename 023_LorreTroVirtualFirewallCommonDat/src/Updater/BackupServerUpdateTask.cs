@@ -30,11 +30,11 @@ namespace LorreTro.VirtualFirewall.CommonDataTypes.Updater
         }
 
         /// <summary>
-        /// Uses the base object hash, so equal tasks may still land in different hash buckets.
+        /// Hashes the server name case-insensitively, matching Equals.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return ServerName == null ? 0 : StringComparer.CurrentCultureIgnoreCase.GetHashCode(ServerName);
         }
 
 
