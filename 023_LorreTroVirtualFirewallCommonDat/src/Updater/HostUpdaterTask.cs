@@ -29,7 +29,7 @@ namespace LorreTro.VirtualFirewall.CommonDataTypes.Updater
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return HostId.GetHashCode() ^ Type.GetHashCode();
         }
 
 
