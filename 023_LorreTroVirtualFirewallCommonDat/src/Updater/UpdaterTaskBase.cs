@@ -46,12 +46,11 @@ namespace LorreTro.VirtualFirewall.CommonDataTypes.Updater
         }
 
         /// <summary>
-        /// Equal tasks can get different hash codes here, so hashed collections may hold duplicates
-        /// that Equals treats as one.
+        /// The hash code derives from Type alone, so tasks that Equals treats as one share it.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return Type.GetHashCode();
         }
 
 
