@@ -1,10 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.Serialization;
 
 namespace LorreTro.VirtualFirewall.CommonDataTypes
 {
     [CollectionDataContract(Name = "VirtualMachines", ItemName = "VirtualMachine")]
-    public class VMInformationDtoList : IExtensibleDataObject
+    public class VMInformationDtoList : List<VMInformationDto>, IExtensibleDataObject
     {
         public ExtensionDataObject ExtensionData { get; set; }
     }
