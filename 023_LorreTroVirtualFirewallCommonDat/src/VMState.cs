@@ -132,8 +132,7 @@ namespace LorreTro.VirtualFirewall.CommonDataTypes
             int objectEnd = offset;
             objectEnd += EncodedObjectBase<VMState>.Encode( CurrentVersion, binaryData, objectEnd );
             objectEnd += EncodedObjectBase<VMState>.Encode( _vmState, binaryData, objectEnd );
-            // Returns the bytes written, 5 for version 1, unlike VMsIPData, which returns the end
-            // position.
+            // Returns the bytes written, 5 for version 1.
             return objectEnd - offset;
         }
 

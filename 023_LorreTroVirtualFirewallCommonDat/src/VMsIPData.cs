@@ -59,8 +59,10 @@ namespace LorreTro.VirtualFirewall.CommonDataTypes
                         objectEnd += Encode( 0, binaryData, objectEnd );
                 }
             }
+            else
+                objectEnd += Encode( 0, binaryData, objectEnd );
 
-            return objectEnd;
+            return objectEnd - offset;
         }
 
         public override int FromByteArray( byte[] binaryData, int offset )
@@ -97,9 +99,7 @@ namespace LorreTro.VirtualFirewall.CommonDataTypes
                 IPData.Add( id, listIP );
             }
 
-            // Returns the absolute position after the last byte read, not the number of bytes
-            // read.
-            return objectEnd;
+            return objectEnd - offset;
         }
 
     }
