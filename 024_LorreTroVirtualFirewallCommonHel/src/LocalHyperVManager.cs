@@ -880,8 +880,7 @@ namespace LorreTro.VirtualFirewall.CommonHelper
                                             dvd["Parent"] = dvdDrive;
                                             dvd[GetConnectionProperty(isV2Namespace)] = new[] { dvdDriveInfo.Connection };
 
-                                            AddVirtualSystemResources(vm, new[] { dvd.GetText(TextFormat.WmiDtd20) });
-                                            return true;
+                                            return AddVirtualSystemResources(vm, new[] { dvd.GetText(TextFormat.WmiDtd20) }) != null;
                                         }
                                     }
                                 }
@@ -915,8 +914,7 @@ namespace LorreTro.VirtualFirewall.CommonHelper
                                     dvd["Parent"] = dvdDrive;
                                     dvd[GetConnectionProperty(isV2Namespace)] = new[] { dvdDriveInfo.Connection };
 
-                                    AddVirtualSystemResources(vm, new[] { dvd.GetText(TextFormat.WmiDtd20) });
-                                    return true;
+                                    return AddVirtualSystemResources(vm, new[] { dvd.GetText(TextFormat.WmiDtd20) }) != null;
                                 }
                             }
                         }
@@ -1091,7 +1089,7 @@ namespace LorreTro.VirtualFirewall.CommonHelper
             var dvDrives = vmResources.GetResources(ResourceType.DVDdrive, controller).ToList();
             // With an address, at most one drive is returned. A missing match gives null, which is
             // filtered out, so the result is an empty list.
-            var result = (dvdDriveAddress < 0 ? vmResources.GetResources(ResourceType.DVDdrive, controller) : new[] { dvDrives.FirstOrDefault(mo => Convert.ToInt32(mo["Address"]) == dvdDriveAddress) })
+            var result = (dvdDriveAddress < 0 ? vmResources.GetResources(ResourceType.DVDdrive, controller) : new[] { dvDrives.FirstOrDefault(mo => Convert.ToInt32(mo[WMI.IsVirtualizationV2NamespaceObject(mo) ? "AddressOnParent" : "Address"]) == dvdDriveAddress) })
                              .Where(dvd => null != dvd).ToList();
             return result;
         }
@@ -1106,14 +1104,15 @@ namespace LorreTro.VirtualFirewall.CommonHelper
                 }
 
                 // Without a requested connection, any media is removed. With one, media is removed
-                // only on a case-insensitive path match. True is returned whenever a disk is
-                // present, even if nothing was removed.
+                // only on a case-insensitive path match. True is returned only when media was
+                // removed.
                 if (string.IsNullOrEmpty(dvdConnection) ||
                     String.Compare(GetConnection(virtualDisk), dvdConnection, StringComparison.OrdinalIgnoreCase) == 0)
                 {
                     RemoveVirtualSystemResources(vm, new[] { virtualDisk.Path.Path });
+                    return true;
                 }
-                return true;
+                return false;
             }
         }
 

@@ -1166,13 +1166,13 @@ namespace LorreTro.Virtualization
                 // drive.
                 if (virtualDisk == null) return false; //dvd has empty drive
                 // With no connection given, any disk is ejected. Otherwise only a disk whose path
-                // matches, ignoring case, is removed, and true is still returned when the paths
-                // differ.
+                // matches, ignoring case, is removed; true is returned only when one was removed.
                 if(string.IsNullOrEmpty(dvdConnection) || string.Compare(virtualDisk.GetConnection(), dvdConnection, StringComparison.OrdinalIgnoreCase) == 0)
                 {
                     await RemoveVirtualSystemResourcesAsync(vmPath, new[] {virtualDisk.Path.Path}).ConfigureAwait(false);
+                    return true;
                 }
-                return true;
+                return false;
             }
         }
 
