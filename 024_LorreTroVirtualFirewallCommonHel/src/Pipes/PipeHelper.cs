@@ -226,8 +226,17 @@ namespace LorreTro.VirtualFirewall.CommonHelper.Pipes
                 {
                     if (stopEvent != null)
                     {
-                        stopEvent.Close();
-                        stopEvent = null;
+                        // Signal the server loop to leave before the event is released.
+                        stopEvent.Set();
+                        if (threadPipe != null && threadPipe != Thread.CurrentThread)
+                        {
+                            threadPipe.Join(1000);
+                        }
+                        if (threadPipe == null || !threadPipe.IsAlive)
+                        {
+                            stopEvent.Close();
+                            stopEvent = null;
+                        }
                     }
                 }
                 // indicate that the instance has been disposed.
