@@ -39,7 +39,9 @@ namespace LorreTro.VirtualFirewall.CommonHelper
             Saving,
             Stopping,
             Deleted,
-            Pausing
+            Pausing,
+            Quiesce = 9,
+            Offline = 6
         }
 
         /// <summary>
@@ -628,7 +630,7 @@ namespace LorreTro.VirtualFirewall.CommonHelper
         /// </summary>
         public void Pause(ManagementScope scope)
         {
-            this.SetVMState(scope, OperationalStatuses.Paused);
+            this.SetVMState(scope, OperationalStatuses.Quiesce);
         }
 
         /// <summary>
@@ -711,12 +713,12 @@ namespace LorreTro.VirtualFirewall.CommonHelper
         }
 
         /// <summary>
-        /// Requests state 32769 (Suspended). ApplyVirtualSystemSnapshot depends on this returning
-        /// true before it touches the machine.
+        /// Requests state 6 (Offline), the saved state in the v2 namespace. ApplyVirtualSystemSnapshot
+        /// depends on this returning true before it touches the machine.
         /// </summary>
         public bool SuspendMachine(ManagementScope scope)
         {
-            return this.SetVMState(scope, OperationalStatuses.Suspended);
+            return this.SetVMState(scope, OperationalStatuses.Offline);
         }
 
         /// <summary>
@@ -800,6 +802,7 @@ namespace LorreTro.VirtualFirewall.CommonHelper
                             }
                             else if ((uint)outParams["ReturnValue"] == 0)
                             {
+                                result = true;
                                 Logger.WriteInfo(string.Format(CultureInfo.InvariantCulture, "Snapshot successfully renamed for VM: {0}", Name));
                             }
                             else
