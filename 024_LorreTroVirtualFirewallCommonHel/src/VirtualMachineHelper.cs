@@ -103,13 +103,13 @@ namespace LorreTro.VirtualFirewall.CommonHelper
                 i++;
             }
 
-            using ( ManagementBaseObject outParam = _managementObject.InvokeMethod( binder.Name, inParams,
+            ManagementBaseObject outParam = _managementObject.InvokeMethod( binder.Name, inParams,
                                                                                     new InvokeMethodOptions
                                                                                     {
                                                                                         Timeout = TimeSpan.FromSeconds(
                                                                                             1 )
-                                                                                    } ) )
-            using ( InvokeResult ir = new InvokeResult() )
+                                                                                    } );
+            InvokeResult ir = new InvokeResult();
             {
                 ir.WmiReturnCode = (LorreTro.WMI.WmiReturnCode) outParam[ "ReturnCode" ];
                 ir.Job = (Job) outParam[ "Job" ];

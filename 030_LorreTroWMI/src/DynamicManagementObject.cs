@@ -38,13 +38,13 @@ namespace LorreTro.WMI
                 i++;
             }
 
-            using ( ManagementBaseObject outParam = _managementObject.InvokeMethod( binder.Name, inParams,
+            ManagementBaseObject outParam = _managementObject.InvokeMethod( binder.Name, inParams,
                                                                                     new InvokeMethodOptions
                                                                                     {
                                                                                         Timeout = TimeSpan.FromSeconds(
                                                                                             1 )
-                                                                                    } ) )
-            using ( InvokeResult ir = new InvokeResult() )
+                                                                                    } );
+            InvokeResult ir = new InvokeResult();
             {
                 ir.WmiReturnCode = (WmiReturnCode) outParam[ "ReturnCode" ];
                 ir.Job = (Job) outParam[ "Job" ];
