@@ -183,6 +183,10 @@ namespace LorreTro.VirtualFirewall.CommonUIItems.RemoteInstaller
         /// </summary>
         private void Installer_StateChanged(RemoteInstaller installer)
         {
+            // A worker that outlives the form, e.g. one whose abort by Stop lands later, reports
+            // into nothing.
+            if (IsDisposed)
+                return;
             if (serversListView.InvokeRequired)
             {
                 this.Invoke(new Action<RemoteInstaller>(Installer_StateChanged), new object[] { installer });

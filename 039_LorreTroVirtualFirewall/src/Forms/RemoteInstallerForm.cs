@@ -41,7 +41,10 @@ namespace LorreTro.VirtualFirewall.Forms
 
         private void Installer_StateChanged(RemoteInstaller installer)
         {
-            // Installers report from their worker threads.
+            // Installers report from their worker threads; one that outlives the form reports into
+            // nothing.
+            if (IsDisposed)
+                return;
             if (InvokeRequired)
             {
                 Invoke(new Action<RemoteInstaller>(Installer_StateChanged), installer);
