@@ -342,7 +342,7 @@ namespace LorreTro.VirtualFirewall.CommonUIItems.RemoteInstaller
         /// </summary>
         private void hostsDataGridView_CellContentClick(object sender, DataGridViewCellEventArgs e)
         {
-            if (e.ColumnIndex == 2)
+            if (e.RowIndex >= 0 && e.ColumnIndex == 2)
             {
                 var chkCell = (DataGridViewCheckBoxCell)hostsDataGridView.Rows[e.RowIndex].Cells[e.ColumnIndex];
                 var newChkCellValue = !(bool)chkCell.Value;
