@@ -19,9 +19,8 @@ namespace LorreTro.VirtualFirewall.CommonUIItems.Wizard.Pages
         /// </summary>
         public BasePage()
         {
-            // The parameterless constructor leaves wd and information null, so ToString and
-            // anything reading Information throws until the page is built through another
-            // constructor.
+            // The parameterless constructor leaves wd and information null, so anything reading
+            // Information gets null until the page is built through another constructor.
             InitializeComponent();
         }
 
@@ -740,7 +739,7 @@ namespace LorreTro.VirtualFirewall.CommonUIItems.Wizard.Pages
         /// <returns>The page information</returns>
         public override string ToString()
         {
-            return information.ToString();
+            return information?.ToString() ?? base.ToString();
         }
 
         #endregion
