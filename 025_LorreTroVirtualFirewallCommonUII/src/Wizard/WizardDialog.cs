@@ -317,6 +317,10 @@ namespace LorreTro.VirtualFirewall.CommonUIItems.Wizard
         public void PagesClear()
         {
             PagesList.Clear();
+            haveStartPage = false;
+            if (actualPage != null)
+                actualPage.PageDeactivate();
+            actualPage = null;
         }
 
         /// <summary>
