@@ -83,13 +83,13 @@ namespace LorreTro.Virtualization
         }
 
         /// <summary>
-        /// Builds an unsaved Msvm_ResourcePoolSettingData; the returned object is disposed by the
-        /// using block before the caller receives it.
+        /// Builds an unsaved Msvm_ResourcePoolSettingData; the caller owns the returned object
+        /// and disposes it.
         /// </summary>
         public static ManagementObject CreateInstance(ManagementScope scope, string poolId, string elementName,
             ResourceType resourceType, string baseResourceSubType, string otherResourceType = null, string notes = null)
         {
-            using (var settings = WmiHelper.CreateClassInstance(scope, "Msvm_ResourcePoolSettingData"))
+            var settings = WmiHelper.CreateClassInstance(scope, "Msvm_ResourcePoolSettingData");
             {
                 settings[WmiMemberNames.PoolId] = poolId;
                 settings[WmiMemberNames.ElementName] = elementName;
@@ -207,9 +207,9 @@ namespace LorreTro.Virtualization
 
         internal static ManagementObject GetResourcePool(ManagementScope scope, ResourceType resourceType, string poolId = null)
         {
-            // The returned pool is disposed by the using block before the caller receives it.
-            using (var pool = WmiHelper.GetFirstWmiObject(scope, "Msvm_ResourcePool",
-                string.Format("{0} = {1} AND {2}", WmiMemberNames.ResourceType, (ushort)resourceType, CreatePoolIdFilter(poolId))))
+            // The returned pool is owned by the caller, which disposes it.
+            var pool = WmiHelper.GetFirstWmiObject(scope, "Msvm_ResourcePool",
+                string.Format("{0} = {1} AND {2}", WmiMemberNames.ResourceType, (ushort)resourceType, CreatePoolIdFilter(poolId)));
             {
                 return pool;
             }
