@@ -89,6 +89,8 @@ namespace LorreTro.Virtualization
             if (IsDeleted)
             {
                 await VirtualSwitchManagementService.DeleteSanAsync(scope, InitialConfig.SanName).ConfigureAwait(false);
+                // The SAN no longer exists on the host.
+                InitialConfig = null;
                 return;
             }
 
@@ -100,6 +102,8 @@ namespace LorreTro.Virtualization
                     : null, Notes, !HostResources.SequenceEqual(InitialConfig.HostResources)
                         ? HostResources
                         : null).ConfigureAwait(false);
+            // After modification the current state becomes the baseline for later edits.
+            InitialConfig = new SanInfo(SanName, Notes, HostResources, true);
         }
 
         /// <summary>
