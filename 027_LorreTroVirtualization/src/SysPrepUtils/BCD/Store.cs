@@ -37,8 +37,8 @@ namespace LorreTro.Virtualization.SysPrepUtils.BCD
 			_storePath = storePath;
 			_scope = scope;
 
-			// Every failure, including a missing or unreadable file, is logged and swallowed, so
-			// construction always succeeds and _store can remain null.
+			// Every failure, including a missing or unreadable file, is logged and rethrown, so
+			// construction fails rather than leaving _store null.
 			try
 			{
 				if( !File.Exists( storePath ) )
@@ -63,6 +63,7 @@ namespace LorreTro.Virtualization.SysPrepUtils.BCD
 			catch( Exception ex )
 			{
 				Log.Error( ex );
+				throw;
 			}
 		}
 
