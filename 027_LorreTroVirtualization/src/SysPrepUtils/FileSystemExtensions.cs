@@ -24,7 +24,7 @@ using System.Reflection;
         public static void CreateDir(this IFileSystem fs, string dirPath, RawSecurityDescriptor security = null)
         {
             var ntfs = fs as NtfsFileSystem;
-            if (security == null) security = GetSecurity(fs, Path.GetDirectoryName(dirPath));
+            if (security == null) security = GetSecurity(fs, dirPath);
             var options = new NewFileOptions { Compressed = false, CreateShortNames = true, SecurityDescriptor = security };
 
             if (ntfs != null) ntfs.CreateDirectory(dirPath, options);
@@ -36,7 +36,7 @@ using System.Reflection;
             var attributes = fs.GetAttributes(sourceFilePath);
 
             using (var s = fs.OpenFile(sourceFilePath, FileMode.Open, FileAccess.Read))
-            using (var d = File.OpenWrite(destFilePath))
+            using (var d = File.Open(destFilePath, FileMode.Create, FileAccess.Write))
                 s.CopyTo(d);
             File.SetAttributes(destFilePath, attributes);
             Log.DebugFormat("Downloaded remote file '{0}' to local file '{1}'", sourceFilePath, destFilePath);
