@@ -75,16 +75,17 @@ namespace LorreTro.Virtualization
 			var other = obj as VirtualFcAdapter;
 			return other != null &&
 			       SanName != null && WwnPrimary != null && WwnSecondary != null &&
+			       other.WwnPrimary != null && other.WwnSecondary != null &&
 			       SanName.Equals(other.SanName) &&
-			       WwnPrimary.NodeName.Equals(other.WwnPrimary.NodeName) &&
-			       WwnPrimary.PortName.Equals(other.WwnPrimary.PortName) &&
-			       WwnSecondary.NodeName.Equals(other.WwnSecondary.NodeName) &&
-			       WwnSecondary.PortName.Equals(other.WwnSecondary.PortName);
+			       string.Equals(WwnPrimary.NodeName, other.WwnPrimary.NodeName) &&
+			       string.Equals(WwnPrimary.PortName, other.WwnPrimary.PortName) &&
+			       string.Equals(WwnSecondary.NodeName, other.WwnSecondary.NodeName) &&
+			       string.Equals(WwnSecondary.PortName, other.WwnSecondary.PortName);
 		}
 
 		public override int GetHashCode()
 		{
-			return (SanName?.GetHashCode() ?? 0) ^ WwnPrimary.GetHashCode() ^ WwnSecondary.GetHashCode();
+			return (SanName?.GetHashCode() ?? 0) ^ (WwnPrimary?.GetHashCode() ?? 0) ^ (WwnSecondary?.GetHashCode() ?? 0);
 		}
 
 		public async Task<string> CreateAdapterAsync(VirtualSystemManagementService vsms, string vmSettings)
