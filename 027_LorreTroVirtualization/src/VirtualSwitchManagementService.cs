@@ -482,14 +482,14 @@ namespace LorreTro.Virtualization
                                         ConfigureAwait(false);
             }
 
-            // The private switch is disposed when this block exits, so the returned object is
-            // already disposed on the older schema path.
+            // The private switch is disposed when this block exits, so a copy of it is returned
+            // on the older schema path.
             using (var sw = await CreatePrivateSwitchAsync(virtualSwitchName, switchName).ConfigureAwait(false))
             {
                 if (sw != null)
                 {
                     await MakeInternalAsync(sw, SwitchConnectionType.Private).ConfigureAwait(false);
-                    return sw;
+                    return (ManagementObject)sw.Clone();
                 }
             }
 
@@ -596,14 +596,21 @@ namespace LorreTro.Virtualization
                 return;
             }
 
-            // The delegate is async but the finder calls it as a void action, so this method can
-            // return before disconnect, delete and port removal finish.
+            // The ports are collected first and then processed in order, so this method returns
+            // only after disconnect, delete and port removal finish.
+            var internalPorts = new List<Tuple<string, ManagementObject>>();
             FindEthernetPortsAndExecute(sw,
-                async (switchPort, ethPort) =>
+                (switchPort, ethPort) => internalPorts.Add(
+                    Tuple.Create(switchPort.ToString(), (ManagementObject)ethPort.Clone())),
+                null);
+
+            foreach (var internalPort in internalPorts)
+            {
+                using (var ethPort = internalPort.Item2)
                 {
                     // Each step runs only if the previous one completed: disconnect, then delete
                     // the internal Ethernet port, then delete the switch port.
-                    var disconnected = await DisconnectSwitchPortAsync(switchPort.ToString()).
+                    var disconnected = await DisconnectSwitchPortAsync(internalPort.Item1).
                                 ConfigureAwait(false);
 
                     if (disconnected)
@@ -613,12 +620,12 @@ namespace LorreTro.Virtualization
 
                         if (disconnected)
                         {
-                            await DeleteSwitchPortAsync(switchPort.ToString()).
+                            await DeleteSwitchPortAsync(internalPort.Item1).
                                     ConfigureAwait(false);
                         }
                     }
-                },
-                null);
+                }
+            }
         }
 
         private static void FindEthernetPortsAndExecute(
@@ -1065,11 +1072,19 @@ namespace LorreTro.Virtualization
                 return;
             }
 
+            var internalPorts = new List<ManagementObject>();
             FindEthernetPortsAndExecute(
                 sw,
-                async (internalPort, ethPort)
-                    => await VirtualSystemManagementService.SetSwitchPortVlanAsync(internalPort, vlanId, ManagementServiceInstance).ConfigureAwait(false),
+                (internalPort, ethPort) => internalPorts.Add((ManagementObject)internalPort.Clone()),
                 null);
+
+            foreach (var internalPort in internalPorts)
+            {
+                using (internalPort)
+                {
+                    await VirtualSystemManagementService.SetSwitchPortVlanAsync(internalPort, vlanId, ManagementServiceInstance).ConfigureAwait(false);
+                }
+            }
         }
 
         public static ushort GetSwitchPortVlan(ManagementObject switchPort)
@@ -1238,7 +1253,7 @@ namespace LorreTro.Virtualization
                             true,
                             SwitchConnectionType.Private).
                             ConfigureAwait(false);
-                        return sw;
+                        return (ManagementObject)sw.Clone();
                     }
                     catch (HyperVException)
                     {
@@ -1474,15 +1489,12 @@ namespace LorreTro.Virtualization
 
                     var result = await InvokeMethodAsync("AddResourceSettings", inParams).ConfigureAwait(false);
 
-                    // Resulting settings are cloned before the array is disposed so the returned
-                    // object stays usable.
-                    var resultingResourceSettings = result.OutParameters["ResultingResourceSettings"].Value as ManagementObject[];
+                    // The first resulting settings path is opened so the returned object stays
+                    // usable.
+                    var resultingResourceSettings = result.OutParameters["ResultingResourceSettings"].Value as string[];
                     if (resultingResourceSettings != null && resultingResourceSettings.Length > 0)
                     {
-                        var resultObj = resultingResourceSettings.FirstOrDefault();
-                        resultObj = (ManagementObject)resultObj?.Clone();
-                        resultingResourceSettings.DisposeMembers();
-                        return resultObj;
+                        return CreateManagementObject(resultingResourceSettings[0]);
                     }
 
                     // Null is returned when the call produced no resulting settings.
