@@ -132,15 +132,12 @@ namespace LorreTro.Virtualization
 
         internal static ManagementObject CreateVirtualSystemMigrationNetworkSettingDataInstance(ManagementScope scope, string subnetNumber, byte prefixLength, string[] tags)
         {
-            using (var network = WmiHelper.CreateClassInstance(scope, "Msvm_VirtualSystemMigrationNetworkSettingData"))
-            {
-                network.SetPropertyValue("SubnetNumber", subnetNumber);
-                network.SetPropertyValue("PrefixLength", prefixLength);
-                network.SetPropertyValue("Tags", tags);
-                // The instance is returned from inside a using block, so it is disposed on return,
-                // and callers receive a disposed object.
-                return network;
-            }
+            var network = WmiHelper.CreateClassInstance(scope, "Msvm_VirtualSystemMigrationNetworkSettingData");
+            network.SetPropertyValue("SubnetNumber", subnetNumber);
+            network.SetPropertyValue("PrefixLength", prefixLength);
+            network.SetPropertyValue("Tags", tags);
+            // The caller owns the returned instance and should dispose it.
+            return network;
         }
 
         internal async Task AddNetworkAsync(NetworkAddress subnet, bool isPrioritySpecified = false, uint priority = 0)
