@@ -22,7 +22,7 @@ namespace LorreTro.Virtualization
                 case VmIntegrationComponentOperationalStatus.LostCommunication:
                     return "Lost Communication";
                 case VmIntegrationComponentOperationalStatus.Disabled:
-                    return "Unavailable";
+                    return "Disabled";
                 case VmIntegrationComponentOperationalStatus.ApplicationCritical:
                     return "ApplicationCritical";
             }
