@@ -373,7 +373,7 @@ namespace LorreTro.Virtualization
         /// with integer division before the byte scaling. Example: 2048 and 25 give 2048*75/100 =
         /// 1536, times 1048576 = 1610612736. A MemoryAvailable above 100 makes the result negative.
         /// </summary>
-        public long MemoryDemand => MemoryAvailable != int.MaxValue
+        public long MemoryDemand => MemoryAvailable != 0
             ? (long) MemoryUsage*(100 - MemoryAvailable)/100*1048576
             : 0; /* It's not the same as the MemoryAssigned
         parameter (in bytes) returned by the Get-VM PowerShell command */
