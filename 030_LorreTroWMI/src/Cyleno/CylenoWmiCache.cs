@@ -218,6 +218,7 @@ namespace LorreTro.WMI.Cyleno
 					query += $"(TargetInstance ISA '{className}')";
 				}
 
+				_watcher?.Dispose();
 				_watcher = new WmiManagementEventWatcher(Scope, new WqlEventQuery(
 							 "__InstanceOperationEvent",
 							 new TimeSpan(0, 0, 0, 1),
