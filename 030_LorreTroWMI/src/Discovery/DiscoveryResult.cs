@@ -23,8 +23,8 @@ namespace LorreTro.WMI.Discovery {
         public DiscoveryResult(string accessName, Credential credential, string operatingSystem = null, bool isClusterObject = false) {
             AccessName = accessName;
             OperatingSystem = operatingSystem;
-            // Starts as ClusterNode unless told otherwise; Check may promote it to Cluster.
-            ObjectType = isClusterObject ? DiscoveryObjectType.Cluster : DiscoveryObjectType.ClusterNode;
+            // Starts as Host unless told otherwise; Check may promote it to Cluster or ClusterNode.
+            ObjectType = isClusterObject ? DiscoveryObjectType.Cluster : DiscoveryObjectType.Host;
             Credential = credential;
             ClusterNodes = new List<string>();
         }
@@ -115,9 +115,9 @@ namespace LorreTro.WMI.Discovery {
                             // Only applies when AccessName is an IP literal; a host name makes
                             // Parse throw and the check is skipped.
                             var ip = IPAddress.Parse(AccessName);
-                            // Probed IP not among the node's cluster addresses, so it was reached
+                            // Probed IP is among the cluster addresses, so it was reached
                             // through the cluster and is reported as the cluster.
-                            if (addresses != null && !addresses.Contains(ip)) {
+                            if (addresses != null && addresses.Contains(ip)) {
                                 ObjectType = DiscoveryObjectType.Cluster;
                                 HostName = hostClusterName;
                             }
