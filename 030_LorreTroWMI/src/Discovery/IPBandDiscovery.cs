@@ -120,9 +120,9 @@ namespace LorreTro.WMI.Discovery {
         /// </summary>
         protected override void StopScanCore() {
             // Stopped
-            _ctsStop.Cancel();
+            _ctsStop?.Cancel();
             Log.Debug(@"Stopping scan.");
-            _workerThread.Join();
+            _workerThread?.Join();
             Log.Debug(@"Scan stopped.");
         }
 
@@ -147,6 +147,8 @@ namespace LorreTro.WMI.Discovery {
                     _nextAddress = _startAddress;
                     break;
                 case AddressType.single:
+                    _startAddress = new BigInteger(_ipSettings.Addr1.GetAddressBytes().Reverse().ToArray());
+                    _nextAddress = _startAddress - 1;
                     break;
             }
         }
@@ -177,9 +179,10 @@ namespace LorreTro.WMI.Discovery {
                         }
                         break;
                     case AddressType.single:
-                        // _nextAddress and _startAddress are never set for single, so they stay
-                        // equal and this yields IPAddress.None.
-                        result = _nextAddress != _startAddress ? new IPAddress(_startAddress.ToByteArray().Reverse().ToArray()) : IPAddress.None;
+                        // The single address is yielded once; afterwards _nextAddress equals
+                        // _startAddress and this yields IPAddress.None.
+                        result = _nextAddress != _startAddress ? _ipSettings.Addr1 : IPAddress.None;
+                        _nextAddress = _startAddress;
                         break;
                 }
             }
