@@ -495,7 +495,7 @@ namespace LorreTro.WMI
         {
             // After RetryMethod has used up its retries, what is left is filtered: swallowed
             // failures return null and the rest are rethrown with context. RetryMethod has already
-            // wrapped the failure, so the codes checked below are those of the wrapped exception.
+            // wrapped the failure, so a COM failure is checked by the code of the exception it wraps.
             object result;
 
             try
@@ -520,7 +520,7 @@ namespace LorreTro.WMI
             }
             catch (System.Runtime.InteropServices.COMException ex)
             {
-                ProcessCOMException(ex, mo, propertyName);
+                ProcessCOMException(ex.InnerException as COMException ?? ex, mo, propertyName);
                 // return null
                 result = null;
             }
