@@ -105,7 +105,7 @@ namespace LorreTro.WMI
                     }
                 }
 
-                var commandLine = $@"{msiFilePath}";
+                var commandLine = $@"""{msiFilePath}""";
                 // The process is given a one-hour limit; the copied file is removed only after
                 // CreateProcess returns.
                 using (WmiProcess process = new WmiProcess(_cimScope, commandLine, false, TimeSpan.FromHours(1), false))
