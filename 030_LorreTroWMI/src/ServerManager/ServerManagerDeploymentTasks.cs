@@ -85,7 +85,7 @@ namespace LorreTro.WMI.ServerManager
         /// </summary>
         public static ManagementBaseObject SetGuid(ManagementScope scope, Guid guid)
         {
-            using (var instance = scope.CreateManagementClass(ServerManagerClassName.ServerManagerRequestGuid))
+            var instance = scope.CreateManagementClass(ServerManagerClassName.ServerManagerRequestGuid);
             {
                 var bytes = guid.ToByteArray();
                 ulong highHalf = 0;
