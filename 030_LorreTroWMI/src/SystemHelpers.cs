@@ -283,8 +283,8 @@ namespace LorreTro.WMI
                 return !HasFeature(scope, FeatureId.Server_Graphical_Shell) && HasFeature(scope, FeatureId.Graphicall_Management_Tools_and_Infrastructure);
             }
 
-            var sku = GetOperatingSystemSku(scope);
-            return HasNoGuiFeature(sku);
+            // Minimal shell does not exist before 2012.
+            return false;
         }
 
         /// <summary>
