@@ -60,14 +60,14 @@ namespace LorreTro.WMI.WmiManagement
         public static IEnumerable<WmiObject> Query(ManagementScope scope, SelectQuery query)
         {
             var results = new List<WmiObject>();
-            // One class wrapper is shared by every returned object and is disposed when this block
-            // ends, so the objects reference a disposed class after return.
+            // This class wrapper is disposed when this block ends; each returned object gets its
+            // own class wrapper that it disposes.
             using (var wmiClass = new WmiClass(scope, query.ClassName))
             using (var selector = new ManagementObjectSearcher(scope, query))
             {
                 // ToList-style materialization is needed here because both the class wrapper and
                 // the searcher are disposed at the end of the using block.
-                results.AddRange(selector.Get().Cast<ManagementObject>().Select(obj => new WmiObject(obj, wmiClass)));
+                results.AddRange(selector.Get().Cast<ManagementObject>().Select(obj => new WmiObject(obj)));
             }
             return results;
         }
