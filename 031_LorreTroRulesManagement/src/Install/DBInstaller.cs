@@ -202,18 +202,23 @@ namespace LorreTro.RulesManagement.Install
 
 
         /// <summary>
-        /// Runs under a non-system identity. An exception skips Revert.
+        /// Runs under a non-system identity. Revert runs even when an exception is thrown.
         /// </summary>
         void CheckCreateDatabase(DatabaseConnectionSettings connectionInfo)
         {
             UserRights.ImpersonateAsNonSystem();
 
-            if (!CheckDatabaseExists(connectionInfo, "vFirewall"))
+            try
             {
-                CreateDb(connectionInfo, false);
+                if (!CheckDatabaseExists(connectionInfo, "vFirewall"))
+                {
+                    CreateDb(connectionInfo, false);
+                }
             }
-
-            UserRights.Revert();
+            finally
+            {
+                UserRights.Revert();
+            }
         }
 
 
@@ -454,9 +459,8 @@ namespace LorreTro.RulesManagement.Install
 
         DialogResult ShowError(IWin32Window owner, string message, string title, string errorDetails)
         {
-            // The box shows only an OK button. It never returns Yes, so the callers treat every
-            // error as a cancel.
-            return MessageBox.Show(owner, message + Environment.NewLine + errorDetails, title);
+            // The box shows Yes and No buttons. Yes lets the callers retry; No cancels.
+            return MessageBox.Show(owner, message + Environment.NewLine + errorDetails, title, MessageBoxButtons.YesNo);
         }
 
         /// <summary>
