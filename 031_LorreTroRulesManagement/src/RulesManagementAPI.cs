@@ -455,6 +455,8 @@ namespace LorreTro.RulesManagement
                 {
                     foreach (XmlNode node in root.ChildNodes)
                     {
+                        if (node.Attributes == null)
+                            continue;
                         XmlAttribute key = node.Attributes["key"];
                         XmlAttribute value = node.Attributes["value"];
                         if (key != null && value != null)
@@ -525,6 +527,8 @@ namespace LorreTro.RulesManagement
                         XmlNode element = null;
                         foreach (XmlNode node in root.ChildNodes)
                         {
+                            if (node.Attributes == null)
+                                continue;
                             XmlAttribute nodeKey = node.Attributes["key"];
                             if (nodeKey != null && nodeKey.Value == key)
                             {
