@@ -75,13 +75,13 @@ namespace LorreTro.RulesManagement
       {
         // The rule being moved keeps its old priority during the shift and is then given the new
         // one.
-        UpdatePrioirities(rule.VMId, priority, rec.Priority);
+        UpdatePrioirities(rec.VMId, priority, rec.Priority);
         rec.Priority = priority;
       }
 
       SubmitChanges();
 
-      AdjustPriorities(rule.VMId);
+      AdjustPriorities(rec.VMId);
 
       SubmitChanges();
 
