@@ -152,9 +152,9 @@ namespace Installators
 				string sqlPassword = winAuth ? null : session[SqlPasswordPropertyName];
 
 				string databaseServer = session[DatabaseServerPropertyName];
-				// Convert.ToBoolean gives false for null but throws on other text than
+				// An empty value counts as false; Convert.ToBoolean throws on other text than
 				// "True"/"False"; the outer catch then stores only the raw error.
-				bool impersonate = Convert.ToBoolean(session[ImpersonatePropertyName]);
+				bool impersonate = !string.IsNullOrEmpty(session[ImpersonatePropertyName]) && Convert.ToBoolean(session[ImpersonatePropertyName]);
 
 				string userInfo = winAuth
 					? string.Format("using current windows account: '{0}'", Utils.GetCurrentUserAccount())
@@ -227,9 +227,17 @@ namespace Installators
 			StringBuilder connectionString = new StringBuilder();
 			connectionString.AppendFormat("Data Source={0}", databaseServer);
 			if (!string.IsNullOrWhiteSpace(databaseName)) connectionString.AppendFormat(";Initial Catalog={0}", databaseName);
-			connectionString.Append(string.IsNullOrWhiteSpace(sqlLogin) 
-				? ";Integrated Security=True" 
-				: string.Format(";Integrated Security=False;User id={0};Password={1}", sqlLogin, sqlPassword));
+			if (string.IsNullOrWhiteSpace(sqlLogin))
+			{
+				connectionString.Append(";Integrated Security=True");
+			}
+			else
+			{
+				connectionString.Append(";Integrated Security=False;");
+				DbConnectionStringBuilder.AppendKeyValuePair(connectionString, "User id", sqlLogin);
+				connectionString.Append(";");
+				DbConnectionStringBuilder.AppendKeyValuePair(connectionString, "Password", sqlPassword);
+			}
 			connectionString.Append(";Pooling=False;MultipleActiveResultSets=True");
 
 			if (ProductInfo.IsManagerPlus()) connectionString.Append(";App=EntityFramework");
@@ -246,7 +254,7 @@ namespace Installators
 				"metadata=res://*/{0}.csdl|res://*/{0}.ssdl|res://*/{0}.msl;Provider={1};Provider Connection String=\"{2}\"",
 				providerMetadata,
 				providerName,
-				connectionString);
+				connectionString.Replace("\"", "\"\""));
 		}
 
 		[CustomAction]
