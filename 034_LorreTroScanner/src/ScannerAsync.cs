@@ -187,7 +187,7 @@ namespace LorreTro.Scanner
 
 				var result = new ScannerResult();
 
-				var processName = "snort.exe";
+				var processName = "snort";
 			    // IDS counts as running whenever any process named snort is present.
 			    var pros = Process.GetProcessesByName(processName);
 			    if (pros.Length > 0)
