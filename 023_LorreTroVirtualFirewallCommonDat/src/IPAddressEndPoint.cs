@@ -57,7 +57,14 @@ namespace LorreTro.VirtualFirewall.CommonDataTypes
 
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			unchecked
+			{
+				int hash = addrType.GetHashCode();
+				hash = hash * 31 + (addr1 == null ? 0 : addr1.GetHashCode());
+				hash = hash * 31 + (addr2 == null ? 0 : addr2.GetHashCode());
+				hash = hash * 31 + Prefix;
+				return hash;
+			}
 		}
 
 		public static bool TryParseIP(string str, out IPAddressEndpoint addr)

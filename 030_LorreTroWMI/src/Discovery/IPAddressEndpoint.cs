@@ -45,9 +45,14 @@ namespace LorreTro.WMI.Discovery {
         }
 
         public override int GetHashCode() {
-            // Hash stays reference-based, so equal endpoints can hash differently in sets and
+            // Hashes the fields Equals compares, so equal endpoints hash alike in sets and
             // dictionaries.
-            return base.GetHashCode();
+            unchecked {
+                int hash = AddrType.GetHashCode();
+                hash = hash * 31 + (Addr1 == null ? 0 : Addr1.GetHashCode());
+                hash = hash * 31 + (Addr2 == null ? 0 : Addr2.GetHashCode());
+                return hash;
+            }
         }
 
         public static bool TryParseIp(string str, out IPAddressEndpoint addr) {

@@ -43,8 +43,8 @@ namespace LorreTro.CommonHelpers.CommonData
         public byte Prefix;
 
         /// <summary>
-        /// Compares type, both addresses and Prefix. GetHashCode is not overridden to match, so two
-        /// equal endpoints can hash differently in sets or dictionary keys.
+        /// Compares type, both addresses and Prefix. GetHashCode uses the same fields, so two
+        /// equal endpoints hash alike in sets or dictionary keys.
         /// </summary>
         public override bool Equals(object obj)
         {
@@ -63,7 +63,14 @@ namespace LorreTro.CommonHelpers.CommonData
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            unchecked
+            {
+                int hash = addrType.GetHashCode();
+                hash = hash * 31 + (addr1 == null ? 0 : addr1.GetHashCode());
+                hash = hash * 31 + (addr2 == null ? 0 : addr2.GetHashCode());
+                hash = hash * 31 + Prefix;
+                return hash;
+            }
         }
 
         public static bool TryParseIP(string str, out IPAddressEndpoint addr)
