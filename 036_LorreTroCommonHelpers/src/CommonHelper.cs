@@ -396,10 +396,10 @@ namespace LorreTro.CommonHelpers
             // Search for the appropriate settings objects by type and subtype. 
             foreach (ManagementObject resourceSetting in resourceCollection)
             {
-                // The subtype is compared exactly; a null ResourceSubType throws
-                // NullReferenceException here, so an empty string cannot match it.
+                // The subtype is compared exactly; a null ResourceSubType is read as an
+                // empty string, so it matches an empty string.
                 if (Convert.ToUInt16(resourceSetting["ResourceType"]) == resourceType && // (e.g. Network, Storage)
-                    resourceSetting["ResourceSubType"].ToString() == resourceSubType)    // (e.g. Virtual, Synthetic
+                    Convert.ToString(resourceSetting["ResourceSubType"]) == resourceSubType)    // (e.g. Virtual, Synthetic
                 {
                     ret.Add(resourceSetting);
                 }
