@@ -25,9 +25,8 @@ namespace LorreTro.VirtualFirewall.CommonDataTypes {
 
         public static int GetWeekNumberOfMonth(this DateTime date, CultureInfo culture) {
             // Week index within the month, counted from 1: the date's week of year minus the week
-            // of the 1st, plus one. The 1st is looked up with the invariant culture, not the
-            // culture passed in.
-            return GetWeekNumber(date, culture) - GetWeekNumber(new DateTime(date.Year, date.Month, 1)) + 1;
+            // of the 1st, plus one. The 1st is looked up with the same culture passed in.
+            return GetWeekNumber(date, culture) - GetWeekNumber(new DateTime(date.Year, date.Month, 1), culture) + 1;
         }
 
         public static DateTime GetLastDayOfMonth(this DateTime date) {
