@@ -336,8 +336,8 @@ namespace LorreTro.CommonHelpers.Discovery
 			public HVCheckResult CheckResult { get; private set;}
 			
 			/// <summary>
-			/// Any failure is swallowed. Connected and HasVirtualization are written only at the
-			/// end, so a failure at any step leaves both false, and the event is always set.
+			/// Any failure is swallowed. Connected and HasVirtualization reflect the steps that
+			/// succeeded before a failure, and the event is always set.
 			/// </summary>
 			public void TryConnect()
 			{
@@ -382,7 +382,10 @@ namespace LorreTro.CommonHelpers.Discovery
 					CheckResult.HasVirtualization = bHasVirtualization;
 				}
 				catch
-				{}
+				{
+					CheckResult.Connected = bConnected;
+					CheckResult.HasVirtualization = bHasVirtualization;
+				}
 				finally
 				{
 					CompletedEvent.Set();
