@@ -59,11 +59,17 @@ namespace LorreTro.CommonHelpers.Discovery
             {
                 // Reset here so a scan can run again after a previous stop.
                 stopCollection = false;
-                workerThreads = new List<Thread>();
+                lock (sync)
+                {
+                    workerThreads = new List<Thread>();
+                }
                 for (int i = 0; i < nThreads && !stopCollection; i++)
                 {
                     var w = new Thread(ScanIPBandInternal);
-                    workerThreads.Add(w);
+                    lock (sync)
+                    {
+                        workerThreads.Add(w);
+                    }
                     w.Name = "vFWIPDiscoveryThread_" + i.ToString();
                     w.Start();
                     // Workers are started one second apart, so a stop request during startup
@@ -92,7 +98,12 @@ namespace LorreTro.CommonHelpers.Discovery
 
             // Each worker gets up to ten seconds to finish its current host check before it is
             // aborted.
-            foreach (var t in workerThreads)
+            List<Thread> threads;
+            lock (sync)
+            {
+                threads = workerThreads == null ? new List<Thread>() : workerThreads.ToList();
+            }
+            foreach (var t in threads)
             {
                 if (t.IsAlive && !t.Join(10000))
                 {
