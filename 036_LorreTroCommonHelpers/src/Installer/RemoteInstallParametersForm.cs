@@ -212,14 +212,13 @@ namespace LorreTro.CommonHelpers.Installer
                     {
                         // Each server is compared against the whole list, so any mismatch is
                         // already found on the first server and the break ends the scan.
-                        if (selectedServers.Exists(o => string.Compare(o.ManagementServiceCredentials.UserName, currentServerSettings.ManagementServiceCredentials.UserName, true) != 0 ||
-                                                        string.Compare(o.ManagementServiceCredentials.Password, currentServerSettings.ManagementServiceCredentials.Password, false) != 0 ))
+                        if (selectedServers.Exists(o => CredentialsDiffer(o.ManagementServiceCredentials, currentServerSettings.ManagementServiceCredentials)))
                         {
                             credentialsEqual = false;
                             break;
                         }
                     }
-                    if (credentialsEqual)
+                    if (credentialsEqual && selectedServers.First<RemoteInstallerSettings>().ManagementServiceCredentials != null)
                     {
                         ServerCredentials creds = selectedServers.First<RemoteInstallerSettings>().ManagementServiceCredentials;
                         sform.UserName = creds.UserName;
@@ -263,14 +262,13 @@ namespace LorreTro.CommonHelpers.Installer
 
                     foreach (RemoteInstallerSettings currentServerSettings in selectedServers)
                     {
-                        if (selectedServers.Exists(o => string.Compare(o.ConnectionSettings.UserName, currentServerSettings.ConnectionSettings.UserName, true) != 0 ||
-                                                        string.Compare(o.ConnectionSettings.Password, currentServerSettings.ConnectionSettings.Password, false) != 0 ))
+                        if (selectedServers.Exists(o => CredentialsDiffer(o.ConnectionSettings, currentServerSettings.ConnectionSettings)))
                         {
                             credentialsEqual = false;
                             break;
                         }
                     }
-                    if (credentialsEqual)
+                    if (credentialsEqual && selectedServers.First<RemoteInstallerSettings>().ConnectionSettings != null)
                     {
                         ServerCredentials creds = selectedServers.First<RemoteInstallerSettings>().ConnectionSettings;
                         sform.UserName = creds.UserName;
@@ -349,6 +347,15 @@ namespace LorreTro.CommonHelpers.Installer
             }
 
             return servers;
+        }
+        private static bool CredentialsDiffer(ServerCredentials a, ServerCredentials b)
+        {
+            if (a == null || b == null)
+            {
+                return !(a == null && b == null);
+            }
+            return string.Compare(a.UserName, b.UserName, true) != 0 ||
+                   string.Compare(a.Password, b.Password, false) != 0;
         }
         private List<RemoteInstallerSettings> GetAllServersSettings()
         {
