@@ -245,9 +245,8 @@ namespace LorreTro.WMI
                         }
                     }
                     ct.ThrowIfCancellationRequested();
-                    // Codes 1641 and 3010 are also non-zero and so are thrown as failures here,
-                    // even though their messages describe success.
-                    if (returnValue != 0) throw new RemoteInstallException(GetErrorMessage(returnValue, msiFilePath), returnValue);
+                    // Codes 1641 and 3010 are successes with a restart started or required.
+                    if (returnValue != 0 && returnValue != 1641 && returnValue != 3010) throw new RemoteInstallException(GetErrorMessage(returnValue, msiFilePath), returnValue);
                     OnStatusUpdate("Installation of new version completed");
                 }
             }

@@ -249,6 +249,7 @@ namespace LorreTro.CommonHelpers.Installer
                     {
                         case "0":
                         case "1641":
+                        case "3010":
                             message = "The installation completed successfully.";
                             IsInstalled = true;
                             break;
