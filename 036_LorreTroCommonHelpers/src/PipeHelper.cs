@@ -260,6 +260,21 @@ namespace LorreTro.CommonHelpers
                     // dispose managed resources
                     if (stopEvent != null)
                     {
+                        // The server thread is stopped before its stop event is released.
+                        if (threadPipe != null && threadPipe.IsAlive)
+                        {
+                            stopEvent.Set();
+                            if (!threadPipe.Join(1000))
+                            {
+                                try
+                                {
+                                    threadPipe.Abort();
+                                }
+                                catch
+                                {
+                                }
+                            }
+                        }
                         stopEvent.Close();
                         stopEvent = null;
                     }
