@@ -120,7 +120,7 @@ namespace LorreTro.CommonHelpers
         }
 
         /// <summary>
-        /// Keys compare case-insensitively. Every child of the settings node is expected to carry
+        /// Keys compare case-insensitively. Every element child of the settings node is expected to carry
         /// both "key" and "value" attributes.
         /// </summary>
         public string this[string indexer]
@@ -131,7 +131,7 @@ namespace LorreTro.CommonHelpers
                 string value = null;
                 foreach (XmlNode node in SettingsNode.ChildNodes)
                 {
-                    if (string.Compare(node.Attributes[keyAttributeName].Value, indexer, true) == 0)
+                    if (node.NodeType == XmlNodeType.Element && string.Compare(node.Attributes[keyAttributeName].Value, indexer, true) == 0)
                         value = node.Attributes[valueAttributeName].Value;
                 }
 
@@ -144,7 +144,7 @@ namespace LorreTro.CommonHelpers
                 XmlNode found = null;
                 foreach (XmlNode node in SettingsNode.ChildNodes)
                 {
-                    if (string.Compare(node.Attributes[keyAttributeName].Value, indexer, true) == 0)
+                    if (node.NodeType == XmlNodeType.Element && string.Compare(node.Attributes[keyAttributeName].Value, indexer, true) == 0)
                         found = node;
                 }
                 if (found == null)
