@@ -721,7 +721,8 @@ namespace LorreTro.CommonHelpers
         {
             // The result of the state change is discarded, so callers cannot tell whether pausing
             // succeeded.
-            SetVMState(scope, OperationalStatuses.Paused);
+            // The version 2 namespace requests a pause with state 9 (Quiesce).
+            SetVMState(scope, (OperationalStatuses)9);
         }
 
         public bool PowerOff(ManagementScope scope)
@@ -816,9 +817,9 @@ namespace LorreTro.CommonHelpers
 
         public bool SuspendMachine(ManagementScope scope)
         {
-            // Suspended maps to the saved state request. ApplyVirtualSystemSnapshot relies on this
-            // succeeding before it applies a snapshot.
-            return SetVMState(scope, OperationalStatuses.Suspended);
+            // State 6 (Offline) is the saved state request in the version 2 namespace.
+            // ApplyVirtualSystemSnapshot relies on this succeeding before it applies a snapshot.
+            return SetVMState(scope, (OperationalStatuses)6);
         }
 
         public bool StartMachine(ManagementScope scope)
