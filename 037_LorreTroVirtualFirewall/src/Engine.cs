@@ -73,9 +73,11 @@ namespace LorreTro.VirtualFirewall
             // earlier start are released before the policy is reapplied.
             FilterManager pFilterManager = new FilterManager( m_pLogger, HVInfo.Name );
             m_pFilterManager = pFilterManager;
-            // The result of InitFilterManager is ignored; ReloadPolicy runs and true is returned
-            // even if the engine session did not open.
-            pFilterManager.InitFilterManager();
+            // If the engine session does not open, the policy is not reloaded and false is returned.
+            if (!pFilterManager.InitFilterManager())
+            {
+                return false;
+            }
 
             // WFP POLICY
             ReloadPolicy();
