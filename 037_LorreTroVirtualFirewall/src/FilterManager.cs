@@ -57,13 +57,15 @@ namespace LorreTro.VirtualFirewall
         public List<ulong> GetFiltersIDs(Guid vmId)
         {
             List<ulong> listIndices = new List<ulong>();
-            // Reads AddedFilters without taking AddedFiltersSync. An unknown VM id yields an empty
+            // Reads AddedFilters under AddedFiltersSync. An unknown VM id yields an empty
             // list, never null.
+            Monitor.Enter(AddedFiltersSync);
             if (AddedFilters.ContainsKey(vmId))
             {
                 // A copy is returned so callers cannot change the tracked list.
                 listIndices = new List<ulong>(AddedFilters[vmId]);
             }
+            Monitor.Exit(AddedFiltersSync);
             return listIndices;
         }
 
@@ -73,9 +75,13 @@ namespace LorreTro.VirtualFirewall
             // the lock held.
             Monitor.Enter(AddedFiltersSync);
 
-            // Only the dictionary is copied; the per-VM lists are shared with the live map, so
-            // callers see later additions.
-            Dictionary<Guid, List<ulong>> returnValue = new Dictionary<Guid, List<ulong>>(AddedFilters);
+            // The dictionary and each per-VM list are copied, so callers do not share the live
+            // lists.
+            Dictionary<Guid, List<ulong>> returnValue = new Dictionary<Guid, List<ulong>>();
+            foreach (KeyValuePair<Guid, List<ulong>> entry in AddedFilters)
+            {
+                returnValue[entry.Key] = new List<ulong>(entry.Value);
+            }
 
             Monitor.Exit(AddedFiltersSync);
 
