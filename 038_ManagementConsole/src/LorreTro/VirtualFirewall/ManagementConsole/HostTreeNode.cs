@@ -73,9 +73,17 @@ namespace LorreTro.VirtualFirewall.ManagementConsole
             }
             catch (Exception ex)
             {
-                // This runs on the worker thread, not the UI thread, and appends the failure text
-                // to the node label.
-                Text += string.Format(" (Connection to management service failed. Error message: {0})", ex.Message);
+                // This runs on the worker thread, so once the form has a window the failure text is
+                // appended to the node label on the UI thread.
+                string message = ex.Message;
+                MethodInvoker appendError = delegate
+                {
+                    Text += string.Format(" (Connection to management service failed. Error message: {0})", message);
+                };
+                if (_ParentForm.InvokeRequired)
+                    _ParentForm.BeginInvoke(appendError);
+                else
+                    appendError();
             }
         }
 
