@@ -83,8 +83,22 @@ namespace LorreTro.VirtualFirewall.Helpers
             }
 
             // start all host watchers
-            foreach (IWatcher watcher in watchers)
-                watcher.StartWatcher();
+            int started = 0;
+            try
+            {
+                foreach (IWatcher watcher in watchers)
+                {
+                    watcher.StartWatcher();
+                    started++;
+                }
+            }
+            catch
+            {
+                for (int i = 0; i < started; i++)
+                    watchers[i].StopWatcher();
+                watchers.Clear();
+                throw;
+            }
 
             EventLogUpdaterThread = new Thread(EventLogUpdate);
             EventLogUpdaterThread.Start();
