@@ -397,6 +397,16 @@ namespace LorreTro.VirtualFirewall.Watchers
                                 BackgroundWorker worker = new BackgroundWorker();
                                 worker.DoWork += new DoWorkEventHandler(DoWork);
                                 worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(RunWorkerCompleted);
+                                worker.RunWorkerCompleted += (s, ev) =>
+                                {
+                                    // A failed worker gives no result back, so its item is requeued here.
+                                    if (ev.Error != null)
+                                    {
+                                        item.workerState = VMQueueItem.WorkerState.Completed;
+                                        item.LastCheckTime = DateTime.Now;
+                                        EnqueueItem(item);
+                                    }
+                                };
 
                                 // The state is set to Running and the worker is registered under
                                 // the same lock StopWatcher uses, so a stop that happens meanwhile
@@ -501,7 +511,7 @@ namespace LorreTro.VirtualFirewall.Watchers
 
                         // A scan is paused for overload only while at least one other scan is
                         // counted as running, so the last one keeps going.
-                        if (vmQueueItem.Overloaded && RunningQueueItemsCount > 1)
+                        if (vmQueueItem.Overloaded && RunningQueueItemsCount > 0)
                         {
                             Logger.Write(string.Format(CultureInfo.InvariantCulture, "Try to pause antivirus on {0} because: {1}", 
                                 vmQueueItem.Info, vmQueueItem.OverloadReason), "Diagnostic", System.Diagnostics.TraceEventType.Information);
