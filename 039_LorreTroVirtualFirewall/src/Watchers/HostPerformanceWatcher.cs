@@ -285,8 +285,8 @@ namespace LorreTro.VirtualFirewall.Watchers
                                 if (itembandwidth > 0)
                                 {
                                     // Integer percent of link speed. Example: 25,000,000 B/s on a
-                                    // 1,000,000,000 link gives 2.
-                                    utilizations[itemname] = (int)((itemutilization * 100) / itembandwidth);
+                                    // 1,000,000,000 bit/s link gives 20.
+                                    utilizations[itemname] = (int)((itemutilization * 8 * 100) / itembandwidth);
                                 }
                             }
                         }
