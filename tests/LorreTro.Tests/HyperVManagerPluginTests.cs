@@ -645,6 +645,27 @@ namespace LorreTro.Tests
         }
 
         private static IPlugin Plugin(PluginOnUi ui) => ui.Plugin;
+
+        /// <summary>
+        /// Memory and heartbeat are shown for a running VM only: selecting an off VM after it hides
+        /// them.
+        /// </summary>
+        [Fact]
+        public void InfoPanelHidesTheMemoryAndHeartbeatOfAnOffVm()
+        {
+            PluginOnUi.Run(async ui =>
+            {
+                var memory = PluginOnUi.Find<Label>(ui.Plugin, "labelMem");
+                var heartbeat = PluginOnUi.Find<Label>(ui.Plugin, "labelHeartbeat");
+                await ui.SelectHostAsync();
+                await ui.SelectVmAsync(Web01);
+                await PluginOnUi.WaitForAsync(() => memory.Visible && heartbeat.Visible);
+
+                await ui.SelectVmAsync(Db01);
+
+                await PluginOnUi.WaitForAsync(() => !memory.Visible && !heartbeat.Visible);
+            });
+        }
     }
 
     /// <summary>
