@@ -270,5 +270,16 @@ namespace LorreTro.Tests
             Assert.Empty(TemplateImageSettingsBase.GetTemplateList<VmTemplateImageSettings>(CancellationToken.None));
             Assert.False(Directory.Exists(renamed.TemplateDirectory));
         }
+
+        [Fact]
+        public void InventoryFileThatCannotBeReadIsNotReplacedByAnEmptyOne()
+        {
+            var path = ProductInfo.GetDataPath();
+            File.WriteAllText(path, "inventory of another version");
+
+            // The reading error stops the start; an empty inventory would be saved over the file.
+            Assert.ThrowsAny<Exception>(() => AddLab(DCInfoHelper.Create()));
+            Assert.Equal("inventory of another version", File.ReadAllText(path));
+        }
     }
 }
