@@ -277,8 +277,10 @@ namespace LorreTro.Tests
             var path = ProductInfo.GetDataPath();
             File.WriteAllText(path, "inventory of another version");
 
-            // The reading error stops the start; an empty inventory would be saved over the file.
-            Assert.ThrowsAny<Exception>(() => AddLab(DCInfoHelper.Create()));
+            // The program starts with an empty inventory, but does not save it over the file.
+            var info = DCInfoHelper.Create();
+            Assert.Empty(info.ListDatacenter());
+            Assert.Throws<InvalidOperationException>(() => AddLab(info));
             Assert.Equal("inventory of another version", File.ReadAllText(path));
         }
     }
