@@ -213,5 +213,19 @@ namespace LorreTro.Tests
         {
             Assert.Equal(ProductConstants.CommonProductFolder, ProductInfo.ProgramDataPath);
         }
+
+        [Fact]
+        public void RuleReadsBackFromTheBytesItWrote()
+        {
+            var rule = SampleRule();
+            var buffer = new byte[4096];
+            int written = rule.SerializeToBinary(buffer, 0);
+
+            var decoded = Rule.Deserialize(buffer.Take(written).ToArray());
+
+            Assert.Equal(rule.Id, decoded.Id);
+            Assert.Equal(rule.Description, decoded.Description);
+            Assert.Equal(TargetAddressType.Broadcast, decoded.TargetAddressType);
+        }
     }
 }
