@@ -123,5 +123,22 @@ namespace LorreTro.Tests
                 Assert.Empty(setup.Manager.TaskList);
             }
         }
+
+        [Fact]
+        public async Task RunningVmWithStaticMemoryShowsNoMemoryDemand()
+        {
+            using (var setup = new ManagerOnStandIn())
+            {
+                var vms = (await setup.Manager.ListAllVmInfoAsync(setup.Host)).VmInfoList;
+
+                await setup.Manager.GetVmStatusesAsync(vms);
+
+                // web01 runs with static memory, for which the host gives no memory pressure.
+                var web01 = vms.Single(v => v.VmId == Web01).Summary;
+                Assert.NotEqual(0ul, web01.MemoryUsage);
+                Assert.Equal(0, web01.MemoryDemand);
+                Assert.Equal(string.Empty, web01.MemoryDemandText);
+            }
+        }
     }
 }
