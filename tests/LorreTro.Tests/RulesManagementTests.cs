@@ -379,5 +379,23 @@ namespace LorreTro.Tests
             Assert.Equal(new object[] { PipeMessageData.TypeOfData.UpdateVMRules, PipeMessageData.TypeOfData.UpdateMachineRules,
                 PipeMessageData.TypeOfData.VMSettingsChanged }, result);
         }
+
+        [Fact]
+        public void RestoredRuleMovesWithinItsStoredMachine()
+        {
+            var result = (string)install.Run(_ =>
+            {
+                Guid vm = Guid.NewGuid();
+                AddRule(vm, "a", -1);
+                Rule b = AddRule(vm, "b", -1);
+                // As the machine's saved settings bring it back: the rule without its machine id.
+                Rule saved = Rule.Deserialize(b.SerializeToString());
+                using (var model = new RulesModel())
+                    model.AddRule(vm, saved, 1, false);
+                return Priorities(vm);
+            });
+
+            Assert.Equal("1:b 2:a", result);
+        }
     }
 }
