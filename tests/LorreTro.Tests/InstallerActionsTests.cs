@@ -277,5 +277,17 @@ namespace LorreTro.Tests
 
             Assert.Contains(logged, _log.ToString());
         }
+
+        // IMPERSONATE is unset while its box is unchecked: the check still tries the server.
+        [Fact]
+        public void CheckSqlConnection_WithoutImpersonateTriesTheServer()
+        {
+            var session = NewSession("DATABASE_SERVER=127.0.0.1,1", "SQLName=sa", "SQLPass=pw");
+
+            Assert.Equal(0, Run(session, "CheckSQLConnectionSqlAuth"));
+
+            Assert.Equal("0", session["isValidSQL"]);
+            Assert.StartsWith("Access to database server '127.0.0.1,1' using sql login: 'sa' failed.", session["SQLCONNECTIONERROR"]);
+        }
     }
 }
