@@ -111,6 +111,48 @@ namespace LorreTro.Tests
 
             Assert.Equal(new[] { "LorreTro.Tests - started" }, File.ReadAllLines(todayLog));
         }
+
+        /// <summary>Opens and closes the appender on dated files under logDir, starting with the base name.</summary>
+        void OpenDated(string baseName, string datePattern, int maxSizeRollBackups)
+        {
+            var appender = new ExtendedLog4NetRollingFileAppender
+            {
+                File = logDir + Path.DirectorySeparatorChar + baseName,
+                StaticLogFileName = false,
+                RollingStyle = log4net.Appender.RollingFileAppender.RollingMode.Date,
+                DatePattern = datePattern,
+                MaxSizeRollBackups = maxSizeRollBackups,
+                AppendToFile = true,
+                Layout = new PatternLayout("%message%newline"),
+            };
+            appender.ActivateOptions();
+            appender.Close();
+        }
+
+        [Fact]
+        public void ANegativeMaxSizeRollBackupsKeepsTodaysLog()
+        {
+            Directory.CreateDirectory(logDir);
+            File.WriteAllText(todayLog, "old" + Environment.NewLine);
+
+            OpenDated("", "yyyy-MM-dd 'CommonHelper.log'", -1);
+
+            Assert.Equal(new[] { "old" }, File.ReadAllLines(todayLog));
+        }
+
+        [Fact]
+        public void OldLogsOfABaseFileNameAreDeletedToo()
+        {
+            Directory.CreateDirectory(logDir);
+            Func<int, string> dated = days => Path.Combine(logDir, "app" + DateTime.Today.AddDays(-days).ToString("yyyy-MM-dd") + ".log");
+            File.WriteAllText(dated(13), "old");
+            File.WriteAllText(dated(14), "old");
+
+            OpenDated("app", "yyyy-MM-dd'.log'", 14);
+
+            Assert.True(File.Exists(dated(13)));
+            Assert.False(File.Exists(dated(14)));
+        }
     }
 
     /// <summary>
