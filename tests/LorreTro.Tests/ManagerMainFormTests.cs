@@ -189,6 +189,18 @@ namespace LorreTro.Tests
             Ui(() => Tree.SelectedNode = Tree.Nodes.Cast<TreeNode>().Traverse(n => n.Nodes.Cast<TreeNode>()).ElementAt(line));
         }
 
+        /// <summary>Selects the node of the given line and, at once, asks the tree for the VMs of the
+        /// selection, as a plug-in does; gives their names.</summary>
+        public string[] SelectAtAndListVms(int line)
+        {
+            return Ui(() =>
+            {
+                Tree.SelectedNode = Tree.Nodes.Cast<TreeNode>().Traverse(n => n.Nodes.Cast<TreeNode>()).ElementAt(line);
+                var list = Tree.GetSelectedVmInfoListAsync();
+                return list.Wait(Timeout) ? list.Result.Select(vm => vm.VmName).ToArray() : null;
+            });
+        }
+
         /// <summary>The hosts the inventory file holds.</summary>
         public int StoredHosts() => DCInfoHelper.Create().GetTotalHostCount();
 
@@ -563,6 +575,20 @@ namespace LorreTro.Tests
                 using (var reader = new StreamReader(report.Open()))
                     Assert.Contains("hvhost01", reader.ReadToEnd());
                 Assert.Contains(archive.Entries, e => e.FullName == "galtavex.Manager.exe.config");
+            }
+        }
+
+        [Fact]
+        public void TheVmListAskedForRightAfterSelectingAVmHoldsThatVm()
+        {
+            using (var manager = new ManagerRun(_root, "Lab/localhost"))
+            {
+                var ui = manager.Ui;
+                ui.WaitForHostUp();
+                ui.SelectAt(1);
+                var vm = ui.TreeLines()[2].Trim();
+
+                Assert.Equal(new[] { vm.Substring(0, vm.LastIndexOf(" [")) }, ui.SelectAtAndListVms(2));
             }
         }
     }
