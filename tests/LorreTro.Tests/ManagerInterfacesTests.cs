@@ -270,5 +270,18 @@ namespace LorreTro.Tests
             Assert.Empty(TemplateImageSettingsBase.GetTemplateList<VmTemplateImageSettings>(CancellationToken.None));
             Assert.False(Directory.Exists(renamed.TemplateDirectory));
         }
+
+        [Fact]
+        public void InventoryFileThatCannotBeReadIsNotReplacedByAnEmptyOne()
+        {
+            var path = ProductInfo.GetDataPath();
+            File.WriteAllText(path, "inventory of another version");
+
+            // The program starts with an empty inventory, but does not save it over the file.
+            var info = DCInfoHelper.Create();
+            Assert.Empty(info.ListDatacenter());
+            Assert.Throws<InvalidOperationException>(() => AddLab(info));
+            Assert.Equal("inventory of another version", File.ReadAllText(path));
+        }
     }
 }
