@@ -24,7 +24,8 @@ namespace LorreTro.HyperVManager
 {
     /// <summary>
     /// Failover cluster nodes and VMs (through _clusterManager), migration; replication is in
-    /// HyperVManager.3.cs, the optimizer moves in HyperVManager.2.cs and .3.cs.
+    /// HyperVManager.MovesAndReplication.cs, the optimizer moves in HyperVManager.OptimizerMoves.cs
+    /// and .MovesAndReplication.cs.
     /// May implement the InitializeCluster hook (HyperVManager.Core.cs), which makes
     /// _clusterManager.
     /// </summary>

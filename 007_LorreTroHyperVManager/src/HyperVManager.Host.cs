@@ -15,8 +15,8 @@ namespace LorreTro.HyperVManager
 {
     /// <summary>
     /// Host operations and state (reboot, shutdown and the service check are in
-    /// HyperVManager.4.cs), VMMS, server information, FC/SAN, log categories, antivirus scan
-    /// objects and physical disks.
+    /// HyperVManager.HostPowerAndEventLogs.cs), VMMS, server information, FC/SAN, log categories,
+    /// antivirus scan objects and physical disks.
     /// </summary>
     public partial class HyperVManager
     {
@@ -448,7 +448,8 @@ namespace LorreTro.HyperVManager
         }
 
         /// <summary>
-        /// The service CheckVmmsServiceStateAsync (HyperVManager.4.cs) names in its messages.
+        /// The service CheckVmmsServiceStateAsync (HyperVManager.HostPowerAndEventLogs.cs) names in its
+        /// messages.
         /// </summary>
         private const string VmmServiceName = "Virtual Machine Management service";
     }

@@ -27,7 +27,8 @@ namespace LorreTro.HyperVManager
 {
     /// <summary>
     /// Monitoring samples, history and alarms, optimizer settings and signals, event-log alarms
-    /// (EventLogsMonitor in HyperVManager.4.cs), the monitor database and the mail notifier.
+    /// (EventLogsMonitor in HyperVManager.HostPowerAndEventLogs.cs), the monitor database and the
+    /// mail notifier.
     /// Samples come in through ProcessMonitorData (the Optimizer's monitoring): the newest of each
     /// host are kept for the live charts (MonitorData), each counter's samples of a period are
     /// approximated (ApproxHelpers) and written to the monitor database by the point writer, and
