@@ -9,6 +9,6 @@ namespace LorreTro.Helpers
         Root, // Доверенные корневые центры сертификации
         Trust, // Доверительные отношения в предприятии
         Ca, // Промежуточные центры сертификации
-        Personal = My, // the display name of My (027 CertificateInfo); ToString may give either name
+        Personal = My, // the display name of My (LorreTro.Virtualization's CertificateInfo); ToString may give either name
     }
 }

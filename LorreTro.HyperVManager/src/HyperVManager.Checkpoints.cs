@@ -16,7 +16,7 @@ namespace LorreTro.HyperVManager
     public partial class HyperVManager
     {
         /// <summary>
-        /// The VM on its host, for the checkpoint operations of 027's VirtualMachine.
+        /// The VM on its host, for the checkpoint operations of LorreTro.Virtualization's VirtualMachine.
         /// </summary>
         /// <exception cref="VmNotFoundException">The host has no VM with this id.</exception>
         private static async Task<VirtualMachine> GetCheckpointVmAsync(Host host, Guid vmId)

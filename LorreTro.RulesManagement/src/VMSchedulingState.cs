@@ -24,7 +24,7 @@ namespace LorreTro.RulesManagement
         /// </summary>
         Deactivated,
 
-        // The states 039's per-VM antivirus check (Helpers/Antivirus.cs) sets.
+        // The states galtavex.VirtualFirewall.Manager's per-VM antivirus check (Helpers/Antivirus.cs) sets.
         Disabled,
         Starting,
         Pausing,

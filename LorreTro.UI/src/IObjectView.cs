@@ -5,7 +5,8 @@ using System.Windows.Forms;
 namespace LorreTro.UI
 {
     /// <summary>
-    /// How the view's selection is to be read (008 reads it from <see cref="IObjectView.SelectionType"/>).
+    /// How the view's selection is to be read (LorreTro.HyperVManager.Plugin reads it from
+    /// <see cref="IObjectView.SelectionType"/>).
     /// </summary>
     public enum HostSelectionMode
     {
@@ -14,9 +15,9 @@ namespace LorreTro.UI
     }
 
     /// <summary>
-    /// The object tree as the plug-ins see it (011 ObjectTreeView implements it). Members typed by
-    /// the Manager model (hosts, VM infos, VM list events) are not declared here, since this library
-    /// sits below that model.
+    /// The object tree as the plug-ins see it (galtavex.Manager's ObjectTreeView implements it).
+    /// Members typed by the Manager model (hosts, VM infos, VM list events) are not declared here,
+    /// since this library sits below that model.
     /// </summary>
     public interface IObjectView
     {

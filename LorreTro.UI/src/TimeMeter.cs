@@ -3,7 +3,8 @@ using System.Diagnostics;
 using System.Reflection;
 using log4net;
 
-// Callers (011, 012 VmTimeMeter and Host, 005, 008, 028) reach TimeMeter through LorreTro.Helpers
+// Callers (galtavex.Manager, LorreTro.Manager.Interfaces' VmTimeMeter and Host, LorreTro.VmConsole.Plugin,
+// LorreTro.HyperVManager.Plugin, galtavex.GuestConsole) reach TimeMeter through LorreTro.Helpers
 // alone, so it keeps that namespace here.
 namespace LorreTro.Helpers
 {

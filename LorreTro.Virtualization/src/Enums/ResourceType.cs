@@ -6,7 +6,7 @@ namespace LorreTro.Virtualization.Enums
     /// the disk drive in v2 (see VirtualSystemManagementResources.GetDiskResourceType), 21 the
     /// storage extent (VHD, ISO, VFD) of v1 and 22 its disk drive. v2 also uses 31 (logical disk,
     /// its VHDs), 33 (Ethernet connection) and 64764 (Fibre Channel connection).
-    /// The second group of names is the spelling of 007, aliases of the CIM names.
+    /// The second group of names is the spelling of LorreTro.HyperVManager, aliases of the CIM names.
     /// </summary>
     public enum ResourceType : ushort
     {

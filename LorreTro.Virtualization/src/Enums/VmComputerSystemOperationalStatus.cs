@@ -3,8 +3,8 @@ namespace LorreTro.Virtualization.Enums
     /// <summary>
     /// OperationalStatus of Msvm_ComputerSystem: the first item is the health (Ok, Degraded...),
     /// a second item tells the operation in progress. SnapshottingInProcess, SavedState and
-    /// MethodCodeInProgress are the spellings of 005, which reads them together as "a checkpoint
-    /// operation runs" (creating, applying, deleting).
+    /// MethodCodeInProgress are the spellings of LorreTro.VmConsole.Plugin, which reads them together
+    /// as "a checkpoint operation runs" (creating, applying, deleting).
     /// </summary>
     public enum VmComputerSystemOperationalStatus : ushort
     {

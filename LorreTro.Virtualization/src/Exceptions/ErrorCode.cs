@@ -97,8 +97,8 @@ namespace LorreTro.Virtualization.Exceptions
 		RemoveNodeFailed,
 
 		/// <summary>
-		/// The spellings other parts use for the codes above (020 SysPrepHelper, 021 SysPrepUtils,
-		/// 003 clustering); they share the numbers of the codes they name.
+		/// The spellings other parts use for the codes above (galtavex.SysPrepHelper,
+		/// galtavex.SysPrepUtils, LorreTro.FailoverClustering); they share the numbers of the codes they name.
 		/// </summary>
 		GenericError = UnknownError,
 		InvalidParameters = SysprepInvalidCmdLineArgumentsCount,

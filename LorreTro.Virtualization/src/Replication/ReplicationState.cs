@@ -2,9 +2,10 @@ namespace LorreTro.Virtualization.Replication
 {
     /// <summary>
     /// ReplicationState of Msvm_ComputerSystem and Msvm_ReplicationRelationship. The second names
-    /// are the spellings of 008 for the same states: a planned failover is prepared once the
-    /// replication is synced, a failed-over replica waits for completion while recovered and is
-    /// failed over once committed, a suspended replication is paused and a critical one in error.
+    /// are the spellings of LorreTro.HyperVManager.Plugin for the same states: a planned failover
+    /// is prepared once the replication is synced, a failed-over replica waits for completion while
+    /// recovered and is failed over once committed, a suspended replication is paused and a
+    /// critical one in error.
     /// </summary>
     public enum ReplicationState : ushort
     {
