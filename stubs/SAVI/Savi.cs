@@ -1,9 +1,9 @@
 // Stands in for the Sophos Anti-Virus Interface engine (SAVI.dll, the COM server the installer puts in
-// SAV\ beside the services), as the antivirus engine wrapper (040, Anti.CAntivir) drives it:
-// Initialise loads the virus data, SweepStream sweeps one named stream and gives one result per
-// threat found in it, Terminate unloads. The virus data is SAV/signatures.txt beside this assembly
-// (threat name, tab, hex bytes; the VIPRE stand-in's list, shared): a stream holding a signature's
-// bytes anywhere is infected with that threat.
+// SAV\ beside the services), as the antivirus engine wrapper (LorreTro.VirtualFirewall.Antivirus,
+// Anti.CAntivir) drives it: Initialise loads the virus data, SweepStream sweeps one named stream and
+// gives one result per threat found in it, Terminate unloads. The virus data is SAV/signatures.txt
+// beside this assembly (threat name, tab, hex bytes; the VIPRE stand-in's list, shared): a stream
+// holding a signature's bytes anywhere is infected with that threat.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,9 +1,10 @@
 // Stands in for the Windows Filtering Platform management API (fwpuclnt.dll, the Fwpm*0 functions
-// of the Base Filtering Engine) that the virtual firewall engine (037) calls. This machine has no
-// WFP: the stand-in is one in-memory engine for the process, this machine's, whatever server is
-// named. It keeps the open sessions, the providers and the filters; a filter gets the next run-time
-// id, and the filters of a dynamic session go when that session closes. Calls return the Win32 /
-// FWP_E codes the real functions return. No packet is filtered and nothing outlives the process.
+// of the Base Filtering Engine) that the virtual firewall engine (LorreTro.VirtualFirewall) calls.
+// This machine has no WFP: the stand-in is one in-memory engine for the process, this machine's,
+// whatever server is named. It keeps the open sessions, the providers and the filters; a filter
+// gets the next run-time id, and the filters of a dynamic session go when that session closes.
+// Calls return the Win32 / FWP_E codes the real functions return. No packet is filtered and nothing
+// outlives the process.
 using System;
 using System.Collections.Generic;
 using System.Linq;
