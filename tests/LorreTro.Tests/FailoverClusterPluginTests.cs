@@ -7,9 +7,9 @@ using Xunit;
 namespace LorreTro.Tests
 {
     /// <summary>
-    /// The Failover Cluster Manager tab (004) on the engine over the stand-in cluster HVCLU01
-    /// (nodes HVNODE01 and HVNODE02: the shared volume on Cluster Disk 1, Cluster Disk 2 in
-    /// Available Storage).
+    /// The Failover Cluster Manager tab (LorreTro.FailoverClustering.Plugin) on the engine over the
+    /// stand-in cluster HVCLU01 (nodes HVNODE01 and HVNODE02: the shared volume on Cluster Disk 1,
+    /// Cluster Disk 2 in Available Storage).
     /// </summary>
     [Collection("WMI host")]
     public class FailoverClusterPluginTests

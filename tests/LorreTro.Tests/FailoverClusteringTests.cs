@@ -19,7 +19,7 @@ using Xunit;
 namespace LorreTro.Tests
 {
     /// <summary>
-    /// The cluster jobs of 003 LorreTro.FailoverClustering through IClusterManager, as the Hyper-V
+    /// The cluster jobs of LorreTro.FailoverClustering through IClusterManager, as the Hyper-V
     /// manager calls it, on the stand-in cluster HVCLU01 (nodes HVNODE01, HVNODE02; the role app01
     /// on HVNODE01, the machine app02 on HVNODE02 no role yet).
     /// </summary>

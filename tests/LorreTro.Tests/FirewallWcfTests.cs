@@ -14,8 +14,9 @@ using Xunit;
 
 namespace LorreTro.Tests
 {
-    // The services behind the 026 clients are not in the tree. Each test hosts a small one on this
-    // machine at the port and path the client names, and the client gets this machine as its host.
+    // The services behind the LorreTro.VirtualFirewall.WCFClientHelper clients are not in the tree.
+    // Each test hosts a small one on this machine at the port and path the client names, and the
+    // client gets this machine as its host.
     // The management and internal contracts have 85 and 24 operations; their test services carry
     // only the operations called, under the same contract name and namespace.
     // They run with the installed manager service (its collection): Mono 6.8 can crash natively
@@ -214,7 +215,8 @@ namespace LorreTro.Tests
         }
     }
 
-    // Wire-equal parts of the management and internal contracts (name and namespace as in 026).
+    // Wire-equal parts of the management and internal contracts (name and namespace as in
+    // LorreTro.VirtualFirewall.WCFClientHelper).
     [ServiceContract]
     public interface IManagementWCFService
     {

@@ -21,11 +21,12 @@ using Xunit;
 namespace LorreTro.Tests
 {
     /// <summary>
-    /// The guest console's Hyper-V back end (005) as the console program (028) drives it: created
-    /// with new HyperVPlugin(), found by host and VM name (/console HVHOST01 web01), initialized
-    /// as the console window does, its events followed as the window follows them, over the
-    /// stand-in host HVHOST01 (web01 running, db01 off, test01 saved). Confirmations are turned
-    /// off in the settings, as "don't ask again" leaves them; other dialogs are answered.
+    /// The guest console's Hyper-V back end (LorreTro.VmConsole.Plugin) as the console program
+    /// (galtavex.GuestConsole) drives it: created with new HyperVPlugin(), found by host and VM
+    /// name (/console HVHOST01 web01), initialized as the console window does, its events followed
+    /// as the window follows them, over the stand-in host HVHOST01 (web01 running, db01 off, test01
+    /// saved). Confirmations are turned off in the settings, as "don't ask again" leaves them;
+    /// other dialogs are answered.
     /// </summary>
     [Collection("WMI host")]
     public class GuestConsoleTests
@@ -277,9 +278,9 @@ namespace LorreTro.Tests
         }
 
         /// <summary>
-        /// The native console's COM helper (032) loads the plug-in named by its assembly's
-        /// HyperVPlugin attribute and starts it by server, VM id and host id (028's other
-        /// argument form).
+        /// The native console's COM helper (GuestConsole.DotNetHelper) loads the plug-in named by
+        /// its assembly's HyperVPlugin attribute and starts it by server, VM id and host id
+        /// (galtavex.GuestConsole's other argument form).
         /// </summary>
         [Fact]
         public void ComHelperLoadsThePluginItsAssemblyNames()

@@ -8,8 +8,8 @@ using Xunit;
 namespace LorreTro.Tests
 {
     /// <summary>
-    /// The checkpoint jobs of 007 HyperVManager on the stand-in host HVHOST01 (db01 is off and
-    /// has no checkpoint; web01 runs and follows the checkpoint it ships with).
+    /// The checkpoint jobs of LorreTro.HyperVManager on the stand-in host HVHOST01 (db01 is off
+    /// and has no checkpoint; web01 runs and follows the checkpoint it ships with).
     /// </summary>
     [Collection("WMI host")]
     public class HyperVManagerCheckpointsTests

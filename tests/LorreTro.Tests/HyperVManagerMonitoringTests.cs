@@ -16,9 +16,9 @@ using Xunit;
 namespace LorreTro.Tests
 {
     /// <summary>
-    /// 007's monitoring area (samples, history in the monitor database, alarms) through
-    /// HyperVManager as 005 creates it, with the Manager's configuration naming a SQLite monitor
-    /// database in the program data folder.
+    /// LorreTro.HyperVManager's monitoring area (samples, history in the monitor database, alarms)
+    /// through HyperVManager as LorreTro.VmConsole.Plugin creates it, with the Manager's
+    /// configuration naming a SQLite monitor database in the program data folder.
     /// </summary>
     [Collection("WMI host")]
     public class HyperVManagerMonitoringTests

@@ -10,9 +10,9 @@ using Xunit;
 namespace LorreTro.Tests
 {
     /// <summary>
-    /// 007's network area (virtual switches, management-OS network connections) through
-    /// HyperVManager as 005 creates it, on the stand-in host HVHOST01 and the PowerShell
-    /// stand-in.
+    /// LorreTro.HyperVManager's network area (virtual switches, management-OS network connections)
+    /// through HyperVManager as LorreTro.VmConsole.Plugin creates it, on the stand-in host HVHOST01
+    /// and the PowerShell stand-in.
     /// </summary>
     [Collection("WMI host")]
     public class HyperVManagerNetworkTests

@@ -23,10 +23,11 @@ using Xunit;
 namespace LorreTro.Tests
 {
     /// <summary>
-    /// The Hyper-V Manager tab (008) as the Manager loads it: created on a UI thread, given the
-    /// manager's tree (here a plain view of one selected host) and the engine over the stand-in
-    /// host HVHOST01 (web01 running, db01 off, test01 saved) through IPlugin.Init; the Manager then
-    /// tells it the selection changed. Dialogs the jobs open are answered as a user would.
+    /// The Hyper-V Manager tab (LorreTro.HyperVManager.Plugin) as the Manager loads it: created on
+    /// a UI thread, given the manager's tree (here a plain view of one selected host) and the
+    /// engine over the stand-in host HVHOST01 (web01 running, db01 off, test01 saved) through
+    /// IPlugin.Init; the Manager then tells it the selection changed. Dialogs the jobs open are
+    /// answered as a user would.
     /// </summary>
     [Collection("WMI host")]
     public class HyperVManagerPluginTests

@@ -15,7 +15,7 @@ using Xunit;
 namespace LorreTro.Tests
 {
     /// <summary>
-    /// The settings jobs of 007 HyperVManager (create, delete, rename, notes, VM settings,
+    /// The settings jobs of LorreTro.HyperVManager (create, delete, rename, notes, VM settings,
     /// templates) on the stand-in host HVHOST01: web01 runs, db01 is off.
     /// </summary>
     [Collection("WMI host")]

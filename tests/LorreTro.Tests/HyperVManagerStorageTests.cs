@@ -15,8 +15,8 @@ using Xunit;
 namespace LorreTro.Tests
 {
     /// <summary>
-    /// 007's storage area (virtual disks, export, clone, import) through HyperVManager as 005
-    /// creates it, on the stand-in host HVHOST01.
+    /// LorreTro.HyperVManager's storage area (virtual disks, export, clone, import) through
+    /// HyperVManager as LorreTro.VmConsole.Plugin creates it, on the stand-in host HVHOST01.
     /// </summary>
     [Collection("WMI host")]
     public class HyperVManagerStorageTests

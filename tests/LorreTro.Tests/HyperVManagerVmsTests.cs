@@ -12,7 +12,7 @@ using Xunit;
 namespace LorreTro.Tests
 {
     /// <summary>
-    /// The VM jobs of 007 HyperVManager (HyperVManager.Vms.cs) and the task list they enter, on
+    /// The VM jobs of LorreTro.HyperVManager (HyperVManager.Vms.cs) and the task list they enter, on
     /// the stand-in host HVHOST01 (web01 running, db01 off, test01 saved).
     /// </summary>
     [Collection("WMI host")]

@@ -12,7 +12,7 @@ using Xunit;
 namespace LorreTro.Tests
 {
     /// <summary>
-    /// 033's custom actions run as the installer runs them: by entry name through the installer
+    /// Installators' custom actions run as the installer runs them: by entry name through the installer
     /// stand-in, in a session holding the properties each reads (a deferred one its
     /// CustomActionData), over an install folder and a product data folder in a temp dir.
     /// </summary>

@@ -7,10 +7,10 @@ using LorreTro.Manager.Tools;
 namespace LorreTro.Tests
 {
     /// <summary>
-    /// The engine as the guest console (005) and the Manager create it: a HyperVManager over the
-    /// inventory file (one datacenter holding the stand-in host HVHOST01, added as hvhost01 or as
-    /// the name given, such as localhost) with the free edition's licence helper, on a private
-    /// copy of the stand-in's hosts and its own data folders.
+    /// The engine as the guest console (LorreTro.VmConsole.Plugin) and the Manager create it: a
+    /// HyperVManager over the inventory file (one datacenter holding the stand-in host HVHOST01,
+    /// added as hvhost01 or as the name given, such as localhost) with the free edition's licence
+    /// helper, on a private copy of the stand-in's hosts and its own data folders.
     /// </summary>
     internal sealed class ManagerOnStandIn : IDisposable
     {

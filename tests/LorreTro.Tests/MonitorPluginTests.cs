@@ -23,9 +23,9 @@ using Xunit;
 namespace LorreTro.Tests
 {
     /// <summary>
-    /// 015's Monitor tab as the Manager loads it (Init with its tree and engine, then the tree's
-    /// selection), on a form of its own on a UI thread, over the engine on the stand-in host with a
-    /// SQLite monitor database.
+    /// LorreTro.Monitor.Plugin's Monitor tab as the Manager loads it (Init with its tree and
+    /// engine, then the tree's selection), on a form of its own on a UI thread, over the engine on
+    /// the stand-in host with a SQLite monitor database.
     /// </summary>
     [Collection("WMI host")]
     public class MonitorPluginTests

@@ -18,9 +18,9 @@ using Xunit;
 namespace LorreTro.Tests
 {
     /// <summary>
-    /// 016's Optimizer hosted in-process as OptimizerService.StartServer does it, over the engine on
-    /// the stand-in host (HVHOST01, running web01: 2 processors of 32, 4096 MB), driven through its
-    /// main pipe as a client would.
+    /// galtavex.Optimizer.Service's Optimizer hosted in-process as OptimizerService.StartServer
+    /// does it, over the engine on the stand-in host (HVHOST01, running web01: 2 processors of 32,
+    /// 4096 MB), driven through its main pipe as a client would.
     /// </summary>
     [Collection("WMI host")]
     public class OptimizerServiceTests

@@ -14,8 +14,8 @@ using Xunit;
 namespace LorreTro.Tests
 {
     /// <summary>
-    /// 017 as its callers use it (Host's connector, 011's cluster dialogs), on the PowerShell
-    /// stand-in over the WMI host model: localhost (standalone) and the cluster HVCLU01.
+    /// galtavex.PSAdapter as its callers use it (Host's connector, galtavex.Manager's cluster dialogs),
+    /// on the PowerShell stand-in over the WMI host model: localhost (standalone) and the cluster HVCLU01.
     /// </summary>
     [Collection("WMI host")]
     public class PSAdapterTests

@@ -160,8 +160,8 @@ namespace LorreTro.Tests
     }
 
     /// <summary>
-    /// The Summary tab (019) on the engine over the stand-in host HVHOST01 (web01 running, db01
-    /// off, test01 saved).
+    /// The Summary tab (LorreTro.Summary.Plugin) on the engine over the stand-in host HVHOST01 (web01
+    /// running, db01 off, test01 saved).
     /// </summary>
     [Collection("WMI host")]
     public class SummaryPluginTests

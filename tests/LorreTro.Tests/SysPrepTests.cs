@@ -18,8 +18,8 @@ using Xunit;
 namespace LorreTro.Tests
 {
     /// <summary>
-    /// 020 SysPrepHelper run as the Manager starts it (its Main with a command line, the exit code
-    /// read back), and 021's inventory of a VM disk made here.
+    /// galtavex.SysPrepHelper run as the Manager starts it (its Main with a command line, the exit code
+    /// read back), and galtavex.SysPrepUtils' inventory of a VM disk made here.
     /// </summary>
     [Collection("WMI host")]
     public class SysPrepTests : IDisposable

@@ -13,7 +13,7 @@ using Xunit;
 namespace LorreTro.Tests
 {
     /// <summary>
-    /// The jobs of 027 LorreTro.Virtualization driven through its own services, as the Hyper-V
+    /// The jobs of LorreTro.Virtualization driven through its own services, as the Hyper-V
     /// manager calls them, against the stand-in host HVHOST01 (localhost.xml).
     /// </summary>
     [Collection("WMI host")]
