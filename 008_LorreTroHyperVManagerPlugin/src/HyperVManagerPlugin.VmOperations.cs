@@ -233,9 +233,9 @@ namespace LorreTro.HyperVManager.Plugin
                 using (var waitCursor = new WaitCursor())
                 {
                     IReadOnlyList<GuestNetworkAdapterConfiguration> adapterConfigurations = HyperVManager.GetNetworkAdapterConfiguration(info, networkAdapterId);
-                    // Only configurations whose protocol type casts to 4096 or 4098 are accepted;
+                    // Only IPv4 and IPv4_v6 configurations are accepted;
                     // if none match, the user is told and nothing is written.
-                    configuration = adapterConfigurations == null ? null : adapterConfigurations.FirstOrDefault(c => (int)c.ProtocolIFType == 4096 || (int)c.ProtocolIFType == 4098);
+                    configuration = adapterConfigurations == null ? null : adapterConfigurations.FirstOrDefault(c => c.ProtocolIFType == ProtocolType.IPv4 || c.ProtocolIFType == ProtocolType.IPv4_v6);
                     if (null == configuration)
                     {
                         // The wait cursor is restored before the message box so the dialog is not
