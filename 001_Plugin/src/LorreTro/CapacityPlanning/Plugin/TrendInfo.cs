@@ -110,15 +110,15 @@ namespace LorreTro.CapacityPlanning.Plugin
 
             // One line is written for each host whose Uuid matches, so the result is empty when
             // none match.
-            var hists = info.GetAllHosts().Where(h => h.Uuid == trendInfo.HostUid);
+            var hosts = info.GetAllHosts().Where(h => h.Uuid == trendInfo.HostUid);
 
-            foreach (var hist in hists)
+            foreach (var host in hosts)
             {
                 // The short form leaves out values, which avoids dereferencing a missing
                 // utilization array.
                 if (trendInfo._utilization == null || trendInfo.TrendLevel == TrendLevel.Unknown)
                 {
-                    sb.AppendFormat("Host: {0} (Id: {1}) Counter: {2} Trend: {3}", hist.TextName,
+                    sb.AppendFormat("Host: {0} (Id: {1}) Counter: {2} Trend: {3}", host.TextName,
                         trendInfo.HostUid, trendInfo.CounterTypeText,
                         trendInfo.TrendLevel);
                 }
@@ -126,7 +126,7 @@ namespace LorreTro.CapacityPlanning.Plugin
                 {
                     // {4:F0} and {5:F0} round the values to whole numbers, so 73.6 is shown as 74.
                     sb.AppendFormat("Host: {0} (Id: {1}) Counter: {2} Trend: {3}, Current: {4:F0} Forecast: {5:F0} TimeToAlert: {6} AlertLevel: {7}",
-                        hist.TextName, trendInfo.HostUid, trendInfo.CounterTypeText,
+                        host.TextName, trendInfo.HostUid, trendInfo.CounterTypeText,
                         trendInfo.TrendLevel, trendInfo.CurrentUtilization.PerfValue, trendInfo.ForeCastUtilization.PerfValue, 
                         trendInfo.TimeToAlert, trendInfo.AlertLevel);
                 }
