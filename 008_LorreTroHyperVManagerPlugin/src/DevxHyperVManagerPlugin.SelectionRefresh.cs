@@ -41,7 +41,7 @@ namespace LorreTro.HyperVManager.Plugin {
 				}
 
 
-				LogGroup lgpoup = null;
+				LogGroup logGroup = null;
 
 				if(!vmIdsCts.IsCancellationRequested) {
 					// Button states and the selected tab are read once, so the summary, chart and
@@ -52,11 +52,11 @@ namespace LorreTro.HyperVManager.Plugin {
 
 					if(!vmIdsCts.IsCancellationRequested) {
 						await UpdateVmLogListAsync(firstvmInfo, vmIdsCts);
-						lgpoup = logGroupVM;
+						logGroup = logGroupVM;
 					}
 
 					bool needUpdateVmLogList = false;
-					if(lgpoup != null) {
+					if(logGroup != null) {
 						needUpdateVmLogList =
 							IsButtonEnabled(btnNextVmLog) ||
 							IsButtonEnabled(btnPrevVmLog)
