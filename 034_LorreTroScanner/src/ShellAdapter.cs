@@ -109,10 +109,10 @@ namespace LorreTro.Scanner
 
 					foreach (var extension in this.GetExtensions(vmSwitchName))
 					{
-						var isen = extension.Members["Name"].Value as string;
+						var extensionName = extension.Members["Name"].Value as string;
 						// The first check is ordinal and the second is culture-sensitive.
 						// Extensions containing "Monitor" are skipped.
-						if (isen.IndexOf("galtavex", StringComparison.Ordinal) != -1 && isen.IndexOf("Monitor") == -1)
+						if (extensionName.IndexOf("galtavex", StringComparison.Ordinal) != -1 && extensionName.IndexOf("Monitor") == -1)
 						{
 							if ((bool) extension.Members["Enabled"].Value)
 							{
