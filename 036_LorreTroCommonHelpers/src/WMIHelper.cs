@@ -131,17 +131,17 @@ namespace LorreTro.CommonHelpers
         static bool HandleGetScopeException(Exception ex, string startErrorMessage, System.Diagnostics.TraceEventType traceEventType)
         {
             ManagementException managementEx = ex as ManagementException;
-            UnauthorizedAccessException uncorrizedEx = ex as UnauthorizedAccessException;
+            UnauthorizedAccessException unauthorizedEx = ex as UnauthorizedAccessException;
 
             if (ex is System.Runtime.InteropServices.COMException
                 || ex is BadImageFormatException
-                || uncorrizedEx != null
+                || unauthorizedEx != null
                 || (managementEx != null && managementEx.ErrorCode == ManagementStatus.InvalidNamespace))
             {
                 // At Error level, management and access-denied failures go to the error log; COM
                 // and bad-image failures at Error level are not logged at all.
                 if (traceEventType != System.Diagnostics.TraceEventType.Error
-                    || (managementEx == null && uncorrizedEx == null))
+                    || (managementEx == null && unauthorizedEx == null))
                 {
                     switch (traceEventType)
                     {

@@ -19,10 +19,10 @@ namespace LorreTro.CommonHelpers
 		{
 			// GetBuffer can be longer than the data, so only stream.Length bytes are decoded. A
 			// leading UTF-8 byte order mark, if the serializer writes one, stays in the string.
-			XmlSerializer searializer = new XmlSerializer(typeof(T));
+			XmlSerializer serializer = new XmlSerializer(typeof(T));
 			using (MemoryStream stream = new MemoryStream())
 			{
-				searializer.Serialize(stream, data);
+				serializer.Serialize(stream, data);
 				return System.Text.Encoding.UTF8.GetString(stream.GetBuffer(), 0, (int)stream.Length);
 			}
 		}
@@ -34,10 +34,10 @@ namespace LorreTro.CommonHelpers
 		/// <returns></returns>
 		public static T XmlDeserializer<T>(string xmlData)
 		{
-			XmlSerializer searializer = new XmlSerializer(typeof(T));
+			XmlSerializer serializer = new XmlSerializer(typeof(T));
 			using (MemoryStream stream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(xmlData)))
 			{
-				return (T)searializer.Deserialize(stream);
+				return (T)serializer.Deserialize(stream);
 			}
 		}
 
@@ -49,10 +49,10 @@ namespace LorreTro.CommonHelpers
 		/// <returns></returns>
 		public static byte[] XmlSerializeToByteArray<T>(T data)
 		{
-			XmlSerializer searializer = new XmlSerializer(typeof(T));
+			XmlSerializer serializer = new XmlSerializer(typeof(T));
 			using (MemoryStream stream = new MemoryStream())
 			{
-				searializer.Serialize(stream, data);
+				serializer.Serialize(stream, data);
 				// ToArray copies exactly stream.Length bytes, including any byte order mark, and
 				// XmlDeserializer(byte[]) reads them back.
 				return stream.ToArray();
@@ -66,10 +66,10 @@ namespace LorreTro.CommonHelpers
 		/// <returns></returns>
 		public static T XmlDeserializer<T>(byte[] xmlData)
 		{
-			XmlSerializer searializer = new XmlSerializer(typeof(T));
+			XmlSerializer serializer = new XmlSerializer(typeof(T));
 			using (MemoryStream stream = new MemoryStream(xmlData))
 			{
-				return (T)searializer.Deserialize(stream);
+				return (T)serializer.Deserialize(stream);
 			}
 		}
 	}
