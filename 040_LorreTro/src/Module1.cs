@@ -332,19 +332,19 @@ internal partial class Module1
 	{
 		IntPtr intPtr = Marshal.StringToHGlobalAnsi(s);
 		sbyte* ptr = (sbyte*)intPtr.ToPointer();
-		sbyte* ptr2 = ptr;
+		sbyte* end = ptr;
 		if (*ptr != 0)
 		{
 			do
 			{
-				ptr2++;
+				end++;
 			}
-			while (*ptr2 != 0);
+			while (*end != 0);
 		}
-		int num = (int)(ptr2 - ptr);
-		AssignNarrowChars(os, ptr, (uint)num);
-		IntPtr ptr3 = new IntPtr(ptr);
-		Marshal.FreeHGlobal(ptr3);
+		int length = (int)(end - ptr);
+		AssignNarrowChars(os, ptr, (uint)length);
+		IntPtr copy = new IntPtr(ptr);
+		Marshal.FreeHGlobal(copy);
 	}
 
 	/// <summary>
@@ -354,19 +354,19 @@ internal partial class Module1
 	{
 		IntPtr intPtr = Marshal.StringToHGlobalUni(s);
 		char* ptr = (char*)intPtr.ToPointer();
-		char* ptr2 = ptr;
+		char* end = ptr;
 		if (*ptr != '\0')
 		{
 			do
 			{
-				ptr2++;
+				end++;
 			}
-			while (*ptr2 != '\0');
+			while (*end != '\0');
 		}
-		uint num = (uint)(ptr2 - ptr);
-		AssignWideChars(os, ptr, num);
-		IntPtr ptr3 = new IntPtr(ptr);
-		Marshal.FreeHGlobal(ptr3);
+		uint length = (uint)(end - ptr);
+		AssignWideChars(os, ptr, length);
+		IntPtr copy = new IntPtr(ptr);
+		Marshal.FreeHGlobal(copy);
 	}
 
 	/// <summary>
@@ -812,19 +812,19 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static uint GetGrowthCapacity(WideStringVector* b, uint _Count)
 	{
-		uint num;
-		uint num2 = (uint)((*(int*)((byte*)b + 8L) - *(int*)b) / 28);
-		uint num3 = num2 >> 1;
-		if (153391689u - num3 < num2 ? true : false)
+		uint grown;
+		uint capacity = (uint)((*(int*)((byte*)b + 8L) - *(int*)b) / 28);
+		uint half = capacity >> 1;
+		if (153391689u - half < capacity ? true : false)
 		{
-			num = 0u;
+			grown = 0u;
 		}
 		else
 		{
-			num = num3 + num2;
+			grown = half + capacity;
 		}
-		uint result = num;
-		if (num < _Count)
+		uint result = grown;
+		if (grown < _Count)
 		{
 			result = _Count;
 		}
