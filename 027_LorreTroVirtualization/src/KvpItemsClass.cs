@@ -9,6 +9,7 @@ using System.Xml;
 using System.Runtime.InteropServices;
 using LorreTro.Virtualization.Enums;
 using LorreTro.Virtualization.Exceptions;
+using LorreTro.WMI;
 using log4net;
 
 namespace LorreTro.Virtualization
@@ -398,7 +399,7 @@ namespace LorreTro.Virtualization
             using (ManualResetEvent jobStopEvent = new ManualResetEvent(false))
             {
                 // Retrieve job path from the method's out parameters and start monitoring the job
-                if ((uint)outParams["ReturnValue"] == (uint)0x1000)
+                if ((uint)outParams["ReturnValue"] == (uint)WmiReturnCode.Started)
                 {
                     // The stop event is disposed when this using block ends, so the monitor thread
                     // must be joined or aborted before then.
