@@ -129,22 +129,19 @@ namespace LorreTro.Virtualization
 			catch (TimeoutException te)
 			{
 				Log.Error("Job WMI operation is terminated due to timeout after trying stop the job", te);
-				TimeoutException te1 = new TimeoutException("Job WMI operation is terminated due to timeout after trying stop the job", te);
-				throw te1;
+				throw new TimeoutException("Job WMI operation is terminated due to timeout after trying stop the job", te);
 			}
 			catch (OperationCanceledException oe)
 			{
 				Log.Warn("Job WMI operation is cancelled by user after trying to stop the job", oe);
 
-				OperationCanceledException oe1 = new OperationCanceledException("Job WMI operation is cancelled by user after trying to stop the job", oe);
-				throw oe1;
+				throw new OperationCanceledException("Job WMI operation is cancelled by user after trying to stop the job", oe);
 			}
 			catch (COMException ce)
 			{
 				Log.Error("Job WMI operation is failed due to error after trying to stop the job", ce);
 
-				COMException ce1 = new COMException("Job WMI operation is failed due to error after trying to stop the job", ce);
-				throw ce1;
+				throw new COMException("Job WMI operation is failed due to error after trying to stop the job", ce);
 			}
 			finally
 			{
