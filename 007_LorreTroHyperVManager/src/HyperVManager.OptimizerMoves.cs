@@ -135,7 +135,7 @@ namespace LorreTro.HyperVManager
 
                     // Migration data for every candidate VM is requested up front, so these
                     // lookups can run side by side before any target is tried.
-                    Dictionary<VMInfo, Task<VmMigrationData>> vmPool = vmInfoToMove.ToDictionary(ckl => ckl, GetVmMigrationDataAsync);
+                    Dictionary<VMInfo, Task<VmMigrationData>> vmPool = vmInfoToMove.ToDictionary(vm => vm, GetVmMigrationDataAsync);
 
                     List<Host> targetHostPoolSorted = new List<Host>();
                     int uncHostIndex = 0;
