@@ -31,6 +31,8 @@ namespace LorreTro.CommonHelpers
             Stopping = 32774,
             Deleted = 32775,
             Pausing = 32776,
+            Quiesce = 9,
+            Offline = 6,
         }
 
         public enum HeartbeatCodes
@@ -722,7 +724,7 @@ namespace LorreTro.CommonHelpers
             // The result of the state change is discarded, so callers cannot tell whether pausing
             // succeeded.
             // The version 2 namespace requests a pause with state 9 (Quiesce).
-            SetVMState(scope, (OperationalStatuses)9);
+            SetVMState(scope, OperationalStatuses.Quiesce);
         }
 
         public bool PowerOff(ManagementScope scope)
@@ -819,7 +821,7 @@ namespace LorreTro.CommonHelpers
         {
             // State 6 (Offline) is the saved state request in the version 2 namespace.
             // ApplyVirtualSystemSnapshot relies on this succeeding before it applies a snapshot.
-            return SetVMState(scope, (OperationalStatuses)6);
+            return SetVMState(scope, OperationalStatuses.Offline);
         }
 
         public bool StartMachine(ManagementScope scope)
