@@ -88,10 +88,10 @@ namespace LorreTro.Manager
 
         private async Task GetStoragePathsForVm(VMInfo vmInfo)
         {
-            var vhdsPathsTask = Task.Run(() => _hyperVManager.GetVirtualDiskPaths(_host, vmInfo.VmId));
+            IReadOnlyList<string> vhdsPaths;
             try
             {
-                await vhdsPathsTask;
+                vhdsPaths = await Task.Run(() => _hyperVManager.GetVirtualDiskPaths(_host, vmInfo.VmId));
             }
             catch (Exception ex)
             {
@@ -100,7 +100,6 @@ namespace LorreTro.Manager
                 Log.WarnFormat("Virtual machine: '{0}' ignored.", vmInfo.VmName);
                 return;
             }
-            var vhdsPaths = vhdsPathsTask.Result;
             foreach (var vhdPath in vhdsPaths)
             {
                 try
