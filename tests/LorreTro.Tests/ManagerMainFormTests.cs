@@ -145,10 +145,13 @@ namespace LorreTro.Tests
             }
         }
 
+        /// <summary>Every node of the tree, each before its children (the order of TreeLines).</summary>
+        IEnumerable<TreeNode> TreeNodes() => Tree.Nodes.Cast<TreeNode>().Traverse(n => n.Nodes.Cast<TreeNode>());
+
         /// <summary>The tree as "indent + text [image key]" lines.</summary>
         public string[] TreeLines()
         {
-            return Ui(() => Tree.Nodes.Cast<TreeNode>().Traverse(n => n.Nodes.Cast<TreeNode>())
+            return Ui(() => TreeNodes()
                 .Select(n => new string(' ', 2 * n.Level) + n.Text + " [" + n.ImageKey + "]").ToArray());
         }
 
@@ -180,13 +183,13 @@ namespace LorreTro.Tests
 
         public void Select(string text)
         {
-            Ui(() => Tree.SelectedNode = Tree.Nodes.Cast<TreeNode>().Traverse(n => n.Nodes.Cast<TreeNode>()).First(n => n.Text == text));
+            Ui(() => Tree.SelectedNode = TreeNodes().First(n => n.Text == text));
         }
 
         /// <summary>Selects the node of the given line of TreeLines.</summary>
         public void SelectAt(int line)
         {
-            Ui(() => Tree.SelectedNode = Tree.Nodes.Cast<TreeNode>().Traverse(n => n.Nodes.Cast<TreeNode>()).ElementAt(line));
+            Ui(() => Tree.SelectedNode = TreeNodes().ElementAt(line));
         }
 
         /// <summary>Selects the node of the given line and, at once, asks the tree for the VMs of the
@@ -195,7 +198,7 @@ namespace LorreTro.Tests
         {
             return Ui(() =>
             {
-                Tree.SelectedNode = Tree.Nodes.Cast<TreeNode>().Traverse(n => n.Nodes.Cast<TreeNode>()).ElementAt(line);
+                Tree.SelectedNode = TreeNodes().ElementAt(line);
                 var list = Tree.GetSelectedVmInfoListAsync();
                 return list.Wait(Timeout) ? list.Result.Select(vm => vm.VmName).ToArray() : null;
             });
