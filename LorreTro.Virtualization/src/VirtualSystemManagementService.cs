@@ -690,6 +690,7 @@ namespace LorreTro.Virtualization
                             //an exception surpression should be performed
                         }
                     }
+                    throw;
                 }
             }
         }

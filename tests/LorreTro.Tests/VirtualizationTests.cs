@@ -216,6 +216,28 @@ namespace LorreTro.Tests
         }
 
         [Fact]
+        public async Task ImportWhoseDiskCannotBeCopiedFails()
+        {
+            using (var hosts = new PrivateWmiHosts())
+            {
+                var scope = VirtScope();
+                using (var vsms = new VirtualSystemManagementService(scope))
+                using (var vm = VirtCommonHelper.GetVmById(scope, Db01))
+                {
+                    Assert.True(await vsms.ExportVmAsync(vm, @"E:\Export"));
+                    var exported = Path.Combine(hosts.Folder, "localhost.files", "E", "Export", "db01");
+                    var definition = Path.GetFileName(Directory.GetFiles(Path.Combine(exported, "Virtual Machines"), "*.vmcx").Single());
+                    File.Delete(Path.Combine(exported, "Virtual Hard Disks", "db01-data.vhdx"));
+
+                    await Assert.ThrowsAnyAsync<Exception>(() => vsms.ImportVmAsync(@"E:\Export\db01", @"E:\Export\db01\Virtual Machines\" + definition, null, @"D:\Hyper-V", "db01-copy"));
+
+                    Assert.Null(scope.GetFirstOrDefaultWmiObject("Msvm_ComputerSystem", "ElementName = 'db01-copy'"));
+                    Assert.False(File.Exists(Path.Combine(hosts.Folder, "localhost.files", "D", "Hyper-V", "db01-copy", "Virtual Hard Disks", "db01.vhdx")));
+                }
+            }
+        }
+
+        [Fact]
         public async Task ReplicationIsEnabledAndItsStateRead()
         {
             using (new PrivateWmiHosts())
