@@ -194,8 +194,10 @@ namespace LorreTro.CommonHelpers
                 {
                     MinuteRecurrence mr = Definition.Item as MinuteRecurrence;
                         
-                    // A MinutesInterval of zero or less never advances, so this loop would not
-                    // end.
+                    // A MinutesInterval of zero or less never advances, so such a schedule has no
+                    // next run.
+                    if (mr.MinutesInterval <= 0)
+                        throw new InvalidOperationException("Invalid MinuteRecurrence specified");
                     while (scheduleTime < now)
                         scheduleTime = scheduleTime.AddMinutes(mr.MinutesInterval);
                 }
@@ -203,7 +205,10 @@ namespace LorreTro.CommonHelpers
                 {
                     DailyRecurrence dr = Definition.Item as DailyRecurrence;
 
-                    // A DaysInterval of zero or less never advances, so this loop would not end.
+                    // A DaysInterval of zero or less never advances, so such a schedule has no next
+                    // run.
+                    if (dr.DaysInterval <= 0)
+                        throw new InvalidOperationException("Invalid DailyRecurrence specified");
                     while (scheduleTime < now)
                         scheduleTime = scheduleTime.AddDays(dr.DaysInterval);
                 }
@@ -242,10 +247,10 @@ namespace LorreTro.CommonHelpers
                         }
 
                         // Jumps whole week periods, e.g. WeeksInterval 2 checks every other week.
-                        // Zero repeats the same week until the horizon.
+                        // Zero or less checks the first week only.
                         periodStart = periodStart.AddDays(wr.WeeksInterval * 7);
                     }
-                    while (!ok && periodStart < nowPlus5);
+                    while (!ok && periodStart < nowPlus5 && wr.WeeksInterval > 0);
 
                     // No flagged weekday found before the horizon; caught below and turned into
                     // Expired.

@@ -355,14 +355,18 @@ namespace LorreTro.VirtualFirewall.CommonDataTypes
                 if (Definition.Item is MinuteRecurrence)
                 {
                     MinuteRecurrence rec = Definition.Item as MinuteRecurrence;
-                    // A MinutesInterval of zero or less keeps nextRun from reaching dtNow, so this
-                    // loop never exits.
+                    // A MinutesInterval of zero or less keeps nextRun from reaching dtNow, so such a
+                    // schedule has no next run.
+                    if (rec.MinutesInterval <= 0)
+                        throw new InvalidOperationException("Invalid MinuteRecurrence specified");
                     while (nextRun < dtNow)
                         nextRun = nextRun.AddMinutes(rec.MinutesInterval);
                 }
                 else if (Definition.Item is DailyRecurrence)
                 {
                     DailyRecurrence rec = Definition.Item as DailyRecurrence;
+                    if (rec.DaysInterval <= 0)
+                        throw new InvalidOperationException("Invalid DailyRecurrence specified");
                     while (nextRun < dtNow)
                         nextRun = nextRun.AddDays(rec.DaysInterval);
                 }
@@ -404,9 +408,9 @@ namespace LorreTro.VirtualFirewall.CommonDataTypes
                         }
 
                         // Jumps whole intervals from the anchor week, so a two-week interval skips
-                        // every other week.
+                        // every other week; an interval of zero or less checks the anchor week only.
                         dtCheckWeek = dtCheckWeek.AddDays(rec.WeeksInterval * 7);
-                    } while (!bCheckPassed && dtCheckWeek < dtExp);
+                    } while (!bCheckPassed && dtCheckWeek < dtExp && rec.WeeksInterval > 0);
 
                     if (!bCheckPassed)
                         throw new InvalidOperationException("Invalid WeeklyRecurrence specified");

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Threading.Tasks;
 using LorreTro.VirtualFirewall.CommonDataTypes;
 using Xunit;
 
@@ -198,6 +199,27 @@ namespace LorreTro.Tests
         {
             var schedule = PackedAndUnpacked(pattern, end);
             Assert.Equal(DateTime.MaxValue, schedule.CalculateNextTime());
+            Assert.Equal(SchedulingState.Expired, schedule.State);
+        }
+
+        public static IEnumerable<object[]> RecurrencesThatNeverAdvance()
+        {
+            yield return new object[] { new MinuteRecurrence() };
+            yield return new object[] { new DailyRecurrence() };
+            yield return new object[] { new WeeklyRecurrence { DaysOfWeek = new DaysOfWeekSelector() } };
+        }
+
+        [Theory]
+        [MemberData(nameof(RecurrencesThatNeverAdvance))]
+        public void ScheduleWithAZeroIntervalAfterARunExpires(RecurrencePattern pattern)
+        {
+            var schedule = PackedAndUnpacked(pattern);
+            schedule.LastRunTime = Start.AddDays(-1);
+
+            // Computed aside, so a calculation that never ends fails this test and not the run.
+            var next = Task.Run(() => schedule.CalculateNextTime());
+            Assert.True(next.Wait(TimeSpan.FromSeconds(10)), "the next run was still being computed");
+            Assert.Equal(DateTime.MaxValue, next.Result);
             Assert.Equal(SchedulingState.Expired, schedule.State);
         }
 
