@@ -111,8 +111,10 @@ namespace LorreTro.VirtualFirewall.CommonHelper
                                                                                     } );
             InvokeResult ir = new InvokeResult();
             {
-                ir.WmiReturnCode = (LorreTro.WMI.WmiReturnCode) outParam[ "ReturnCode" ];
-                ir.Job = (Job) outParam[ "Job" ];
+                ir.WmiReturnCode = outParam.GetWmiReturnCode();
+                ir.Job = outParam.ContainProperty( "Job" ) && outParam[ "Job" ] is string jobPath
+                             ? new Job( _managementObject.Scope.CreateManagementObject( jobPath ) )
+                             : null;
                 ir.OutParameters = outParam.Properties;
                 result = ir;
             }

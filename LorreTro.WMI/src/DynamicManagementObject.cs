@@ -46,8 +46,10 @@ namespace LorreTro.WMI
                                                                                     } );
             InvokeResult ir = new InvokeResult();
             {
-                ir.WmiReturnCode = (WmiReturnCode) outParam[ "ReturnCode" ];
-                ir.Job = (Job) outParam[ "Job" ];
+                ir.WmiReturnCode = outParam.GetWmiReturnCode();
+                ir.Job = outParam.ContainProperty( "Job" ) && outParam[ "Job" ] is string jobPath
+                             ? new Job( _managementObject.Scope.CreateManagementObject( jobPath ) )
+                             : null;
                 ir.OutParameters = outParam.Properties;
                 result = ir;
             }

@@ -231,6 +231,41 @@ namespace LorreTro.Tests
             }
         }
 
+        // The late-bound wrappers of LorreTro.WMI and of the firewall helpers, their methods called
+        // by name.
+        private sealed class WmiElement : ManagedElement
+        {
+            public WmiElement(ManagementObject wmiInstance) : base(wmiInstance) { }
+            public dynamic Methods => Dmo;
+        }
+
+        private sealed class FirewallElement : LorreTro.VirtualFirewall.CommonHelper.ManagedElement
+        {
+            public FirewallElement(ManagementObject wmiInstance) : base(wmiInstance) { }
+            public dynamic Methods => Dmo;
+        }
+
+        [Fact]
+        public async Task MethodCalledByNameGivesItsCodeAndTheJobItStarted()
+        {
+            using (new PrivateWmiHosts())
+            {
+                var scope = WmiHelper.GetLocalScope(WmiConnectionType.VirtV2);
+                using (var vm = scope.GetFirstWmiObject("Msvm_ComputerSystem", $"Name = '{Db01}'"))
+                {
+                    InvokeResult started = new WmiElement(vm).Methods.RequestStateChange((ushort)2, null);
+                    Assert.Equal(WmiReturnCode.Started, started.WmiReturnCode);
+                    await started.Job.WaitForJobIsCompletedSuccessfullyAsync();
+
+                    InvokeResult stopped = new FirewallElement(vm).Methods.RequestStateChange((ushort)3, null);
+                    Assert.Equal(WmiReturnCode.Started, stopped.WmiReturnCode);
+                    await stopped.Job.WaitForJobIsCompletedSuccessfullyAsync();
+                }
+                using (var vm = scope.GetFirstWmiObject("Msvm_ComputerSystem", $"Name = '{Db01}'"))
+                    Assert.Equal((ushort)3, vm.TryGetPropertyValue<ushort>("EnabledState"));
+            }
+        }
+
         [Fact]
         public void MissingClassAndInstanceFailAsWindowsDoes()
         {
