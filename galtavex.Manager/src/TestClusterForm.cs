@@ -148,9 +148,10 @@ namespace LorreTro.Manager
                 // while tests run.
                 _reportFile = string.Empty;
                 var includeTests = new StringBuilder();
-                // All() is also true for an empty tree. In that case includeTests stays empty and
-                // null is passed as the test list. Below, only checked group nodes are considered.
-                var allChecked = treeViewTests.Nodes.Cast<TreeNode>().All(n => n.Checked);
+                // A group counts only with all its tests checked. All() is also true for an empty
+                // tree. In that case includeTests stays empty and null is passed as the test list.
+                // Below, only checked group nodes are considered.
+                var allChecked = treeViewTests.Nodes.Cast<TreeNode>().All(n => n.Checked && n.Nodes.Cast<TreeNode>().All(c => c.Checked));
                 if (!allChecked)
                 {
                     var groupedNodesAll = treeViewTests.Nodes

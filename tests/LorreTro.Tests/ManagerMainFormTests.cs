@@ -582,6 +582,43 @@ namespace LorreTro.Tests
         }
 
         [Fact]
+        public void ClusterValidationLeavesOutATestUncheckedInACheckedGroup()
+        {
+            // The form is made past the licence check, without a Manager run to make the folder.
+            Directory.CreateDirectory(_root);
+            PluginOnUi.Run(async ui =>
+            {
+                using (var form = new TestClusterForm(ui.Manager, "HVCLU01"))
+                {
+                    form.Show();
+                    var tree = PluginOnUi.Find<StateTreeView>(form, "treeViewTests");
+                    var run = PluginOnUi.Find<Button>(form, "buttonRunTests");
+                    await PluginOnUi.WaitForAsync(() => run.Enabled && tree.Nodes.Count > 0);
+
+                    // Every group checked, then one test of a group unchecked.
+                    foreach (TreeNode group in tree.Nodes)
+                        group.Checked = true;
+                    tree.Nodes.Cast<TreeNode>().SelectMany(g => g.Nodes.Cast<TreeNode>()).Single(t => t.Text == "Validate Software Update Levels").Checked = false;
+                    run.PerformClick();
+                    await PluginOnUi.WaitForAsync(() => run.Enabled);
+
+                    var report = (string)typeof(TestClusterForm).GetField("_reportFile", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+                    try
+                    {
+                        var text = File.ReadAllText(report);
+                        Assert.Contains("Validate Same Processor Architecture", text);
+                        Assert.DoesNotContain("Validate Software Update Levels", text);
+                    }
+                    finally
+                    {
+                        File.Delete(report);
+                        File.Delete(Path.ChangeExtension(report, "xml"));
+                    }
+                }
+            });
+        }
+
+        [Fact]
         public void TheVmListAskedForRightAfterSelectingAVmHoldsThatVm()
         {
             using (var manager = new ManagerRun(_root, "Lab/localhost"))
