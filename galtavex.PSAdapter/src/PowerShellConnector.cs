@@ -90,9 +90,10 @@ namespace LorreTro.PSAdapter
                     ? new PSCredential(_userName, _securePassword)
                     : null;
 
-                // The port is always 5985, whatever UseSsl says. The timeouts are cast to int
-                // milliseconds, so the default 30 minutes becomes 1,800,000.
-                var connectInfo = new WSManConnectionInfo(UseSsl, _hostName, 5985, "/wsman",
+                // The port is WinRM's HTTPS listener 5986 with UseSsl, else its HTTP listener 5985.
+                // The timeouts are cast to int milliseconds, so the default 30 minutes becomes
+                // 1,800,000.
+                var connectInfo = new WSManConnectionInfo(UseSsl, _hostName, UseSsl ? 5986 : 5985, "/wsman",
                     "http://schemas.microsoft.com/powershell/Microsoft.PowerShell?serializationLevel=Full", credentials)
                 {
                     AuthenticationMechanism = AuthenticationMechanism,

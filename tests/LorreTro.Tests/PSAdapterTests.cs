@@ -148,6 +148,18 @@ namespace LorreTro.Tests
         }
 
         [Fact]
+        public void ARemoteConnectionOverSslGoesToTheHttpsPort()
+        {
+            using (new PrivateWmiHosts())
+            using (var connector = new PowerShellConnector("hvhost01", null, null) { UseSsl = true })
+            {
+                var connection = (System.Management.Automation.Runspaces.WSManConnectionInfo)connector.Runspace.ConnectionInfo;
+                Assert.True(connection.UseSsl);
+                Assert.Equal(5986, connection.Port);
+            }
+        }
+
+        [Fact]
         public async Task AnUnknownCommandIsReportedToTheErrorHandlerAndSurfacesAsPowerShellException()
         {
             using (new PrivateWmiHosts())
