@@ -87,9 +87,9 @@ namespace LorreTro.CommonHelpers
                     {
                         if (me.ErrorCode == ManagementStatus.LocalCredentials)
                         {
-                            // The fallback scope is assigned only to the local variable, so the
-                            // caller's scope object stays unconnected.
-                            scope = new ManagementScope(scope.Path);
+                            // The caller's scope is connected again without the login, so the
+                            // current identity is used.
+                            scope.Options = new ConnectionOptions();
                             scope.Connect();
                         }
                         else

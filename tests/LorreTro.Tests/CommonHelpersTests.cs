@@ -4,8 +4,10 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Management;
 using System.Net;
 using System.Net.Sockets;
+using System.Security;
 using LorreTro.CommonHelpers;
 using LorreTro.CommonHelpers.CommonData;
 using LorreTro.CommonHelpers.Watchers;
@@ -45,6 +47,20 @@ namespace LorreTro.Tests
                 {
                     rpc.Stop();
                 }
+            }
+        }
+
+        [Fact]
+        public void ALocalScopeWithALoginFindsItsVirtualMachine()
+        {
+            // Windows refuses a login on a local connection; the scope connects as this user.
+            using (new PrivateWmiHosts())
+            {
+                var scope = new ManagementScope(@"\\localhost\root\virtualization\v2",
+                    WMIHelper.CreateConnectionOptions(@"LAB\Administrator", new SecureString()));
+
+                using (var vm = WMIHelper.GetVM(scope, new Guid("8B9D4C3F-5A6E-4F7B-8C9D-2E3F4A5B6C7D")))
+                    Assert.Equal("db01", vm["ElementName"]);
             }
         }
 
