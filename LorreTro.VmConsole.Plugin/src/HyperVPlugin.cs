@@ -666,6 +666,7 @@ namespace LorreTro.VmConsole.Plugin {
                         var started = await _hvManager.StartVmAsync(_host, _vmId)
                             .ConfigureAwait(false);
                     }
+                    SetStatus(res ? "Reverted" : string.Empty);
                 }
             }
             catch (Exception ex)
@@ -676,9 +677,8 @@ namespace LorreTro.VmConsole.Plugin {
             {
                 _ignoreUpdateBackgroundStatus = false;
             }
-            // These three steps run after the try/finally. They also run when the user declines
-            // the confirmation or the revert throws.
-            SetStatus("Reverted");
+            // These two steps run after the try/finally, also when the user declines the
+            // confirmation or the revert throws: the session closed above is connected again.
             Connect();
             UpdateActionItemsState();
         }

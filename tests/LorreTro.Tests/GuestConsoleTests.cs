@@ -120,6 +120,23 @@ namespace LorreTro.Tests
             });
         }
 
+        /// <summary>Declining the revert confirmation reverts nothing, and the status does not say it did.</summary>
+        [Fact]
+        public void DecliningTheRevertSaysNothingWasReverted()
+        {
+            ConsoleOnUi.Run("web01", async c =>
+            {
+                c.Plugin.Snapshot();
+                await c.WaitForAsync(() => c.Plugin.CanRevert() && c.Plugin.GetStatus() == "Checkpoint created");
+                ApplicationData.Current.RoamingSettings.Values["Confirmation.RevertDontAsk"] = false;
+
+                c.Plugin.Revert();
+
+                Assert.Equal("ConfirmationDialog", c.Dialogs.Single());
+                Assert.NotEqual("Reverted", c.Plugin.GetStatus());
+            });
+        }
+
         /// <summary>The host's integration services setup disc takes the place of the disc in web01's DVD drive.</summary>
         [Fact]
         public void IntegrationDiscGoesIntoTheVmsDvdDrive()
