@@ -166,12 +166,13 @@ namespace LorreTro.HyperVManager.Plugin
                         });
                         tasks[task] = vmInfo;
                     }
-                    foreach (var task in tasks.Keys)
+                    foreach (var task in tasks.Keys.ToList())
                     {
                         var currentTask = task;
                         // Waits for each reset in turn. A continuation registered as
                         // OnlyOnRanToCompletion is cancelled when its reset faults, so awaiting it
-                        // throws and the remaining steps are skipped.
+                        // throws and the remaining steps are skipped. The keys are walked from a
+                        // copy, as each continuation writes its entry of the dictionary.
                         await task.ContinueWith(t => { tasks[currentTask] = null; }, TaskContinuationOptions.OnlyOnRanToCompletion);
                     }
 

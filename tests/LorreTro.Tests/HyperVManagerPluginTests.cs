@@ -105,6 +105,45 @@ namespace LorreTro.Tests
             });
         }
 
+        /// <summary>
+        /// Turn Off pressed while the VM is still being saved is refused by the host; the VM
+        /// stays running, so its transfer disk is reset, and the handler ends by taking Turn Off
+        /// from the toolbar. The stand-in's jobs run slowly here, so the save is still under way.
+        /// </summary>
+        [Fact]
+        public void TurnOffRefusedWhileSavingStillEndsTheTurnOff()
+        {
+            var runTime = typeof(ManagementObject).Assembly.GetType("System.Management.Jobs").GetField("RunTime");
+            var before = runTime.GetValue(null);
+            try
+            {
+                PluginOnUi.Run(async ui =>
+                {
+                    await ui.SelectHostAsync();
+                    await ui.SelectVmAsync(Web01);
+                    var turnOff = ui.Item("toolStripButtonTurnOff");
+                    await PluginOnUi.WaitForAsync(() => turnOff.Available);
+                    runTime.SetValue(null, TimeSpan.FromSeconds(10));
+                    var save = ui.Manager.SaveVmAsync(ui.Host, Web01);
+                    await PluginOnUi.WaitForAsync(() =>
+                    {
+                        using (var vm = VirtCommonHelper.GetVmById(ui.Host.GetScope(WmiConnectionType.RootVirtualDefault), Web01, "Msvm_ComputerSystem"))
+                            return Convert.ToUInt16(vm["TransitioningToState"] ?? 0) == 6;
+                    });
+
+                    turnOff.PerformClick();
+
+                    await PluginOnUi.WaitForAsync(() => !turnOff.Available);
+                    Assert.False(save.IsCompleted);
+                    Assert.True(await save);
+                });
+            }
+            finally
+            {
+                runTime.SetValue(null, before);
+            }
+        }
+
         [Fact]
         public void ShutdownAsksAndShutsDownTheGuestNotTheHost()
         {
