@@ -157,9 +157,8 @@ namespace LorreTro.HyperVManager
                                 // getter gets its own copy.
                                 var getter = new RemoteEventGetter(host.Uuid, host.Address, loginPass.Key, loginPass.Value?.Copy());
                                 // Both are null while history is loaded, so loaded records raise
-                                // no notification per record. They are assigned only when
-                                // loadFromTime is set. Otherwise live events are neither filtered
-                                // nor notified.
+                                // no notification per record. They are assigned before live events
+                                // are watched, whether or not history was loaded.
                                 EventHandler notifyEventHandler = null;
                                 Predicate<EventRecord> checkEventRecord = null;
                                 Action<object, EventRecord> onEventRecord = (sender, eventRecord) =>
@@ -235,10 +234,10 @@ namespace LorreTro.HyperVManager
                                             Log.Debug(ErrorHelper.GetDetailedErrorMessage(exc, $"Event log '{logName}' record parse error occurred on '{host}'"));
                                         }
                                     });
-                                    notifyEventHandler = eventHandler;
-                                    checkEventRecord = eventRecordCheckCondition;
                                     Log.Debug($@"Get events from '{host}', log name: '{logName}' completed count: {list.Count}");
                                 }
+                                notifyEventHandler = eventHandler;
+                                checkEventRecord = eventRecordCheckCondition;
 
                                 // Dictionary.Add throws on a duplicate Uuid. That error is caught
                                 // by the outer handler and the host is not registered again.
