@@ -105,14 +105,14 @@ namespace LorreTro.HyperVManager
             if (host == null)
                 throw new ArgumentNullException(nameof(host));
 
-            // The continuation returns res without inspecting t. If GetScopeAsync or Reboot
-            // throws, the returned task completes with 0 instead of faulting.
+            // The continuation rethrows a failure of GetScopeAsync or Reboot, so the returned
+            // task faults with it instead of completing with 0.
             uint res = 0;
             return Task.Run(async () =>
             {
                 var scope = await host.GetScopeAsync();
                 res = SystemHelpers.Reboot(scope);
-            }).ContinueWith(t => res);
+            }).ContinueWith(t => { t.GetAwaiter().GetResult(); return res; });
         }
 
         public Task<uint> ShutdownAsync(Host host)

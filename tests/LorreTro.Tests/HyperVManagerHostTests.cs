@@ -30,6 +30,13 @@ namespace LorreTro.Tests
         }
 
         [Fact]
+        public async Task RebootOfAnUnreachableHostFails()
+        {
+            using (var fixture = new ManagerOnStandIn("nohost"))
+                await Assert.ThrowsAsync<System.Runtime.InteropServices.COMException>(() => fixture.Manager.RebootAsync(fixture.Host));
+        }
+
+        [Fact]
         public void ScanPathsNameTheDatacenterAndTheMachine()
         {
             using (var fixture = new ManagerOnStandIn())
