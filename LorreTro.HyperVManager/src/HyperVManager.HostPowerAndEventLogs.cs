@@ -120,13 +120,13 @@ namespace LorreTro.HyperVManager
             if (host == null)
                 throw new ArgumentNullException(nameof(host));
 
-            // Same pattern as RebootAsync: 0 is returned when the shutdown task fails.
+            // Same pattern as RebootAsync: the task faults when the shutdown fails.
             uint res = 0;
             return Task.Run(async () =>
             {
                 var scope = await host.GetScopeAsync();
                 res = SystemHelpers.Shutdown(scope);
-            }).ContinueWith(t => res);
+            }).ContinueWith(t => { t.GetAwaiter().GetResult(); return res; });
         }
         #endregion
 

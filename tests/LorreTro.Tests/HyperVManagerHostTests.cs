@@ -37,6 +37,13 @@ namespace LorreTro.Tests
         }
 
         [Fact]
+        public async Task ShutdownOfAnUnreachableHostFails()
+        {
+            using (var fixture = new ManagerOnStandIn("nohost"))
+                await Assert.ThrowsAsync<System.Runtime.InteropServices.COMException>(() => fixture.Manager.ShutdownAsync(fixture.Host));
+        }
+
+        [Fact]
         public void ScanPathsNameTheDatacenterAndTheMachine()
         {
             using (var fixture = new ManagerOnStandIn())
