@@ -353,7 +353,7 @@ namespace LorreTro.HyperVManager.Plugin
                         // with an unknown state.
                         if (null != vmInfoTmp && !(vmInfoTmp is UnknownVMInfo) && !vmInfoTmp.IsUnknown)
                         {
-                           infoDetails.Add(new Tuple<Guid, Guid>(vmInfo.VmGuid, vmInfo.Host.SystemName), vmInfoTmp);
+                           infoDetails.Add(new Tuple<Guid, Guid>(vmInfo.VmGuid, vmInfo.Host.Id), vmInfoTmp);
                         }
                      }
 
