@@ -304,6 +304,29 @@ namespace LorreTro.Tests
             Assert.StartsWith("Get failed for object: 'Win32_OperatingSystem=@' on scope: 'root\\cimv2' on 'nohost01'. Error: Host is not reachable", get.Message);
         }
 
+        [Fact]
+        public void DiscoveryOfAnAddressPrefixScansItsAddresses()
+        {
+            // The host is checked on its RPC endpoint mapper port first; a listener stands in.
+            var rpc = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 135);
+            rpc.Start();
+            try
+            {
+                var discovery = new LorreTro.WMI.Discovery.IPBandDiscovery(
+                    LorreTro.WMI.Discovery.IPAddressEndpoint.ParseAddresses("127.0.0.1/32")[0], null, null);
+                var done = new ManualResetEventSlim();
+                discovery.DiscoveryComplete += _ => done.Set();
+                discovery.StartScan();
+
+                Assert.True(done.Wait(120000));
+                Assert.Equal("127.0.0.1", discovery.ScanResult.Single().AccessName);
+            }
+            finally
+            {
+                rpc.Stop();
+            }
+        }
+
         [Theory]
         [InlineData(WmiConnectionType.Wmi2, @"root\virtualization\v2")]
         [InlineData(WmiConnectionType.ForVirtualization, @"root\virtualization\v2")]

@@ -128,13 +128,15 @@ namespace LorreTro.WMI.Discovery {
 
         protected override void InitializeCollector() {
             switch (_ipSettings.AddrType) {
-                case AddressType.mask: {
+                case AddressType.mask:
+                case AddressType.ipprefix: {
                         if (_ipSettings.Addr1.AddressFamily == AddressFamily.InterNetwork) {
                             // IPAddress bytes are big-endian and BigInteger expects little-endian,
                             // hence Reverse. A leading byte of 128 or more gives a negative value,
-                            // e.g. a mask of 255.255.255.0.
+                            // e.g. a mask of 255.255.255.0; a prefix gives the same mask (-256 for 24).
                             _startAddress = new BigInteger(_ipSettings.Addr1.GetAddressBytes().Reverse().ToArray());
-                            _mask = new BigInteger(_ipSettings.Addr2.GetAddressBytes().Reverse().ToArray());
+                            _mask = _ipSettings.AddrType == AddressType.ipprefix ? -(BigInteger.One << (32 - _ipSettings.Prefix))
+                                : new BigInteger(_ipSettings.Addr2.GetAddressBytes().Reverse().ToArray());
                             _nextAddress = _startAddress;
                         } else {
                             throw new Exception(@"IPv6 addresses with masks are not supported.");
@@ -159,6 +161,7 @@ namespace LorreTro.WMI.Discovery {
             lock (_sync) {
                 switch (_ipSettings.AddrType) {
                     case AddressType.mask:
+                    case AddressType.ipprefix:
                         if (_ipSettings.Addr1.AddressFamily == AddressFamily.InterNetwork) {
                             if ((_nextAddress & _mask) == (_mask & _startAddress)) {
                                 // ToByteArray may add a sign byte or drop leading zeros, so the
