@@ -143,8 +143,9 @@ namespace LorreTro.PSAdapter
         {
             CheckOpenRunspace();
 
-            // AddScript appends to whatever _ps.Commands already holds; only BuildPSCommand clears
-            // it.
+            // The commands of an earlier run are cleared, so the script runs alone; a caller's
+            // AddCommand after this run pipes the script into its command.
+            _ps.Commands.Clear();
             _ps.AddScript(script);
             return _ps.InvokeTaskAsync(ct);
         }

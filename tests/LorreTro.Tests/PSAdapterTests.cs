@@ -174,5 +174,19 @@ namespace LorreTro.Tests
                 Assert.IsType<CommandNotFoundException>(seen.Exception);
             }
         }
+
+        [Fact]
+        public async Task AScriptRunsOnlyOnceWhenTheConnectorRunsAnother()
+        {
+            using (new PrivateWmiHosts())
+            using (var connector = new PowerShellConnector())
+            {
+                await connector.InvokeScriptAsync("$runs = $runs + 1");
+
+                var result = await connector.InvokeScriptAsync("$runs");
+
+                Assert.Equal(1, Convert.ToInt32(Assert.Single(result).BaseObject));
+            }
+        }
     }
 }
