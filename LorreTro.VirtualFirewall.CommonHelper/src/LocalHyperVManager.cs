@@ -1145,8 +1145,8 @@ namespace LorreTro.VirtualFirewall.CommonHelper
                 // The namespace decides whether the drive address is read from AddressOnParent
                 // (v2) or Address.
                 var isV2Namespace = WMI.IsVirtualizationV2NamespaceObject(virtualSystemSettingData);
-                var ideControllers = GetIdeControllers(vmResources);
-                foreach (var controller in ideControllers)
+                var controllers = GetIdeControllers(vmResources).Concat(GetControllers(vmResources, ControllerType.SCSI));
+                foreach (var controller in controllers)
                 {
                     if (controller == null)
                     {
@@ -1166,7 +1166,7 @@ namespace LorreTro.VirtualFirewall.CommonHelper
 
                         var info = new DvdDriveInfo
                                    {
-                                       ControllerAddress = addressFromSettings != null ? Convert.ToInt32(addressFromSettings.ToString()) : -1,
+                                       ControllerAddress = !string.IsNullOrEmpty(addressFromSettings?.ToString()) ? Convert.ToInt32(addressFromSettings.ToString()) : -1,
                                        DriveAddress = addressFromSettingsOnParent != null ? Convert.ToInt32(addressFromSettingsOnParent.ToString()) : -1
                                    };
 

@@ -57,7 +57,7 @@ namespace LorreTro.VirtualFirewall.CommonHelper
 
     public class DvdDriveInfo
     {
-        public int ControllerAddress; // -1 if controller isn't SCSI controller
+        public int ControllerAddress; // -1 if the controller reports no address, as a SCSI controller does
         public int DriveAddress; // -1 if controller isn't IDE or SCSI controller
         public string Connection;
 
