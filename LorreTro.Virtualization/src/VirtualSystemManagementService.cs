@@ -1352,8 +1352,8 @@ namespace LorreTro.Virtualization
                 switch(settings.Protocol)
                 {
                     case ProtocolIfType.IpV4V6:
-                        // Only the IPv6 case turns on DHCP; both static IPv4 cases turn it off.
-                        // The default case clears every list.
+                        // The static cases turn DHCP off; the default case clears every list and
+                        // turns it on.
                         failover["IPAddresses"] = new[] {settings.Ip4.ToString(), settings.Ip6.ToString()};
                         failover["Subnets"] = new[] {settings.Subnet4.ToString(), settings.Subnet6.ToString(CultureInfo.InvariantCulture)};
                         failover["DefaultGateways"] = new[] {settings.DefaultGateway4, settings.DefaultGateway6}.Where(p => p != null).Select(p => p.ToString()).ToArray();
@@ -1374,7 +1374,7 @@ namespace LorreTro.Virtualization
                         failover["Subnets"] = new[] {settings.Subnet6.ToString(CultureInfo.InvariantCulture)};
                         failover["DefaultGateways"] = settings.DefaultGateway6 == null ? new string[0] : new[] {settings.DefaultGateway6.ToString()};
                         failover["DNSServers"] = settings.DnsServers6.Select(p => p.ToString()).ToArray();
-                        failover["DHCPEnabled"] = true;
+                        failover["DHCPEnabled"] = false;
                         failover["ProtocolIFType"] = (ushort) settings.Protocol;
                         break;
                     default:
