@@ -94,8 +94,8 @@ namespace LorreTro.Virtualization
                 settings[WmiMemberNames.PoolId] = poolId;
                 settings[WmiMemberNames.ElementName] = elementName;
                 settings[WmiMemberNames.ResourceType] = (ushort) resourceType;
-                // The subtype is looked up from a fixed name and does not depend on resourceType.
-                settings[WmiMemberNames.ResourceSubType] = VirtCommonHelper.GetResourceSubType("FibreChannel Connection", true);
+                // The subtype is the v2 form of baseResourceSubType.
+                settings[WmiMemberNames.ResourceSubType] = VirtCommonHelper.GetResourceSubType(baseResourceSubType, true);
                 // An empty string is written instead of null when no other type is given.
                 settings[WmiMemberNames.OtherResourceType] = otherResourceType ?? string.Empty;
                 // Notes is left unset when null so the class default stays.

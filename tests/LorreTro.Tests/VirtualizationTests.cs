@@ -172,6 +172,26 @@ namespace LorreTro.Tests
         }
 
         [Fact]
+        public async Task EthernetResourcePoolIsCreatedWithItsSubtype()
+        {
+            using (new PrivateWmiHosts())
+            {
+                var scope = VirtScope();
+                string settings, parent;
+                using (var created = ResourcePoolConfigurationService.CreateInstance(scope, "Lab", "Lab", ResourceType.EthernetConnection, "Ethernet Connection"))
+                    settings = created.GetWmiText();
+                using (var primordial = scope.GetFirstWmiObject("Msvm_ResourcePool", "ResourceType = 33 AND Primordial = TRUE"))
+                    parent = primordial.Path.Path;
+
+                using (var rpcs = new ResourcePoolConfigurationService(scope))
+                    Assert.True(await rpcs.CreatePoolAsync(settings, new[] { parent }, new string[0]));
+
+                using (var pools = ResourcePoolConfigurationService.GetResourcePools(scope, ResourceType.EthernetConnection, "Microsoft:Hyper-V:Ethernet Connection"))
+                    Assert.Contains(pools.Cast<ManagementObject>(), p => (string)p["PoolID"] == "Lab");
+            }
+        }
+
+        [Fact]
         public async Task DynamicVhdIsCreatedAndItsInfoRead()
         {
             using (var hosts = new PrivateWmiHosts())
