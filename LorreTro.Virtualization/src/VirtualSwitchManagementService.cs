@@ -1638,17 +1638,15 @@ namespace LorreTro.Virtualization
 
         internal ManagementObject GetOrCreateEthernetPortV2(ManagementObject adapter)
         {
-            using (var peps = GetEthernetPortAllocationSettingData(adapter))
-            {
-                // An existing allocation setting data is returned directly; otherwise a new port
-                // is created from the default settings.
-                if (peps != null) return peps;
+            // An existing allocation setting data is returned directly; otherwise a new port
+            // is created from the default settings.
+            var peps = GetEthernetPortAllocationSettingData(adapter);
+            if (peps != null) return peps;
 
-                using (var parent = adapter.RetryGetFirstRelated("Msvm_VirtualSystemSettingData"))
-                using (var vss = new VirtualSystemManagementService(adapter.Scope))
-                using (var epasd = GetDefaultEthernetPortAllocationSettingData())
-                    return CreateManagementObject(vss.CreateEthernetPortV2Async(epasd, adapter, parent.ToString()).GetResult());
-            }
+            using (var parent = adapter.RetryGetFirstRelated("Msvm_VirtualSystemSettingData"))
+            using (var vss = new VirtualSystemManagementService(adapter.Scope))
+            using (var epasd = GetDefaultEthernetPortAllocationSettingData())
+                return CreateManagementObject(vss.CreateEthernetPortV2Async(epasd, adapter, parent.ToString()).GetResult());
         }
 
         internal ManagementObject GetEthernetPortAllocationSettingData(ManagementObject parentPort)
