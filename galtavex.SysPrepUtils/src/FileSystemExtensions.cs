@@ -87,11 +87,13 @@ namespace LorreTro.SysPrepUtils
             }
             catch (IOException)
             {
-                Log.DebugFormat("IOException while uploading '{0}' to '{1}'. Skipped", fi.LocalFileName, fi.RemoteFileName);
+                Log.DebugFormat("IOException while uploading '{0}' to '{1}'", fi.LocalFileName, fi.RemoteFileName);
+                throw;
             }
             catch (UnauthorizedAccessException)
             {
-                Log.DebugFormat("UnauthorizedAccessException while uploading '{0}' to '{1}'. Skipped", fi.LocalFileName, fi.RemoteFileName);
+                Log.DebugFormat("UnauthorizedAccessException while uploading '{0}' to '{1}'", fi.LocalFileName, fi.RemoteFileName);
+                throw;
             }
         }
 

@@ -169,6 +169,20 @@ namespace LorreTro.Tests
             }
         }
 
+        [Fact]
+        public void HiveThatNoLongerFitsOnTheImageFailsTheUpload()
+        {
+            // The edited hive is larger than the image's free space.
+            var local = Path.Combine(_dir, "SYSTEM");
+            File.WriteAllBytes(local, new byte[2 * 1024 * 1024]);
+            using (var fs = FatFileSystem.FormatFloppy(new MemoryStream(), FloppyDiskType.HighDensity, "IMAGE"))
+            {
+                Write(fs, "SYSTEM", "regf");
+
+                Assert.ThrowsAny<IOException>(() => fs.UploadRegistryFiles(new[] { new ImageFileInfo(local, "SYSTEM") }));
+            }
+        }
+
         /// <summary>
         /// A GPT disk with an EFI system partition holding the boot configuration and a Windows data
         /// volume (withWindows), or one empty data volume; returns the disk's id. A VHD is made here,
