@@ -67,11 +67,13 @@ using System.Reflection;
             }
             catch (IOException)
             {
-                Log.DebugFormat("IOException while uploading '{0}' to '{1}'. Skipped", fi.LocalFileName, fi.RemoteFileName);
+                Log.DebugFormat("IOException while uploading '{0}' to '{1}'", fi.LocalFileName, fi.RemoteFileName);
+                throw;
             }
             catch (UnauthorizedAccessException)
             {
-                Log.DebugFormat("UnauthorizedAccessException while uploading '{0}' to '{1}'. Skipped", fi.LocalFileName, fi.RemoteFileName);
+                Log.DebugFormat("UnauthorizedAccessException while uploading '{0}' to '{1}'", fi.LocalFileName, fi.RemoteFileName);
+                throw;
             }
         }
         internal delegate bool FileExistsDelegate(string filePath);
