@@ -170,10 +170,15 @@ namespace LorreTro.Scanner
                     stopEvent.Set();
 
                     btnStartStopScan.Enabled = false;
-                    // give thread some time to stop gracefully
-                    if (!_workingThread.Join(10000))
+                    // give thread some time to stop gracefully, serving meanwhile the calls it
+                    // makes onto this thread; its last one (progress 100) clears _workingThread
+                    var thread = _workingThread;
+                    var until = DateTime.Now.AddSeconds(10);
+                    while (!thread.Join(100) && DateTime.Now < until)
+                        Application.DoEvents();
+                    if (thread.IsAlive)
                     {
-                        _workingThread.Abort();
+                        thread.Abort();
                         SetProgressState("System scan was interrupted...", 100);
                     }
                     _applicationState = ApplicationState.Idle;

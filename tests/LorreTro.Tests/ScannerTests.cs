@@ -153,6 +153,39 @@ namespace LorreTro.Tests
         }
 
         [Fact]
+        public void StopDuringAScanEndsItWithinSecondsWithoutAbortingTheWorker()
+        {
+            using (var form = new MainForm())
+            {
+                form.Show();
+                var label = ScannerScan.Get<MetroLabel>(form, "lblScanProgress");
+                var texts = new List<string>();
+                label.TextChanged += (s, e) => texts.Add(label.Text);
+                var button = ScannerScan.Get<MetroButton>(form, "btnStartStopScan");
+                button.PerformClick();
+                var worker = ScannerScan.Get<Thread>(form, "_workingThread");
+                var until = DateTime.Now.AddMinutes(1);
+                while (!texts.Contains("Analyzing if VMs are firewalled and protected") && DateTime.Now < until)
+                {
+                    Application.DoEvents();
+                    Thread.Sleep(10);
+                }
+
+                var stop = System.Diagnostics.Stopwatch.StartNew();
+                button.PerformClick();
+                stop.Stop();
+                while (worker.IsAlive && DateTime.Now < until)
+                    Application.DoEvents();
+                Application.DoEvents();
+
+                Assert.True(stop.Elapsed < TimeSpan.FromSeconds(5), "Stop took " + stop.Elapsed);
+                Assert.DoesNotContain("System scan was interrupted...", texts);
+                Assert.Equal("Interrupted ...", texts.Last());
+                Assert.Equal("Start Scan", button.Text);
+            }
+        }
+
+        [Fact]
         public void CommandErrorIsThrownWithItsMessage()
         {
             using (var shell = new ShellAdapter(null, null, null))
