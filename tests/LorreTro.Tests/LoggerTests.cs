@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using log4net;
 using log4net.Core;
@@ -112,6 +113,27 @@ namespace LorreTro.Tests
             Assert.Equal(new[] { "LorreTro.Tests - started" }, File.ReadAllLines(todayLog));
         }
 
+        [Fact]
+        public void EachAssemblyWritesOnlyItsOwnMessagesIntoItsLogFile()
+        {
+            // Where Logger writes an assembly's log without log4net settings in the config file.
+            Func<Assembly, string> log = a => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "galtavex",
+                a.GetCustomAttribute<AssemblyProductAttribute>()?.Product ?? "Default", "Logs", "Default", DateTime.Today.ToString("yyyy-MM-dd ") + a.GetName().Name + ".log");
+            string testsLog = log(typeof(LoggerTests).Assembly), helpersLog = log(typeof(LorreTro.VirtualFirewall.Diagnostic.Logging.Logger).Assembly);
+            var made = new[] { testsLog, helpersLog }.Where(f => !File.Exists(f)).ToList();
+            try
+            {
+                InDomain("", InLogDomain.LogFromTwoAssemblies);
+
+                Assert.Equal(new[] { "from the tests" }, Messages(testsLog).Where(m => m.StartsWith("from the ")));
+                Assert.Equal(new[] { "from the helpers" }, Messages(helpersLog).Where(m => m.StartsWith("from the ")));
+            }
+            finally
+            {
+                made.ForEach(File.Delete);
+            }
+        }
+
         /// <summary>Opens and closes the appender on dated files under logDir, starting with the base name.</summary>
         void OpenDated(string baseName, string datePattern, int maxSizeRollBackups)
         {
@@ -207,6 +229,14 @@ namespace LorreTro.Tests
         {
             using (var reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
                 return reader.ReadToEnd();
+        }
+
+        /// <summary>This assembly and the common helpers (through their logger) log once each.</summary>
+        public static void LogFromTwoAssemblies()
+        {
+            Logger.WriteInfo("from the tests");
+            LorreTro.VirtualFirewall.Diagnostic.Logging.Logger.Write("from the helpers");
+            Logger.Shutdown();
         }
 
         public static void LogThroughLogger()

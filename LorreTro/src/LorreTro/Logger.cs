@@ -46,7 +46,7 @@ namespace LorreTro
     {
         #region Logger Settings
         /// <summary>
-        /// Guards creating the dictionary and the check-then-configure of the root appenders.
+        /// Guards creating the dictionary and the check-then-configure of the appenders.
         /// </summary>
         static object sync = new Object();
 
@@ -283,6 +283,7 @@ namespace LorreTro
                         DatePattern = string.Format("yyyy-MM-dd '{0}.log'", assemblyName),
                         RollingStyle = RollingStyleMode.Date,
                         LogLevel = LogEntryLevel.Info,
+                        LoggerName = assemblyName,
                     };
 
                     // Under the lock: another thread's first call may be reading the appenders below.
@@ -310,7 +311,7 @@ namespace LorreTro
 
             lock (sync)
             {
-                // Loads the application config only when nothing has put an appender on the root.
+                // Loads the application config only when nothing has put an appender on any logger.
                 if (!log.Logger.Repository.GetAppenders().Any())
                     log4net.Config.XmlConfigurator.Configure();
             }
@@ -318,11 +319,16 @@ namespace LorreTro
     }
 
     /// <summary>
-    /// Settings applied to the log4net root by ConfigureLog4Net.
+    /// Settings applied to a log4net logger (the root without a LoggerName) by ConfigureLog4Net.
     /// </summary>
     public class LoggerSettings 
     {
         #region Log4Net Settings
+        /// <summary>
+        /// Logger that gets the appenders, e.g. the calling assembly's name; the root when null.
+        /// </summary>
+        public string LoggerName { get; set; }
+
         /// <summary>
         /// Date pattern used to name the log files. Example - "yyyy-MM-dd 'app.log'"
         /// </summary>
@@ -371,13 +377,18 @@ namespace LorreTro
         public LogEntryLevel LogLevel { get; set; }
 
         /// <summary>
-        /// Adds a new rolling appender and a MemoryAppender to the root on every call, then sets
-        /// the root level.
+        /// Adds a new rolling appender and a MemoryAppender to the LoggerName logger on every call,
+        /// then sets the root level. That logger passes nothing on to its parents, so an assembly's
+        /// messages are written only into its own file.
         /// </summary>
         public void ConfigureLog4Net()
         {
             log4net.Repository.Hierarchy.Hierarchy hierarchy =
                                         (log4net.Repository.Hierarchy.Hierarchy)log4net.LogManager.GetRepository();
+
+            log4net.Repository.Hierarchy.Logger logger = LoggerName == null
+                ? hierarchy.Root : (log4net.Repository.Hierarchy.Logger)hierarchy.GetLogger(LoggerName);
+            logger.Additivity = false;
 
             PatternLayout patternLayout = new PatternLayout { ConversionPattern = LogEntryPattern };
             // log4net components take property values into effect only after ActivateOptions, so
@@ -396,13 +407,13 @@ namespace LorreTro
                 DatePattern = DatePattern,
             };
             roller.ActivateOptions();
-            hierarchy.Root.AddAppender(roller);
+            logger.AddAppender(roller);
 
             log4net.Appender.MemoryAppender memory = new log4net.Appender.MemoryAppender();
             memory.ActivateOptions();
-            hierarchy.Root.AddAppender(memory);
+            logger.AddAppender(memory);
             hierarchy.Root.Level = Getlog4net(LogLevel);
-            // A non-empty root stops Setup from also running XmlConfigurator.
+            // The appenders stop Setup from also running XmlConfigurator.
             hierarchy.Configured = true;
         }
 
