@@ -128,7 +128,7 @@ namespace LorreTro.Manager.Interfaces
         public string FqdnName { get; set; }
 
         public Guid Uuid { get; private set; }
-        [NonSerialized] private string _address;
+        [OptionalField] private string _address;
         public string Address
         {
             // Falls back to ObjectName when no address was given.

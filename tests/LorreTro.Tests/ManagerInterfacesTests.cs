@@ -85,6 +85,22 @@ namespace LorreTro.Tests
         }
 
         [Fact]
+        public void ClusterNodeKeepsItsAddressAcrossAReloadOfTheInventory()
+        {
+            var info = DCInfoHelper.Create();
+            var dc = AddLab(info);
+            var cluster = new Cluster { Id = Guid.NewGuid(), Address = "hvclu01", DatacenterId = dc.Id };
+            Assert.True(info.AddCluster(cluster));
+            // As the cluster manager lists a node: its name qualified by the cluster's domain.
+            info.SetClusterNodes(cluster.Id, new[] { new Host(Guid.NewGuid(), "hvnode01.lab.local", "hvnode01", "hvnode01.lab.local", dc, cluster) });
+            info.Save();
+
+            var node = Assert.Single(Assert.Single(Assert.Single(DCInfoHelper.Create().ListDatacenter()).Clusters).Hosts);
+            Assert.Equal("hvnode01", node.ObjectName);
+            Assert.Equal("hvnode01.lab.local", node.Address);
+        }
+
+        [Fact]
         public void WithoutALicenceTheInventoryIsTrimmedToOneStandaloneHost()
         {
             var info = DCInfoHelper.Create();
