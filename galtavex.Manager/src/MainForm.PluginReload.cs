@@ -27,7 +27,19 @@ namespace LorreTro.Manager
                     .ToList()
                 : null;
 
-            if (tasks != null) await Task.WhenAll(tasks);
+            // Nothing awaits this async void, so an exception left here would go unhandled to the
+            // UI context: a task cancelled by a newer reload ends quietly, a failure is logged.
+            try
+            {
+                if (tasks != null) await Task.WhenAll(tasks);
+            }
+            catch (OperationCanceledException)
+            {
+            }
+            catch (Exception ex)
+            {
+                Log.Error("Plugin action failed", ex);
+            }
         }
 
         async Task ReloadPluginsAsync(bool firstRun = false, bool hvManagerRefresh = true)
